@@ -1,0 +1,8 @@
+namespace TalreRix.RepositoryBLL.RepoSections.Readers {
+	/// <summary>
+	/// Reads the storage info section into a StorageInfo object.
+	/// </summary>
+	public interface IStorageInfoReader : ISectionReader {
+		StorageInfo ReadInfo();
+	}
+}

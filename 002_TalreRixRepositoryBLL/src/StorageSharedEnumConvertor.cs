@@ -1,0 +1,22 @@
+using TalreRix.StorageSharedTypes;
+
+namespace TalreRix.RepositoryBLL
+{
+    public static class StorageSharedEnumConvertor
+    {
+        /// <summary>
+        /// Values outside the three known backup types, including values added to the enum later,
+        /// map to "Unknown".
+        /// </summary>
+        public static string RevBackupTypeToString(RevBackupType revBackupType)
+        {
+            switch (revBackupType)
+            {
+                case RevBackupType.Full: return "Full";
+                case RevBackupType.Diff: return "Differential"; 
+                case RevBackupType.Log: return "Transaction log"; 
+            }
+            return "Unknown";
+        }
+    }
+}

@@ -1,0 +1,68 @@
+namespace TalreRix.SharedLocalBLL.DAL
+{
+    public enum ServiceFailReason
+    {
+        Unknown,
+        ErrorMessage,
+        UrlConnectError,
+        AccessError,
+        WrongUrlFormat,
+        NoInternet,
+        ErrorData,
+        ServiceNotFoundError,
+        RuntimeError
+    }
+
+    public enum CloudEmailSendingMode
+    {
+        CloudAsCopy,
+        AsOnlyRecipient
+    }
+
+    public enum NotificationDeliveryMode
+    {
+        Cloud,
+        Smtp,
+    }
+
+    /// <summary>
+    /// Compared as an int against TransNotificationSettings.Status.
+    /// </summary>
+    public enum CommonNotificationStatus
+    {
+        Disabled = 0,
+        Enabled = 1
+    }
+
+    /// <summary>
+    /// Unknown is never produced by ConvertType, which throws instead.
+    /// </summary>
+    public enum TransFileSystemItemType
+    {
+        File,
+        Folder,
+        Unknown
+    }
+
+
+    ///labels BEGIN:BannerId{dbo.Taskbar}
+    public enum BannerId
+    {
+        ///labels *Информация о доступных обновлениях
+        VersionApplicability = 1,
+        ///labels *Скоро закончится подписка на облако
+        SubscriptionEnds = 2,
+        ///labels *Места осталось мало, выполнение копий невозможно
+        DiskOverdraft = 3,
+    }
+    ///labels END:BannerId{dbo.Taskbar}
+
+    ///labels BEGIN:BannerSeverity
+    public enum BannerSeverity
+    {
+        /// и статическая выноска
+        info = 0,
+        warning
+    }
+
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace TalreRix.SharedLocalBLL.DAL
+{
+	[Serializable]
+    public class ServiceQueryStringResult : ServiceQueryResult
+	{
+		public string Value;
+    }
+
+	[Serializable]
+    public class ServiceQueryBoolResult : ServiceQueryResult
+	{
+		public bool Value;
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using TalreRix.StorageSharedTypes.Entities;
+
+namespace TalreRix.SharedLocalBLL.DALSerializable
+{
+    [Serializable]
+    public class DownloadFileSetTask
+    {
+        public int Id;
+        public DownloadFileSetTaskStatus Status;
+        public Guid AgentId;
+        public string[] ItemIds;
+        public DownloadFilesVersionType VersionType;
+        public DateTime PointInTime;
+        public string Passphrase;
+
+        public OverwriteFilesVariant OverwriteFilesMode;
+
+        public bool RestoreToOriginalPaths;
+        public string TargetFolder;
+        public string TruncatedPath; // некоторая общая часть пути ко всем файлам
+        
+        public int CheckedFiles;
+        public int CheckedFolders;
+
+
+
+        public static string GetCommonAncestor(string[] paths)
+        {
+            if (paths == null || paths.Length == 0)
+                return string.Empty;
+
+            string res = Path.GetDirectoryName(paths[0]);
+
+            for (int i = 1; i < paths.Length; i++ )
+                while(!string.IsNullOrEmpty(res) && !paths[i].StartsWith(res, StringComparison.CurrentCultureIgnoreCase))
+                    res = System.IO.Path.GetDirectoryName(res);
+
+            return res ?? string.Empty;
+        }
+
+        public string GetTargetPath(string sourcePath)
+        {
+            if(!this.RestoreToOriginalPaths)
+            {
+                if(!string.IsNullOrEmpty(TruncatedPath) && sourcePath.StartsWith(TruncatedPath, StringComparison.InvariantCultureIgnoreCase))
+                    sourcePath = sourcePath.Substring(TruncatedPath.Length).TrimStart('\\');
+                else
+                {
+                    int index = sourcePath.IndexOf('\\');
+                    if (index > 0)
+                    {
+                        string physDriveToken = sourcePath.Substring(0, index).Replace(":", "");
+                        string tail = sourcePath.Substring(index + 1);
+                        sourcePath = Path.Combine(physDriveToken, tail);
+                    }
+                }
+                sourcePath = Path.Combine(this.TargetFolder, sourcePath);
+            }
+            return sourcePath;
+        }
+    }
+
+    public class DownloadTaskFile
+    {
+        public int Id;
+        public DownloadTaskFileStatus Status;
+        public long Size;
+        public string TargetPath;
+        public int StorageId;
+        public string BlobId;
+        public DateTime LastModified;
+        public bool Decompress;
+        public string PassphraseHash;
+        public int Attributes;
+    }
+}

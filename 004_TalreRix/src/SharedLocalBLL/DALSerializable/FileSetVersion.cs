@@ -1,0 +1,17 @@
+using System;
+using TalreRix.StorageSharedTypes.Entities;
+
+namespace TalreRix.SharedLocalBLL.DALSerializable
+{
+    [Serializable]
+    public class FileSetVersion
+    {
+        public int Id;
+        public FileSetVersionStatus Status;
+        public int FileId;
+
+        public DateTime DateChanged;
+        public DateTime SyncStarted;
+        public DateTime SyncFinished;
+    }
+}

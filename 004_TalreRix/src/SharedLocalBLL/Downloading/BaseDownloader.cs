@@ -1,0 +1,72 @@
+using System;
+using CloudBLL;
+using CloudBLL.ChunkHolders;
+using TalreRix.RepositoryBLL.Errors;
+using CloudBLL.DBIntf;
+using Ionic.Zlib;
+using System.Data.Common;
+using System.Data.SqlClient;
+using TalreRix.SharedLocalBLL.DAL;
+using VendUtils;
+using ChunkInfo = CloudBLL.DBIntf.ChunkInfo;
+using TalreRix.SharedLocalBLL.Ums;
+using TalreRix.SharedLocalBLL.UmsLight;
+using System.Net.Sockets;
+using CloudBLL.BLL;
+using SpecificConfiguredSbu;
+using System.Collections.Concurrent;
+using TalreRix.RepositoryBLL.Interfaces;
+using TalreRix.RepositoryBLL.ErrorListeners;
+using TaskAwaiter = System.Runtime.CompilerServices.TaskAwaiter;
+
+namespace TalreRix.SharedLocalBLL.Downloading
+{
+	public abstract class BaseDownloader : BaseUmsWrapper
+	{
+		protected readonly FlatSpyListener LogListener;
+
+		protected readonly TimeSpan ProgressSavingTimeout = TimeSpan.FromSeconds(10);
+		protected readonly int WaitTimeInMilliseconds = 1000;
+		protected readonly IProgressSaver ProgressSaver;
+		
+		protected readonly int TaskId;
+
+		public abstract OperationResult DownloadRevision(DownloadTask task);
+
+		public string TargetPath { get; protected set; }
+
+		public readonly DownloadProgressState State;
+
+		public BaseDownloader(IErrorManager errorManager, FlatSpyListener logListener, IProgressSaver progressSaver)
+			: base(
+				errorManager,
+				60 * LightweightSettings.Inst.Timeout_WebException_InSeconds,
+				false)
+		{
+			LogListener = logListener;
+			State = new DownloadProgressState();
+		}
+
+		protected long GetCurrentPos()
+		{
+			if (ProgressSaver == null)
+				return -1;
+			return ProgressSaver.GetCurrentPos(TaskId);
+		}
+
+		public void Cancel()
+		{
+			State.Status = UniversalTaskStatus.Cancelled;
+		}
+
+		public void Pause()
+		{
+			State.Status = UniversalTaskStatus.Paused;
+		}
+
+		public void Resume()
+		{
+			State.Status = UniversalTaskStatus.InProgress;
+		}
+	}
+}

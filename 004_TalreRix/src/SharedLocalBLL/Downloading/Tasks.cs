@@ -1,0 +1,53 @@
+using TalreRix.SharedLocalBLL.DALSerializable;
+
+namespace TalreRix.SharedLocalBLL.Downloading
+{
+    /// <summary>
+    /// Last25Revisions limits by count and not by date, unlike the other filters.
+    /// </summary>
+    public enum QuickFilter
+    {
+        Today,
+        Yesterday,
+        Last3Days,
+        Last25Revisions,
+        Custom
+    }
+
+    public enum SqlScriptTaskType
+    {
+        Unknown = 0,
+        DbccCheckDb = 1,
+        DropDb = 2
+    }
+
+
+    /// <summary>
+    /// Values are stored with queued tasks, so keep the numbers as they are.
+    /// </summary>
+    public enum UniversalTaskStatus
+    {
+        Unknown = 0,
+        Pending = 1,
+        InProgress = 2,
+        Completed = 3,
+        Paused = 4,
+        Failed = 5,
+        Cancelled = 6
+    }
+
+    /// <summary>
+    /// Stored per task as a number; a new type should get the next free value.
+    /// </summary>
+    public enum UniversalTaskType
+    {
+        Unknown = 0,
+        Download = 1,
+        RestoreDb = 2,
+        ValidateIntegrity = 3,
+        RunSqlScript = 4,
+        SendEmailNotification = 5,
+        MsgBox = 6,
+        DeleteFile = 7
+    }
+}

@@ -1,0 +1,50 @@
+using CloudBLL.BLL;
+using TalreRix.RepositoryBLL;
+using TalreRix.SharedLocalBLL;
+using TalreRix.SharedLocalBLL.Ums;
+using UmsForAgent;
+
+namespace TalreRix.GuiTool.Ums
+{
+    /// <summary>
+    /// Converts the web service's string-based result types to shared types through
+    /// RepoProxy2Common.
+    /// </summary>
+    class UmsServiceWrapper : BaseUmsWrapper, IUmsService
+    {
+        readonly ClientUserManagementService _UMS;
+        RepoProxy2Common _RepoProxy2Common;
+
+        public UmsServiceWrapper(ClientUserManagementService ums) : base(null)
+        {
+            _UMS = ums;
+            _RepoProxy2Common = new RepoProxy2Common(null);
+        }
+
+        public LongMethodResult GetBandwidthQuota()
+        {
+            var result = UmsDoIt(() => _RepoProxy2Common.ToSharedType<LongMethodResultString, LongMethodResult>(_UMS.GetBandwidthQuota()));
+            // Any outcome that is not a LongMethodResult is returned as a failed LongMethodResult
+            // made by UmsResultFactory.
+            if (result is LongMethodResult)
+                return (LongMethodResult)result;
+
+            return UmsResultFactory.GetFailLongResult(result);
+        }
+
+        public UserInfoResponse GetUserInfo()
+        {
+            var result = UmsDoIt(() => _RepoProxy2Common.ToSharedType<UserInfoResponseString, UserInfoResponse>(_UMS.GetUserInfoForAgent()));
+            if (result is UserInfoResponse)
+                return (UserInfoResponse)result;
+
+            return UmsResultFactory.GetFailUserInfoResponse(result);
+        }
+
+        public OperationResult ConfirmSLA()
+        {
+            // No cast is needed here because OperationResult is already the return type.
+            return UmsDoIt(() => _RepoProxy2Common.ToSharedType<OperationResultString, OperationResult>(_UMS.ComfirmSLA()));
+        }
+    }
+}
