@@ -181,6 +181,7 @@ namespace CloudBLL.BLL
 	{
 		public Guid Token { get; set; }
 		public int ClientId { get; set; }
+		public DateTime AccountInfoTimeStamp { get; set; }
 
 		public LoginResult()
 		{
@@ -215,6 +216,10 @@ namespace CloudBLL.BLL
 	{
 		public NewVersionInfo VersionInfo { get; set; }
 		public string UserManagementServiceUrl { get; set; }
+		/// <summary>
+		/// XML of a debug information request from the service, or empty when there is none.
+		/// </summary>
+		public string DbgInfoParams { get; set; }
 
 		public HandshakeResponse()
 		{
@@ -244,7 +249,11 @@ namespace CloudBLL.BLL
 		public bool Resume { get; set; }
 		public string RepositoreServiceURL { get; set; }
 		public string RepositoreServiceUploadURL { get; set; }
-
+		public string RepositoreServiceDownloadHashlistUrl { get; set; }
+		/// <summary>
+		/// Test flags for the upload, passed on as their integer value.
+		/// </summary>
+		public int DebugFlags { get; set; }
 
 		public RegisterRevisionResponse()
 		{
@@ -405,6 +414,7 @@ namespace CloudBLL.BLL
 	public class CheckUpdateResponse : OperationResult
 	{
 		public NewVersionInfo VersionInfo { get; set; }
+		public bool NeedRetrieveDetails { get; set; }
 
 		public CheckUpdateResponse()
 		{
@@ -432,7 +442,11 @@ namespace CloudBLL.BLL
 		Active = 1,
 		Approved = 2,
 		Rejected = 3,
-		Disabled = 4
+		Disabled = 4,
+		Inactive = 5,
+		Standart = 6,
+		UmsSessionLost = 7,
+		Undefined = 8
 	}
 
 	public enum QuotaCode
@@ -446,6 +460,32 @@ namespace CloudBLL.BLL
 		NumberOfStorageServers = 7,
 		NumberOfCopies = 8,
 		FreePeriod = 9,
+		AdvancedSupport = 10,
+		Agents = 11,
+		AmazonDataCenter = 12,
+		AutomatedBackups = 13,
+		BackupStorage = 14,
+		DifferentialBackup = 15,
+		DifferentialBackupFrequency = 16,
+		EmailSupport = 17,
+		EncryptionData = 18,
+		EncryptionFiles = 19,
+		FTPServer = 20,
+		FullBackup = 21,
+		FullBackupUploadFrequency = 22,
+		Instances = 23,
+		LocalBackup = 24,
+		LocalDataEncryption = 25,
+		ManualBackups = 26,
+		NetworkFileShare = 27,
+		ProxyServer = 28,
+		RemoteAgent = 29,
+		RetentionPeriod = 30,
+		SQLServer2008 = 31,
+		StorageSpace = 32,
+		TransactionLogFrequency = 33,
+		Transfers = 34,
+		UlimitedUploadFrequency = 35,
 	}
 
 	public enum QuotaSizeType
@@ -453,7 +493,17 @@ namespace CloudBLL.BLL
 		Unknown = 0,
 		Hour = 1,
 		Day = 2,
-		Month = 3
+		Month = 3,
+		Week = 4,
+		Bytes = 5,
+		GB = 6,
+		TB = 7,
+
+		None = Unknown,
+		No = Unknown,
+		Hours = Hour,
+		Days = Day,
+		Months = Month
 	}
 
 	/// <summary>
@@ -463,7 +513,17 @@ namespace CloudBLL.BLL
 	public enum ResultType
 	{
 		Success,
-		Fail
+		Fail,
+		Info,
+		Peremission,
+		Unknown,
+
+		Succeeded = Success,
+		Successed = Success,
+		Successful = Success,
+		OperationSuccesfullyPerformed = Success,
+		Failed = Fail,
+		Error = Fail
 	}
 
 	public enum UmsFailReason
@@ -508,6 +568,108 @@ namespace CloudBLL.BLL
 		ResetPasswordLinkDateExpired,
 		AccountWithProvidedEmailNotExists,
 		AccountWithProvidedResetPasswordLinkNotExists,
-		InvalidArgument
+		InvalidArgument,
+		AccessDeniedForDb,
+		AccessDeniedForSqlServer,
+		AccountAlreadyExists,
+		AccountIsBlocked,
+		AccountNotExists,
+		AgentDeactivated,
+		AgentTrialNotActive,
+		AgentUninstalled,
+		AzNotConnected,
+		BackupAgentDoesNotSupportFileBackup,
+		BadServerResponse,
+		BlockedUploadBackupsFromAgent,
+		CantDeleteRevisionOnThisLicense,
+		ChecksumError,
+		CloudConnectionProblem,
+		CloudDB,
+		DailyBackupLimitExceeded,
+		DataNoLongerAvailable,
+		DbNotRegistered,
+		DbXMLNotFound,
+		DeletesAreAllowedByLicense,
+		DoesntForbidDelete,
+		DuplicateRevision,
+		Error,
+		ExceedLimitOfDatabases,
+		ExceedLimitOfSpaceOnAccount,
+		ExceedLimitOfSpaceOnDatabase,
+		ExceedLimitOfSpaceOnServer,
+		ExceedLimitOfSqlServers,
+		ExternalServiceError,
+		FailProcessingRequest,
+		FileNotFound,
+		ForceDisconnect,
+		FtpDownloadConfigurationError,
+		InternalError,
+		InvalidRequest,
+		InvalidSessionKey,
+		InvalidXML,
+		LimitsAttemptsExceeded,
+		LoadBalancing,
+		LoginTokenIsNotCorrect,
+		LoginTokenIsNotExists,
+		NoConnectionToUms,
+		NoFreeSpaceOnUserHost,
+		NoRequest,
+		NoWebServiceConnection,
+		None,
+		NotAuthorized,
+		NotFound,
+		Other,
+		OutsortedAccount,
+		ParentRevisionNotFound,
+		PreLoginRetryNeeded,
+		ProductComponentRestriction,
+		SameBackup,
+		SendBackupReportDisabled,
+		ServerIsOverloaded,
+		SessionKeyDoesntExist,
+		SoftwareComponentRestriction,
+		SplitStorageRevision,
+		SqlServerNotRegistered,
+		ThrownException,
+		UmsBackupNotActive,
+		UmsBackupNotFound,
+		UmsDataNotFound,
+		UmsDatabaseOnService,
+		UmsHandshakeNeedDownloadUpdate,
+		UmsInvalidArgument,
+		UmsInvalidPassphrase,
+		UmsLoginAccountDisabled,
+		UmsLoginEmailOrPasswordDoNotMatch,
+		UmsLoginIncorrectAgentId,
+		UmsNextRevMustBeFull,
+		UmsNextRevMustBeFullOrDifferential,
+		UmsRevisionIsNotActive,
+		UmsRevisionNotExists,
+		UmsStorageForRevisionIsNotActive,
+		UmsStorageNotFound,
+		UmsUploadNotCompleted,
+		Undefined,
+		UnknownCompany,
+		UnknownDatabase,
+		UnknownError,
+		UnknownRevision,
+		UnknownServer,
+		UnregisteredDb,
+		UnregisteredServer,
+		UploadFailed,
+		UploadQuotaBackupFrequencyLimit,
+		UploadQuotaBackupOff,
+		UploadQuotaDatabasesLimit,
+		UploadQuotaDifferentialBackupFrequencyLimit,
+		UploadQuotaDifferentialBackupOff,
+		UploadQuotaDiskUsageLimit,
+		UploadQuotaSQLServersLimit,
+		UploadQuotaSQLServersLimit2,
+		UploadQuotaTransactionLogFrequencyLimit,
+		UploadQuotaTransactionLogOff,
+		UploadStatusMoreRecentWasUploaded,
+		UploadStorageServerError,
+		UploadUmsInternalError,
+		UserBreak
 	}
 }

@@ -9,6 +9,7 @@ namespace TalreRix.RepositoryBLL
 	[Flags()]
 	public enum ChainNode : byte
 	{
+		None = 0,
 		Compress = 1,
 		Encrypt = 2,
 		Save = 4,

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TalreRix.ErrorReporter;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.RepositoryBLL.Crypting;
 using TalreRix.RepositoryBLL.IO;
@@ -194,7 +193,7 @@ namespace TalreRix.RepositoryBLL
                         }
 
                         RevHeader header = this.GetRevisionInfo(revs[i].GUID);
-                        if (header.RevStorageType != RevStorageType.Partial)
+                        if (header.RevStorageType != RevStorageType.Stream)
                         {
                             result = revs[i];
                             break;

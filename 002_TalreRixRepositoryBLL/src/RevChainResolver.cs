@@ -77,13 +77,13 @@ namespace TalreRix.RepositoryBLL
 				this.ProcessRevision(Viewer, fileHeader, rev, revHeader);
 				// Fragmented_first always needs earlier backups; plain Fragmented needs them only
 				// when the subclass asks for the full chain.
-				if ((revHeader.RevStorageType == RevStorageType.Fragmented_first) ||
-					((revHeader.RevStorageType == RevStorageType.Fragmented) && AllFragmentedRevIsRequired))
+				if ((revHeader.RevStorageType == RevStorageType.ChangedFragments) ||
+					((revHeader.RevStorageType == RevStorageType.Stream) && AllFragmentedRevIsRequired))
 				{
 					this.ResolveOnFilesInFolder(fileHeader, revHeader.PrevRevisionId, revHeader.PrevRevisionBackupType, revHeader.PrevRevisionBackupCreationStartedUtc);
 				}
 			}
-			else if (revHeader.RevStorageType != RevStorageType.Whole &&
+			else if (revHeader.RevStorageType != RevStorageType.AllFragments &&
 					revHeader.PrevRevisionId == Guid.Empty)
 			{
 				ResolveInOneFileByOrder(fileHeader, revisions, rev.ID);
@@ -111,7 +111,7 @@ namespace TalreRix.RepositoryBLL
 		{
 			string message;
 
-			if (prevRevisionDateStartedUtc > DateTime.MinValue && backupType != RevBackupType.None)
+			if (prevRevisionDateStartedUtc > DateTime.MinValue && backupType != RevBackupType.Unknown)
 			{
 				string backupTypeString = StorageSharedEnumConvertor.RevBackupTypeToString(backupType).ToLower();
 
@@ -169,7 +169,7 @@ namespace TalreRix.RepositoryBLL
 				{
 					break;
 				}
-				if (revHeader.RevBackupType == RevBackupType.DifferentialBase)
+				if (revHeader.RevBackupType == RevBackupType.Differential)
 				{
 					ProcessRevision(Viewer, fileHeader, revision, revHeader);
 					break;
@@ -322,7 +322,7 @@ namespace TalreRix.RepositoryBLL
 				{
 					dbViewer.Dispose();
 				}
-				if (revision.RevStorageType == RevStorageType.Whole ||
+				if (revision.RevStorageType == RevStorageType.AllFragments ||
 					((revision.RevBackupType == RevBackupType.TransactionLog) && this.AllFragmentedRevIsRequired == false))
 				{
 					break;

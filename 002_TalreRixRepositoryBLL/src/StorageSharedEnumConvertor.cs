@@ -13,8 +13,8 @@ namespace TalreRix.RepositoryBLL
             switch (revBackupType)
             {
                 case RevBackupType.Full: return "Full";
-                case RevBackupType.Diff: return "Differential"; 
-                case RevBackupType.Log: return "Transaction log"; 
+                case RevBackupType.Differential: return "Differential"; 
+                case RevBackupType.TransactionLog: return "Transaction log"; 
             }
             return "Unknown";
         }

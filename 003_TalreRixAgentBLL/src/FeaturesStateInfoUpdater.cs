@@ -9,6 +9,7 @@ using TalreRix.SharedLocalBLL.Ums;
 using TalreRix.SharedLocalBLL.UmsLight;
 using UmsForAgent;
 using CloudBLL.BLL;
+using SqlServerInfo = TalreRix.SharedLocalBLL.DAL.SqlServerInfo;
 
 namespace TalreRix.AgentBLL
 {

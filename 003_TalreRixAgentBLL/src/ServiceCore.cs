@@ -13,16 +13,15 @@ using TalreRix.AgentBLL.Interfaces;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.AgentBLL.Scheduling;
 using TalreRix.AgentBLL.Notifications;
-using TalreRix.AgentBLL.UmsHub;
 using TalreRix.AgentBLL.CheckUpdates;
 using System.IO;
 using TalreRix.AgentBLL.ContinuousRestore;
 using TalreRix.SharedLocalBLL.DALSerializable;
 using TalreRix.AgentBLL.FilesSync;
-using CloudBLL.Interfaces;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Services;
 using CloudBLL.BLL;
+using ErrorManager = TalreRix.RepositoryBLL.Interfaces.ErrorManager;
 using TalreRix.SharedLocalBLL.Utils;
 
 namespace TalreRix.AgentBLL

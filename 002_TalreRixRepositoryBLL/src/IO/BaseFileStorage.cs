@@ -3,8 +3,6 @@ using TalreRix.RepositoryBLL.RepoSections.Readers;
 using TalreRix.RepositoryBLL.Interfaces;
 using System.IO;
 using TalreRix.RepositoryBLL.RepoSections.Writers;
-using TalreRix.RepositoryBLL.SqlLog.Writers;
-using TalreRix.RepositoryBLL.SqlLog;
 
 namespace TalreRix.RepositoryBLL.IO
 {

@@ -145,7 +145,7 @@ namespace TalreRix.RepositoryBLL.IO
             _RevisionWriter = formatFactory.CreateRevHeaderWriter(_Writer, _GrowthSettings);
             // Fragment, chain, hash-list and map writers exist only for incremental backups;
             // EndProcess, BeginWriteFragments and AddFragment use them without a null check.
-            if (_RevBackupType == RevBackupType.Incremental)
+            if (_RevBackupType == RevBackupType.Full)
             {
                 _ChainWorker = formatFactory.CreateChainWriter(_Writer, _GrowthSettings);
                 _FragmentWorker = formatFactory.CreateFragmentWriter(_Writer, _GrowthSettings);
@@ -239,8 +239,8 @@ namespace TalreRix.RepositoryBLL.IO
             // falls back to full storage and its links to a previous file are cleared.
             if (_StorageInfo.SingleRevisionInFile && lastRevisionInfo == null)
             {
-                if (_RevInfo.RevBackupType == RevBackupType.Incremental)
-                    _RevInfo.RevStorageType = RevStorageType.Full;
+                if (_RevInfo.RevBackupType == RevBackupType.Full)
+                    _RevInfo.RevStorageType = RevStorageType.AllFragments;
 
                 _RevInfo.PrevRevisionId = Guid.Empty;
                 _StorageInfo.PreviousFileName = string.Empty;
@@ -302,7 +302,7 @@ namespace TalreRix.RepositoryBLL.IO
         /// </summary>
         private HashListAndFragmentTableBounds GetPrevRevisionInfo()
         {
-            if (_RevBackupType != RevBackupType.Incremental)
+            if (_RevBackupType != RevBackupType.Full)
                 return null;
 
             if (!_StorageInfo.SingleRevisionInFile)
@@ -320,7 +320,7 @@ namespace TalreRix.RepositoryBLL.IO
             }
             else
             {
-                if (_RevInfo.RevStorageType == RevStorageType.Differential)
+                if (_RevInfo.RevStorageType == RevStorageType.ChangedFragments)
                 {
                     if (string.IsNullOrEmpty(_StorageInfo.PreviousFileName))
                     {
@@ -476,7 +476,7 @@ namespace TalreRix.RepositoryBLL.IO
         internal FragmentsMap GetPrevRevFragmentsMap()
         {
             FragmentsMap prevMap = null;
-            if (_RevInfo.RevStorageType == RevStorageType.Differential)
+            if (_RevInfo.RevStorageType == RevStorageType.ChangedFragments)
             {
                 if (_StorageInfo.SingleRevisionInFile)
                 {
@@ -631,9 +631,9 @@ namespace TalreRix.RepositoryBLL.IO
                 string retmess = "Compression and encryption settings should be the same for the all backups in the file. ";
                 // Encryption mismatch is reported ahead of compression mismatch. If the flags
                 // differ in some other way, only the general message is thrown.
-                if ((byte)(storageInfo.ChainNodes & ChainNodes.IsEncrypted) != (byte)(storageInfoPrev.ChainNodes & ChainNodes.IsEncrypted))
+                if ((byte)(storageInfo.ChainNodes & ChainNode.Encrypt) != (byte)(storageInfoPrev.ChainNodes & ChainNode.Encrypt))
                 {
-                    if ((byte)(storageInfoPrev.ChainNodes & ChainNodes.IsEncrypted) == 0)
+                    if ((byte)(storageInfoPrev.ChainNodes & ChainNode.Encrypt) == 0)
                     {
                         retmess += "Attempt to add unencrypted backup to encrypted file.";
                     }
@@ -642,9 +642,9 @@ namespace TalreRix.RepositoryBLL.IO
                         retmess += "Attempt to add encrypted backup to unencrypted file.";
                     }
                 }
-                else if ((byte)(storageInfo.ChainNodes & ChainNodes.IsCompressed) != (byte)(storageInfoPrev.ChainNodes & ChainNodes.IsCompressed))
+                else if ((byte)(storageInfo.ChainNodes & ChainNode.Compress) != (byte)(storageInfoPrev.ChainNodes & ChainNode.Compress))
                 {
-                    if ((byte)(storageInfoPrev.ChainNodes & ChainNodes.IsCompressed) == 0)
+                    if ((byte)(storageInfoPrev.ChainNodes & ChainNode.Compress) == 0)
                     {
                         retmess += "Attempt to add uncompressed backup to compressed file.";
                     }

@@ -10,6 +10,7 @@ namespace TalreRix.RepositoryBLL.IO
     /// </summary>
     public class HashMarkerWriter
     {
+        public const int BlockSize = Constants.BlockSize;
 
         private static byte[] PadBuffer;
 

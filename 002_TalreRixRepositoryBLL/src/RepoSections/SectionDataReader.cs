@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using TalreRix.RepositoryBLL.Interfaces;
+using TalreRix.RepositoryBLL.IO;
 using TalreRix.RepositoryBLL.Utils;
 
 namespace TalreRix.RepositoryBLL.RepoSections

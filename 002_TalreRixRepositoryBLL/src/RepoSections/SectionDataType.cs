@@ -23,6 +23,14 @@ namespace TalreRix.RepositoryBLL.RepoSections
 		Decimal = 15,
 		DateTime = 16,
 		String = 18,
-		Guid = 19
+		Guid = 19,
+		// Names the writers use for the same types.
+		TinyInt = UInt32,
+		Int = Int32,
+		INT64 = Int64,
+		Unix64time = DateTime,
+		StringUnicode = String,
+		Binary = Byte,
+		Raw = SubSection
 	}
 }

@@ -22,7 +22,7 @@ namespace TalreRix.RepositoryBLL.RepoSections
             SectionID = sectionID;
         }
 
-        public void AddHeader(string sectionMarker, byte formatVersion, byte elementsCount, int recordsCount)
+        public void AddHeader(string sectionMarker, byte formatVersion, byte elementsCount, int recordsCount = 0)
         {
             Header = new SectionHeader(sectionMarker, formatVersion, elementsCount, recordsCount);
         }

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using TalreRix.RepositoryBLL.Crypting;
 using TalreRix.RepositoryBLL.Utils;
-using TalreRix.RepositoryBLL.Writers;
 
 namespace TalreRix.RepositoryBLL.RepoSections
 {

@@ -43,7 +43,7 @@ namespace TalreRix.RepositoryBLL.Utils
             return 0;
         }
 
-        public static string BytesToString(byte[] bytes)
+        public static string BytesToString(this byte[] bytes)
         {
             if (bytes == null)
                 return "NULL";

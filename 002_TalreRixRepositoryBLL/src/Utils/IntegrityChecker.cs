@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TalreRix.RepositoryBLL.Indexed;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Domain;
 using TalreRix.RepositoryBLL.RepoSections;
@@ -101,7 +100,7 @@ namespace TalreRix.RepositoryBLL.Utils
 			{
 				// Assigned before the loop; if the constructor throws, RepoStream keeps its
 				// earlier value, which the finally block then disposes.
-				RepoStream = new RepoReadingStream2(_ErrorManager, StoragePath, revisionId, needCheckHash: true);
+				RepoStream = new RepoReadingStream2(_ErrorManager, StoragePath, revisionId, checkIntegrity: true);
 				while (true)
 				{
 					FragmentData data = RepoStream.ReadFragment();

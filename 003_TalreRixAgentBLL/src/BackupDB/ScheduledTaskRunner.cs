@@ -6,7 +6,7 @@ using TalreRix.AgentBLL.BackupDB.Scheduling;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.OutputListeners;
 using TalreRix.AgentBLL.Scheduling;
-using TalreRix.AgentBLL.ServiceManager;
+using static TalreRix.AgentBLL.ServiceManager;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Domain;
 using TalreRix.RepositoryBLL.Interfaces;

@@ -1,5 +1,4 @@
 using CloudBLL.BLL;
-using TalreRix.AgentBLL.Service;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL;

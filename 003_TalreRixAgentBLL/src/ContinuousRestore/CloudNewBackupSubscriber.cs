@@ -5,6 +5,7 @@ using Microsoft.AspNet.SignalR.Client;
 using UmsForAgent;
 using CloudBLL.BLL;
 using TalreRix.RepositoryBLL.Interfaces;
+using ErrorManager = TalreRix.RepositoryBLL.Interfaces.ErrorManager;
 using TalreRix.SharedLocalBLL.Downloading;
 using TalreRix.RepositoryBLL.Utils;
 

@@ -6,7 +6,6 @@ using CloudBLL.BLL;
 using RepositoryCode;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.RepoSections;
-using TalreRix.AgentBLL.IoC;
 
 namespace TalreRix.AgentBLL.ContinuousRestore
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using CloudBLL.BLL;
 using LinqToSql;
-using TalreRix.AgentBLL.BLL;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.DAL.Factories;
 using TalreRix.RepositoryBLL.Interfaces;
@@ -11,7 +10,6 @@ using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Ums.UmsLight;
 using System.Data.SqlServerCe;
 using TalreRix.RepositoryBLL;
-using TalreRix.AgentBLL.IoC;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL.Domain;
 

@@ -171,7 +171,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                     var exSql = ex as SqlException;
                     if (exSql != null)
                     {
-                        string errMsg = ErrorManager.PrepareErrorText(ex);
+                        string errMsg = ErrorManager.PrepareErrorText(ex, string.Empty);
                         _ErrorManager.Log(errMsg);
                     }
                     else

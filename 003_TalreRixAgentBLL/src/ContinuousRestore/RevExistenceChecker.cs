@@ -5,13 +5,11 @@ using CloudBLL.BLL;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.DalServiceObjects.ScheduledRestore;
 using TalreRix.RepositoryBLL;
-using TalreRix.RepositoryBLL.DAL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Downloading;
-using TalreRix.SharedLocalBLL.SignalR;
 
 namespace TalreRix.AgentBLL.ContinuousRestore
 {

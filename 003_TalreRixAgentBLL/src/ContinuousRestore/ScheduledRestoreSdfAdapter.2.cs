@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL;
-using LinqToSql = TalreRix.AgentBLL.DalServiceObjects.LinqToSql;
 using TalreRix.AgentBLL.DalServiceObjects.ScheduledRestore;
 using TalreRix.AgentBLL.DAL;
 using System.Text.RegularExpressions;
@@ -187,83 +186,5 @@ namespace TalreRix.AgentBLL.ContinuousRestore
         }
 
         private static object _SyncRoot = new object();
-
-        /// <summary>
-        /// Inserts the task when it has no id or its id is not found, and then writes the generated
-        /// id back to task; otherwise only Parameters and Status are updated.
-        /// </summary>
-        public void Save(TalreRix.SharedLocalBLL.DAL.ScheduledRestoreTask task)
-        {
-            lock (_SyncRoot)
-            {
-                var item = ToProxy(task);
-                LinqToSql.SchRestore_Task data;
-                if (task.Id > 0)
-                {
-                    data = Context.SchRestore_Tasks.SingleOrDefault(x => x.Id == task.Id);
-                }
-                else
-                    data = null;
-                if (data == null)
-                {
-                    // Keeps a creation date supplied by the caller and stamps UTC now only when
-                    // none was set.
-                    if (item.DateCreated == DateTime.MinValue)
-                        item.DateCreated = DateTime.UtcNow;
-                    Context.SchRestore_Tasks.InsertOnSubmit(item);
-                    Context.SubmitChanges();
-                    task.Id = item.Id;
-                }
-                else
-                {
-                    data.Parameters = item.Parameters;
-                    data.Status = item.Status;
-                    Context.SubmitChanges();
-                }
-            }
-        }
-
-        public List<TalreRix.SharedLocalBLL.DAL.ScheduledRestoreTask> Get()
-        {
-            lock (_SyncRoot)
-            {
-                var entities = Context.SchRestore_Tasks;
-                var tasks =
-                    entities.Select(x => FromProxy(x, ErrorManagerSurrogate.DefaultManagerInstance)).ToList();
-            
-                return tasks;
-            }
-        }        
-
-        public TalreRix.SharedLocalBLL.DAL.ScheduledRestoreTaskWithDetails[] GetTasksForTarget(int sqlServerId)
-        {
-            lock (_SyncRoot)
-            {
-                var resultTasks =
-                                Context.SchRestore_Tasks.Where(x => x.SqlServerId == sqlServerId).ToArray();
-                                
-                // Last restore start per task, taken over every target-database link of every
-                // revision of the task.
-                var task2LastRestore =
-                    Context.SchRestore_Rev2TargetDbs.Join(Context.SchRestore_Revisions, r2d => r2d.RevisionId, r => r.Id,
-                                        (r2d, r) => new { r.TaskId, r2d.DateStarted }).GroupBy(x => x.TaskId).Select(
-                                            g => new { TaskId = g.Key, LastRestore = g.Max(y => y.DateStarted) })
-                        .ToDictionary(x => x.TaskId, x => x.LastRestore);
-                    var tasks = resultTasks.Select(x => new ScheduledRestoreTaskWithDetails()
-                                                      {
-                                                          Task = FromProxy(x, ErrorManagerSurrogate.DefaultManagerInstance),
-                                                          LastRestoreUtc = !task2LastRestore.ContainsKey(x.Id) ? (DateTime?)null : task2LastRestore[x.Id]
-                                                      }).ToArray();
-                return tasks;
-            }
-        }
-
-        public DateTime LastRevisionLoaded(int taskId)
-        {
-            // Returns DateTime.MinValue when the task has no revisions or none with a backup
-            // creation start time.
-            var dt = Context.SchRestore_Revisions.Where(x => x.TaskId == taskId).Select(x => x.BackupCreationStarted).Max().GetValueOrDefault();
-            return dt;
-        }
     }
 }

@@ -4,17 +4,8 @@ using System.Data.Linq;
 using System.Linq;
 using LinqToSql;
 using TalreRix.AgentBLL.DAL;
-using TalreRix.AgentBLL.Helpers;
-using TalreRix.AgentBLL.Messages;
-using TalreRix.AgentBLL.Proxy;
-using TalreRix.BackupCommands;
-using TalreRix.RepositoryBLL.AdapterInterfaces;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
-using TalreRix.SharedLocalBLL.Extensions;
-using TalreRix.SharedLocalBLL.Helpers;
-using TalreRix.SharedLocalBLL.Sdf;
-using TalreRix.SharedLocalBLL.Sdf.Tables;
 using TalreRix.StorageSharedTypes;
 using System.Xml.Serialization;
 

@@ -17,6 +17,8 @@ using TalreRix.SharedLocalBLL.BackupDB;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Ums.UmsLight;
 using TalreRix.StorageSharedTypes;
+using RevBackupType = TalreRix.StorageSharedTypes.RevBackupType;
+using RevStorageType = TalreRix.StorageSharedTypes.RevStorageType;
 
 namespace TalreRix.AgentBLL.ContinuousRestore
 {

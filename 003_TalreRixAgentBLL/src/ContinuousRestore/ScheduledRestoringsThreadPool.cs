@@ -8,7 +8,6 @@ using TalreRix.RepositoryBLL.Services;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Downloading;
-using TalreRix.SharedLocalBLL.SignalR;
 using TalreRix.AgentBLL.DAL;
 
 // ReSharper disable InheritdocConsiderUsage

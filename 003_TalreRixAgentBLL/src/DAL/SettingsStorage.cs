@@ -1,6 +1,5 @@
 #region Using directives
 	using System;
-	using System.Net.FtpClient;
 	using System.IO;
 	using System.Data;
 	using System.Data.SqlServerCe;
@@ -22,7 +21,6 @@
 	using System.Security;
 	using TalreRix.SharedLocalBLL;
 
-	using UMS.SharedTypes;
 #endregion
 
 namespace TalreRix.AgentBLL.DAL

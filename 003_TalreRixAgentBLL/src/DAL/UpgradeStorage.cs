@@ -1,5 +1,4 @@
 using System.Data.SqlServerCe;
-using TalreRix.AgentBLL.BLL.Updates;
 using TalreRix.AgentBLL.DalServiceObjects;
 
 namespace TalreRix.AgentBLL.DAL

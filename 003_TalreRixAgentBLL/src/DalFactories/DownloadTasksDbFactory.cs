@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlServerCe;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.DAL.Factories;
-using TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
+using static TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
 using TalreRix.SharedLocalBLL.DALSerializable;
 
 namespace TalreRix.AgentBLL.DalFactories

@@ -1,9 +1,7 @@
 using System;
 using System.Data.SqlServerCe;
 using TalreRix.AgentBLL.DAL.Factories;
-using TalreRix.SharedLocalBLL.BusinessLogic;
 using TalreRix.SharedLocalBLL.DAL;
-using TalreRix.SharedLocalBLL.Helpers;
 using TalreRix.AgentBLL.DAL;
 
 

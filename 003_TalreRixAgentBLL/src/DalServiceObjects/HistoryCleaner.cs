@@ -1,7 +1,6 @@
 using System;
 using System.Data.SqlServerCe;
 using System.IO;
-using LinqToSql.Settings;
 using TalreRix.AgentBLL.ContinuousRestore;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.DalServiceObjects.ScheduledRestore;

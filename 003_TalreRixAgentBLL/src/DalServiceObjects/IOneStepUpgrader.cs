@@ -3,9 +3,6 @@ using TalreRix.AgentBLL.DAL;
 using TalreRix.RepositoryBLL.Interfaces;
 using LinqToSql;
 using System.Data.SqlClient;
-using TalreRix.AgentBLL.BLL.Updates.Downgrade_2_0_59_73;
-using UploadServices;
-using TalreRix.AgentBLL.ImportFromSdf;
 
 namespace TalreRix.AgentBLL.DalServiceObjects
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using Ionic.Utils.Zip;
+using Ionic.Zip;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.Interfaces;
 using TalreRix.AgentBLL.Uploading;
@@ -311,7 +311,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
                                 {
                                     FileStream fs = StreamCreator.GetReadStream(foundFile.FullName);
                                     openedFiles.Add(fs);
-                                    zipFile.AddFileStream(foundFile.Name, foundFile.Directory.FullName, fs);
+                                    zipFile.AddEntry(foundFile.FullName.Substring(Path.GetPathRoot(foundFile.FullName).Length), fs);
                                 }
                                 else
                                 {

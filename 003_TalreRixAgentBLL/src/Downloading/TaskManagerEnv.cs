@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.Notifications;
-using TalreRix.AgentBLL.Sync;
 using TalreRix.AgentBLL.Uploading.Ftp;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.ErrorListeners;

@@ -57,7 +57,7 @@ namespace TalreRix.AgentBLL.EventLogs
             }
         }
 
-		public void WriteEntry(string message, EventLogEntryType type, EventId eventId, TaskCategory category)
+		public void WriteEntry(string message, EventLogEntryType type, EventId eventId, TaskCategory category = TaskCategory.General)
         {
 			// The category is narrowed to a byte before the Int16 overload, so values above 255
 			// would wrap.

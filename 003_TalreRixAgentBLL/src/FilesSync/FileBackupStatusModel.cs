@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.DALSerializable;
-using TalreRix.SharedLocalBLL.Logs;
 
 namespace TalreRix.AgentBLL.FilesSync
 {

@@ -1,4 +1,3 @@
-using TalreRix.AgentBLL.WebService;
 
 namespace TalreRix.AgentBLL.FilesSync
 {

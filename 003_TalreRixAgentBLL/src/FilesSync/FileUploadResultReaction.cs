@@ -1,9 +1,6 @@
 using System.Xml.Serialization;
 using CloudBLL.BLL;
 using TalreRix.RepositoryBLL.Interfaces;
-using TalreRix.AgentBLL.ExtraServices;
-using TalreRix.AgentBLL.IoC;
-using UMS.SharedTypes;
 using UmsForAgent;
 
 namespace TalreRix.AgentBLL.FilesSync

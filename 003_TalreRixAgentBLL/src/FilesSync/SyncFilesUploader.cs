@@ -6,7 +6,6 @@ using System.IO;
 using System.Threading;
 using CloudBLL.BLL;
 using TalreRix.AgentBLL.DalServiceObjects.FileUpload;
-using TalreRix.AgentBLL.ServicesForSF;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Services;
 using TalreRix.SharedLocalBLL;
@@ -15,7 +14,6 @@ using TalreRix.SharedLocalBLL.Crypting;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.DALSerializable;
 using UmsForAgent;
-using UMS.SharedTypes;
 using TalreRix.SharedLocalBLL.Ums;
 
 namespace TalreRix.AgentBLL.FilesSync

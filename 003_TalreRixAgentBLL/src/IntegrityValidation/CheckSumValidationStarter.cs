@@ -5,6 +5,7 @@ using TalreRix.AgentBLL.BackupDB;
 using TalreRix.AgentBLL.DalFactories;
 using TalreRix.AgentBLL.DalFactories.SpecificWorkers;
 using TalreRix.RepositoryBLL;
+using AppInfo = TalreRix.RepositoryBLL.AppInfo;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Services;
 using TalreRix.RepositoryBLL.Utils;
@@ -79,7 +80,7 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 				_ErrorManager.Log("Started validation of the {0} revision created on {1} of the {2}.{3} database", revisionInfo.Guid, revisionInfo.StartCreateTS.Local, revisionInfo.Instance, revisionInfo.Database);
 
 				int revisionID;
-				RepoSections.RevHeader revHeader;
+				RepositoryBLL.RepoSections.RevHeader revHeader;
 				// The viewer is disposed before the checksum calculator opens the same file.
 				using(var dbViewer = new DbViewer(revisionInfo.FileName, _ErrorManager))
 				{

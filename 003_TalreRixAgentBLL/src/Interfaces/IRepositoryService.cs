@@ -1,5 +1,6 @@
 using System;
 using RepositoryCode;
+using RevisionInfo = RepositoryCode.RevisionInfo;
 using TalreRix.RepositoryBLL;
 using TalreRix.StorageSharedTypes;
 

@@ -1,6 +1,7 @@
 namespace LinqToSql
 {
 	using System.Data.Linq;
+	using System.Data.Linq.Mapping;
 	using System.Collections.Generic;
 	using System.ComponentModel;
 	using System;

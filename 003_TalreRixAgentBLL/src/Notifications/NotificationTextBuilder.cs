@@ -5,7 +5,6 @@ using TalreRix.AgentBLL.ContinuousRestore;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.DalServiceObjects.ScheduledRestore;
 using TalreRix.AgentBLL.OutputListeners;
-using TalreRix.AgentBLL.Utils;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.DAL;

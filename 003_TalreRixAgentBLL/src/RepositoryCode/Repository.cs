@@ -4,6 +4,7 @@ namespace RepositoryCode {
     using System.ComponentModel;
     using System.Web.Services;
     using System;
+    using AerForAgent;
     
     
     /// <remarks/>

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TalreRix.AgentBLL.BackupDB;
-using TalreRix.AgentBLL.BackupDB.Smo;
 using TalreRix.AgentBLL.DAL;
-using TalreRix.AgentBLL.Utils;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;

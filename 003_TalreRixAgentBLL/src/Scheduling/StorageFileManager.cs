@@ -6,6 +6,7 @@ using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
 using TalreRix.SharedLocalBLL;
 using TalreRix.RepositoryBLL;
+using AppInfo = TalreRix.RepositoryBLL.AppInfo;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL.RepoSections.Readers;
@@ -107,7 +108,7 @@ namespace TalreRix.AgentBLL.Scheduling
                 }
                 catch (Exception error)
                 {
-                    return ErrorManager.PrepareErrorText(error);
+                    return ErrorManager.PrepareErrorText(error, string.Empty);
                 }
                 // A storage that holds a single revision can never share an existing file.
                 if (storageInfo.SingleRevisionInFile)
@@ -144,7 +145,7 @@ namespace TalreRix.AgentBLL.Scheduling
             }
             catch (Exception error)
             {
-                return ErrorManager.PrepareErrorText(error);
+                return ErrorManager.PrepareErrorText(error, string.Empty);
             }
         }
 

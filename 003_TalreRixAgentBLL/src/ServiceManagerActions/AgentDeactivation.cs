@@ -1,5 +1,6 @@
 using System;
 using TalreRix.AgentBLL.DAL;
+using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Ums;
 using TalreRix.SharedLocalBLL.UmsLight;

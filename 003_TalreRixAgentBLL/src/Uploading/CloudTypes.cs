@@ -3,7 +3,6 @@ using CloudBLL.BLL;
 using TalreRix.AgentBLL.Interfaces;
 using TalreRix.RepositoryBLL;
 using UmsForAgent;
-using UMS.SharedTypes;
 
 namespace TalreRix.AgentBLL.Uploading
 {

@@ -8,8 +8,8 @@ using TalreRix.AgentBLL.Interfaces;
 using CloudBLL.BLL;
 using System;
 using System.IO;
-using RepositoryCode.Extensions;
 using TalreRix.StorageSharedTypes;
+using OperationResult = TalreRix.StorageSharedTypes.OperationResult;
 
 namespace TalreRix.AgentBLL.Uploading
 {

@@ -8,6 +8,7 @@ using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Features;
 using TalreRix.SharedLocalBLL.UmsLight;
 using TalreRix.StorageSharedTypes;
+using RevBackupType = TalreRix.StorageSharedTypes.RevBackupType;
 
 namespace TalreRix.AgentBLL.Uploading
 {

@@ -1,9 +1,6 @@
 using System;
 using RepositoryCode;
 using TalreRix.RepositoryBLL.Interfaces;
-using TalreRix.StorageSharedTypes;
-using TalreRix.AgentBLL.ExtraServices;
-using TalreRix.AgentBLL.IoC;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.UmsLight;
 

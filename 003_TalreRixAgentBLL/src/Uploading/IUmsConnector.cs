@@ -2,7 +2,6 @@ using System;
 using CloudBLL.BLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.AgentBLL.Interfaces;
-using TalreRix.RepositoryBLL.DomainEntities;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL;
 

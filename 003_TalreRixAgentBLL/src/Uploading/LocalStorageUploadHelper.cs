@@ -7,7 +7,6 @@ using TalreRix.AgentBLL.DalFactories.SpecificWorkers;
 using TalreRix.AgentBLL.DAL.Factories;
 using TalreRix.AgentBLL.EventLogs;
 using TalreRix.RepositoryBLL;
-using TalreRix.RepositoryBLL.DAL;
 using TalreRix.RepositoryBLL.Domain;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.IO;
@@ -15,6 +14,7 @@ using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.DAL;
 using UmsForAgent;
+using EventId = TalreRix.SharedLocalBLL.DAL.EventId;
 
 namespace TalreRix.AgentBLL.Uploading
 {

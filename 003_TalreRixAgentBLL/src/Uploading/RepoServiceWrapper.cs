@@ -6,7 +6,6 @@ using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL;
-using TalreRix.SharedTypes.Utils;
 using VM = TalreRix.RepositoryBLL.Utils.ByteArray;
 
 namespace TalreRix.AgentBLL.Uploading

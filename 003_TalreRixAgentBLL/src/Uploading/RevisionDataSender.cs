@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using TalreRix.StorageSharedTypes;
-using TalreRix.SharedTypes.Storage;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.AgentBLL.DAL;

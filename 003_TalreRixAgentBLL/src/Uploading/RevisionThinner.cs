@@ -44,6 +44,11 @@ namespace TalreRix.AgentBLL.Uploading
         public long EstimatedRevisionSize { get; private set; }
         public int TotalCountChunksForSending { get; private set; }
 
+        /// <summary>
+        /// Size of one upload chunk.
+        /// </summary>
+        public const int Size64KB = 65536;
+
 		/// <summary>
 		/// The count is one chunk per fragment plus 64 KiB chunks for the fragment record block,
 		/// the chains file and the hashes file. For example, sizes {3, 2} give 5 plus one chunk for

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using RepositoryCode;
-using TalreRix.AgentBLL.Helpers;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.IO;
@@ -10,33 +9,13 @@ using TalreRix.RepositoryBLL.RepoSections.Readers;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL;
 using TalreRix.StorageSharedTypes;
+using RevStorageType = TalreRix.StorageSharedTypes.RevStorageType;
+using StorageInfo = RepositoryCode.StorageInfo;
+using TransmittedSectionType = TalreRix.StorageSharedTypes.TransmittedSectionType;
+using AppInfo = TalreRix.RepositoryBLL.AppInfo;
 
 namespace TalreRix.AgentBLL.Uploading
 {
-	/// <summary>
-	/// Outcome of preparing one revision for upload: whether preparation succeeded, whether sending
-	/// is skipped, and the sizes and counts the upload should match.
-	/// </summary>
-	public class ThinningResult
-	{
-		public readonly bool Success;
-		public readonly bool SkippedTransmission;
-		public readonly long EstimatedRevisionSize;
-		public readonly long ExpectedTotalBlockCount;
-		public readonly int ExpectedTotalFragmentCount;
-
-		public ThinningResult(bool success, bool skippedTransmission, long estimatedRevisionSize, long expectedTotalBlockCount, int expectedTotalFragmentCount)
-		{
-			Success = success;
-			EstimatedRevisionSize = estimatedRevisionSize;
-			ExpectedTotalBlockCount = expectedTotalBlockCount;
-			ExpectedTotalFragmentCount = expectedTotalFragmentCount;
-			SkippedTransmission = skippedTransmission;
-		}
-	}
-
-
-
 	/// <summary>
 	/// Prepares one stored revision for upload. It builds the metadata files, thins the data
 	/// against the server hash list, and on a resumed upload works out where sending should
@@ -117,7 +96,7 @@ namespace TalreRix.AgentBLL.Uploading
 
 				// This path always reports success as false. The byte count doubles as the
 				// expected block count here, and ChunkCount is narrowed to int.
-				return new ThinningResult(success: false, skippedTransmission: wasError, estimatedRevisionSize: oUploadInfo.DataSizeForSending, expectedTotalBlockCount: oUploadInfo.DataSizeForSending, expectedTotalFragmentCount: (int)oUploadInfo.ChunkCount);
+				return new ThinningResult(metadataWasRecreated: false, needRollback: wasError, estimatedDataSize: oUploadInfo.DataSizeForSending, dataSizeForSending: oUploadInfo.DataSizeForSending, chunkCount: (int)oUploadInfo.ChunkCount);
 			}
 
 			// Full copies are sent only when both this manager and the revision header require
@@ -290,7 +269,7 @@ namespace TalreRix.AgentBLL.Uploading
 			}
 
 			if (state.Section != TransmittedSectionType.HashList &&
-				IntegrityChecker.CheckSignedFile(_FilesForUpload.ChainsFile, _ErrorManager) == false)
+				IntegrityChecker.CheckSignedFile(_FilesForUpload.ChainsFile, _ErrorManager, false) == false)
 			{
 				return new ValidationResult(false, false);
 			}
@@ -298,12 +277,12 @@ namespace TalreRix.AgentBLL.Uploading
 			// Relies on the enum order: every section up to R12_Logs belongs to backup data, which
 			// is read through the fragment map.
 			if (state.Section <= TransmittedSectionType.R12_Logs &&	// Часть Backup-а
-				IntegrityChecker.CheckSignedFile(_FilesForUpload.FragmentMapFile, _ErrorManager) == false)
+				IntegrityChecker.CheckSignedFile(_FilesForUpload.FragmentMapFile, _ErrorManager, false) == false)
 			{
 				return new ValidationResult(false, false);
 			}
 
-			if (IntegrityChecker.CheckSignedFile(_FilesForUpload.HashesFile, _ErrorManager) == false)
+			if (IntegrityChecker.CheckSignedFile(_FilesForUpload.HashesFile, _ErrorManager, false) == false)
 			{
 				return new ValidationResult(false, false);
 			}
@@ -651,8 +630,8 @@ namespace TalreRix.AgentBLL.Uploading
 				}
 			}
 
-			// The last argument to CheckSignedFile is true here, while the validation calls leave
-			// it out.
+			// The last argument to CheckSignedFile is true here, while the validation calls pass
+			// false.
 			IntegrityChecker.CheckSignedFile(targetFileName, _ErrorManager, true);
 		}
 		#endregion

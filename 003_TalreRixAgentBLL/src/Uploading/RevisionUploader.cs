@@ -76,7 +76,7 @@ namespace TalreRix.AgentBLL.Uploading
     public readonly int MinutesToWait;
     public readonly bool SupressErrorRegistration;
 
-    public UploadStatusAndReason(TalreRix.SharedLocalBLL.RevisionUploadStatus status, EventId eventId, int minutesToWait, bool suppressErrorRegistration = false)
+    public UploadStatusAndReason(TalreRix.SharedLocalBLL.RevisionUploadStatus status, EventId eventId, int minutesToWait = 0, bool suppressErrorRegistration = false)
     {
       Status = status;
       EventId = eventId;

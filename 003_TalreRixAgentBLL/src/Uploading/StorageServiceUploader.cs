@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net.FtpClient;
 using CloudBLL.BLL;
 using RepositoryCode;
 using RepositoryCode.HashListsUtils.Client;
@@ -8,13 +7,14 @@ using TalreRix.AgentBLL.Uploading.DataSending;
 using TalreRix.AgentBLL.Uploading.LogSending;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
-using TalreRix.RepositoryBLL.Primitives;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
 using OperationResult = TalreRix.StorageSharedTypes.OperationResult;
 using ResultType = CloudBLL.BLL.ResultType;
+using RevStorageType = TalreRix.StorageSharedTypes.RevStorageType;
+using AppInfo = TalreRix.RepositoryBLL.AppInfo;
 
 namespace TalreRix.AgentBLL.Uploading
 {

@@ -5,6 +5,7 @@ using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
+using AppInfo = TalreRix.RepositoryBLL.AppInfo;
 
 namespace TalreRix.AgentBLL.Uploading
 {

@@ -6,6 +6,7 @@ namespace TalreRix.AgentBLL.Uploading
     using global::TalreRix.SharedLocalBLL.DAL;
     using global::TalreRix.SharedLocalBLL.Ums;
     using global::TalreRix.StorageSharedTypes;
+    using ResultType = global::CloudBLL.BLL.ResultType;
 
     public static class UploadResultProcessing
     {

@@ -11,6 +11,28 @@ namespace TalreRix.SharedLocalBLL
         public static readonly string FullName;
         public static readonly string Version;
 
+        /// <summary>
+        /// The short name, the folders and the backup file extension are those of
+        /// TalreRix.RepositoryBLL.AppInfo; they are read through, so neither class needs the other
+        /// initialized first.
+        /// </summary>
+        public const string Extension = TalreRix.RepositoryBLL.AppInfo.Extension;
+
+        public static string ShortName
+        {
+            get { return NameForEnvironment; }
+        }
+
+        public static string AppDataLocal
+        {
+            get { return TalreRix.RepositoryBLL.AppInfo.AppDataLocal; }
+        }
+
+        public static string AppLogFolder
+        {
+            get { return TalreRix.RepositoryBLL.AppInfo.AppLogFolder; }
+        }
+
         static AppInfo()
         {
             NameForEnvironment = "GalviRen Backup";

@@ -1,6 +1,60 @@
 namespace UmsForAgent {
     public partial class ClientUserManagementService : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
+        private ValidateDbPassphrasesCompletedEventHandler dp;
+        
+        private ValidateRevisionPassphraseCompletedEventHandler dq;
+        
+        private GetRevisionFileListCompletedEventHandler dr;
+        
+        private GetDataFilesForDbsCompletedEventHandler ds;
+        
+        private Upgrade_Agent_2_2CompletedEventHandler dt;
+        
+        private PrepareBackupCompletedEventHandler du;
+        
+        private CheckBackupPreparationCompletedEventHandler dv;
+        
+        private PrepareNextRevisionCompletedEventHandler dw;
+        
+        private PrepareRevisionAfterDateCompletedEventHandler dx;
+        
+        private GetAvailableSqlServersCompletedEventHandler dy;
+        
+        private GetAvailableRevisionsCompletedEventHandler dz;
+        
+        private GetRevisionsForDownloadCompletedEventHandler ea;
+        
+        private GetRevInfoForRestoreCompletedEventHandler eb;
+        
+        private PrepareForUploadFilesCompletedEventHandler ec;
+        
+        private GetAzureCredentialsCompletedEventHandler ed;
+        
+        private GetActiveContainerInfoCompletedEventHandler ee;
+        
+        private GetContainerInfoCompletedEventHandler ef;
+        
+        private StartUploadingFilesCompletedEventHandler eg;
+        
+        private StartUploadingFilesACompletedEventHandler eh;
+        
+        private CommitUploadingFilesCompletedEventHandler ei;
+        
+        private CommitUploadingFilesACompletedEventHandler ej;
+        
+        private CommitUploadingFilesBCompletedEventHandler ek;
+        
+        private CommitUploadingFilesCCompletedEventHandler el;
+        
+        private StopFilesUploadingCompletedEventHandler em;
+        
+        private MarkFilesAsDeletedCompletedEventHandler en;
+        
+        private GetFolderContentCompletedEventHandler eo;
+        
+        private GetServersWithFilesCompletedEventHandler ep;
+        
         /// <summary>
         /// Each event keeps its handlers in its own field, so a handler added here runs only for
         /// ValidateDbPassphrases completions and not for any other call.

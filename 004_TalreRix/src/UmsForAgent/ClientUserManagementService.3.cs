@@ -8,25 +8,45 @@ namespace UmsForAgent
 
 
 	public partial class ClientUserManagementService : System.Web.Services.Protocols.SoapHttpClientProtocol {
-        public event GetFilesListForDownloadCompletedEventHandler GetFilesListForDownloadCompleted;
+        private GetFilesListForDownloadCompletedEventHandler eq;
 
-        public event CanDownloadFilesCompletedEventHandler CanDownloadFilesCompleted;
+        private CanDownloadFilesCompletedEventHandler er;
 
-        public event MarkAllFilesAsDeletedCompletedEventHandler MarkAllFilesAsDeletedCompleted;
+        private MarkAllFilesAsDeletedCompletedEventHandler es;
 
-        public event GetAvailableStoragesCompletedEventHandler GetAvailableStoragesCompleted;
+        private GetAvailableStoragesCompletedEventHandler et;
 
-        public event SaveSpeedStatsCompletedEventHandler SaveSpeedStatsCompleted;
+        private SaveSpeedStatsCompletedEventHandler eu;
 
-        public event SelectStorageCompletedEventHandler SelectStorageCompleted;
+        private SelectStorageCompletedEventHandler ev;
 
-        public event UpdateUploadProgressCompletedEventHandler UpdateUploadProgressCompleted;
+        private UpdateUploadProgressCompletedEventHandler ew;
 
-        public event SendChecksumsCompletedEventHandler SendChecksumsCompleted;
+        private SendChecksumsCompletedEventHandler ey;
 
-        public event CheckVersionApplicabilityCompletedEventHandler CheckVersionApplicabilityCompleted;
+        private CheckVersionApplicabilityCompletedEventHandler ez;
 
-        public event GetNotificationHubDetailsCompletedEventHandler GetNotificationHubDetailsCompleted;
+        private GetNotificationHubDetailsCompletedEventHandler fa;
+
+        public event GetFilesListForDownloadCompletedEventHandler GetFilesListForDownloadCompleted { add { eq += value; } remove { eq -= value; } }
+
+        public event CanDownloadFilesCompletedEventHandler CanDownloadFilesCompleted { add { er += value; } remove { er -= value; } }
+
+        public event MarkAllFilesAsDeletedCompletedEventHandler MarkAllFilesAsDeletedCompleted { add { es += value; } remove { es -= value; } }
+
+        public event GetAvailableStoragesCompletedEventHandler GetAvailableStoragesCompleted { add { et += value; } remove { et -= value; } }
+
+        public event SaveSpeedStatsCompletedEventHandler SaveSpeedStatsCompleted { add { eu += value; } remove { eu -= value; } }
+
+        public event SelectStorageCompletedEventHandler SelectStorageCompleted { add { ev += value; } remove { ev -= value; } }
+
+        public event UpdateUploadProgressCompletedEventHandler UpdateUploadProgressCompleted { add { ew += value; } remove { ew -= value; } }
+
+        public event SendChecksumsCompletedEventHandler SendChecksumsCompleted { add { ey += value; } remove { ey -= value; } }
+
+        public event CheckVersionApplicabilityCompletedEventHandler CheckVersionApplicabilityCompleted { add { ez += value; } remove { ez -= value; } }
+
+        public event GetNotificationHubDetailsCompletedEventHandler GetNotificationHubDetailsCompleted { add { fa += value; } remove { fa -= value; } }
 
 		/// <summary>
 		/// The SoapHeader attribute sends whatever the AuthHeaderValue member holds at the moment

@@ -496,9 +496,9 @@ namespace UmsForAgent {
         }
         
         private void OnValidateDbPassphrasesOperationCompleted(object arg) {
-            if ((this.ValidateDbPassphrasesCompleted != null)) {
+            if ((this.dp != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ValidateDbPassphrasesCompleted(this, new ValidateDbPassphrasesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.dp(this, new ValidateDbPassphrasesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
       
@@ -541,9 +541,9 @@ namespace UmsForAgent {
         }
         
         private void OnValidateRevisionPassphraseOperationCompleted(object arg) {
-            if ((this.ValidateRevisionPassphraseCompleted != null)) {
+            if ((this.dq != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ValidateRevisionPassphraseCompleted(this, new ValidateRevisionPassphraseCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.dq(this, new ValidateRevisionPassphraseCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
       
@@ -583,9 +583,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetRevisionFileListOperationCompleted(object arg) {
-            if ((this.GetRevisionFileListCompleted != null)) {
+            if ((this.dr != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.GetRevisionFileListCompleted(this, new GetRevisionFileListCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.dr(this, new GetRevisionFileListCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
       

@@ -5,7 +5,6 @@ using System.Web.Services;
 using System.ComponentModel;
 using System.Web.Services.Protocols;
 using System.Xml.Schema;
-using TalreRix.RepositoryBLL.DAL;
 
 namespace UmsForAgent {
 	using System.Xml.Serialization;

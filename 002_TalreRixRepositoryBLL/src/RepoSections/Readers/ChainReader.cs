@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using TalreRix.RepositoryBLL.Domain;
+using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.IO;
 using TalreRix.RepositoryBLL.Utils;
 

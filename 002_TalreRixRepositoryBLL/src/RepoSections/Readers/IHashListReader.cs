@@ -1,5 +1,4 @@
 using TalreRix.RepositoryBLL.IO;
-using TalreRix.Common;
 
 namespace TalreRix.RepositoryBLL.RepoSections.Readers {
 	/// <summary>

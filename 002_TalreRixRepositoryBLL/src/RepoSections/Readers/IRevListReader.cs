@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using TalreRix.RepositoryBLL.Domain;
 using System.Data.Common;
 using System.Data.SqlClient;
-using TalreRix.SqlStorage.DataClasses;
-using TalreRix.SqlStorage;
 using TalreRix.RepositoryBLL.Interfaces;
 
 namespace TalreRix.RepositoryBLL.RepoSections.Readers {

@@ -87,31 +87,31 @@ namespace TalreRix.RepositoryBLL.RepoSections.Readers
         /// </summary>
         private void ReadRecord_Version1(Dic<byte, object> record)
         {
-            _Header.CompressionType = StreamCompressionType.GZip;
+            _Header.CompressionType = StreamCompressionType.Gzip;
 
-            _Header.BackupSize = (long)record[(byte)RevHeaderMetadataID.BackupSize];
+            _Header.BackupSize = (long)record[(byte)RevHeaderID.BackupSize];
             _Header.FragmentTableBounds = ReadBounds(record,
-                (byte)RevHeaderMetadataID.FragmentTableOffset,
-                (byte)RevHeaderMetadataID.FragmentTableLength);
+                (byte)RevHeaderID.FragmentTableStart,
+                (byte)RevHeaderID.FragmentTableLength);
 
             _Header.ChainTableBounds = ReadBounds(record,
-                (byte)RevHeaderMetadataID.ChainTableOffset,
-                (byte)RevHeaderMetadataID.ChainTableLength);
+                (byte)RevHeaderID.ChainTableStart,
+                (byte)RevHeaderID.ChainTableLength);
 
             _Header.HashListBounds = ReadBounds(record,
-                (byte)RevHeaderMetadataID.HashListOffset,
-                (byte)RevHeaderMetadataID.HashListLength);
+                (byte)RevHeaderID.HashLisStart,
+                (byte)RevHeaderID.HashLisLength);
 
             _Header.FragmentMapBounds = ReadBounds(record,
-                (byte)RevHeaderMetadataID.FragmentsMapOffset,
-                (byte)RevHeaderMetadataID.FragmentsMapLength);
+                (byte)RevHeaderID.FragmentMapStart,
+                (byte)RevHeaderID.FragmentMapLength);
 
             // The stored values must have exactly these boxed types (bool, byte[], byte); any
             // other type throws InvalidCastException on unboxing.
-            _Header.RevisionIsCommited = (bool)record[(byte)RevHeaderMetadataID.IsCommited];
-            _Header.OriginalBackupCheckSum = (byte[])record[(byte)RevHeaderMetadataID.OriginalBackupCheckSum];
+            _Header.RevisionIsCommited = (bool)record[(byte)RevHeaderID.RevisionIsCommited];
+            _Header.OriginalBackupCheckSum = (byte[])record[(byte)RevHeaderID.OriginalBackupCheckSum];
 
-            _Header.CheckSumAlgorithm = (CheckSumAlgorithmType)(byte)record[(byte)RevHeaderMetadataID.CheckSumAlgorithm];
+            _Header.CheckSumAlgorithm = (CheckSumAlgorithmType)(byte)record[(byte)RevHeaderID.CheckSumAlgorithm];
         }
 
         private void ReadRecord_Version2(Dic<byte, object> record)
@@ -121,45 +121,45 @@ namespace TalreRix.RepositoryBLL.RepoSections.Readers
             // These keys go through RevHeaderID.GetSectionMetadataValue, while the version 1
             // fields are indexed directly by the enum value.
             _Header.RevBackupType = (RevBackupType)(byte)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.BackupType));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.RevBackupType));
 
             _Header.RevStorageType = (RevStorageType)(byte)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.BackupStoreType));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.RevStorageType));
 
             _Header.VirtualDeviceName = (string)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.VirtualDeviceName));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.VirtualDeviceName));
 
             // The offset is stored as ticks and also used to wrap the start and end times below.
             _Header.TimeZoneOffset = new TimeSpan((long)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.BackupLocalTimeZoneOffsetTicks)));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.TimeZoneOffset)));
 
             _Header.AgentVersion = (string)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.BackupSystemVersion));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.AgentVersion));
 
             // Start and end are stored as UTC ticks; the local view comes from the time zone
             // offset.
             var dtStart = new DateTime((long)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.BackupStartTimeUTCTicks)));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.StartBackupTime)));
             var dtEnd = new DateTime((long)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.BackupEndTimeUTCTicks)));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.EndBackupTime)));
 
             _Header.StartBackupTime = new DateTimeController(dtStart, _Header.TimeZoneOffset.Ticks);
             _Header.EndBackupTime = new DateTimeController(dtEnd, _Header.TimeZoneOffset.Ticks);
 
             _Header.ComputerName = (string)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.ComputerName));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.ComputerName));
 
             _Header.DBMSEdition = (string)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.DBMSEdition));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.DBMSEdition));
 
             _Header.DBMSVersion = (string)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.DBMSVersion));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.DBMSVersion));
 
             _Header.NetVersion = (string)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.NETVersion));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.NetVersion));
 
             _Header.OSVersion = (string)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.OSVersion));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.OSVersion));
         }
 
         private void ReadRecord_Version3(Dic<byte, object> record)
@@ -167,7 +167,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Readers
             ReadRecord_Version2(record);
 
             _Header.CompressionType = (StreamCompressionType)(byte)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.CompressionType));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.CompressionType));
         }
 
         private void ReadRecord_Version4(Dic<byte, object> record)
@@ -176,16 +176,16 @@ namespace TalreRix.RepositoryBLL.RepoSections.Readers
 
             // Versions 4 and up link each revision to the previous one by Guid.
             _Header.RevisionId = (Guid)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.RevisionId));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.RevisionId));
 
             _Header.PrevRevisionId = (Guid)record.GetValue(
-                RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.PrevRevisionId));
+                RevHeaderID.GetSectionMetadataValue(RevHeaderID.PrevRevisionId));
         }
 
         private void ReadRecord_Version5(Dic<byte, object> record)
         {
             ReadRecord_Version4(record);
-            var cds = (string)record.GetValue(RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.ConstructionDataSet));
+            var cds = (string)record.GetValue(RevHeaderID.GetSectionMetadataValue(RevHeaderID.DbFileSet));
             // Version 5 stores its construction data set as a string, which LoadDataSet parses.
             _Header.LoadDataSet(cds);
         }
@@ -193,10 +193,10 @@ namespace TalreRix.RepositoryBLL.RepoSections.Readers
         private void ReadRecord_Version6(Dic<byte, object> record)
         {
             ReadRecord_Version5(record);
-            _Header.PrevRevisionBackupCreationStartedUtc = (DateTime)record.GetValue(RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.PrevRevisionBackupCreationStartedUtc));
+            _Header.PrevRevisionBackupCreationStartedUtc = (DateTime)record.GetValue(RevHeaderID.GetSectionMetadataValue(RevHeaderID.PrevRevisionDateCreatedUtc));
             // This value is cast straight to the enum without unboxing to byte first, as the other
             // enum fields do, so it needs a stored value of the enum's own underlying type.
-            _Header.PrevRevisionBackupType = (RevBackupType)record.GetValue(RevHeaderID.GetSectionMetadataValue(RevHeaderMetadataID.PrevRevisionBackupType));
+            _Header.PrevRevisionBackupType = (RevBackupType)record.GetValue(RevHeaderID.GetSectionMetadataValue(RevHeaderID.PrevRevisionBackupType));
         }
 
         private SectionBounds ReadBounds(Dictionary<byte, object> record, byte indexStart, byte indexLen)

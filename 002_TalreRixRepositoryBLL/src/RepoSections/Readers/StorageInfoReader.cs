@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using TalreRix.RepositoryBLL.Crypting;
 using TalreRix.RepositoryBLL.Interfaces;
-using TalreRix.RepositoryBLL.Writers;
 using TalreRix.StorageSharedTypes;
 
 namespace TalreRix.RepositoryBLL.RepoSections.Readers

@@ -39,7 +39,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
             if (reader != null)
             {
                 this._BinaryReader = reader;
-                this._FragmentReader = new FragmentsReader2(reader);
+                this._FragmentReader = new FragmentsReader2(reader, this._ErrorManager);
             }
         }
 
@@ -204,7 +204,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
             base.StartWrite();
             if (this.Appending)
             {
-                this._FragmentReader.Initialize(base.StartPosition);
+                this._FragmentReader.Initialize(base.StartPosition, 0);
                 // Keeps the existing section format and record count, so appended records continue
                 // the same table.
                 this._SectionFormat = this._FragmentReader._SectionFormat;

@@ -33,7 +33,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 		/// </summary>
 		protected override SectionFormat CreateSectionMetadata()
 		{
-			var section = new SectionFormat(Sections.RevHeader);
+			var section = new SectionFormat(RevHeaderID.SectionRH);
 
 			// add header of section
 			section.AddHeader("RH", _CurrentVersion, _ElementsCount, 1);
@@ -96,7 +96,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 		{
 			StartWrite();
 
-			InitSection(Sections.RevHeader);
+			InitSection(RevHeaderID.SectionRH);
 			// The version selects which argument list is written; it must agree with the metadata
 			// declared for that version.
 			switch (_CurrentVersion)

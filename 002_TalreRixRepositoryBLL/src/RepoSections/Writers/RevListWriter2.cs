@@ -47,7 +47,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 		/// </summary>
 		protected override SectionFormat CreateSectionMetadata()
 		{
-			var section = new SectionFormat(Sections.RevList2);
+			var section = new SectionFormat(RevisionListID.SubSectionRL);
 
 			// описываем заголовок секции
 			section.AddHeader("RL", 2, 2, 1);
@@ -55,7 +55,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 			section.AddMetadata(7, SectionDataType.SubSection); // Revisions
 
 			// структура метадаты
-			var cp = new SectionFormat(Sections.RevListCommonProperties6);
+			var cp = new SectionFormat(RevisionListID.SubSectionCP);
 			cp.AddHeader("CP", 2, 4, 1);
 			cp.AddMetadata(1, SectionDataType.Boolean); // IsFull
 			cp.AddMetadata(2, SectionDataType.Int16); // CurrentListRevCount
@@ -69,7 +69,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 			cp.Header.SectionLength = cp.RecordLength();
 			section.AddSubSection(cp);
 
-			var item = new SectionFormat(Sections.Revision6);
+			var item = new SectionFormat(RevisionListID.SubSectionRI);
 			item.AddHeader("RI", 2, 6, 0);
 			item.Header.StartPosition = cp.Header.StartPosition + cp.Header.SectionLength;
 			item.AddMetadata(8, SectionDataType.Int32); // ID
@@ -109,7 +109,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 
 		private void WriteCP(CommonProperties cp)
 		{
-			this.SetSectionAsCurrent(Sections.RevListCommonProperties6);
+			this.SetSectionAsCurrent(RevisionListID.SubSectionCP);
 
 			_Writer.BaseStream.Position = this.StartPosition + CurrentSection.Header.StartPosition;
 
@@ -144,7 +144,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 			SaveRevision(_BufferWriter); //пишем в обход возможного клона
 
 			// сохраняем как текущий подраздел записей
-			this.SetSectionAsCurrent(Sections.RevList2);
+			this.SetSectionAsCurrent(RevisionListID.SubSectionRL);
 			WriteSectionHeader();
 
 			return CreateClonesAndNewList();
@@ -180,7 +180,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 			SaveRevision(_BufferWriter); //пишем в обход возможного клона
 
 			// сохраняем как текущий подраздел записей
-			this.SetSectionAsCurrent(Sections.RevList2);
+			this.SetSectionAsCurrent(RevisionListID.SubSectionRL);
 			WriteSectionHeader();
 
 			this.ReadRevListAndAddMarker();
@@ -205,7 +205,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 				SaveRevision(_BufferWriter); //пишем в обход возможного клона
 
 				// сохраняем как текущий подраздел записей
-				this.SetSectionAsCurrent(Sections.RevList2);
+				this.SetSectionAsCurrent(RevisionListID.SubSectionRL);
 				WriteSectionHeader();
 			}
 
@@ -238,13 +238,13 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 			_SectionFormat.Header.StartPosition = 0;
 
 			//определяем позиции секций
-			SetSectionAsCurrent(Sections.RevListCommonProperties6);
+			SetSectionAsCurrent(RevisionListID.SubSectionCP);
 			CurrentSection.Header.StartPosition = _SectionFormat.Header.StartPosition + HashMarkerWriter.BlockSize / 8; //8192/8
 			CurrentSection.Header.SectionLength = CurrentSection.RecordLength();
 
 			var pos = CurrentSection.Header.StartPosition + CurrentSection.Header.SectionLength;
 
-			SetSectionAsCurrent(Sections.Revision6);
+			SetSectionAsCurrent(RevisionListID.SubSectionRI);
 			CurrentSection.Header.StartPosition = pos;
 		}
 
@@ -256,7 +256,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 		/// </summary>
 		private bool IsCurrentListFull()
 		{
-			SetSectionAsCurrent(Sections.Revision6);
+			SetSectionAsCurrent(RevisionListID.SubSectionRI);
 			int revLen = CurrentSection.RecordLength();
 			// The 38 bytes at the end of the block stay reserved for the trailer. For example,
 			// with one more record the list is full once pos + revLen exceeds 8192.
@@ -306,7 +306,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 		/// </summary>
 		private void WriteMetadata()
 		{
-			this.SetSectionAsCurrent(Sections.RevListCommonProperties6);
+			this.SetSectionAsCurrent(RevisionListID.SubSectionCP);
 
 			_Writer.BaseStream.Position = this.StartPosition + CurrentSection.Header.StartPosition;
 
@@ -333,7 +333,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 
 			this.WriteCP(Properties);
 
-			this.SetSectionAsCurrent(Sections.Revision6);
+			this.SetSectionAsCurrent(RevisionListID.SubSectionRI);
 			CurrentSection.Header.RecordsCount = Properties.CurrentListRevCount;
 			int bound = Properties.CurrentListRevCount * CurrentSection.RecordLength();
 
@@ -424,7 +424,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 				var buffer = ReadRevListAndAddMarker();
 				lBinaryWriter.Write(buffer, 0, buffer.Length);
 
-				this.SetSectionAsCurrent(Sections.RevListCommonProperties6);
+				this.SetSectionAsCurrent(RevisionListID.SubSectionCP);
 				lBinaryWriter.BaseStream.Position = HashMarkerWriter.BlockSize / 8;
 
 				SectionDataWriter writer = new SectionDataWriter(lBinaryWriter);
@@ -464,7 +464,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 		private void SaveRevision(BinaryWriter binaryWriter)
 		{
 			// записываем метадату (выбираем блок для записи - если в текущем не хватает места - создаем новый из клона)
-			this.SetSectionAsCurrent(Sections.Revision6);
+			this.SetSectionAsCurrent(RevisionListID.SubSectionRI);
 
 			// смещение для записи
 			_Writer.BaseStream.Position = StartPosition + CurrentSection.Header.StartPosition + CurrentSection.RecordLength() * CurrentSection.Header.RecordsCount;
@@ -493,10 +493,10 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 			_SectionFormat = this.CreateSectionMetadata();
 			this.SetPositionsToHeader();
 
-			this.SetSectionAsCurrent(Sections.RevList2);
+			this.SetSectionAsCurrent(RevisionListID.SubSectionRL);
 			WriteSectionHeader();
 
-			this.SetSectionAsCurrent(Sections.RevListCommonProperties6);
+			this.SetSectionAsCurrent(RevisionListID.SubSectionCP);
 			WriteMetadata();
 
 			offset += HashMarkerWriter.BlockSize;

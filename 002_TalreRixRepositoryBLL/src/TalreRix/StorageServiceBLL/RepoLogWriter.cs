@@ -3,7 +3,6 @@ using System.Text;
 using System.IO;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
-using TalreRix.ErrorReporter;
 
 
 namespace TalreRix.StorageServiceBLL

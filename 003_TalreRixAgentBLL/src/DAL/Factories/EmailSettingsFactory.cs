@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlServerCe;
-using TalreRix.AgentBLL.DalObjects;
 using TalreRix.SharedLocalBLL.DAL;
 
 namespace TalreRix.AgentBLL.DAL.Factories

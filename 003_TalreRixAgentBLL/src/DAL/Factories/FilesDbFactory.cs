@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlServerCe;
 using TalreRix.SharedLocalBLL.DAL;
-using TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
+using static TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
 
 namespace TalreRix.AgentBLL.DAL.Factories
 {

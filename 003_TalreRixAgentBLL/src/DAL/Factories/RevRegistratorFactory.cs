@@ -7,7 +7,6 @@ using TalreRix.StorageSharedTypes;
 using System.Data.SqlServerCe;
 using TalreRix.AgentBLL.DalFactories;
 using TalreRix.SharedLocalBLL.Downloading;
-using TalreRix.SharedLocalBLL.Settings;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Utils;
 

@@ -7,7 +7,7 @@ using System.Data.SqlTypes;
 using System.Linq;
 using DalfRepository = TalreRix.AgentBLL.DalFactories;
 
-using RC = TalreRix.AgentBLL.RepositoryCode;
+using RC = RepositoryCode;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;

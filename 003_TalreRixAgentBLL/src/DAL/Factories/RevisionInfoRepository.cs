@@ -8,7 +8,6 @@ using System.Data;
 using System.Linq;
 using TalreRix.SharedLocalBLL.Downloading;
 using TalreRix.StorageSharedTypes;
-using UMS.SharedTypes;
 
 namespace TalreRix.AgentBLL.DAL.Factories
 {

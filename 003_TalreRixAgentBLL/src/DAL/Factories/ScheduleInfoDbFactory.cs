@@ -5,7 +5,7 @@ using System.Data.SqlServerCe;
 using System.Linq;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
-using TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
+using static TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
 using TalreRix.SharedLocalBLL.Features;
 
 namespace TalreRix.AgentBLL.DAL.Factories

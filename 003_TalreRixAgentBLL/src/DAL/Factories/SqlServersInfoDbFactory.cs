@@ -5,10 +5,9 @@ namespace TalreRix.AgentBLL.DAL.Factories
     using System.Data;
     using System.Data.SqlServerCe;
     using Newtonsoft.Json;
-    using TalreRix.AgentBLL.DAL.Factories.HelpUtil.ChooseFactories;
     using TalreRix.SharedLocalBLL;
     using TalreRix.SharedLocalBLL.DAL;
-    using StringEncrypter = TalreRix.SharedLocalBLL.Crypting.SettingsCrypter.StringEncrypter;
+    using static TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
 
     /// <summary>
     /// The sql servers info db factory.

@@ -3,7 +3,6 @@ using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.DAL.Factories;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL.DAL;
-using UploadServices;
 
 namespace TalreRix.AgentBLL.DalFactories.SpecificWorkers
 {

@@ -2,7 +2,6 @@ using System;
 using LinqToSql;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.DAL.Factories;
-using TalreRix.AgentBLL.IoC;
 using TalreRix.AgentBLL.IntegrityValidation;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL.DAL;

@@ -5,7 +5,6 @@ namespace TalreRix.AgentBLL.DalFactories.SpecificWorkers
     using System.Text;
     using TalreRix.AgentBLL.DAL;
     using TalreRix.AgentBLL.DAL.Factories;
-    using TalreRix.AgentBLL.DAL.Factories.HelpUtil.ChooseFactories;
     using TalreRix.SharedLocalBLL;
     using TalreRix.SharedLocalBLL.DAL;
     using UmsForAgent;

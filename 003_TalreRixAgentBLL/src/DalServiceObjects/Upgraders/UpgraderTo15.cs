@@ -82,7 +82,7 @@ namespace TalreRix.AgentBLL.DalServiceObjects.Upgraders
                     // Rolls back the shared transaction so earlier steps are undone too; later
                     // steps are skipped by Execute.
                     transaction.Rollback();
-                    return RepositoryBLL.Interfaces.ErrorManager.PrepareErrorText(exception);
+                    return RepositoryBLL.Interfaces.ErrorManager.PrepareErrorText(exception, string.Empty);
                 }
             }
         }
@@ -125,7 +125,7 @@ namespace TalreRix.AgentBLL.DalServiceObjects.Upgraders
                 catch (Exception exception)
                 {
                     transaction.Rollback();
-                    return RepositoryBLL.Interfaces.ErrorManager.PrepareErrorText(exception);
+                    return RepositoryBLL.Interfaces.ErrorManager.PrepareErrorText(exception, string.Empty);
                 }
             }
         }
@@ -174,7 +174,7 @@ namespace TalreRix.AgentBLL.DalServiceObjects.Upgraders
                 catch (Exception exception)
                 {
                     transaction.Rollback();
-                    return RepositoryBLL.Interfaces.ErrorManager.PrepareErrorText(exception);
+                    return RepositoryBLL.Interfaces.ErrorManager.PrepareErrorText(exception, string.Empty);
                 }
             }
         }
@@ -217,7 +217,7 @@ namespace TalreRix.AgentBLL.DalServiceObjects.Upgraders
                 catch (Exception exception)
                 {
                     transaction.Rollback();
-                    return RepositoryBLL.Interfaces.ErrorManager.PrepareErrorText(exception);
+                    return RepositoryBLL.Interfaces.ErrorManager.PrepareErrorText(exception, string.Empty);
                 }
             }
         }

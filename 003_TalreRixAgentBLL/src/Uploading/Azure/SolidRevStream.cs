@@ -13,7 +13,6 @@ namespace TalreRix.AgentBLL.Uploading.Azure
     using global::TalreRix.RepositoryBLL.RepoSections;
     using global::TalreRix.RepositoryBLL.Utils;
     using global::TalreRix.SharedLocalBLL.Azure.Streams;
-    using global::TalreRix.SharedLocalBLL.Backup;
     using global::TalreRix.SharedLocalBLL.BackupDB.Streams;
     using global::TalreRix.SharedLocalBLL.Crypting;
     using global::TalreRix.SharedLocalBLL.DAL;

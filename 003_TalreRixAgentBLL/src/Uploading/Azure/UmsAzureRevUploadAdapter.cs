@@ -17,6 +17,11 @@ namespace TalreRix.AgentBLL.Uploading.Azure
     using UmsForAgent;
 
     using RevHeader = global::TalreRix.RepositoryBLL.RepoSections.RevHeader;
+    using StorageInfo = global::TalreRix.RepositoryBLL.RepoSections.StorageInfo;
+    using SqlServerInfo = UmsForAgent.SqlServerInfo;
+    using RevBackupType = global::TalreRix.StorageSharedTypes.RevBackupType;
+    using ChainNode = global::TalreRix.RepositoryBLL.ChainNode;
+    using DateTimeController = global::TalreRix.RepositoryBLL.Utils.DateTimeController;
 
     public class UmsAzureRevUploadAdapter : BaseUmsAdapter, IUmsAzureRevUploadAdapter
     {

@@ -1,6 +1,5 @@
 using TalreRix.StorageSharedTypes;
 using System.Xml.Serialization;
-using TalreRix.RepositoryBLL.DomainEntities;
 using TalreRix.RepositoryBLL.RepoSections;
 
 namespace TalreRix.AgentBLL.Uploading.DataSending

@@ -1,4 +1,4 @@
-using System.Net.FtpClient;
+using FluentFTP;
 
 namespace TalreRix.AgentBLL.Uploading.Ftp
 {

@@ -55,7 +55,7 @@ namespace TalreRix.AgentBLL.Uploading.Ftp
             if (location == null)
             {
                 _ErrorManager.Log("FTP download configuration error");
-                return OperationResult.GetFailed(UmsFailReason.FtpDownloadConfigurationError);
+                return OperationResult.GetFailed(UmsFailReason.FtpDownloadConfigurationError, 0);
             }
 
             var revChainCreator = new RevChainCreator(_SettingsStorage);

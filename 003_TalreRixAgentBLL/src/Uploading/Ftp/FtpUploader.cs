@@ -2,7 +2,7 @@ namespace TalreRix.AgentBLL.Uploading.Ftp {
 	using System;
 	using System.IO;
 	using System.Net;
-	using System.Net.FtpClient;
+	using FluentFTP;
 	using System.Net.Security;
 	using System.Reflection;
 	using System.Threading;
@@ -11,7 +11,6 @@ namespace TalreRix.AgentBLL.Uploading.Ftp {
 	using TalreRix.RepositoryBLL.Utils;
 	using TalreRix.AgentBLL.DAL;
 	using TalreRix.SharedLocalBLL;
-	using TalreRix.SharedLocalBLL.Backup;
 	using TalreRix.SharedLocalBLL.BackupDB;
 	using TalreRix.SharedLocalBLL.DAL;
 	using TalreRix.SharedLocalBLL.Downloading;

@@ -1,9 +1,8 @@
 using System;
-using System.Net.FtpClient;
+using FluentFTP;
 using System.Web.Services.Protocols;
 using CloudBLL.BLL;
 using RepositoryCode;
-using TalreRix.AgentBLL.ExtraServices;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.RepositoryBLL;

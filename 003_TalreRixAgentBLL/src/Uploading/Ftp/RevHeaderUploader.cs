@@ -4,7 +4,6 @@ using TalreRix.AgentBLL.Uploading.DataSending;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
-using TalreRix.RepositoryBLL.RepoSections.SupportLib.Xml;
 using TalreRix.RepositoryBLL.RepoSections.Writers;
 
 namespace TalreRix.AgentBLL.Uploading.Ftp

@@ -14,7 +14,7 @@ namespace TalreRix.AgentBLL.Uploading.LogSending
 	/// </summary>
 	public class RevisionStreamPresenter: IDataForSendingPresenter, IDisposable
 	{
-		private StreamReadingStream _LogReadingStream;
+		private StreamReadingStreamOld _LogReadingStream;
 		private LogPsevdoStream2 _DataStream;
 		private CryptingStream _CryptoStream;
 		private byte[] _InBuffer;
@@ -57,7 +57,7 @@ namespace TalreRix.AgentBLL.Uploading.LogSending
         public RevisionStreamPresenter(string storageFile, int revisionId, RevBackupType revBackupType, bool encrypt, string passphrase, int bufferSize, IErrorManager errorManager)
 		{
             _ErrorManager = errorManager;
-            _LogReadingStream = new StreamReadingStream(new LogStreamChainState(), storageFile, revisionId, false, errorManager, revBackupType);
+            _LogReadingStream = new StreamReadingStreamOld(new LogStreamChainState(), storageFile, revisionId, false, errorManager, revBackupType);
             
             _InBuffer = new byte[bufferSize];
 			if (!encrypt)

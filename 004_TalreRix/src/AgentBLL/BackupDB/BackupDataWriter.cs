@@ -9,10 +9,10 @@ using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.Crypting;
-using TalreRix.SharedLocalBLL.RepoReaders;
 using TalreRix.SharedLocalBLL.BackupDB;
 using TalreRix.StorageSharedTypes;
 using TalreRix.AgentBLL.BackupDB;
+using AppInfo = TalreRix.SharedLocalBLL.AppInfo;
 
 namespace TalreRix.AgentBLL.BackupDB
 {

@@ -6,7 +6,6 @@ using TalreRix.RepositoryBLL.IO;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.BackupDB;
-using TalreRix.SharedLocalBLL.RepoReaders;
 using TalreRix.StorageSharedTypes;
 
 namespace TalreRix.AgentBLL.BackupDB

@@ -1,12 +1,7 @@
 using System.Collections.Generic;
 using TalreRix.AgentBLL.BackupDB.Streams;
 using TalreRix.RepositoryBLL;
-using TalreRix.RepositoryBLL.DAL;
-using TalreRix.RepositoryBLL.DAL.SmoExtended;
-using TalreRix.RepositoryBLL.DAL.TransactionLogExecutors;
-using TalreRix.RepositoryBLL.DAL.TransactionLogReceivers;
 using TalreRix.RepositoryBLL.Domain;
-using TalreRix.RepositoryBLL.Helpers;
 using TalreRix.StorageSharedTypes;
 
 namespace TalreRix.AgentBLL.BackupDB

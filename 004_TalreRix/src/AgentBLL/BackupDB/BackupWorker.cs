@@ -14,6 +14,7 @@ using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Restoring;
+using SqlAdapter = TalreRix.AgentBLL.BackupDB.Adapters.SqlAdapter;
 
 namespace TalreRix.AgentBLL.BackupDB {
     /// <summary>
@@ -192,7 +193,7 @@ namespace TalreRix.AgentBLL.BackupDB {
                         //open execution threads
                         var lDevices = new List<VirtualDeviceWrapper>();
                         foreach(string s in databases) {
-                            lDevices.Add(vds.OpenDevice(s));
+                            lDevices.Add(vds.OpenDevice(s, null));
                         }
                         mainThread = new DeviceThread(_ErrorManager);
                         mainThread.Initialize(lDevices[0], vds, backupConfig);

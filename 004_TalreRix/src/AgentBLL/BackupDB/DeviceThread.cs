@@ -8,8 +8,6 @@ using TalreRix.ErrorReporter;
 
 namespace TalreRix.AgentBLL.BackupDB
 {
-    internal delegate void VoidDel();
-
     ///-----------------------------------------------------------------------------------------------------
     /// <summary>
     ///   Basic Device thread

@@ -13,6 +13,7 @@ using TalreRix.RepositoryBLL.Streams;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.Crypting;
+using AppInfo = TalreRix.SharedLocalBLL.AppInfo;
 
 namespace TalreRix.AgentBLL.BackupDB
 {

@@ -1,6 +1,6 @@
 using System;
 
-namespace TalreRix.AgentBLL.Crypting {
+namespace TalreRix.SharedLocalBLL.Crypting {
 	public class AlgorithmInfo {
         public readonly UInt32 AlgID;
 		public readonly int DefaultKeyLength;

@@ -1,7 +1,7 @@
 using System;
 using TalreRix.RepositoryBLL.Crypting;
 
-namespace TalreRix.AgentBLL.Crypting
+namespace TalreRix.SharedLocalBLL.Crypting
 {
 	public class CryptoKey : IDisposable
 	{
@@ -138,6 +138,21 @@ namespace TalreRix.AgentBLL.Crypting
 			{
 				CryptoAPI.Failed( string.Format( "CryptSetKeyParam - FLAG({0})", flag ) );
 			}
+		}
+
+		/// <summary>
+		/// Size of data of the given length once encrypted as a whole (final block included).
+		/// A block cipher pads the last block (PKCS5), adding 1 to BlockLen/8 bytes; a stream
+		/// cipher keeps the length.
+		/// </summary>
+		public long GetSizeAfterEncryption( long size )
+		{
+			if( !IsBlockAlgorithm )
+			{
+				return size;
+			}
+			long blockSize = BlockLen / 8;
+			return size - ( size % blockSize ) + blockSize;
 		}
 
 		public void Dispose()

@@ -3,7 +3,7 @@ using TalreRix.RepositoryBLL.Utils;
 using System.Collections.Generic;
 using System.Text;
 
-namespace TalreRix.AgentBLL.Crypting
+namespace TalreRix.SharedLocalBLL.Crypting
 {
 	public class CryptoManager
 	{

@@ -17,8 +17,7 @@ namespace TalreRix.AgentBLL.VDI_wrappers
         static AssemblyKeeper()
         {
             var currentAssembly = Assembly.GetExecutingAssembly();
-            string prefix = "file:///";
-            string pathToAgentDLL = currentAssembly.CodeBase.Substring(prefix.Length);
+            string pathToAgentDLL = new Uri(currentAssembly.CodeBase).LocalPath;
             var folderWithAgentDLL = Path.GetDirectoryName(pathToAgentDLL);
 
             // A 4-byte pointer means a 32-bit process, which must load the 32-bit build. Any other

@@ -9,7 +9,6 @@ using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.SharedLocalBLL.BackupDB.Streams;
 using TalreRix.SharedLocalBLL.Crypting;
 using TalreRix.RepositoryBLL.Utils;
-using TalreRix.SharedLocalBLL.RepoReaders;
 
 using TalreRix.StorageSharedTypes;
 

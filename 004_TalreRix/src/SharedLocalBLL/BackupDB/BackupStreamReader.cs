@@ -7,6 +7,8 @@ using System.Security.Cryptography;
 using TalreRix.AgentBLL.BackupDB;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.StorageSharedTypes;
+using StreamReadingStream = TalreRix.SharedLocalBLL.BackupDB.Streams.StreamReadingStreamOld;
+using CryptingStreamOld = TalreRix.SharedLocalBLL.BackupDB.Streams.CryptingStream;
 
 
 namespace TalreRix.SharedLocalBLL.BackupDB {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using CloudBLL.BLL;
 using TalreRix.StorageSharedTypes;
+using RevBackupType = TalreRix.StorageSharedTypes.RevBackupType;
+using RevStorageType = TalreRix.StorageSharedTypes.RevStorageType;
 
 namespace TalreRix.SharedLocalBLL.DAL
 {

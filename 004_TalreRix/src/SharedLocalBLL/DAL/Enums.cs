@@ -1,18 +1,5 @@
 namespace TalreRix.SharedLocalBLL.DAL
 {
-    public enum ServiceFailReason
-    {
-        Unknown,
-        ErrorMessage,
-        UrlConnectError,
-        AccessError,
-        WrongUrlFormat,
-        NoInternet,
-        ErrorData,
-        ServiceNotFoundError,
-        RuntimeError
-    }
-
     public enum CloudEmailSendingMode
     {
         CloudAsCopy,
@@ -32,16 +19,6 @@ namespace TalreRix.SharedLocalBLL.DAL
     {
         Disabled = 0,
         Enabled = 1
-    }
-
-    /// <summary>
-    /// Unknown is never produced by ConvertType, which throws instead.
-    /// </summary>
-    public enum TransFileSystemItemType
-    {
-        File,
-        Folder,
-        Unknown
     }
 
 

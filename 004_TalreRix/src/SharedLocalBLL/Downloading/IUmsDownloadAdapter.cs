@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using CloudBLL.BLL;
 using TalreRix.SharedLocalBLL.DAL;
 using UmsForAgent;
+using RevRetrievingMode = CloudBLL.BLL.RevRetrievingMode;
 
 namespace TalreRix.SharedLocalBLL.Downloading
 {

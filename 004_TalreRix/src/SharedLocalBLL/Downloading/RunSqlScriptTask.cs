@@ -9,18 +9,6 @@ using TalreRix.SharedLocalBLL.Workers;
 namespace TalreRix.SharedLocalBLL.Downloading
 {
     /// <summary>
-    /// Тип sql-скрипта
-    /// </summary>
-    public enum SqlScriptTaskType
-    {
-        /// <summary>
-        /// Unknown is what GetSqlScriptTaskType returns when stored script text matches neither
-        /// known form.
-        /// </summary>
-        Unknown, DropDb, DbccCheckDb
-    }
-
-    /// <summary>
     /// Шаг-задача: выполнить sql-скрипт
     /// </summary>
     public class RunSqlScriptTask: BaseTask

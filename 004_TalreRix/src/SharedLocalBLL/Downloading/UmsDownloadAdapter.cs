@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using CloudBLL.BLL;
 using UmsForAgent;
+using RevBackupType = UmsForAgent.RevBackupType;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL.Ums;

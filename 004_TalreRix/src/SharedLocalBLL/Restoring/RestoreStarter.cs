@@ -8,7 +8,6 @@ using TalreRix.RepositoryBLL.ErrorListeners;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL.Utils;
-using TalreRix.SharedLocalBLL.BackupBLL;
 using TalreRix.SharedLocalBLL.BackupDB;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Downloading;

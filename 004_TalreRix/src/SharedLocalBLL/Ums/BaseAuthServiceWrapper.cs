@@ -1,10 +1,9 @@
-extern alias alias_UmsForAgent;
 using System;
 using System.Security.Cryptography.X509Certificates;
 using TalreRix.RepositoryBLL.Interfaces;
+using TalreRix.AgentBLL;
 #if !NO_UMS_SERVICES
 using CloudBLL.BLL;
-using UmsForAgent = alias_UmsForAgent.UmsForAgent;
 #else
 using UmsForAgent = global::UmsForAgent;
 #endif

@@ -1,6 +1,7 @@
 using System;
 using CloudBLL.BLL;
 using TalreRix.RepositoryBLL.Interfaces;
+using ErrorManager = TalreRix.RepositoryBLL.Interfaces.ErrorManager;
 using TalreRix.SharedLocalBLL.UmsLight;
 using System.Net.Sockets;
 using UmsForAgent;
@@ -134,7 +135,7 @@ namespace TalreRix.SharedLocalBLL.Ums
 
      if (socketException != null)
      {
-      _ErrorManager.Log(ErrorManager.PrepareErrorText(ex));
+      _ErrorManager.Log(ErrorManager.PrepareErrorText(ex, string.Empty));
       // Socket error 10053 means the connection was aborted locally. Only this code is retried.
       // Other socket errors fall through to ThrownException.
       if (socketException.ErrorCode == 10053)

@@ -1,16 +1,14 @@
 using System;
 using UmsForAgent;
 using CloudBLL;
-using UMS.SharedTypes;
 using TalreRix.SharedLocalBLL.UmsLight;
 using System.Web.Services.Protocols;
-using TalreRix.RepositoryBLL.Errors;
 using CloudBLL.BLL;
 using System.Security.Cryptography.X509Certificates;
 using System.Net;
 using System.Net.Sockets;
-using CloudBLL.DBIntf;
 using TalreRix.RepositoryBLL.Interfaces;
+using ErrorManager = TalreRix.RepositoryBLL.Interfaces.ErrorManager;
 using System.Threading;
 
 namespace TalreRix.SharedLocalBLL.Ums

@@ -128,7 +128,7 @@ namespace TalreRix.SharedLocalBLL.UmsLight {
                         // handshake could not be authorised with it.
                         if (_SessionKey == Guid.Empty) {
                             _ErrorManager.AddError("Session key is empty."); 
-                            return UmsResultFactory.GetFail(UmsFailReason.Error);
+                            return UmsResultFactory.GetFail(UmsFailReason.Error, 0);
                         }
                     }
 
@@ -146,7 +146,7 @@ namespace TalreRix.SharedLocalBLL.UmsLight {
                 // is reported as an error.
                 if (_SessionKey == Guid.Empty) {
                     _ErrorManager.AddError("Session key is empty.");
-                    return UmsResultFactory.GetFail(UmsFailReason.Error);
+                    return UmsResultFactory.GetFail(UmsFailReason.Error, 0);
                 }
             }
 

@@ -141,7 +141,7 @@ namespace TalreRix.SharedLocalBLL.UmsLight {
         /// </summary>
         public OperationResult ResetUserPassword(string email) {
             var result = UmsDoIt(delegate {
-                    return _RepoProxy2Common.ToSharedType<UmsForAgent.OperationResult, OperationResult>(
+                    return _RepoProxy2Common.ToSharedType<UmsForAgent.OperationResultString, OperationResult>(
                         _AuthService.ResetUserPassword(email));
                 }
             );
@@ -152,13 +152,13 @@ namespace TalreRix.SharedLocalBLL.UmsLight {
         /// On failure a typed OperationResult&lt;string&gt; is built, so callers can always read
         /// Type without a cast.
         /// </summary>
-        public OperationResult<string> GetTokenForAgent(Guid agentId) {
+        public CloudBLL.BLL.OperationResult<string> GetTokenForAgent(Guid agentId) {
             var result = UmsDoIt(delegate {
-                    return _RepoProxy2Common.ToSharedType<UmsForAgent.OperationResultStringOfString, OperationResult<string>>(
+                    return _RepoProxy2Common.ToSharedType<UmsForAgent.OperationResultStringOfString, CloudBLL.BLL.OperationResult<string>>(
                         _AuthService.GetTokenForAgent(agentId));
                 }
             );
-            var registerResult = result as OperationResult<string>;
+            var registerResult = result as CloudBLL.BLL.OperationResult<string>;
             if (registerResult != null) {
                 return registerResult;
             }

@@ -23,7 +23,7 @@ namespace TalreRix.SharedLocalBLL.UmsLight {
             FileNameFilter = XmlWorker.GetAttributeString(node, "filter", "*.log");
             MaxFileSize = XmlWorker.GetAttributeLong(node, "maxFileSize");
             Path = XmlWorker.GetAttributeString(node, "path");
-            Recursive = XmlWorker.GetAttributeBool(node, "recursive");
+            Recursive = XmlWorker.GetAttributeBool(node, "recursive", false);
         }
 
         #endregion

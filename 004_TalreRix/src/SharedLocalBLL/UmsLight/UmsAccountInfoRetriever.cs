@@ -1,6 +1,7 @@
 using CloudBLL.BLL;
 using TalreRix.RepositoryBLL;
 using TalreRix.SharedLocalBLL.Ums;
+using TalreRix.AgentBLL;
 using UmsForAgent;
 using OperationResult = CloudBLL.BLL.OperationResult;
 

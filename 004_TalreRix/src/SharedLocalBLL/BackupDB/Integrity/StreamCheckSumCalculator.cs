@@ -10,6 +10,7 @@ using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.BackupDB.Streams;
 using TalreRix.SharedLocalBLL.Crypting;
 using TalreRix.StorageSharedTypes;
+using StreamReadingStream = TalreRix.SharedLocalBLL.BackupDB.Streams.StreamReadingStreamOld;
 
 namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
 {

@@ -10,6 +10,7 @@ using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.BackupDB.Streams;
 using TalreRix.SharedLocalBLL.Crypting;
 using TalreRix.StorageSharedTypes;
+using CryptingStreamOld = TalreRix.SharedLocalBLL.BackupDB.Streams.CryptingStream;
 
 namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
 {

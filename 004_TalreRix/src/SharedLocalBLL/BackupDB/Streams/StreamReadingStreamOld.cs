@@ -33,6 +33,14 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
         private readonly IErrorManager _ErrorManager;
         private readonly SectionBounds _RevisionBounds;
 
+        /// <summary>
+        /// Position where the readable data of the revision ends.
+        /// </summary>
+        public long EndDataPosition
+        {
+            get { return _EndDataPosition; }
+        }
+
         public override long Position
         {
             get

@@ -1,0 +1,27 @@
+#!/usr/bin/env bash
+# Installs what this machine lacks, builds the solution and runs the tests under Mono.
+set -uo pipefail
+cd "$(dirname "$0")"
+
+missing=()
+for package in mono-complete mono-4.0-service libgdiplus libsqlite3-0 xvfb xauth; do
+    dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
+done
+if [ ${#missing[@]} -gt 0 ]; then
+    apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null || exit 1
+fi
+
+dotnet build TalreRix.sln -c Release -nologo -v quiet || exit 1
+
+packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')
+runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+results=$(mktemp -d)
+mono "$runner" tests/TalreRix.Tests/bin/Release/net48/TalreRix.Tests.dll -noshadow -xml "$results/results.xml"
+python3 - "$results/results.xml" <<'PY'
+import sys, xml.etree.ElementTree as ET
+tests = ET.parse(sys.argv[1]).getroot().iter("test")
+results = [t.get("result") for t in tests]
+passed, failed = results.count("Pass"), results.count("Fail")
+print("%d passed, %d failed" % (passed, failed))
+sys.exit(1 if failed or not passed else 0)
+PY

@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TalreRix.RepositoryBLL;
+using TalreRix.RepositoryBLL.Crypting;
+using TalreRix.RepositoryBLL.Domain;
+using TalreRix.RepositoryBLL.Interfaces;
+using TalreRix.RepositoryBLL.IO;
+using TalreRix.RepositoryBLL.RepoSections;
+using TalreRix.StorageSharedTypes;
+using Xunit;
+
+namespace TalreRix.Tests
+{
+	/// <summary>
+	/// The backup file format: a revision is written as BackupDataWriter does it (hash row per
+	/// fragment, duplicates of the previous revision only referenced) and read back by revision.
+	/// </summary>
+	public class RepositoryFormatTests : IDisposable
+	{
+		private const int FragmentSize = 8154;
+		private readonly string _Folder;
+
+		public RepositoryFormatTests()
+		{
+			_Folder = Path.Combine(Path.GetTempPath(), "trx-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(_Folder);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(_Folder, true);
+		}
+
+		private static byte[] Fragment(int seed)
+		{
+			var data = new byte[FragmentSize];
+			new Random(seed).NextBytes(data);
+			return data;
+		}
+
+		private static StorageInfo NewStorageInfo(string passPhrase)
+		{
+			return new StorageInfo
+			{
+				Instance = "SQL01",
+				Database = "Sales",
+				ComputerName = "host",
+				PassPhraseHash = StorageInfo.GetHashOfPassphrase(passPhrase),
+				ChainNodes = ChainNode.Save,
+				CryptoOption = CryptoOptions.GetAES_128()
+			};
+		}
+
+		/// <summary>
+		/// Writes one full revision: a metadata fragment, then the data fragments.
+		/// </summary>
+		private void WriteRevision(string file, StorageInfo info, Guid revisionId, IList<byte[]> data, IErrorManager errorManager)
+		{
+			var checkSum = CheckSumCalculatorFactory.GetCalculator();
+			var hashCalculator = new HashCalculator();
+			// as BackupSqlExecuter: a full backup into an existing file stores only what changed
+			RevStorageType storageType = File.Exists(file) ? RevStorageType.ChangedFragments : RevStorageType.AllFragments;
+			using (var stream = new RepoWritingStream(file, "vd", RevBackupType.Full, errorManager))
+			{
+				stream.TransmitInfo(info, new RevHeader { RevBackupType = RevBackupType.Full, RevStorageType = storageType, RevisionId = revisionId });
+				stream.StartProccess(revisionId);
+
+				byte[] header = Fragment(100);
+				stream.GetCacher(BackupSectionType.Metadata).AddRow(-1, hashCalculator.ComputeHash(header, 0, header.Length));
+				stream.WriteFragment(new FragmentData(header, header.Length, BackupSectionType.Metadata));
+				checkSum.AddData(header, 0, header.Length);
+
+				int index = BaseRepoWriterIndex(BackupSectionType.Data);
+				foreach (byte[] fragment in data)
+				{
+					checkSum.AddData(fragment, 0, fragment.Length);
+					byte[] hash = hashCalculator.ComputeHash(fragment, 0, fragment.Length);
+					int fragmentId = stream.HashListKeeper == null ? -1 : stream.HashListKeeper.GetFragmentID2(index, hash);
+					stream.GetCacher(BackupSectionType.Data).AddRow(fragmentId, hash);
+					if (fragmentId <= 0)
+						stream.WriteFragment(new FragmentData(fragment, fragment.Length, BackupSectionType.Data));
+				}
+				stream.EndProcess((data.Count + 1) * FragmentSize, checkSum.GetResult());
+			}
+		}
+
+		private static int BaseRepoWriterIndex(BackupSectionType section)
+		{
+			return TalreRix.AgentBLL.RepoWriters.BaseRepoWriter.GetIndexByType(section);
+		}
+
+		private static List<byte[]> ReadRevision(string file, int revisionId, IErrorManager errorManager)
+		{
+			var result = new List<byte[]>();
+			using (var reader = new RepoReadingStream2(errorManager, file, revisionId, true))
+			{
+				while (true)
+				{
+					FragmentData fragment = reader.ReadFragment();
+					if (fragment == null || fragment.Length == 0)
+						break;
+					var copy = new byte[fragment.Length];
+					Buffer.BlockCopy(fragment.Data, 0, copy, 0, fragment.Length);
+					result.Add(copy);
+				}
+			}
+			return result;
+		}
+
+		[Fact]
+		public void RevisionsWrittenByTheBackupPathReadBackEqual()
+		{
+			string file = Path.Combine(_Folder, "Sales.talrerix");
+			var errorManager = new ErrorManager();
+			var first = new List<byte[]> { Fragment(1), Fragment(2), Fragment(3), Fragment(4) };
+			// the second backup changes one page, drops one and adds one
+			var second = new List<byte[]> { Fragment(1), Fragment(5), Fragment(3), Fragment(6), Fragment(7) };
+
+			WriteRevision(file, NewStorageInfo("secret"), Guid.NewGuid(), first, errorManager);
+			WriteRevision(file, NewStorageInfo("secret"), Guid.NewGuid(), second, errorManager);
+			Assert.False(errorManager.HasErrors);
+
+			List<Revision> revisions;
+			using (var viewer = new DbViewer(file, errorManager))
+				revisions = viewer.GetRevisions();
+			Assert.Equal(2, revisions.Count);
+
+			var expectedFirst = new List<byte[]> { Fragment(100) };
+			expectedFirst.AddRange(first);
+			var expectedSecond = new List<byte[]> { Fragment(100) };
+			expectedSecond.AddRange(second);
+			Assert.Equal(expectedFirst, ReadRevision(file, revisions[0].ID, errorManager));
+			Assert.Equal(expectedSecond, ReadRevision(file, revisions[1].ID, errorManager));
+		}
+	}
+}
