@@ -7,6 +7,7 @@ using TalreRix.RepositoryBLL.Domain;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.IO;
 using TalreRix.RepositoryBLL.RepoSections;
+using TalreRix.RepositoryBLL.Utils;
 using TalreRix.StorageSharedTypes;
 using Xunit;
 
@@ -132,6 +133,59 @@ namespace TalreRix.Tests
 			expectedSecond.AddRange(second);
 			Assert.Equal(expectedFirst, ReadRevision(file, revisions[0].ID, errorManager));
 			Assert.Equal(expectedSecond, ReadRevision(file, revisions[1].ID, errorManager));
+		}
+
+		[Fact]
+		public void ABackupWithAnotherPassphraseIsRefusedAndTheFileStaysReadable()
+		{
+			string file = Path.Combine(_Folder, "Sales.talrerix");
+			var errorManager = new ErrorManager();
+			var first = new List<byte[]> { Fragment(1), Fragment(2) };
+			WriteRevision(file, NewStorageInfo("secret"), Guid.NewGuid(), first, errorManager);
+
+			Assert.Throws<KnownException>(() => WriteRevision(file, NewStorageInfo("other"), Guid.NewGuid(), first, errorManager));
+
+			var expected = new List<byte[]> { Fragment(100) };
+			expected.AddRange(first);
+			Assert.Equal(expected, ReadRevision(file, 1, errorManager));
+		}
+
+		[Fact]
+		public void ADamagedFragmentIsFoundByTheIntegrityCheck()
+		{
+			string file = Path.Combine(_Folder, "Sales.talrerix");
+			var errorManager = new ErrorManager();
+			WriteRevision(file, NewStorageInfo("secret"), Guid.NewGuid(), new List<byte[]> { Fragment(1), Fragment(2), Fragment(3) }, errorManager);
+			using (var checker = new IntegrityChecker(file, errorManager))
+				Assert.True(checker.CheckRevision(1));
+
+			// one byte inside the second data fragment changes on disk
+			byte[] content = File.ReadAllBytes(file);
+			byte[] fragment = Fragment(2);
+			int at = IndexOf(content, fragment);
+			Assert.True(at > 0);
+			content[at + 100] ^= 0xFF;
+			File.WriteAllBytes(file, content);
+
+			using (var checker = new IntegrityChecker(file, errorManager))
+			{
+				Assert.False(checker.CheckRevision(1));
+				Assert.Equal(1, checker.ErrorCountFragments);
+				Assert.Equal(4, checker.TotalCountFragments);
+			}
+		}
+
+		private static int IndexOf(byte[] content, byte[] part)
+		{
+			for (int i = 0; i + part.Length <= content.Length; i++)
+			{
+				int k = 0;
+				while (k < 32 && content[i + k] == part[k])
+					k++;
+				if (k == 32)
+					return i;
+			}
+			return -1;
 		}
 	}
 }
