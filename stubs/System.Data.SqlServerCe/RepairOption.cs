@@ -5,6 +5,6 @@ namespace System.Data.SqlServerCe
     public enum RepairOption
     {
         /// <summary>Copies every row that can still be read, table by table and row by row.</summary>
-        RecoverAllPossibleRows = 2
+        RecoverAllPossibleRows
     }
 }

@@ -860,7 +860,7 @@ namespace System.Data.SqlServerCe
                     string sql = String.Equals(view, "TABLES", StringComparison.OrdinalIgnoreCase) ? InformationSchemaTables :
                                  String.Equals(view, "COLUMNS", StringComparison.OrdinalIgnoreCase) ? InformationSchemaColumns : null;
                     if (sql == null)
-                        throw new SqlCeException(String.Format("The specified table does not exist. [ INFORMATION_SCHEMA.{0} ]", view), 0);
+                        throw new SqlCeException(String.Format("The specified table does not exist. [ INFORMATION_SCHEMA.{0} ]", view), SqlCeException.SSCE_M_SCHEMA);
                     level.RemoveRange(i, 3);
                     var query = new List<SqlNode>();
                     query.Add(SqlNode.Raw(sql));

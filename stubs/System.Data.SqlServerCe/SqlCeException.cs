@@ -20,12 +20,8 @@ namespace System.Data.SqlServerCe
         internal const int SSCE_M_FILEALREADYEXISTS = 25114;
         internal const int SSCE_M_INVALIDDBFORMAT = 25138;
         internal const int SSCE_M_QP_PARSEERROR = 25501;
-        internal const int SSCE_M_TABLENOTFOUND = 25549;
-        internal const int SSCE_M_COLUMNNOTFOUND = 25503;
-        internal const int SSCE_M_COLUMNEXISTS = 25504;
-        internal const int SSCE_M_COLUMNDEPENDENCY = 25505;
-        internal const int SSCE_M_CONSTRAINTEXISTS = 25506;
-        internal const int SSCE_M_CONSTRAINTNOTFOUND = 25507;
+        /// <summary>Schema errors whose SQL CE number the callers never read.</summary>
+        internal const int SSCE_M_SCHEMA = 0;
 
         private readonly int nativeError;
 
@@ -79,9 +75,9 @@ namespace System.Data.SqlServerCe
                     return new SqlCeException(String.Format("A duplicate value cannot be inserted into a unique index. [ {0} ]", detail), SSCE_M_KEYDUPLICATE, exception);
             }
             if (detail.StartsWith("no such table", StringComparison.OrdinalIgnoreCase))
-                return new SqlCeException(String.Format("The specified table does not exist. [ {0} ]", detail), SSCE_M_TABLENOTFOUND, exception);
+                return new SqlCeException(String.Format("The specified table does not exist. [ {0} ]", detail), SSCE_M_SCHEMA, exception);
             if (detail.StartsWith("no such column", StringComparison.OrdinalIgnoreCase))
-                return new SqlCeException(String.Format("The column name is not valid. [ {0} ]", detail), SSCE_M_COLUMNNOTFOUND, exception);
+                return new SqlCeException(String.Format("The column name is not valid. [ {0} ]", detail), SSCE_M_SCHEMA, exception);
             return new SqlCeException(String.Format("There was an error parsing the query. [ {0} ]", detail), SSCE_M_QP_PARSEERROR, exception);
         }
     }

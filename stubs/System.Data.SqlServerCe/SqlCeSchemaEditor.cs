@@ -17,7 +17,7 @@ namespace System.Data.SqlServerCe
             List<object[]> rows = connection.QueryRaw(
                 "SELECT name, sql FROM sqlite_master WHERE type = 'table' AND name = @a0 COLLATE NOCASE", table);
             if (rows.Count == 0)
-                throw new SqlCeException(String.Format("The specified table does not exist. [ {0} ]", table), SqlCeException.SSCE_M_TABLENOTFOUND);
+                throw new SqlCeException(String.Format("The specified table does not exist. [ {0} ]", table), SqlCeException.SSCE_M_SCHEMA);
             List<SqlNode> nodes = SqlText.BuildTree(SqlText.Tokenize((string)rows[0][1]));
             SqlCeTableDefinition definition = SqlCeTableDefinition.Parse(nodes, 2);
             definition.Name = (string)rows[0][0];
@@ -31,9 +31,9 @@ namespace System.Data.SqlServerCe
             foreach (SqlCeColumnDefinition column in added.Columns)
             {
                 if (changed.FindColumn(column.Name) != null)
-                    throw new SqlCeException(String.Format("The column name is not valid. [ Node name (if any) = ,Column name = {0} ]", column.Name), SqlCeException.SSCE_M_COLUMNEXISTS);
+                    throw new SqlCeException(String.Format("The column name is not valid. [ Node name (if any) = ,Column name = {0} ]", column.Name), SqlCeException.SSCE_M_SCHEMA);
                 if (column.Identity && changed.IdentityColumn != null)
-                    throw new SqlCeException(String.Format("A table can have only one identity column. [ Table name = {0} ]", current.Name), SqlCeException.SSCE_M_COLUMNEXISTS);
+                    throw new SqlCeException(String.Format("A table can have only one identity column. [ Table name = {0} ]", current.Name), SqlCeException.SSCE_M_SCHEMA);
                 changed.Columns.Add(column);
             }
             foreach (SqlCeConstraintDefinition constraint in added.Constraints)
@@ -46,10 +46,10 @@ namespace System.Data.SqlServerCe
             foreach (string column in constraint.Columns)
             {
                 if (table.FindColumn(column) == null)
-                    throw new SqlCeException(String.Format("The column name is not valid. [ Node name (if any) = ,Column name = {0} ]", column), SqlCeException.SSCE_M_COLUMNNOTFOUND);
+                    throw new SqlCeException(String.Format("The column name is not valid. [ Node name (if any) = ,Column name = {0} ]", column), SqlCeException.SSCE_M_SCHEMA);
             }
             if (constraint.Name != null && table.Constraints.Exists(c => String.Equals(c.Name, constraint.Name, StringComparison.OrdinalIgnoreCase)))
-                throw new SqlCeException(String.Format("The constraint already exists. [ Constraint name = {0} ]", constraint.Name), SqlCeException.SSCE_M_CONSTRAINTEXISTS);
+                throw new SqlCeException(String.Format("The constraint already exists. [ Constraint name = {0} ]", constraint.Name), SqlCeException.SSCE_M_SCHEMA);
             if (constraint.Kind == SqlCeConstraintDefinition.PrimaryKey)
             {
                 SqlCeConstraintDefinition key = table.PrimaryKeyConstraint;
@@ -58,7 +58,7 @@ namespace System.Data.SqlServerCe
                 // numbering; a key added by name takes its place.
                 bool implicitKey = key != null && key.Name == null && identity != null && key.Columns.Count == 1 && key.Uses(identity.Name);
                 if (key != null && !implicitKey)
-                    throw new SqlCeException(String.Format("The table already has a primary key. [ Table name = {0} ]", table.Name), SqlCeException.SSCE_M_CONSTRAINTEXISTS);
+                    throw new SqlCeException(String.Format("The table already has a primary key. [ Table name = {0} ]", table.Name), SqlCeException.SSCE_M_SCHEMA);
                 if (key != null)
                     table.Constraints.Remove(key);
             }
@@ -78,7 +78,7 @@ namespace System.Data.SqlServerCe
             {
                 SqlCeColumnDefinition column = changed.Columns.Find(c => String.Equals(c.DefaultName, name, StringComparison.OrdinalIgnoreCase));
                 if (column == null)
-                    throw new SqlCeException(String.Format("The constraint specified does not exist. [ Constraint name = {0} ]", name), SqlCeException.SSCE_M_CONSTRAINTNOTFOUND);
+                    throw new SqlCeException(String.Format("The constraint specified does not exist. [ Constraint name = {0} ]", name), SqlCeException.SSCE_M_SCHEMA);
                 column.DefaultSql = null;
                 column.DefaultName = null;
             }
@@ -93,7 +93,7 @@ namespace System.Data.SqlServerCe
             {
                 SqlCeColumnDefinition column = changed.FindColumn(name);
                 if (column == null)
-                    throw new SqlCeException(String.Format("The column name is not valid. [ Node name (if any) = ,Column name = {0} ]", name), SqlCeException.SSCE_M_COLUMNNOTFOUND);
+                    throw new SqlCeException(String.Format("The column name is not valid. [ Node name (if any) = ,Column name = {0} ]", name), SqlCeException.SSCE_M_SCHEMA);
                 foreach (SqlCeConstraintDefinition constraint in changed.Constraints.ToArray())
                 {
                     if (!constraint.Uses(name))
@@ -103,7 +103,7 @@ namespace System.Data.SqlServerCe
                         changed.Constraints.Remove(constraint);
                         continue;
                     }
-                    throw new SqlCeException(String.Format("The column cannot be deleted because a constraint depends on it. [ Column name = {0}, Constraint name = {1} ]", name, constraint.Name), SqlCeException.SSCE_M_COLUMNDEPENDENCY);
+                    throw new SqlCeException(String.Format("The column cannot be deleted because a constraint depends on it. [ Column name = {0}, Constraint name = {1} ]", name, constraint.Name), SqlCeException.SSCE_M_SCHEMA);
                 }
                 changed.Columns.Remove(column);
             }
@@ -149,7 +149,7 @@ namespace System.Data.SqlServerCe
             if (!column.Identity)
             {
                 if (current.IdentityColumn != null)
-                    throw new SqlCeException(String.Format("A table can have only one identity column. [ Table name = {0} ]", current.Name), SqlCeException.SSCE_M_COLUMNEXISTS);
+                    throw new SqlCeException(String.Format("A table can have only one identity column. [ Table name = {0} ]", current.Name), SqlCeException.SSCE_M_SCHEMA);
                 SqlCeTableDefinition changed = current.Clone();
                 FindColumn(changed, columnName).Identity = true;
                 Rebuild(connection, current, changed);
@@ -173,7 +173,7 @@ namespace System.Data.SqlServerCe
         {
             SqlCeColumnDefinition column = table.FindColumn(name);
             if (column == null)
-                throw new SqlCeException(String.Format("The column name is not valid. [ Node name (if any) = ,Column name = {0} ]", name), SqlCeException.SSCE_M_COLUMNNOTFOUND);
+                throw new SqlCeException(String.Format("The column name is not valid. [ Node name (if any) = ,Column name = {0} ]", name), SqlCeException.SSCE_M_SCHEMA);
             return column;
         }
 
@@ -194,7 +194,7 @@ namespace System.Data.SqlServerCe
                 foreach (object[] index in indexes)
                 {
                     if (IndexUses((string)index[1], column.Name))
-                        throw new SqlCeException(String.Format("The column cannot be deleted because an index depends on it. [ Column name = {0}, Index name = {1} ]", column.Name, index[0]), SqlCeException.SSCE_M_COLUMNDEPENDENCY);
+                        throw new SqlCeException(String.Format("The column cannot be deleted because an index depends on it. [ Column name = {0}, Index name = {1} ]", column.Name, index[0]), SqlCeException.SSCE_M_SCHEMA);
                 }
             }
             object sequence = null;
