@@ -57,12 +57,27 @@ namespace CloudBLL.BLL
 	/// </summary>
 	public class RevisionInfoAD2 : RevisionInfoAD
 	{
-		public string AgentId { get; set; }
+		public Guid AgentId { get; set; }
 		public int DatabaseId { get; set; }
 		public string DatabaseName { get; set; }
 		public string SqlServerName { get; set; }
-		public int BackupSize { get; set; }
+		public long BackupSize { get; set; }
 		public string Status { get; set; }
+	}
+
+	/// <summary>
+	/// Revisions the service offers for download to a scheduled restore.
+	/// </summary>
+	public class BulkDownloadRevsData
+	{
+		public List<RevisionInfoAD2> Revisions { get; set; }
+	}
+
+	/// <summary>
+	/// What the service answers to the commit of an uploaded revision; it carries no values.
+	/// </summary>
+	public class CommitRevData
+	{
 	}
 
 	public class DatabaseInfoAD
@@ -151,6 +166,19 @@ namespace CloudBLL.BLL
 		public DateTime AccountInfoTimeStamp { get; set; }
 		public PlanForAgent CurrentPlan { get; set; }
 		public List<PlanForAgent> PreviousPlans { get; set; }
+	}
+
+	/// <summary>
+	/// A file or folder of a file backup in cloud storage.
+	/// </summary>
+	public class UploadedFileForDownload
+	{
+		public int Id { get; set; }
+		public string TreeId { get; set; }
+		public string Name { get; set; }
+		public DateTime LastModifiedUtc { get; set; }
+		public long OriginalSize { get; set; }
+		public TalreRix.SharedLocalBLL.DALSerializable.FileSystemObjectType EntityType { get; set; }
 	}
 
 	public class UserActivationResult : OperationResult

@@ -523,6 +523,7 @@ namespace CloudBLL.BLL
 		Successful = Success,
 		OperationSuccesfullyPerformed = Success,
 		Failed = Fail,
+		Failure = Fail,
 		Error = Fail
 	}
 
@@ -670,6 +671,8 @@ namespace CloudBLL.BLL
 		UploadStatusMoreRecentWasUploaded,
 		UploadStorageServerError,
 		UploadUmsInternalError,
-		UserBreak
+		UserBreak,
+		ConnectionToUmsFailed,
+		UnexpectedResult
 	}
 }

@@ -35,7 +35,7 @@ namespace TalreRix.AgentBLL
 	            var scExeVersion = SharedLocalBLL.AppInfo.Version;
 	            // The sender is kept in a field so SendReport can reuse it; each call replaces the
 	            // one from an earlier call.
-	            _ErrorSender = new SendingListener(log, serviceAddress, ErrorSenderType.Scb, scSettingsPuid, scExeVersion);
+	            _ErrorSender = new SendingListener(log, serviceAddress, ErrorSenderType.Agent, scSettingsPuid, scExeVersion);
 	            sender.AddListener(_ErrorSender);
 	        }
 	        return sender;

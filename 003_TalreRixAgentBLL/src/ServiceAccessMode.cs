@@ -7,7 +7,10 @@ namespace TalreRix.AgentBLL
     {
         None,
         LockedByAnotherThread,
-        DbIsNowBackingUp
+        DbIsNowBackingUp,
+
+        Empty = None,
+        NoReason = None
     }
 
     /// <summary>
@@ -18,7 +21,10 @@ namespace TalreRix.AgentBLL
         Unknown,
         Ready,
         OnMaintenance,
-        SafeMode
+        SafeMode,
+
+        Maintenance = OnMaintenance,
+        Safe = SafeMode
     }
 
     /// <summary>
@@ -29,6 +35,7 @@ namespace TalreRix.AgentBLL
         Backup,
         Verification,
         Upload,
-        Deletion
+        Deletion,
+        Retrieve
     }
 }

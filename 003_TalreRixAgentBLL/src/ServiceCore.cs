@@ -57,7 +57,7 @@ namespace TalreRix.AgentBLL
 
         #region public properties
 
-        public static ServiceCore Instance { get; private set; }
+        public static ServiceCore Instance { get; set; }
         public TalreRix.AgentBLL.Uploading.UploadThreadManager UploadThreadManager { get; private set; }
         public TalreRix.AgentBLL.IntegrityValidation.ChecksumValidationWatcher ValidationWatcher { get; private set; }
         public TalreRix.AgentBLL.Scheduling.UniversalScheduler OtherTasksScheduler { get; private set; }
@@ -656,7 +656,7 @@ namespace TalreRix.AgentBLL
             {
                 if (Instance != null && Instance.ErrorContext != null)
                 {
-                    Instance.ErrorContext.SendReport(TalreRix.RepositoryBLL.Interfaces.ErrorSeverityType.Warning, ex);
+                    Instance.ErrorContext.SendReport(TalreRix.RepositoryBLL.Interfaces.ErrorSeverityType.Minor, ex);
                 }
             }
             catch
@@ -841,11 +841,11 @@ namespace TalreRix.AgentBLL
                     TalreRix.SendingListener listener = this.GetSendingListener();
                     if (listener != null)
                     {
-                        listener.OnAddError(TalreRix.RepositoryBLL.Interfaces.ErrorSeverityType.Warning, message);
+                        listener.OnAddError(TalreRix.RepositoryBLL.Interfaces.ErrorSeverityType.Minor, message);
                     }
                     else
                     {
-                        this.CoreErrorManager.AddError(TalreRix.RepositoryBLL.Interfaces.ErrorSeverityType.MissionCritical, message);
+                        this.CoreErrorManager.AddError(TalreRix.RepositoryBLL.Interfaces.ErrorSeverityType.Сritical, message);
                     }
                 }
             }

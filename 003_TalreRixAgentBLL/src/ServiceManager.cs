@@ -37,10 +37,12 @@ using OperationResult = CloudBLL.BLL.OperationResult;
 using ResultType = CloudBLL.BLL.ResultType;
 using ErrorManager = TalreRix.RepositoryBLL.Interfaces.ErrorManager;
 using SqlServerInfo = TalreRix.SharedLocalBLL.DAL.SqlServerInfo;
+using RevBackupType = TalreRix.StorageSharedTypes.RevBackupType;
+using RevStorageType = TalreRix.StorageSharedTypes.RevStorageType;
+using OperationResultString = UmsForAgent.OperationResultString;
 using FluentFTP;
 using TalreRix.SharedLocalBLL.DALSerializable;
 using TalreRix.AgentBLL.FilesSync;
-using UMS.SharedTypes;
 using TalreRix.AgentBLL.ContinuousRestore;
 using LinqToSql;
 using TalreRix.SharedLocalBLL.SecureChannel;
@@ -48,6 +50,7 @@ using TalreRix.SharedLocalBLL.ServiceManagerInterfaces;
 using TalreRix.AgentBLL.CheckUpdates;
 using TalreRix.StorageSharedTypes;
 using TalreRix.AgentBLL.ServiceManagerActions;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 
 namespace TalreRix.AgentBLL
@@ -384,11 +387,11 @@ namespace TalreRix.AgentBLL
                     case LockFailReason.LockedByAnotherThread:
                         const string msgCannotBackup = "Cannot backup the {0}.{1} database because failed revision(s) are being deleted now from the {2} file.";
                         string sMessageForLog = String.Format(msgCannotBackup, cmd.Instance, cmd.Database, revision.FileName);
-                        ErrorManager.AddError(new EventIdException(EventId.BackupError, sMessageForLog));
+                        ErrorManager.AddError(new EventIdException(EventId.ErrStorage, sMessageForLog));
                         return sMessageForLog;
                     case LockFailReason.DbIsNowBackingUp:
                         const string msgDbIsBackingUpNow = "Scheduled backup skipped. The database is already in the process of being backed up.";
-                        ErrorManager.AddError(new EventIdException(EventId.BackupError, msgDbIsBackingUpNow));
+                        ErrorManager.AddError(new EventIdException(EventId.WarnBackupIsInProgress, msgDbIsBackingUpNow));
                         return msgDbIsBackingUpNow;
                     case LockFailReason.None:
                     default:
@@ -435,15 +438,15 @@ namespace TalreRix.AgentBLL
                     storageFileLength = revision2.Length;
                     rh = viewer.GetRevisionInfo(revision.Guid);
                     revisionSize = rh.BackupSize;
-                    if (revision.RevBackupType == RevBackupType.PlannedSet || revision.RevBackupType == RevBackupType.ManualSet)
+                    if (revision.RevBackupType == RevBackupType.Unknown || revision.RevBackupType == RevBackupType.Unknown)
                     {
-                        revision.RevStorageType = RevStorageType.BackupSet;
+                        revision.RevStorageType = RevStorageType.Unknown;
                     }
                     else
                     {
                         revision.RevStorageType = revList.Count == 1
-                                                      ? RevStorageType.Original
-                                                      : RevStorageType.DataPack;
+                                                      ? RevStorageType.AllFragments
+                                                      : RevStorageType.ChangedFragments;
                     }
                 }
                 backupStatus = BackupStatus.Ok;
@@ -475,7 +478,7 @@ namespace TalreRix.AgentBLL
             }
             revision.RevisionSize = storageFileLength;
             revision.BackupSize = revisionSize;
-            if (cmd.BackupSetId > 0 && revision.RevStorageType != RevStorageType.Original)
+            if (cmd.BackupSetId > 0 && revision.RevStorageType != RevStorageType.AllFragments)
             {
                 revision.BackupsetId = cmd.BackupSetId;
             }
@@ -817,7 +820,7 @@ namespace TalreRix.AgentBLL
                               _Service.NotifyBackupWatcherAboutChanges(schedulesGroup.Id, false);
 
                               ErrorManager.Log("Schedule was applied:\r\n{0}", schedulesGroup.GetSummary());
-                              AgentEventLog.Inst.WriteEntry("Backup schedule was modified.", EventLogEntryType.Information, EventId.GeneralInfo, EventLogs.TaskCategory.General);
+                              AgentEventLog.Inst.WriteEntry("Backup schedule was modified.", EventLogEntryType.Information, EventId.ChangeScheduleSuccess, EventLogs.TaskCategory.General);
 
                               InstGuiStateSaver.SetGuiState(EGuiState.Scheduler,
                                   schedulesGroup.Schedules[0].InstanceId,
@@ -835,7 +838,7 @@ namespace TalreRix.AgentBLL
                                   (string.Format("An error occurred when attempting to modify backup schedule:\r\n{0}",
                                                  ErrorManager.PrepareErrorText(ex, string.Empty)),
                                    EventLogEntryType.Error,
-                                   EventId.ErrorModifySchedule,
+                                   EventId.ChangeScheduleFailed,
                                    EventLogs.TaskCategory.General);
                           }, false);
         }
@@ -967,7 +970,7 @@ namespace TalreRix.AgentBLL
 
                 string msg = string.Format("Schedule status was changed: {0}\r\nSchedule details:\r\nId = {1}", status, scheduleGroupId);
                 ErrorManager.Log(msg);
-                AgentEventLog.Inst.WriteEntry("Backup schedule was modified.", EventLogEntryType.Information, EventId.GeneralInfo, EventLogs.TaskCategory.General);
+                AgentEventLog.Inst.WriteEntry("Backup schedule was modified.", EventLogEntryType.Information, EventId.ChangeScheduleSuccess, EventLogs.TaskCategory.General);
 
                 InstGuiStateSaver.SetGuiState(EGuiState.Scheduler);
                 if (status == CommonStatus.Inactive)
@@ -983,7 +986,7 @@ namespace TalreRix.AgentBLL
                                 (string.Format("An error occurred when attempting to modify backup schedule:\r\n{0}",
                                                 ErrorManager.PrepareErrorText(ex, string.Empty)),
                                     EventLogEntryType.Error,
-                                    EventId.ErrorModifySchedule,
+                                    EventId.ChangeScheduleFailed,
                                     EventLogs.TaskCategory.General);
 
                         }, false);
@@ -2052,7 +2055,7 @@ namespace TalreRix.AgentBLL
                               {
                                   _Service.UploadThreadManager.BreakAndSkip(revisionId);
                               }
-                              ErrorManager.AddError(ErrorSeverityType.Warning, "Revision {0} was skipped", revisionId);
+                              ErrorManager.AddError(ErrorSeverityType.Minor, "Revision {0} was skipped", revisionId);
 
                               InstGuiStateSaver.SetGuiState(EGuiState.HistorySummary);
 

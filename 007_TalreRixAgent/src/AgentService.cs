@@ -13,13 +13,12 @@ using System.Threading;
 using TalreRix.AgentBLL;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.EventLogs;
-using TalreRix.AgentBLL.Senders;
 using TalreRix.RepositoryBLL;
-using TalreRix.RepositoryBLL.Illustrations;
 using TalreRix.RepositoryBLL.Interfaces;
-using TalreRix.RepositoryBLL.Senders;
 using TalreRix.RepositoryBLL.Services;
 using TalreRix.SharedLocalBLL;
+using AppInfo = TalreRix.RepositoryBLL.AppInfo;
+using EventId = TalreRix.SharedLocalBLL.DAL.EventId;
 
 namespace TalreRix.Agent
 {
@@ -78,17 +77,17 @@ namespace TalreRix.Agent
         {
             try
             {
-                _ServiceCore = new ServiceCore();
                 WinServiceLogWriter wslw = new WinServiceLogWriter(
                     Path.Combine(AppInfo.AppDataLocal, "Logs"),
                     "Agent.log");
                 wslw.Enabled = LightweightSettings.Inst.LoggingEnabled;
                 _ErrorManager = new ErrorManager(new IErrorListener[] { wslw });
+                AgentConfig cfg = new AgentConfig();
+                cfg.Load();
+                _ServiceCore = new ServiceCore(_ErrorManager, cfg);
 
                 Guid agentId = _ServiceCore.Settings.Configuration.AgentID.GetValue();
                 _ErrorManager.Log("GalviRen Backup Agent service has started successfully.\r\nAgent Id {0}", agentId);
-                AgentConfig cfg = new AgentConfig();
-                cfg.Load();
 
                 OpenChannel(cfg.Port);
 
@@ -107,7 +106,7 @@ namespace TalreRix.Agent
                     _ErrorManager.AddListener(sl);
                 }
 
-                _ServiceCore.StartAllThreads(_ErrorManager, cfg);
+                _ServiceCore.StartAllThreads();
                 
                 //Sets public static ref. used in classes of BLL.
                 ServiceCore.Instance = _ServiceCore;
@@ -133,22 +132,22 @@ namespace TalreRix.Agent
             if (File.Exists(path))
             {
                 SettingsStorageUpgrader ssu = new SettingsStorageUpgrader(
-                    path, UpgradeScriptStorage.Default, 20);
+                    _ErrorManager, path, new MainUpgradeStorage(), SettingsStorage.CURRENT_SCHEMA_VERSION);
                 
-                String error = ssu.TryUpgradeStructure();
+                String error = ssu.TryUpgradeStructure().ErrorMessage;
                 if (!String.IsNullOrEmpty(error))
                 {
                     _ErrorManager.Log(
                         "An error occurred when updating local settings storage from version {0} to version {1}.",
-                        ssu.PreviousVersion, 20);
+                        ssu.PreviousVersion, SettingsStorage.CURRENT_SCHEMA_VERSION);
                     _ErrorManager.AddError(error);
                     Stop();
                     return false;
                 }
-                if (20 > ssu.PreviousVersion)
+                if (SettingsStorage.CURRENT_SCHEMA_VERSION > ssu.PreviousVersion)
                     _ErrorManager.Log(
                         "Local settings storage was successfully updated from version {0} to version {1}.",
-                        ssu.PreviousVersion, 20);
+                        ssu.PreviousVersion, SettingsStorage.CURRENT_SCHEMA_VERSION);
             }
 
             return true;

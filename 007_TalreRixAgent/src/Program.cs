@@ -8,6 +8,8 @@ using System.Diagnostics;
 using System.Security.Principal;
 using System.Threading;
 using TalreRix.SharedLocalBLL;
+using AppInfo = TalreRix.RepositoryBLL.AppInfo;
+using EventId = TalreRix.SharedLocalBLL.DAL.EventId;
 
 namespace TalreRix.Agent
 {

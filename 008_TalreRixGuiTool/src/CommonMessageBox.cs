@@ -195,6 +195,9 @@ namespace TalreRix.GuiTool
             // Each showing starts without a result, so Form_Closing cannot accept a value left
             // from the previous one.
             this.DialogResult = DialogResult.None;
+            // The focus is also given here, for window systems that show the dialog without
+            // activating it.
+            this.ActiveControl = DefaultButton;
 
         }
 
@@ -392,12 +395,28 @@ namespace TalreRix.GuiTool
             SetHelpTopic(string.Empty);
         }
 
+        /// <summary>
+        /// Index of the button that gets the focus, so Enter picks it. Out of range means the
+        /// first button.
+        /// </summary>
+        internal int DefaultButtonIndex;
+
+        Button DefaultButton
+        {
+            get
+            {
+                if (bs == null || bs.Length == 0)
+                    return null;
+                return bs[(DefaultButtonIndex > 0 && DefaultButtonIndex < bs.Length) ? DefaultButtonIndex : 0];
+            }
+        }
+
         void Form_Activated(object sender, EventArgs e)
         {
-            // Focus goes to the first button on every activation, so Enter picks it, for example
+            // Focus goes to the default button on every activation, so Enter picks it, for example
             // Yes in a Yes/No dialog.
-            if (bs != null && bs.Length > 0)
-                bs[0].Focus();
+            if (DefaultButton != null)
+                DefaultButton.Focus();
         }
 
         void Form_Paint(object sender, PaintEventArgs e)
@@ -525,6 +544,14 @@ namespace TalreRix.GuiTool
         public void Activate_DontShowInFuture()
         {
         }
+
+        /// <summary>
+        /// Zero-based index of the button focused in the next showing.
+        /// </summary>
+        public int DefaultButtonIndex
+        {
+            set { Form.DefaultButtonIndex = value; }
+        }
     }
 
     public class CommonMessageBoxResults
@@ -636,6 +663,7 @@ namespace TalreRix.GuiTool
             Instance.CheckBoxValue = Instance.checkBox.Checked;
             Instance.checkBox.Checked = false;
             Instance.checkBox.Visible = false;
+            Instance.DefaultButtonIndex = 0;
             Instance.SetHelpTopic(string.Empty);
         }
 
@@ -650,6 +678,51 @@ namespace TalreRix.GuiTool
             Results = new CommonMessageBoxResults(Instance);
             // Hides the checkbox, which the designer leaves visible.
             ResetSettings();
+        }
+    }
+
+    /// <summary>
+    /// CommonMessageBox with the owner passed on each call. The owner may be null.
+    /// </summary>
+    public static class MsgBox
+    {
+        public static DialogResult ShowError(IWin32Window owner, string text)
+        {
+            CommonMessageBox.Settings.Owner = owner;
+            return CommonMessageBox.ShowError(text);
+        }
+
+        public static DialogResult ShowInformation(IWin32Window owner, string text)
+        {
+            CommonMessageBox.Settings.Owner = owner;
+            return CommonMessageBox.ShowInformation(text);
+        }
+
+        public static DialogResult ShowYesNo(IWin32Window owner, string text)
+        {
+            return ShowYesNo(owner, text, 0);
+        }
+
+        public static DialogResult ShowYesNo(IWin32Window owner, string text, MessageBoxDefaultButton defaultButton)
+        {
+            // Button1, Button2 and Button3 are 0, 0x100 and 0x200.
+            return ShowYesNo(owner, text, (int)defaultButton >> 8);
+        }
+
+        public static DialogResult ShowYesNo(IWin32Window owner, string text, MessageBoxIcon icon)
+        {
+            CommonMessageBox.Settings.Owner = owner;
+            return CommonMessageBox.Show(text, MessageBoxButtons.YesNo, icon);
+        }
+
+        /// <summary>
+        /// defaultButton is the zero-based index of the button that has the focus: 0 Yes, 1 No.
+        /// </summary>
+        public static DialogResult ShowYesNo(IWin32Window owner, string text, int defaultButton)
+        {
+            CommonMessageBox.Settings.Owner = owner;
+            CommonMessageBox.Settings.DefaultButtonIndex = defaultButton;
+            return CommonMessageBox.ShowYesNo(text);
         }
     }
 

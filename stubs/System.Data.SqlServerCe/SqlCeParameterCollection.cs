@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server Compact (System.Data.SqlServerCe): the parameters of a
 // command. Names match with or without the leading '@' and regardless of case, as in SQL CE.
 using System;
+using System.Data;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -51,6 +52,14 @@ namespace System.Data.SqlServerCe
         public override bool IsSynchronized
         {
             get { return false; }
+        }
+
+        /// <summary>
+        /// The SQL Server type is not kept: SQLite stores the value by what it is.
+        /// </summary>
+        public SqlCeParameter Add(string parameterName, SqlDbType type)
+        {
+            return AddWithValue(parameterName, null);
         }
 
         public override int Add(object value)

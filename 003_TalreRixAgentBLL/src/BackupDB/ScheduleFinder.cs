@@ -2,6 +2,7 @@ using System;
 
 using TalreRix.AgentBLL.DAL;
 using TalreRix.SharedLocalBLL.DAL;
+using ScheduleStatus = TalreRix.SharedLocalBLL.DAL.CommonStatus;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.AgentBLL.Scheduling;
 

@@ -253,9 +253,9 @@ namespace TalreRix.AgentBLL.BackupDB
 
             _ErrorManager.Log("After ScheduleId - {0}, OperationType - {1}, RevisionId - {2}",
                               task.ScheduleInfo.Id, command.OperationType.ToString(), command.RevisionGuid);
-            // The result is reported as a new file only when the plan asked for one fragment per
+            // The result is reported as a new file only when the plan asked for all fragments in one
             // file.
-            bool wasRequested = newBackupInfo.StorageType == RevStorageType.OneFragmentPerFile;
+            bool wasRequested = newBackupInfo.StorageType == RevStorageType.AllFragments;
             bool retval = AfterExecute(command, wasRequested, task, wasPassed);
             InstGuiStateSaver.SetGuiState(EGuiState.Success, task.ScheduleInfo.InstanceId, database.DatabaseId);
 
@@ -310,7 +310,7 @@ namespace TalreRix.AgentBLL.BackupDB
 
             switch (task.ScheduleInfo.BackupType)
             {
-                case RevBackupType.FullDatabase:
+                case RevBackupType.Full:
                 case RevBackupType.Differential:
                     break;
                 case RevBackupType.TransactionLog:
@@ -321,7 +321,7 @@ namespace TalreRix.AgentBLL.BackupDB
                         return false;
                     }
                     break;
-                case RevBackupType.File:
+                case RevBackupType.Unknown:
                     if (!_Features.CanDo(QuotaCanDo.FileBackups))
                     {
                         quotasExceeded = EventId.ErrQuotaBFromFserv;
@@ -353,20 +353,20 @@ namespace TalreRix.AgentBLL.BackupDB
             // Differential has no mapping here and throws.
             switch (backupType)
             {
-                case RevBackupType.FullDatabase:
+                case RevBackupType.Full:
                     operationType = OperationType.FullBackup;
                     break;
                 case RevBackupType.TransactionLog:
                     operationType = OperationType.TransactionLogBackup;
                     break;
-                case RevBackupType.File:
+                case RevBackupType.Unknown:
                     operationType = OperationType.FileBackup;
                     break;
                 default:
                     throw new ArgumentException("unknown backup type: " + backupType.ToString());
             }
 
-            ChainNode chainNodes = ChainNode.CreateFile;
+            ChainNode chainNodes = ChainNode.Save;
 
             if (task.ScheduleInfo.Compress)
                 chainNodes |= ChainNode.Compress;
@@ -420,9 +420,9 @@ namespace TalreRix.AgentBLL.BackupDB
                 ? Environment.MachineName : InstanceNameWorker.GetProccessedLongInstanceName(command.Instance);
             RevBackupType backupType;
             if (command.OperationType == OperationType.FullBackup)
-                backupType = RevBackupType.FullDatabase;
+                backupType = RevBackupType.Full;
             else if (command.OperationType == OperationType.FileBackup)
-                backupType = RevBackupType.File;
+                backupType = RevBackupType.Unknown;
             else if (command.OperationType == OperationType.TransactionLogBackup)
                 backupType = RevBackupType.TransactionLog;
             else
@@ -538,9 +538,9 @@ namespace TalreRix.AgentBLL.BackupDB
             revision.RevisionSize = revisionSize;
             revision.BackupSize = backupSize;
             revision.Online = isOnline;
-            // A one-fragment-per-file revision, or one with no previous set, starts its own backup
+            // An AllFragments (own file) revision, or one with no previous set, starts its own backup
             // set using its own Id.
-            if (command.BackupSetId > 0 && revision.RevStorageType != RevStorageType.OneFragmentPerFile)
+            if (command.BackupSetId > 0 && revision.RevStorageType != RevStorageType.AllFragments)
             {
                 revision.BackupsetId = command.BackupSetId;
             }

@@ -69,7 +69,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 }
                 else
                     _ErrorManager.Log(msg);
-                return SubsequentAction.Return;
+                return SubsequentAction.ExecuteNextAfterPause;
             }
             var allDatabaseIds = Task.GetAllCloudDatabaseIds().ToList();
             LastCheckTimestamps = SdfAdapter.GetLastRestoredCloudBackupTimestamps(Task.Id);
@@ -97,7 +97,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 _ErrorManager.Log("LoginAndHandshake result: {0}", loginResult.FailReason);
                 var evtId = UmsResultManager.GetEventIdByFailReason(loginResult.FailReason);
                 this._ErrorManager.Log(EventIdInformer.GetEventMessage(evtId));
-                return SubsequentAction.Return;
+                return SubsequentAction.ExecuteNextAfterPause;
             }
 
             var revsResult = UmsDownloadAdapter.GetRevisionsForDownload(LastCheckTimestamps, Task.RestoreOnlyLast());
@@ -106,7 +106,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 _ErrorManager.Log("GetRevisionsForDownload result: {0}", revsResult.FailReason);
                 var evtId = UmsResultManager.GetEventIdByFailReason(revsResult.FailReason);
                 this._ErrorManager.Log(EventIdInformer.GetEventMessage(evtId));
-                return SubsequentAction.Return;
+                return SubsequentAction.ExecuteNextAfterPause;
             }
 
             if (revsResult.Data != null && revsResult.Data.Revisions != null)
@@ -121,15 +121,15 @@ namespace TalreRix.AgentBLL.ContinuousRestore
             if (revisions == null || revisions.Count == 0)
             {
                 _ErrorManager.Log("There are no backups for download.");
-                return SubsequentAction.Return;
+                return SubsequentAction.ExecuteNextAfterPause;
             }
 
             foreach (var revision in revisions)
             {
-                // BreakDownload is set by UpdateTask when the database set changes. Repeat makes
+                // BreakDownload is set by UpdateTask when the database set changes. ExecuteNextWithoutPause makes
                 // the executor start over with the new task.
                 if (BreakDownload)
-                    return SubsequentAction.Repeat;
+                    return SubsequentAction.ExecuteNextWithoutPause;
 
                 // Every scenario except a single-file backup is downloaded chunk by chunk, with
                 // the chunk list fetched from the cloud.
@@ -147,7 +147,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                     {
                         var msg = String.Format("GetRevisionInfoForRestore: {0}", chunksResult.FailReason);
                         _ErrorManager.AddError(msg);
-                        return SubsequentAction.Return;
+                        return SubsequentAction.ExecuteNextAfterPause;
                     }
 
                     Rev2Blob[] chunkBlobs = chunksResult.Data;
@@ -204,7 +204,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 }
             }
 
-            return SubsequentAction.Repeat;
+            return SubsequentAction.ExecuteNextWithoutPause;
         }
 
         private ProcessRevisionResult ProcessRevision(RevisionInfoAD2 revision, long sizeToDownload)
@@ -276,7 +276,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 
                     return new ProcessRevisionResult
                     {
-                        Reaction = SubsequentAction.Return,
+                        Reaction = SubsequentAction.ExecuteNextAfterPause,
                         CanContinue = false
                     };
                 }
@@ -286,7 +286,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                     return new ProcessRevisionResult
                     {
                         CanContinue = true,
-                        Reaction = SubsequentAction.Return
+                        Reaction = SubsequentAction.ExecuteNextAfterPause
                     };
                 }
 
@@ -315,7 +315,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                     {
                         return new ProcessRevisionResult
                         {
-                            Reaction = SubsequentAction.Repeat,
+                            Reaction = SubsequentAction.ExecuteNextWithoutPause,
                             CanContinue = false
                         };
                     }
@@ -418,7 +418,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                         if (args.NeedPause)
                             return new ProcessRevisionResult
                             {
-                                Reaction = SubsequentAction.Return,
+                                Reaction = SubsequentAction.ExecuteNextAfterPause,
                                 CanContinue = false
                             };
                     }
@@ -448,7 +448,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 
                 return new ProcessRevisionResult()
                 {
-                    Reaction = SubsequentAction.Return,
+                    Reaction = SubsequentAction.ExecuteNextAfterPause,
                     CanContinue = false
                 };
             }

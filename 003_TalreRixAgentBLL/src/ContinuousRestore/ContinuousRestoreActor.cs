@@ -199,7 +199,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 					if (revFiles.Count == 0)
 					{
 						_ErrorManager.Log("There are no backups for restore in {0}.", Task.GetLocalRevFolder());
-						return SubsequentAction.Pause;
+						return SubsequentAction.ExecuteNextAfterPause;
 					}
 
 					foreach (FileInfo file in revFiles)
@@ -209,14 +209,14 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 						{
 							// A null result pauses. Remaining files wait for the next run, and
 							// this file's write time is not recorded, so it is offered again.
-							return SubsequentAction.Pause;
+							return SubsequentAction.ExecuteNextAfterPause;
 						}
 						// Records the write time per server and database so the same file is not
 						// returned again until it changes.
 						FSDigger.UpdateLastFileWriteTimeUtc(info.Item1, info.Item2, file.LastWriteTimeUtc);
 					}
 
-					return SubsequentAction.Execute;
+					return SubsequentAction.ExecuteNextWithoutPause;
 
 				}
 
@@ -233,7 +233,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 					Task.TargetConnectionSettings.Instance,
 					Task.TargetDbNameTemplate);
 				_ErrorManager.AddError(exc);
-				return SubsequentAction.Pause;
+				return SubsequentAction.ExecuteNextAfterPause;
 			}
 		}
 

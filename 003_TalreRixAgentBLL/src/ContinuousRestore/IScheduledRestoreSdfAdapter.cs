@@ -83,5 +83,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
         /// Removes history older than boundDate.
         /// </summary>
         void DeleteOldHistory(DateTime boundDate);
+        RestoredRevision[] GetRevisionHistoryForDb(int sqlServerId, string databaseName, HistoryRange range, bool onlyFail, RevBackupTypeFlags backupTypes);
+        RestoringLogInfo[] GetRevisionsAndTasksByGuid(int targetDatabaseId, Guid revisionId);
     }
 }

@@ -195,7 +195,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                                           Revision revision)
         {
             var tasks = new List<BaseTask>();
-            tasks.Add(new RestoreDbTask(fileInfo.FullName, Task.Passphrase, revision.GUID));
+            tasks.Add(new RestoreDbTask(fileInfo.FullName, Task.Passphrase, revision.GUID, DateTime.MinValue, null, null));
             if (Task.RunCheckDb)
             {
                 tasks.Add(new RunSqlScriptTask(Task.TargetConnectionSettings, SqlScriptTaskType.DbCheck));
@@ -313,7 +313,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                     {
                         _ErrorManager.Log(errMsg);
                     }
-                    List<FileInfo> fileList = restoreSequenceCollector.ResultList;
+                    List<File_and_RevHeader> fileList = restoreSequenceCollector.ResultList;
                 }
             }
 

@@ -99,7 +99,8 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 Id = task.Id,
                 SqlServerId = task.SqlServerId,
                 Status = task.Status.GetHashCode(),
-                Parameters = task.ToXml()
+                Parameters = task.ToXml(),
+                TargetDbNameTemplate = task.TargetDbNameTemplate
             };
             return t;
         }
@@ -141,6 +142,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                         r.SqlServerId = task.SqlServerId;
                         r.Status = task.Status.GetHashCode();
                         r.Parameters = task.ToXml();
+                        r.TargetDbNameTemplate = task.TargetDbNameTemplate;
                         Context.SubmitChanges();
                     }
                 }                
@@ -220,11 +222,11 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                                                   let mrev = g.OrderByDescending(x => x.DateEnded).FirstOrDefault()
                                                   where mrev != null
                                                   select mrev.RevisionId
-                         let lastRestoredRev = from rev in Context.SchRestore_Revisions
+                         let lastRestoredRevs = from rev in Context.SchRestore_Revisions
                                                where lastRestoredRevIds.Contains(rev.Id)
                                                orderby rev.BackupCreationStarted descending
                                                select rev
-                         select lastRestoredRev.FirstOrDefault()).FirstOrDefault();
+                         select lastRestoredRevs.FirstOrDefault()).FirstOrDefault();
                     if (null != lastRestoredRev)
                     {
                         dt = lastRestoredRev.BackupCreationStarted;
@@ -623,7 +625,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 oSummary.TlogBackups = (from rev2db in query
                                         from rev in downloadedBackups
                                         where rev2db.RevisionId == rev.Id &&
-                                        rev.RevBackupType == (int)RevBackupType.BckLog
+                                        rev.RevBackupType == (int)RevBackupType.TransactionLog
                                         select rev).Count();
 
                 oSummary.DiffBackups = (from rev2db in query
@@ -739,6 +741,16 @@ namespace TalreRix.AgentBLL.ContinuousRestore
             });
 
             return iTargetDbCount;
+        }
+
+        /// <summary>
+        /// Marks the revision and its links to target databases for deletion; the caller submits
+        /// the changes.
+        /// </summary>
+        private void RemoveRev(SchRestore_Revision revision)
+        {
+            Context.SchRestore_Rev2TargetDbs.DeleteAllOnSubmit(revision.SchRestore_Rev2TargetDbs);
+            Context.SchRestore_Revisions.DeleteOnSubmit(revision);
         }
 
         public bool DeleteDbFromRestoringHistory(int targetDatabaseId)
@@ -926,7 +938,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                     where targetdb.TaskId == rstask.Id
                     && targetdb.IsActive > 0
                     && targetdb.SqlServerId == sqlServerId
-                    && targetdb.TargetDatabaseName == targetDatabaseName
+                    && targetdb.DatabaseName == targetDatabaseName
                     select targetdb;
 
                 oDb = query_restore_targetdbs.FirstOrDefault();

@@ -160,7 +160,7 @@ namespace TalreRix.AgentBLL.DAL
 				connection = SettingsStorageHelper.TryOpenConnection(FileName, out errorMessage);
 
 				if (!String.IsNullOrEmpty(errorMessage))
-					_ErrorManager.AddError(ErrorSeverityType.Error, errorMessage);
+					_ErrorManager.AddError(ErrorSeverityType.Major, errorMessage);
 
 				return new SettingsStorageUpgradeResult(false, String.Empty, EventId.ReadyForWork);
 			}

@@ -132,7 +132,7 @@ namespace TalreRix.AgentBLL.DAL
                     throw new NullReferenceException(commandText);
                 }
                 var cmd = CoreConnection.CreateCommand();
-                cmd.Transaction = transaction;
+                cmd.Transaction = (SqlCeTransaction)transaction;
                 cmd.CommandText = commandText;
                 return new TalreRix.AgentBLL.DalServiceObjects.DbCommandWithLogging(cmd);
 

@@ -10,6 +10,7 @@ using TalreRix.AgentBLL.EventLogs;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.DAL;
+using EventId = TalreRix.SharedLocalBLL.DAL.EventId;
 
 namespace TalreRix.AgentBLL.DalFactories
 {

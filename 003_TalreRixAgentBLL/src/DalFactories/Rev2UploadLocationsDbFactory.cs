@@ -11,6 +11,7 @@ using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL;
 
 using TalreRix.StorageSharedTypes;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 
 namespace TalreRix.AgentBLL.DalFactories

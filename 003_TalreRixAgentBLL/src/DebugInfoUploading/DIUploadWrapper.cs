@@ -147,18 +147,18 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
         }
 
         /// <summary>
-        /// Every value, InternalError included, becomes Unknown.
+        /// Every value, InternalError included, becomes None.
         /// </summary>
         private RepoFailReason ConvertFailReason(AerFailReason aerFailReason)
         {
             switch (aerFailReason)
             {
                 case AerFailReason.Unknown:
-                    return RepoFailReason.Unknown;
+                    return RepoFailReason.None;
                 case AerFailReason.InternalError:
-                    return RepoFailReason.Unknown;
+                    return RepoFailReason.None;
                 default:
-                    return RepoFailReason.Unknown;
+                    return RepoFailReason.None;
             }
         }
 
@@ -173,12 +173,12 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
                     return ResultType.Success;
                 case AerResultType.Failed:
                 default:
-                    return ResultType.Failed;
+                    return ResultType.Fail;
             }
         }
 
         /// <summary>
-        /// A failure always maps to Resend, never WaitAndResend. RepoDoIt therefore returns these
+        /// A failure always maps to ReplayFromStart, never ReplayTheSame. RepoDoIt therefore returns these
         /// results without pausing, and MinutesToWait is not waited on there.
         /// </summary>
         private FaultReaction ConvertFaultReaction(AerOperationResult result)
@@ -187,7 +187,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
             {
                 return FaultReaction.None;
             }
-            return FaultReaction.Resend;
+            return FaultReaction.ReplayFromStart;
         }
     }
 }

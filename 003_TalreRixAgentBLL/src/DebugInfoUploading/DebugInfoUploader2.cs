@@ -61,14 +61,14 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
             {
                 _ErrorManager.AddError("HttpHandlerUrl is empty");
                 Thread.Sleep(LongTimeout);
-                return SubsequentAction.NextOneRequired;
+                return SubsequentAction.Break;
             }
 
             if (string.IsNullOrEmpty(_Args.ServiceUrl))
             {
                 _ErrorManager.AddError("ServiceUrl is empty");
                 Thread.Sleep(LongTimeout);
-                return SubsequentAction.NextOneRequired;
+                return SubsequentAction.Break;
             }
 
             _Service = new DIUploadWrapper(_ErrorManager, _SettingsStorage, _Args.ServiceUrl, _Args.HttpHandlerUrl);
@@ -92,7 +92,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
                     {                        
                         TryRollbackUpload(prepareErrorMessage);
                     }
-                    return SubsequentAction.NextOneRequired;
+                    return SubsequentAction.Break;
                 }
 
                 byte[] checkSum = GetCheckSum(archiveFilename);
@@ -124,7 +124,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
                 }
             }
             
-            return SubsequentAction.NextOneRequired;
+            return SubsequentAction.Break;
         }
 
         #region private methods
@@ -132,7 +132,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
         private void TryRollbackUpload(string errorMessage)
         {
             OperationResult result = RepoDoIt("RollbackDebugInfo", () => _Service.RollbackDebugInfo(_SessionKey, errorMessage));
-            if (result.Type != ResultType.OperationSuccesfullyPerformed)
+            if (result.Type != ResultType.Success)
             {
                 string logMessage = result.GetMessageForLog("RollbackDebugInfo");
                 _ErrorManager.AddError(logMessage);
@@ -149,7 +149,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
 
             OperationResult prepareUploadResult = RepoDoIt("StartUploadDebugInfo", () => _Service.StartUploadDebugInfo(_SessionKey, checksum));
             string msg = prepareUploadResult.GetMessageForLog("StartUploadDebugInfo");
-            if (prepareUploadResult.Type == ResultType.OperationSuccesfullyPerformed)
+            if (prepareUploadResult.Type == ResultType.Success)
             {
                 _ErrorManager.Log(msg);
             }
@@ -170,7 +170,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
             }
 
             OperationResult sendingDataResult = SendData(_SessionKey, archiveFilename, resumeOffset, dataLength);
-            if (sendingDataResult.Type != ResultType.OperationSuccesfullyPerformed)
+            if (sendingDataResult.Type != ResultType.Success)
             {
                 string fm = sendingDataResult.GetMessageForLog("SendData(71)");
                 return UploadAttemptResult.GetFailed(true, fm);
@@ -178,7 +178,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
 
             OperationResult commitResult = RepoDoIt("CommitDebugInfo", () => _Service.CommitDebugInfo(_SessionKey, checksum));
             string commitMsg = commitResult.GetMessageForLog("CommitDebugInfo");
-            if (commitResult.Type == ResultType.OperationSuccesfullyPerformed)
+            if (commitResult.Type == ResultType.Success)
             {
                 _ErrorManager.Log(commitMsg);
             }

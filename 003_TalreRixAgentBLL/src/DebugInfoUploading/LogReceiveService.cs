@@ -10,7 +10,7 @@ namespace TalreRix.AgentBLL.DebugInfoUploading
         {
             PrepareDebugInfoUploadResult result = new PrepareDebugInfoUploadResult
                                                       {
-                                                          Type = ResultType.OperationSuccesfullyPerformed
+                                                          Type = ResultType.Success
                                                       };
             return result;
         }

@@ -81,7 +81,7 @@ namespace TalreRix.AgentBLL.Downloading
                 report = string.Format("Email notification was successfully sent to {0}", emailRecipients);
 		        // On success the result text is the dated success line. On failure it holds the
 		        // collected error lines.
-		        strErrorResponses = report.FormatWithDate();
+		        strErrorResponses = TextWorker.FormatWithDate(report);
                 errorManager.Log(report);
             }
 		    else

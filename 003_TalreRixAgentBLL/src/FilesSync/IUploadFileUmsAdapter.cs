@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using CloudBLL.BLL;
 using UmsForAgent;
-using UMS.SharedTypes;
 
 namespace TalreRix.AgentBLL.FilesSync
 {

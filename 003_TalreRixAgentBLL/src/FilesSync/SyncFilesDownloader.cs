@@ -66,7 +66,7 @@ namespace TalreRix.AgentBLL.FilesSync
                 if (ti == null)
                 {
                     FileDownloadStatusModel.Inst.DownloadFullCompleted();
-                    return SubsequentAction.WaitForResponseTime;
+                    return SubsequentAction.ExecuteNextAfterPause;
                 }
                 if (FileDownloadStatusModel.Inst.NeedUpdateTaskDetails())
                 {
@@ -82,7 +82,7 @@ namespace TalreRix.AgentBLL.FilesSync
                     SetTaskDetails(task);
                     if (TaskDetails == null)
                     {
-                        return SubsequentAction.WaitForResponseTime;
+                        return SubsequentAction.ExecuteNextAfterPause;
                     }
                 }
 
@@ -90,7 +90,7 @@ namespace TalreRix.AgentBLL.FilesSync
                 {
                     var success = ExtractAzureCredentials(ti.StorageId);
                     if (!success)
-                        return SubsequentAction.WaitForResponseTime;
+                        return SubsequentAction.ExecuteNextAfterPause;
                 }
 
                 _ErrorManager.Log("Download started: {0}", ti.TargetPath);
@@ -163,9 +163,9 @@ namespace TalreRix.AgentBLL.FilesSync
                 ServiceManager.InstGuiStateSaver.SetGuiState(EGuiState.ErrorAndWaiting);
                 if (ti != null)
                     FileDownloadStatusModel.Inst.EndDownloadFile(ti, false);
-                return SubsequentAction.WaitForResponseTime;
+                return SubsequentAction.ExecuteNextAfterPause;
             }
-            return SubsequentAction.LoopImmediately;
+            return SubsequentAction.ExecuteNextWithoutPause;
         }
 
         private bool ExtractAzureCredentials(int storageId)

@@ -165,7 +165,7 @@ namespace TalreRix.AgentBLL.FilesSync
             catch (ThreadAbortException)
             {
                 _ErrorManager.Log("Thread was aborted.");
-                return SubsequentAction.Exit;
+                return SubsequentAction.Break;
             }
             catch (Exception ex)
             {
@@ -179,7 +179,7 @@ namespace TalreRix.AgentBLL.FilesSync
             {
                 _UploadWatcher.Start();
             }
-            return SubsequentAction.WaitForResponseTime;
+            return SubsequentAction.ExecuteNextAfterPause;
         }
 
         private bool ProcessStandardException(Exception ex)
@@ -199,7 +199,7 @@ namespace TalreRix.AgentBLL.FilesSync
         private SubsequentAction ExitOnStop()
         {
             _ErrorManager.Log("Thread was stopped.");
-            return SubsequentAction.Exit;
+            return SubsequentAction.Break;
         }
 
         private void ProcessFile(FileInfo fileInfo)

@@ -63,7 +63,7 @@ namespace TalreRix.AgentBLL.FilesSync
                 var start = DateTime.Now;
                 _ErrorManager.Log("Retrieve download queue...");                
                 FileBackupStatusModel.Inst.PreparingUpload();
-                // Takes at most FILE_PACK_COUNT (20) queued entries per pass; RepeatImmediate at
+                // Takes at most FILE_PACK_COUNT (20) queued entries per pass; ExecuteNextWithoutPause at
                 // the end makes the caller run the next batch straight away.
                 var fileSetFiles = SettingsFU.FileSetFiles.PendNextFilesForUpload(FILE_PACK_COUNT);
 
@@ -72,7 +72,7 @@ namespace TalreRix.AgentBLL.FilesSync
                     _ErrorManager.Log("There are no files to upload.");                    
                     FileBackupStatusModel.Inst.UploadingFullCompleted();
                     
-                    return SubsequentAction.WaitNewCommand;                    
+                    return SubsequentAction.ExecuteNextAfterPause;                    
                 }
 
                 // The task and its encrypted passphrase hash are loaded once and then reused for
@@ -159,7 +159,7 @@ namespace TalreRix.AgentBLL.FilesSync
                         start = DateTime.Now;
 
                         var actionResult = AddNewAzureUploader(blobIds[i].StorageId);
-                        if(actionResult != SubsequentAction.None)
+                        if(actionResult != SubsequentAction.Unknown)
                         {
                             // A failed credentials call ends the pass at once, skipping both
                             // deletion reporting and commit for this batch.
@@ -180,7 +180,7 @@ namespace TalreRix.AgentBLL.FilesSync
                     if(uploadResult != null)
                     {
                         // BreakUpload stops the batch at this file. Files already uploaded in this
-                        // pass are still committed below, but the pass then returns WaitNewCommand
+                        // pass are still committed below, but the pass then returns ExecuteNextAfterPause
                         // instead of fetching the next batch.
                         if(uploadResult.Reaction == FileUploadResultReaction.BreakUpload)
                         {
@@ -293,11 +293,11 @@ namespace TalreRix.AgentBLL.FilesSync
             // command.
             if (!iRollbackRequired)
             {
-                return SubsequentAction.RepeatImmediate;
+                return SubsequentAction.ExecuteNextWithoutPause;
             }
             else
             {
-                return SubsequentAction.WaitNewCommand;
+                return SubsequentAction.ExecuteNextAfterPause;
             }
         }
 
@@ -324,10 +324,10 @@ namespace TalreRix.AgentBLL.FilesSync
                 FileBackupStatusModel.Inst.NotifyAboutPause(TimeSpan.FromMinutes(result.MinutesToWait));
 
                 Thread.Sleep(TimeSpan.FromMinutes(result.MinutesToWait));
-                return SubsequentAction.RepeatImmediate;
+                return SubsequentAction.ExecuteNextWithoutPause;
 
             }
-            return SubsequentAction.WaitNewCommand;
+            return SubsequentAction.ExecuteNextAfterPause;
 
         }
 
@@ -373,7 +373,7 @@ namespace TalreRix.AgentBLL.FilesSync
 
             var uploader = new AzureFileUploader(_AzureCore,credentialsResult.Data, _ErrorManager);
             AzureUploaders.Add(iStorageId,uploader);                                        
-            return SubsequentAction.None;
+            return SubsequentAction.Unknown;
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace TalreRix.AgentBLL.FilesSync
     using TalreRix.SharedLocalBLL.UmsLight;
     using TalreRix.SharedLocalBLL.Ums;
 
-    using UMS.SharedTypes;
+    using TalreRix.SharedLocalBLL.DALSerializable;
 
     /// <summary>
     /// UploadFileUmsAdapter group is related to retrieving data for working with

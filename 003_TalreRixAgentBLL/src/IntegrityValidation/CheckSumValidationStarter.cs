@@ -34,8 +34,8 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 		}
 
 		/// <summary>
-		/// Validates at most one revision per call: Stop when a backup is running, nothing is
-		/// pending, the lock fails, the checksum mismatches or an error occurs; Continue only after
+		/// Validates at most one revision per call: ExecuteNextAfterPause when a backup is running, nothing is
+		/// pending, the lock fails, the checksum mismatches or an error occurs; ExecuteNextWithoutPause only after
 		/// a successful validation.
 		/// </summary>
 		public override SubsequentAction Execute()
@@ -44,7 +44,7 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 			{
 				var needStop = _LockedDbInfoCollector.IsNowBackuping();
 				if(needStop)
-					return SubsequentAction.Stop;
+					return SubsequentAction.ExecuteNextAfterPause;
 			}
 
 			var revisionInfo = _SdfChecksumWorker.GetFirstRevisionWithoutChecksums();
@@ -57,7 +57,7 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 					_ErrorManager.Log("There are no revisions to validate.");
 					LastInformActivityDate = DateTime.Today;
 				}
-				return SubsequentAction.Stop;
+				return SubsequentAction.ExecuteNextAfterPause;
 			}
 
 			long checkSum;
@@ -74,7 +74,7 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 					// finally block so the release matches this lock.
 					var lockReason = _LockedDbInfoCollector.OccupyDb(-2, revisionInfo.Instance, revisionInfo.Database, revisionInfo.FileName, ThreadType.Verification);
 					if(lockReason != LockFailReason.Empty)
-						return SubsequentAction.Stop;
+						return SubsequentAction.ExecuteNextAfterPause;
 				}
 
 				_ErrorManager.Log("Started validation of the {0} revision created on {1} of the {2}.{3} database", revisionInfo.Guid, revisionInfo.StartCreateTS.Local, revisionInfo.Instance, revisionInfo.Database);
@@ -126,7 +126,7 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 						RegisterEvent(EventId.RevisionCorrupted, revisionInfo, null, EventsType.Error);
 						if(_LockedDbInfoCollector != null)
 							_LockedDbInfoCollector.InformAboutCorruptedRevision(revisionInfo);
-						return SubsequentAction.Stop;
+						return SubsequentAction.ExecuteNextAfterPause;
 					}
 
 					var checkSumEnc = checksumCalculator.GetEncryptedCheckSum();
@@ -144,7 +144,7 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 			}
 			catch(ThreadAbortException)
 			{
-				return SubsequentAction.Stop;
+				return SubsequentAction.ExecuteNextAfterPause;
 			}
 			catch(Exception ex)
 			{
@@ -159,7 +159,7 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 					_SdfChecksumWorker.MarkAsErrorOnValidation(revisionInfo.Guid);
 
 				RegisterEvent(EventId.ValidationFileCheckern, revisionInfo, message, EventsType.Warning);
-				return SubsequentAction.Stop;
+				return SubsequentAction.ExecuteNextAfterPause;
 			}
 			finally
 			{
@@ -170,7 +170,7 @@ namespace TalreRix.AgentBLL.IntegrityValidation
 			_ErrorManager.Log("Revision was validated successfully");
 			_SdfChecksumWorker.SetRevisionChecksum(revisionInfo.Guid, ValidationStatus.Ok, checkSum);
 			RegisterEvent(EventId.ValidationOk, revisionInfo, message, EventsType.Info);
-			return SubsequentAction.Continue;
+			return SubsequentAction.ExecuteNextWithoutPause;
 		}
 
 		private string GetMessageFromException(Exception ex, LocalRevisionInfo revisionInfo)

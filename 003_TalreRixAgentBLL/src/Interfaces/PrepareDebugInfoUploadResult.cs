@@ -22,7 +22,7 @@ namespace TalreRix.AgentBLL.Interfaces
             var result = new
                 PrepareDebugInfoUploadResult
             {
-                Type = ResultType.FailButWillContinue,
+                Type = ResultType.Fail,
                 FaultReaction = reaction,
                 MinutesToWait = minutesToWait,
                 FailReason = reason,

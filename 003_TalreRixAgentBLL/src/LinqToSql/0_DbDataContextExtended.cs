@@ -220,6 +220,9 @@ namespace LinqToSql
     private string _SourceSqlServerName;
     private string _SourceDatabaseName;
     private string _DatabaseName;
+    private int _IsActive;
+    private int? _CloudDatabaseId;
+    private string _Parameters;
     private EntitySet<SchRestore_Rev2TargetDb> _SchRestore_Rev2TargetDbs;
     private EntityRef<SchRestore_Task> _SchRestore_Task;
 
@@ -363,6 +366,58 @@ namespace LinqToSql
       }
     }
 
+    /// <summary>
+    /// Greater than 0 while the task still restores into this database; 0 once it was given up
+    /// (for example after a name conflict).
+    /// </summary>
+    [Column(Storage = "_IsActive", DbType = "Int NOT NULL")]
+    public int IsActive
+    {
+      get { return _IsActive; }
+      set
+      {
+        if (_IsActive != value)
+        {
+          SendPropertyChanging();
+          _IsActive = value;
+          SendPropertyChanged("IsActive");
+        }
+      }
+    }
+
+    [Column(Storage = "_CloudDatabaseId", DbType = "Int")]
+    public int? CloudDatabaseId
+    {
+      get { return _CloudDatabaseId; }
+      set
+      {
+        if (_CloudDatabaseId != value)
+        {
+          SendPropertyChanging();
+          _CloudDatabaseId = value;
+          SendPropertyChanged("CloudDatabaseId");
+        }
+      }
+    }
+
+    /// <summary>
+    /// Not part of the optimistic concurrency check, for the same reason as SchRestore_Task.Parameters.
+    /// </summary>
+    [Column(Storage = "_Parameters", DbType = "NText", UpdateCheck = UpdateCheck.Never)]
+    public string Parameters
+    {
+      get { return _Parameters; }
+      set
+      {
+        if (_Parameters != value)
+        {
+          SendPropertyChanging();
+          _Parameters = value;
+          SendPropertyChanged("Parameters");
+        }
+      }
+    }
+
     [Association(Name = "SchRestore_TargetDatabase_SchRestore_Rev2TargetDb", Storage = "_SchRestore_Rev2TargetDbs", ThisKey = "Id", OtherKey = "TargetDatabaseId")]
     public EntitySet<SchRestore_Rev2TargetDb> SchRestore_Rev2TargetDbs
     {
@@ -452,6 +507,7 @@ namespace LinqToSql
     private int _Status;
     private int _SqlServerId;
     private string _Parameters;
+    private string _TargetDbNameTemplate;
     private EntitySet<SchRestore_Revision> _SchRestore_Revisions;
     private EntitySet<SchRestore_SourceDatabase> _SchRestore_SourceDatabases;
     private EntitySet<SchRestore_TargetDatabase> _SchRestore_TargetDatabases;
@@ -542,6 +598,25 @@ namespace LinqToSql
           SendPropertyChanging();
           _Parameters = value;
           SendPropertyChanged("Parameters");
+        }
+      }
+    }
+
+    /// <summary>
+    /// Copy of the task's target database name template (also kept in Parameters), so queries can
+    /// compare target databases against it.
+    /// </summary>
+    [Column(Storage = "_TargetDbNameTemplate", DbType = "NVarChar(256)")]
+    public string TargetDbNameTemplate
+    {
+      get { return _TargetDbNameTemplate; }
+      set
+      {
+        if (_TargetDbNameTemplate != value)
+        {
+          SendPropertyChanging();
+          _TargetDbNameTemplate = value;
+          SendPropertyChanged("TargetDbNameTemplate");
         }
       }
     }

@@ -289,9 +289,12 @@ namespace LinqToSql
 		private long _SizeToDownload;
 		
 		private System.Nullable<int> _SourceDatabaseId;
+		
+		private bool _IsGoingToBeDeleted;
 
         public SchRestore_Revision()
         {
+            _Database = default(EntityRef<SchRestore_SourceDatabase>);
             _SchRestore_Rev2TargetDbs = new EntitySet<SchRestore_Rev2TargetDb>(new Action<SchRestore_Rev2TargetDb>(attach_SchRestore_Rev2TargetDbs), new Action<SchRestore_Rev2TargetDb>(detach_SchRestore_Rev2TargetDbs));
             _SchRestore_Task = default(EntityRef<SchRestore_Task>);
         }
@@ -515,6 +518,61 @@ namespace LinqToSql
 				}
 			}
 		}
+		
+		/// <summary>
+		/// Set when the cloud reports the revision deleted; the row is kept until the history cleanup.
+		/// </summary>
+		[global::System.Data.Linq.Mapping.ColumnAttribute(Storage="_IsGoingToBeDeleted", DbType="Bit NOT NULL", UpdateCheck=UpdateCheck.Never)]
+		public bool IsGoingToBeDeleted
+		{
+			get
+			{
+				return this._IsGoingToBeDeleted;
+			}
+			set
+			{
+				if ((this._IsGoingToBeDeleted != value))
+				{
+					this.SendPropertyChanging();
+					this._IsGoingToBeDeleted = value;
+					this.SendPropertyChanged("IsGoingToBeDeleted");
+				}
+			}
+		}
+
+        private EntityRef<SchRestore_SourceDatabase> _Database;
+
+        /// <summary>
+        /// The source database the revision was made from (through SourceDatabaseId); null for a
+        /// revision with no source row.
+        /// </summary>
+        [global::System.Data.Linq.Mapping.AssociationAttribute(Name="SchRestore_SourceDatabase_SchRestore_Revision", Storage="_Database", ThisKey="SourceDatabaseId", OtherKey="Id", IsForeignKey=true)]
+        public SchRestore_SourceDatabase Database
+        {
+            get
+            {
+                return this._Database.Entity;
+            }
+            set
+            {
+                SchRestore_SourceDatabase previousValue = this._Database.Entity;
+                if (((previousValue != value)
+                   || (this._Database.HasLoadedOrAssignedValue == false)))
+                {
+                    this.SendPropertyChanging();
+                    this._Database.Entity = value;
+                    if ((value != default(SchRestore_SourceDatabase)))
+                    {
+                        this._SourceDatabaseId = value.Id;
+                    }
+                    else
+                    {
+                        this._SourceDatabaseId = default(System.Nullable<int>);
+                    }
+                    this.SendPropertyChanged("Database");
+                }
+            }
+        }
 
         private EntitySet<SchRestore_Rev2TargetDb> _SchRestore_Rev2TargetDbs;
 

@@ -7,6 +7,8 @@ namespace TalreRix.AgentBLL.Notifications
     {
         Error,
         SummaryReport,
-        DownloadReport
+        DownloadReport,
+
+        BackupReportFail = Error
     }
 }

@@ -267,7 +267,7 @@ namespace TalreRix.AgentBLL.Notifications
 			// from it right after.
 			if (emailSettings == null)
 				throw new NullReferenceException("EmailSettings");
-			var useSmtp = emailSettings.DeliveryMode == EmailDeliveryMode.SmtpServer;
+			var useSmtp = emailSettings.DeliveryMode == (int)NotificationDeliveryMode.Smtp;
 
 			StringBuilder sb = new StringBuilder();
 			sb.Append("<html><head></head><body>");

@@ -110,13 +110,13 @@ namespace TalreRix.AgentBLL.Notifications
                 {
                     _ErrorManager.Log("Your subscription plan doesn’t include Summary Reports. " +
                         "Please upgrade your subscription to use this feature.");
-                    return SubsequentAction.Disable;
+                    return SubsequentAction.Break;
                 }
                 if (_Sender is CloudNotificationSender && !_Features.CanDo(QuotaCanDo.UseEmailNotificationService))
                 {
                     _ErrorManager.Log("Your subscription plan doesn’t allow to use GalviRen Backup notification service. " +
                         "Please upgrade your subscription to use this feature.");
-                    return SubsequentAction.Disable;
+                    return SubsequentAction.Break;
                 }
             }
 
@@ -131,7 +131,7 @@ namespace TalreRix.AgentBLL.Notifications
                     _ErrorManager.Log(result);
                 }
             }
-            return SubsequentAction.DropAndEnqueueExecutor;
+            return SubsequentAction.ExecuteNextAfterPause;
         }
     }
 }

@@ -91,7 +91,7 @@ namespace RepositoryCode.HashListsUtils.Client
                 _ErrorManager.AddError("The downloaded hash list '{0}' does not match the server hash: expected {1} but was {2}.",
                     _HashListFile, ByteArray.BytesToString(serverHash), localHash == null ? "(none)" : ByteArray.BytesToString(localHash));
                 DeleteLocalCopy();
-                return RepoResultFactory.GetFailed(FaultReaction.SendFail);
+                return RepoResultFactory.GetFailed(FaultReaction.ReplayFromStart);
             }
             return result;
         }

@@ -79,7 +79,7 @@ namespace TalreRix.AgentBLL.Scheduling
 									var sError = RunScheduledBackupThreadFunc(settings, sqlServerInfo);
 									if (!string.IsNullOrEmpty(sError))
 									{
-										ErrorManager.AddError(ErrorSeverityType.SystemWarning, "RunScheduledBackupForAllSchedules: {0}", sError);
+										ErrorManager.AddError(ErrorSeverityType.Minor, "RunScheduledBackupForAllSchedules: {0}", sError);
 										// The first failing group stops the loop, and groups after
 										// it are not run.
 										break;

@@ -150,13 +150,13 @@ namespace TalreRix.AgentBLL.Scheduling
         }
 
         /// <summary>
-        /// WholeDatabase is always set; compression and encryption are added as flags. An empty or
+        /// Save is always set; compression and encryption are added as flags. An empty or
         /// null passphrase gives a null hash. This StorageInfo is compared against file headers in
         /// CanWriteToFile.
         /// </summary>
         StorageInfo GetStorageInfo(ScheduleInfo schedule, string instanceName, string dbName)
         {
-            var chainNodes = ChainNode.WholeDatabase;
+            var chainNodes = ChainNode.Save;
             if (schedule.Compress)
             {
                 chainNodes |= ChainNode.Compress;
@@ -192,7 +192,7 @@ namespace TalreRix.AgentBLL.Scheduling
             // Deduplication is requested only for non-full schedules whose chain has no usable
             // full backup (none recorded, or the next one must be full). This is decided from the
             // inputs, before any file checks below.
-            var enableDeduplication = schedule.BackupType != StorageSharedTypes.RevBackupType.FullDb && (lastFullRevision == null || lastFullRevision.NextRevMustBeFull);
+            var enableDeduplication = schedule.BackupType != StorageSharedTypes.RevBackupType.Full && (lastFullRevision == null || lastFullRevision.NextRevMustBeFull);
 
             var livestorageInfo = GetStorageInfo(schedule, sqlServerName, dbName);
             
@@ -202,7 +202,7 @@ namespace TalreRix.AgentBLL.Scheduling
 
             var fileStorageType = GetStorageType(schedule, startNewBackupset);
             // A new backup set must begin with a full backup, whatever type the schedule names.
-            var backupType = startNewBackupset ? StorageSharedTypes.RevBackupType.FullDb : schedule.BackupType;
+            var backupType = startNewBackupset ? StorageSharedTypes.RevBackupType.Full : schedule.BackupType;
             var shortBackupType = StorageFileNameGenerator.BackupTypeToShortString(backupType, fileStorageType);
 
             string defaultFileName;
@@ -227,8 +227,8 @@ namespace TalreRix.AgentBLL.Scheduling
                 {
                     // force to create new file even if schedule have flag - have all backups to the same file
                     startNewBackupset = true;
-                    fileStorageType = StorageSharedTypes.RevStorageType.SingleRevisionToFile;
-                    backupType = StorageSharedTypes.RevBackupType.FullDb;
+                    fileStorageType = StorageSharedTypes.RevStorageType.AllFragments;
+                    backupType = StorageSharedTypes.RevBackupType.Full;
                     shortBackupType = StorageFileNameGenerator.BackupTypeToShortString(backupType, fileStorageType);
                     defaultFileName = _FileNameGenerator.GetBackupNewFileName(schedule, sqlServerName, dbName, shortBackupType, currentDate);
                 }
@@ -244,12 +244,12 @@ namespace TalreRix.AgentBLL.Scheduling
             // missing or compatible.
             var newFileName = GetValidFileName(defaultFileName, livestorageInfo, startNewBackupset, out existingStorageInfo2);
 
-            // DefaultType (all revisions to one file) is resolved here. An existing compatible
+            // Unknown (all revisions to one file) is resolved here. An existing compatible
             // file means the backup is deduplicated into it; a missing file means a new
             // single-revision file.
-            if (fileStorageType == StorageSharedTypes.RevStorageType.DefaultType)
+            if (fileStorageType == StorageSharedTypes.RevStorageType.Unknown)
             {
-                fileStorageType = existingStorageInfo2 != null ? StorageSharedTypes.RevStorageType.DeduplicatedDb : StorageSharedTypes.RevStorageType.SingleRevisionToFile;
+                fileStorageType = existingStorageInfo2 != null ? StorageSharedTypes.RevStorageType.ChangedFragments : StorageSharedTypes.RevStorageType.AllFragments;
             }
             
             var result = new NewBackupRecommendation(newFileName, fileStorageType, backupType, enableDeduplication, reasonToNewBackupset);
@@ -284,7 +284,7 @@ namespace TalreRix.AgentBLL.Scheduling
                 return "Previous full backup is offline.";
             }
 
-            if (schedule.BackupType != StorageSharedTypes.RevBackupType.FullDb)
+            if (schedule.BackupType != StorageSharedTypes.RevBackupType.Full)
             {
                 // nothing, because we need new file only for full backup. Next version for diff. and log backups uses not the date of last full revision
 
@@ -376,32 +376,32 @@ namespace TalreRix.AgentBLL.Scheduling
 
         /// <summary>
         /// The order of checks decides the result. A new set always gets its own file. Non-full
-        /// schedules return Undefined before the single-file and deduplication flags are looked at.
-        /// DefaultType is resolved later from whether a compatible file exists.
+        /// schedules return Stream before the single-file and deduplication flags are looked at.
+        /// Unknown is resolved later from whether a compatible file exists.
         /// </summary>
         StorageSharedTypes.RevStorageType GetStorageType(ScheduleInfo schedule, bool newBackupSet)
         {
             if (newBackupSet)
             {
-                return StorageSharedTypes.RevStorageType.SingleRevisionToFile;
+                return StorageSharedTypes.RevStorageType.AllFragments;
             }
 
-            if (schedule.BackupType != StorageSharedTypes.RevBackupType.FullDb)
+            if (schedule.BackupType != StorageSharedTypes.RevBackupType.Full)
             {
-                return StorageSharedTypes.RevStorageType.Undefined;
+                return StorageSharedTypes.RevStorageType.Stream;
             }
 
             if (schedule.AllRevsToSingleFile)
             {
-                return StorageSharedTypes.RevStorageType.DefaultType;
+                return StorageSharedTypes.RevStorageType.Unknown;
             }
 
             if (!schedule.Deduplicate)
             {
-                return StorageSharedTypes.RevStorageType.SingleRevisionToFile;
+                return StorageSharedTypes.RevStorageType.AllFragments;
             }
 
-            return StorageSharedTypes.RevStorageType.DeduplicatedDb;
+            return StorageSharedTypes.RevStorageType.ChangedFragments;
         }
     }
 }

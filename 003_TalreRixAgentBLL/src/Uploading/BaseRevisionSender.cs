@@ -47,7 +47,7 @@ namespace TalreRix.AgentBLL.Uploading
 
         protected ChainNode GetChainNodes(string storageFile)
         {
-            ChainNode chainNode = ChainNode.BlockHash;
+            ChainNode chainNode = ChainNode.None;
             using (var dbViewer = new RepositoryBLL.DbViewer(storageFile, _ErrorManager))
             {
                 RepositoryBLL.RepoSections.StorageInfo repoStorage = dbViewer.GetFileHeader();
@@ -67,7 +67,7 @@ namespace TalreRix.AgentBLL.Uploading
             DataTransformer result;
             // When no step beyond block hashing is needed, no transformer is made and the caller
             // gets null.
-            if (chainNode == ChainNode.NotCompressedChunkCrc || chainNode == ChainNode.BlockHash)
+            if (chainNode == ChainNode.None)
             {
                 result = null;
             }

@@ -187,7 +187,7 @@ namespace TalreRix.AgentBLL.Uploading
             {
                 Type = CloudBLL.BLL.ResultType.Peremission,
                 FailReason = UmsFailReason.NoRequest,
-                FaultReaction = FaultReaction.NoBackup,
+                FaultReaction = FaultReaction.Skip,
                 MinutesToWait = 1
             };
         }
@@ -202,11 +202,11 @@ namespace TalreRix.AgentBLL.Uploading
             SourceFileName = string.Empty;
             switch (_UmsConnector.DebugMode)
             {
-                case DebugFlagsForUpload.OneMessagePackSource:
-                // The corrupted-source mode is missing from this first switch, so it hits default
+                case DebugFlagsForUpload.UploadWholeFile:
+                // Any other mode (DebugFlagsForUpload has no corrupted-source value) hits default
                 // and is reported as unknown.
-                case DebugFlagsForUpload.OnseMessagePackRevision:
-                case DebugFlagsForUpload.OnseMessagePackHash:
+                case DebugFlagsForUpload.UploadWholeRevision:
+                case DebugFlagsForUpload.UploadRevisionMetadata:
                     SourceFileName = _UploadHelper.LocalStorageFile;
                     break;
 
@@ -221,14 +221,13 @@ namespace TalreRix.AgentBLL.Uploading
 
             switch (_UmsConnector.DebugMode)
             {
-                case DebugFlagsForUpload.OneMessagePackSource:
-                case DebugFlagsForUpload.OnseMessagePackCorruptedSource:
+                case DebugFlagsForUpload.UploadWholeFile:
                     UploadLength = (new FileInfo(SourceFileName)).Length;
                     StartUploadOffset = 0;
                     break;
 
-                case DebugFlagsForUpload.OnseMessagePackRevision:
-                case DebugFlagsForUpload.OnseMessagePackHash:
+                case DebugFlagsForUpload.UploadWholeRevision:
+                case DebugFlagsForUpload.UploadRevisionMetadata:
                     UploadLength = _UploadHelper.RevisionForUpload.Length;
                     StartUploadOffset = _UploadHelper.RevisionForUpload.Offset;
 

@@ -59,7 +59,7 @@ namespace TalreRix.AgentBLL.Uploading
             if (_FeatureManager != null)
                 switch (revision.RevBackupType)
                 {
-                    case RevBackupType.Normal:
+                    case RevBackupType.Full:
                         if (!_FeatureManager.CanDo(QuotaCanDo.ManuallyUploadingRevision))
                         {
                             // The 0 and false arguments are identical in all three licence
@@ -67,13 +67,13 @@ namespace TalreRix.AgentBLL.Uploading
                             return new UploadStatusAndReason(RevisionUploadStatus.FailedLicenseError, EventId.ManualUploadingPaused_InvalidLicense, 0, false);
                         }
                         break;
-                    case RevBackupType.Schedule:
+                    case RevBackupType.Differential:
                         if (!_FeatureManager.CanDo(QuotaCanDo.SheduledUploadingRevision))
                         {
                             return new UploadStatusAndReason(RevisionUploadStatus.FailedLicenseError, EventId.AutoUploadingPaused_InvalidLicense, 0, false);
                         }
                         break;
-                    case RevBackupType.LiveSync:
+                    case RevBackupType.TransactionLog:
                         if (!_FeatureManager.CanDo(QuotaCanDo.LiveSync))
                         {
                             return new UploadStatusAndReason(RevisionUploadStatus.FailedLicenseError, EventId.LiveSyncPaused_InvalidLicense, 0, false);

@@ -6,7 +6,7 @@ using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Utils;
-using UploadStatus = TalreRix.StorageSharedTypes.UploadStatus;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 namespace TalreRix.AgentBLL.Uploading
 {

@@ -26,7 +26,7 @@ namespace TalreRix.AgentBLL.Uploading
         {
             return new StorageSharedTypes.OperationResult
                        {
-                           Type = ResultType.Failed,
+                           Type = ResultType.Fail,
                            FaultReaction = faultReaction,
                            MinutesToWait = SettingsStorage.Inst.DefaultServiceExceptionTimeout,
                            FailReason = reason
@@ -40,7 +40,7 @@ namespace TalreRix.AgentBLL.Uploading
         {
             return new StorageSharedTypes.OperationResult
                        {
-                           Type = ResultType.Failed,
+                           Type = ResultType.Fail,
                            FaultReaction = faultReaction,
                            MinutesToWait = minutesToWait
                        };
@@ -50,7 +50,7 @@ namespace TalreRix.AgentBLL.Uploading
         {
             return new StorageSharedTypes.OperationResult
             {
-                Type = ResultType.Failed,
+                Type = ResultType.Fail,
                 FailReason = reason,
                 FaultReaction = faultReaction,
                 MinutesToWait = minutesToWait
@@ -58,17 +58,17 @@ namespace TalreRix.AgentBLL.Uploading
         }
 
         /// <summary>
-        /// A failed prepare result also reports NotReady, so callers do not try to resume an
+        /// A failed prepare result also reports NotStarted, so callers do not try to resume an
         /// upload.
         /// </summary>
         public static StorageSharedTypes.PrepareUploadResult GetFailedPrepareUploadResult(FaultReaction faultReaction)
         {
             var result = new StorageSharedTypes.PrepareUploadResult
                              {
-                                 Type = ResultType.Failed,
+                                 Type = ResultType.Fail,
                                  FaultReaction = faultReaction,
                                  MinutesToWait = SettingsStorage.Inst.DefaultServiceExceptionTimeout,
-                                 Status = UploadStatus.NotReady
+                                 Status = UploadStatus.NotStarted
                              };
             return result;
         }

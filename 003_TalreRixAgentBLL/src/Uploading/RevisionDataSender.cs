@@ -36,10 +36,10 @@ namespace TalreRix.AgentBLL.Uploading
 			OperationResult result = RepoResultFactory.GetSuccess();
 			// A null state means a fresh upload. The data sections are then skipped, and only the
 			// metadata is sent.
-			if (state!=null && DetectNeedUpload(TransmittedSectionType.Data, state.Section))
+			if (state!=null && DetectNeedUpload(TransmittedSectionType.BackupData, state.Section))
 			{
 				result = SendDataSections(storageFile, getter, revisionId, state);
-				if (result.Type == ResultType.Failed)
+				if (result.Type == ResultType.Fail)
 				{
 					_ErrorManager.Log("SendDataSections-result:type-{0}, reaction-{1}, reason-{2}", result.Type, result.FaultReaction, result.FailReason);
 					return result;
@@ -54,7 +54,7 @@ namespace TalreRix.AgentBLL.Uploading
 			try
 			{
 				// An unsigned or bad fragment table stops the upload before any metadata is sent.
-				// FaultReaction.Fail with 0 minutes means no retry wait.
+				// FaultReaction.ReplayFromStart with 0 minutes means no retry wait.
 				isCorrectSign = IntegrityChecker.CheckSignedFile(fragmentsFileName, _ErrorManager, false);
 				if (!isCorrectSign)
 				{
@@ -70,10 +70,10 @@ namespace TalreRix.AgentBLL.Uploading
 			}
 
 			if (!isCorrectSign)
-				return RepoResultFactory.GetFailed(FaultReaction.Fail, 0);
+				return RepoResultFactory.GetFailed(FaultReaction.ReplayFromStart, 0);
 
 			result = SendAllMetadata(state, result, buffer, fragmentsFileName);
-			if (result.Type == ResultType.Failed)
+			if (result.Type == ResultType.Fail)
 				return result;
 
 			result = UploadLocationProxy.CommitRevision();
@@ -109,21 +109,21 @@ namespace TalreRix.AgentBLL.Uploading
 			// Metadata goes out in a fixed order: fragments, chains, hash list. Each step is
 			// skipped when the resume state shows it was already completed.
 			oResult = SendMetadata(buffer, fragmentsFileName, TransmittedSectionType.Fragments, oResult, state);
-			if (oResult.Type == ResultType.Failed)
+			if (oResult.Type == ResultType.Fail)
 			{
 				_ErrorManager.Log("SendFragments-result:type-{0}, reaction-{1}, reason-{2}", oResult.Type, oResult.FaultReaction, oResult.FailReason);
 				return oResult;
 			}
 
 			oResult = SendMetadata(buffer, _FilesForUpload.ChainsFile, TransmittedSectionType.Chains, oResult, state);
-			if (oResult.Type == ResultType.Failed)
+			if (oResult.Type == ResultType.Fail)
 			{
 				_ErrorManager.Log("SendChains-result:type-{0}, reaction-{1}, reason-{2}", oResult.Type, oResult.FaultReaction, oResult.FailReason);
 				return oResult;
 			}
 
 			oResult = SendMetadata(buffer, _FilesForUpload.HashesFile, TransmittedSectionType.HashList, oResult, state);
-			if (oResult.Type == ResultType.Failed)
+			if (oResult.Type == ResultType.Fail)
 			{
 				_ErrorManager.Log("HashList-result:type-{0}, reaction-{1}, reason-{2}", oResult.Type, oResult.FaultReaction, oResult.FailReason);
 				return oResult;
@@ -146,11 +146,11 @@ namespace TalreRix.AgentBLL.Uploading
 		{
 			int chunkIndex;
 			int fragmentIndex;
-			// Only an Idle state resumes mid-way. Any other status restarts from the beginning.
-			if (state!=null && state.Status==UploadStatus.Idle)
+			// Only an InProgressCurrent state resumes mid-way. Any other status restarts from the beginning.
+			if (state!=null && state.Status==UploadStatus.InProgressCurrent)
 			{
 				// Resume positions in the state are 1-based, while the presenter wants 0-based
-				// ones. For example, Section=Data (index 2) and ChunkIndex=3 resume at chunk 1,
+				// ones. For example, Section=BackupData (index 2) and ChunkIndex=3 resume at chunk 1,
 				// fragment 2.
 				chunkIndex = GetSectionIndex(state.Section) - 1;//нумерация в state начинается с 1
 				fragmentIndex = state.ChunkIndex - 1;
@@ -165,37 +165,37 @@ namespace TalreRix.AgentBLL.Uploading
 
 		/// <summary>
 		/// Returns false when errorSection lies later in the upload order (Data sections &lt;
-		/// Fragments &lt; Chains &lt; HashList &lt; Certificate) than currentSection. Such a
+		/// Fragments &lt; Chains &lt; HashList &lt; Finish) than currentSection. Such a
 		/// section was already sent and is skipped on resume.
 		/// </summary>
 		private bool DetectNeedUpload(TransmittedSectionType currentSection, TransmittedSectionType errorSection)
 		{
 			switch (currentSection)
 			{
-				case TransmittedSectionType.Header:
-				case TransmittedSectionType.Data:
-				case TransmittedSectionType.Index:
-				case TransmittedSectionType.Log:
-				case TransmittedSectionType.Footer:
+				case TransmittedSectionType.BackupMetadata:
+				case TransmittedSectionType.BackupData:
+				case TransmittedSectionType.BackupFilestreamMetadata:
+				case TransmittedSectionType.BackupFilestreamData:
+				case TransmittedSectionType.BackupLogAndMetadata:
 					if (errorSection == TransmittedSectionType.Fragments
 					    || errorSection == TransmittedSectionType.Chains
 					    || errorSection == TransmittedSectionType.HashList
-					    || errorSection == TransmittedSectionType.Certificate)
+					    || errorSection == TransmittedSectionType.Finish)
 						return false;
 					return true;
 				case TransmittedSectionType.Fragments:
 					if (errorSection == TransmittedSectionType.Chains
 						|| errorSection == TransmittedSectionType.HashList
-						|| errorSection == TransmittedSectionType.Certificate)
+						|| errorSection == TransmittedSectionType.Finish)
 						return false;
 					return true;
 				case TransmittedSectionType.Chains:
 					if (errorSection == TransmittedSectionType.HashList
-						|| errorSection == TransmittedSectionType.Certificate)
+						|| errorSection == TransmittedSectionType.Finish)
 						return false;
 					return true;
 				case TransmittedSectionType.HashList:
-					if (errorSection == TransmittedSectionType.Certificate)
+					if (errorSection == TransmittedSectionType.Finish)
 						return false;
 					return true;
 				default:
@@ -213,14 +213,14 @@ namespace TalreRix.AgentBLL.Uploading
 			
 			// A failure from an earlier section is passed through unchanged, so the later sections
 			// are never attempted.
-			if (result.Type == ResultType.Failed)
+			if (result.Type == ResultType.Fail)
 				return result;
 
 			using(MetadataPresenter presenter = CreatePresenterForMetadata(buffer, fileName, sectionType, state))
 			{
 				// A null presenter means Init reported an error, which has already been logged.
 				if (presenter == null)
-					return RepoResultFactory.GetFailed(FaultReaction.Fail, 0); 
+					return RepoResultFactory.GetFailed(FaultReaction.ReplayFromStart, 0); 
 				
 				var rStatus = _DataSender.UploadData(presenter, null, null);
 				return rStatus;
@@ -248,11 +248,11 @@ namespace TalreRix.AgentBLL.Uploading
 		{
 			switch(sectionIndex)
 			{
-				case 1:	return TransmittedSectionType.Header;
-				case 2: return TransmittedSectionType.Data;
-                case 3: return TransmittedSectionType.Index;
-                case 4: return TransmittedSectionType.Log;
-                case 5: return TransmittedSectionType.Footer;
+				case 1:	return TransmittedSectionType.BackupMetadata;
+				case 2: return TransmittedSectionType.BackupData;
+                case 3: return TransmittedSectionType.BackupFilestreamMetadata;
+                case 4: return TransmittedSectionType.BackupFilestreamData;
+                case 5: return TransmittedSectionType.BackupLogAndMetadata;
 					default: throw new NotSupportedException(sectionIndex.ToString());
 			}
 		}
@@ -261,15 +261,15 @@ namespace TalreRix.AgentBLL.Uploading
 		{
 			switch(sectionType)
 			{
-				case TransmittedSectionType.Header:
+				case TransmittedSectionType.BackupMetadata:
 					return 1;
-				case TransmittedSectionType.Data:
+				case TransmittedSectionType.BackupData:
 					return 2;
-				case TransmittedSectionType.Index:
+				case TransmittedSectionType.BackupFilestreamMetadata:
 					return 3;
-				case TransmittedSectionType.Log:
+				case TransmittedSectionType.BackupFilestreamData:
 					return 4;
-				case TransmittedSectionType.Footer:
+				case TransmittedSectionType.BackupLogAndMetadata:
 					return 5;
 				default: throw new NotSupportedException(sectionType.ToString());
 			}

@@ -330,7 +330,7 @@ namespace TalreRix.AgentBLL.Uploading
                     var section = RepoWriters.BaseRepoWriter.GetSectionByIndex(index);
                     int fragmentIdInServer;
                     //логи отправляем всегда - даже если там совпадут csum - это гарантировано.
-                    if (HashesFromServer == null || section == BackupSectionType.Logs || section ==  BackupSectionType.Dif)
+                    if (HashesFromServer == null || section == BackupSectionType.LogAndMetadata || section ==  BackupSectionType.LogAndMetadataEnd)
                     {
                         fragmentIdInServer = -1;
                     }

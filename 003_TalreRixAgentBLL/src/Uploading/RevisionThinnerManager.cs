@@ -55,7 +55,7 @@ namespace TalreRix.AgentBLL.Uploading
 			// On a resumed upload the local metadata files from the first attempt are reused. They
 			// are checked first, and only then is the restart point moved past the last fragment
 			// the server accepted.
-			if (prepareUploadResult.Status == UploadStatus.Interrupted)
+			if (prepareUploadResult.Status == UploadStatus.InProgressCurrent)
 			{
 				var validationMetadataResult = ValidateMetadata(prepareUploadResult);
 				if (!validationMetadataResult.SuccessfullyValidated)
@@ -100,9 +100,9 @@ namespace TalreRix.AgentBLL.Uploading
 			}
 
 			// Full copies are sent only when both this manager and the revision header require
-			// FullOnly. The metadata is then cut straight from the storage file, with no hash
+			// AllFragments. The metadata is then cut straight from the storage file, with no hash
 			// comparison.
-			if (_RevStorageType == RevStorageType.FullOnly  &&  revHeader.RevStorageType == RevStorageType.FullOnly)
+			if (_RevStorageType == RevStorageType.AllFragments  &&  revHeader.RevStorageType == RevStorageType.AllFragments)
 			{
 				//Создаем метаданные
 				_ErrorManager.Log("Full revision was required, local revision id ={0}", revisionForUpload.ID);
@@ -162,7 +162,7 @@ namespace TalreRix.AgentBLL.Uploading
 				// The thinner rebuilt the maps, so a resumed upload still has to advance past the
 				// server's last accepted fragment.
 				if (prepareUploadResult != null &&
-				    prepareUploadResult.Status == UploadStatus.Interrupted)
+				    prepareUploadResult.Status == UploadStatus.InProgressCurrent)
 				{
 					DetectFragmentForUpload(thinner.Maps, prepareUploadResult);
 				}
@@ -172,7 +172,7 @@ namespace TalreRix.AgentBLL.Uploading
 		}
 
 		/// <summary>
-		/// Returns null when there is no hash list file, when the file is empty, or when FullOnly
+		/// Returns null when there is no hash list file, when the file is empty, or when AllFragments
 		/// storage is used. An empty or failed file is deleted so it is not read again on the next
 		/// run.
 		/// </summary>
@@ -182,7 +182,7 @@ namespace TalreRix.AgentBLL.Uploading
 			try
 			{
 				var dummy = _HashListFile;
-				if (string.IsNullOrEmpty(dummy) || !File.Exists(dummy) || _RevStorageType == RevStorageType.FullOnly)
+				if (string.IsNullOrEmpty(dummy) || !File.Exists(dummy) || _RevStorageType == RevStorageType.AllFragments)
 				{
 					return null;
 				}
@@ -256,8 +256,8 @@ namespace TalreRix.AgentBLL.Uploading
 			var checkMetadataResult = string.Empty;
 
 			//В случае, если определение перешло в состояние запроса секции метаданных, не нужно проверять сам файл.
-			if ((state.Section != TransmittedSectionType.R0_DbMetadata || state.ChunkIndex != 0) &&
-				state.Section != TransmittedSectionType.Chain &&
+			if ((state.Section != TransmittedSectionType.BackupMetadata || state.ChunkIndex != 0) &&
+				state.Section != TransmittedSectionType.Chains &&
 				state.Section != TransmittedSectionType.HashList)
 			{
 				checkMetadataResult = (File.Exists(_FilesForUpload.FragmentsFile) == false) ? "FragmentsFile not found." : ValidateFragmentTable(state);
@@ -274,9 +274,9 @@ namespace TalreRix.AgentBLL.Uploading
 				return new ValidationResult(false, false);
 			}
 
-			// Relies on the enum order: every section up to R12_Logs belongs to backup data, which
+			// Relies on the enum order: every section up to BackupLogAndMetadata belongs to backup data, which
 			// is read through the fragment map.
-			if (state.Section <= TransmittedSectionType.R12_Logs &&	// Часть Backup-а
+			if (state.Section <= TransmittedSectionType.BackupLogAndMetadata &&	// Часть Backup-а
 				IntegrityChecker.CheckSignedFile(_FilesForUpload.FragmentMapFile, _ErrorManager, false) == false)
 			{
 				return new ValidationResult(false, false);
@@ -380,8 +380,8 @@ namespace TalreRix.AgentBLL.Uploading
 		/// </summary>
 		string ValidateFragmentTable(PrepareUploadResult state)
 		{
-			if (state.Section == TransmittedSectionType.Chain ||
-				state.Section == TransmittedSectionType.HashList || state.Section == TransmittedSectionType.Meta)
+			if (state.Section == TransmittedSectionType.Chains ||
+				state.Section == TransmittedSectionType.HashList || state.Section == TransmittedSectionType.Fragments)
 			{
 				return string.Empty; // Для таблицы сверки цепочек, хэшей и метаинформации свой алгоритм проверки.
 			}
@@ -393,7 +393,7 @@ namespace TalreRix.AgentBLL.Uploading
 				// that is read from the start.
 				reader.BaseStream.Position = reader.BaseStream.Length;
 				var tailMarker = new HashMarkerReader(reader);
-				tailMarker.ReadFrom(HashMarkerReader.ReaderPosition.Tail);
+				tailMarker.ReadFrom(HashMarkerReader.ReaderPosition.AtSectionEnd);
 
 				reader.BaseStream.Position = 0;
 				var totalCountFragmentsInBase = 0;
@@ -426,8 +426,8 @@ namespace TalreRix.AgentBLL.Uploading
 		//Используется при продолжении передачи ревизии.
 		public void DetectFragmentForUpload(int[][] maps, PrepareUploadResult state)
 		{
-			if (state.Section == TransmittedSectionType.Chain ||
-				state.Section == TransmittedSectionType.HashList || state.Section == TransmittedSectionType.Meta)
+			if (state.Section == TransmittedSectionType.Chains ||
+				state.Section == TransmittedSectionType.HashList || state.Section == TransmittedSectionType.Fragments)
 			{
 				DetectMetadataFragmentForUpload(state);
 				return;
@@ -442,10 +442,10 @@ namespace TalreRix.AgentBLL.Uploading
 
 			switch (state.Section)
 			{
-				case TransmittedSectionType.Chain:
+				case TransmittedSectionType.Chains:
 					fileName = _FilesForUpload.ChainsFile;
 					break;
-				case TransmittedSectionType.Meta:
+				case TransmittedSectionType.Fragments:
 					fileName = _FilesForUpload.FragmentsFile;
 					break;
 				case TransmittedSectionType.HashList:
@@ -459,7 +459,7 @@ namespace TalreRix.AgentBLL.Uploading
 				// Устанавливаем значение искомой позиции и читаем маркер конца файла.
 				oFileReader.BaseStream.Position = oFileReader.BaseStream.Length;
 				var tailMarker = new HashMarkerReader(oFileReader);
-				tailMarker.ReadFrom(HashMarkerReader.ReaderPosition.Tail);
+				tailMarker.ReadFrom(HashMarkerReader.ReaderPosition.AtSectionEnd);
 
 				iFragmentLength = (int)tailMarker.FragmentLength;
 			}
@@ -485,23 +485,23 @@ namespace TalreRix.AgentBLL.Uploading
 		}
 
 		/// <summary>
-		/// Metadata goes in the order Meta, Chain, HashList, Manifest. Any other section is left
+		/// Metadata goes in the order Fragments, Chains, HashList, Finish. Any other section is left
 		/// unchanged.
 		/// </summary>
 		private void SetNextSectionForRevisionMetadata(PrepareUploadResult state)
 		{
 			switch (state.Section)
 			{
-				case TransmittedSectionType.Meta:
-					state.Section = TransmittedSectionType.Chain;
+				case TransmittedSectionType.Fragments:
+					state.Section = TransmittedSectionType.Chains;
 					state.ChunkIndex = 0;
 					break;
-				case TransmittedSectionType.Chain:
+				case TransmittedSectionType.Chains:
 					state.Section = TransmittedSectionType.HashList;
 					state.ChunkIndex = 0;
 					break;
 				case TransmittedSectionType.HashList:
-					state.Section = TransmittedSectionType.Manifest;
+					state.Section = TransmittedSectionType.Finish;
 					state.ChunkIndex = 0;
 					break;
 			}
@@ -536,7 +536,7 @@ namespace TalreRix.AgentBLL.Uploading
 
 					state.Section = Convert(iSectionId);
 					// Backup sections resume at chunk 1 and metadata sections at chunk 0.
-					state.ChunkIndex = state.Section < TransmittedSectionType.Meta ? 1 : 0;
+					state.ChunkIndex = state.Section <= TransmittedSectionType.BackupLogAndMetadata ? 1 : 0;
 				}
 			}
 		}
@@ -546,19 +546,19 @@ namespace TalreRix.AgentBLL.Uploading
 			switch (i)
 			{
 				case 0:
-					return TransmittedSectionType.R0_DbMetadata;
+					return TransmittedSectionType.BackupMetadata;
 				case 1:
-					return TransmittedSectionType.R01_TransLogHead;
+					return TransmittedSectionType.BackupData;
 				case 2:
-					return TransmittedSectionType.R1_MainData;
+					return TransmittedSectionType.BackupFilestreamMetadata;
 				case 3:
-					return TransmittedSectionType.R11_Logs;
+					return TransmittedSectionType.BackupFilestreamData;
 				case 4:
-					return TransmittedSectionType.R12_Logs;
+					return TransmittedSectionType.BackupLogAndMetadata;
 				case 5:
-					return TransmittedSectionType.Meta;
+					return TransmittedSectionType.Fragments;
 				case 6:
-					return TransmittedSectionType.Chain;
+					return TransmittedSectionType.Chains;
 				case 7:
 					return TransmittedSectionType.HashList;
 				default:

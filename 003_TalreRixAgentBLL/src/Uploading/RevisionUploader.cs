@@ -12,6 +12,7 @@ using FaultReaction = TalreRix.StorageSharedTypes.FaultReaction;
 using RepoFailReason = TalreRix.StorageSharedTypes.RepoFailReason;
 using OperationResult = CloudBLL.BLL.OperationResult;
 using ResultType = CloudBLL.BLL.ResultType;
+using UploadStatus = TalreRix.StorageSharedTypes.UploadStatus;
 
 namespace TalreRix.AgentBLL.Uploading
 {
@@ -125,20 +126,20 @@ namespace TalreRix.AgentBLL.Uploading
 
     public StorageSharedTypes.OperationResult ValidateOperationResult(StorageSharedTypes.OperationResult result, Dictionary<Type, string> unknownValues)
     {
-      // An unreadable ResultType makes the whole reply meaningless, so it is failed with NoRepeat
+      // An unreadable ResultType makes the whole reply meaningless, so it is failed with Skip
       // and a 1-minute wait.
       if (unknownValues.ContainsKey(typeof(StorageSharedTypes.ResultType)))
       {
         _ErrorManager.Log(InvalidEnumValue("ResultType", unknownValues[typeof(StorageSharedTypes.ResultType)]));
-        return StorageSharedTypes.OperationResult.GetFailed(FaultReaction.NoRepeat, 1);
+        return StorageSharedTypes.OperationResult.GetFailed(FaultReaction.Skip, 1);
       }
 
-      if (result.Type == StorageSharedTypes.ResultType.Successed)
+      if (result.Type == StorageSharedTypes.ResultType.Success)
       {
         if (unknownValues.ContainsKey(typeof(FaultReaction)))
         {
           _ErrorManager.Log(InvalidEnumValue("FaultReaction", unknownValues[typeof(FaultReaction)]));
-          return StorageSharedTypes.OperationResult.GetFailed(FaultReaction.NoRepeat, 1);
+          return StorageSharedTypes.OperationResult.GetFailed(FaultReaction.Skip, 1);
         }
 
         // An unknown RepoFailReason is only logged. The reply keeps its original result.
@@ -154,19 +155,19 @@ namespace TalreRix.AgentBLL.Uploading
     public PrepareUploadResult ValidatePrepareUploadResult(PrepareUploadResult result, Dictionary<Type, string> unknownValues)
     {
       var result2 = ValidateOperationResult(result, unknownValues);
-      // UploadStatus and section values are checked only when the validated type is None.
-      if (result2.Type == StorageSharedTypes.ResultType.None)
+      // UploadStatus and section values are checked only when the validated type is Success.
+      if (result2.Type == StorageSharedTypes.ResultType.Success)
       {
         if (unknownValues.ContainsKey(typeof(UploadStatus)))
         {
           _ErrorManager.Log(InvalidEnumValue("UploadStatus", unknownValues[typeof(UploadStatus)]));
-          return PrepareUploadResult.GetFailed(UploadStatus.None, FaultReaction.NoRepeat, RepoFailReason.UnknownError, 1);
+          return PrepareUploadResult.GetFailed(UploadStatus.NotStarted, FaultReaction.Skip, RepoFailReason.None, 1);
         }
 
         if (unknownValues.ContainsKey(typeof(StorageSharedTypes.TransmittedSectionType)))
         {
           _ErrorManager.Log(InvalidEnumValue("TransmittedSectionType", unknownValues[typeof(StorageSharedTypes.TransmittedSectionType)]));
-          return PrepareUploadResult.GetFailed(UploadStatus.None, FaultReaction.NoRepeat, RepoFailReason.UnknownError, 1);
+          return PrepareUploadResult.GetFailed(UploadStatus.NotStarted, FaultReaction.Skip, RepoFailReason.None, 1);
         }
       }
 

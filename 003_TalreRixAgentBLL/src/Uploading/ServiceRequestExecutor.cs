@@ -28,7 +28,7 @@ namespace TalreRix.AgentBLL.Uploading
         }
 
         /// <summary>
-        /// Runs func until there is a result to return. Only failures marked WaitAndResend are
+        /// Runs func until there is a result to return. Only failures marked ReplayTheSame are
         /// retried against AttemptCount. WebException retries are not counted, so the loop keeps
         /// going for as long as the network keeps failing.
         /// </summary>
@@ -47,27 +47,27 @@ namespace TalreRix.AgentBLL.Uploading
                     if ( string.IsNullOrEmpty( operation ) == false )
                         _ErrorManager.Log( result.GetMessageForLog( operation ) );
 
-                    if ( result.Type == ResultType.Failed && result.FaultReaction == FaultReaction.WaitAndResend )
+                    if ( result.Type == ResultType.Fail && result.FaultReaction == FaultReaction.ReplayTheSame )
                     {
                         TimeSpan timeSpan = TimeSpan.FromMinutes( result.MinutesToWait );
                         if ( UploadProgress != null )
                             UploadProgress.NotifyAboutPause( timeSpan );
 
                         // With AttemptCount 3, func runs at most three times and sleeps three
-                        // times, the last sleep just before Stop is returned. With AttemptCount 0
+                        // times, the last sleep just before Skip is returned. With AttemptCount 0
                         // or 1 it runs once.
                         _ErrorManager.Sleep( timeSpan );
                         iAttemptCount--;
                         if ( iAttemptCount > 0 ) continue;
-                        // Stop tells the caller not to resend once the attempts are used up.
-                        result.FaultReaction = FaultReaction.Stop;
+                        // Skip tells the caller not to resend once the attempts are used up.
+                        result.FaultReaction = FaultReaction.Skip;
                     }
 
                     return result;
                 }
                 catch ( ThreadAbortException )
                 {
-                    var traResult = RepoResultFactory.GetFailed( FaultReaction.SendFail );
+                    var traResult = RepoResultFactory.GetFailed( FaultReaction.ReplayFromStart );
                     return traResult;
                 }
                 catch ( WebException ex )
@@ -97,14 +97,14 @@ namespace TalreRix.AgentBLL.Uploading
                         {
                         }
                         _ErrorManager.AddError( new KnownException( "Server was unable to process request." ) );
-                        var result = RepoResultFactory.GetFailed( RepoFailReason.InternalError
-                            , FaultReaction.SendFail, _SettingsStorage.SoapExceptionTimeout );
+                        var result = RepoResultFactory.GetFailed( RepoFailReason.ExceptionOnServer
+                            , FaultReaction.ReplayFromStart, _SettingsStorage.SoapExceptionTimeout );
                         return result;
                     }
 
-                    // Any other exception ends the loop at once with SendFail, without waiting.
+                    // Any other exception ends the loop at once with ReplayFromStart, without waiting.
                     _ErrorManager.AddError( x );
-                    var result2 = RepoResultFactory.GetFailed( FaultReaction.SendFail );
+                    var result2 = RepoResultFactory.GetFailed( FaultReaction.ReplayFromStart );
                     return result2;
                 }
             }

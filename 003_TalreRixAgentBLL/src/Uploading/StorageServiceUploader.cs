@@ -85,7 +85,7 @@ namespace TalreRix.AgentBLL.Uploading
             {
                 if (!FindRevision(RevisionInfo))
                 {
-                    res = UploadResult.GetFailed(FaultReaction.Fault, 0);
+                    res = UploadResult.GetFailed(FaultReaction.ReplayFromStart, 0);
                     lastLocalProblemType = AgentUploadProblemType.RevisionNotFound;
                 }
                 else
@@ -94,9 +94,9 @@ namespace TalreRix.AgentBLL.Uploading
 
                     if (res.Type == ResultType.Fail)
                     {
-                        // Only these two reactions roll the revision back on the server; a plain
-                        // Fault leaves it as is.
-                        if (res.FaultReaction == FaultReaction.RetryUpload || res.FaultReaction == FaultReaction.FaultAssureRollback)
+                        // Only this reaction rolls the revision back on the server; a plain
+                        // ReplayFromStart leaves it as is.
+                        if (res.FaultReaction == FaultReaction.ReplayFromStartWithRollback)
                         {
                             if (_UmsConnector.RepoService != null)
                                 RepoDoIt("RollbackRevision", delegate
@@ -112,15 +112,15 @@ namespace TalreRix.AgentBLL.Uploading
             catch (ThinRevisionException e)
             {
                 _ErrorManager.AddError(e);
-                res = UploadResult.GetFailed(FaultReaction.Fault, 0);
+                res = UploadResult.GetFailed(FaultReaction.ReplayFromStart, 0);
                 lastLocalProblemType = AgentUploadProblemType.ThinningError;
             }
             catch (RevisionNotFoundException e)
             {
                 _ErrorManager.AddError(e);
-                // A revision that disappears mid-upload asks for an assured rollback, unlike the
+                // A revision that disappears mid-upload asks for a rollback, unlike the
                 // other caught errors.
-                res = UploadResult.GetFailed(FaultReaction.FaultAssureRollback, 0);
+                res = UploadResult.GetFailed(FaultReaction.ReplayFromStartWithRollback, 0);
                 lastLocalProblemType = AgentUploadProblemType.RevisionNotFound;
             }
             catch (Exception e)
@@ -129,7 +129,7 @@ namespace TalreRix.AgentBLL.Uploading
                 if (!(e is System.Threading.ThreadAbortException))
                     _ErrorManager.AddError(e);
                 lastLocalProblemType = AgentUploadProblemType.Exception;
-                res = UploadResult.GetFailed(FaultReaction.Fault, 0);
+                res = UploadResult.GetFailed(FaultReaction.ReplayFromStart, 0);
             }
             _ErrorManager.Log(res.GetMessageForLog(string.Format("UploadRevision ({0})", revInfoStr)));
 
@@ -165,7 +165,7 @@ namespace TalreRix.AgentBLL.Uploading
                 return res;
 
             // In debug mode only debug information is uploaded and the revision data is not sent.
-            if (_UmsConnector.DebugMode != DebugFlagsForUpload.NoDebug)
+            if (_UmsConnector.DebugMode != DebugFlagsForUpload.Unknown)
             {
                 if (_DebugUploader == null)
                     _DebugUploader = new DebugInfoUploader(_ErrorManager, _SettingsStorage, _UmsConnector, _UploadHelper);
@@ -175,11 +175,11 @@ namespace TalreRix.AgentBLL.Uploading
             if (!FindAndSendChecksums())
             {
                 _ErrorManager.Log("Checksum error occurred when validating backup integrity in the GalviRen Backup web storage.");
-                return new UploadResult() { Type = ResultType.Fail, FailReason = UmsFailReason.ChecksumError, FaultReaction = FaultReaction.RetryUpload };
+                return new UploadResult() { Type = ResultType.Fail, FailReason = UmsFailReason.ChecksumError, FaultReaction = FaultReaction.ReplayFromStartWithRollback };
             }
 
             UploadResult uploadResult;
-            if (_UploadHelper.RevisionInfo.RevStorageType == RevStorageType.All)
+            if (_UploadHelper.RevisionInfo.RevStorageType == RevStorageType.Stream)
                 uploadResult = StartUploadStream(revisionGuid, localStorageFile, instanceName, database);
             else
                 uploadResult = StartUploadData(revisionGuid, localStorageFile, instanceName, database);
@@ -205,7 +205,7 @@ namespace TalreRix.AgentBLL.Uploading
             // The hash list file name is fixed per instance and database; it is passed to the
             // thinner and sender even when no download happens for log-only revisions.
             downloadedFile = HashListDownloader.GetCloudHashListFileName(sqlServerInstance, database);
-            if (revStorageType != RevStorageType.LogOnly)
+            if (revStorageType != RevStorageType.Stream)
             {
                 operationRes = TryDownloadHashList(downloadedFile);
                 res = CheckCanContinue(operationRes);
@@ -226,13 +226,13 @@ namespace TalreRix.AgentBLL.Uploading
             res = CheckCanContinue(new OperationResult() { Type = StorageSharedTypes.ResultType.Success });
             if (res.Type == ResultType.Fail)
                 return res;
-            // Corrupted prepared metadata is answered with RetryUpload, so the caller rolls back
+            // Corrupted prepared metadata is answered with ReplayFromStartWithRollback, so the caller rolls back
             // and the next attempt prepares everything again.
             if (thinningResult.NeedRollback)
             {
                 _ErrorManager.Log("Previously prepared revision map and hashtable were corrupted. Data will be prepared again.",
                                    operationRes.Type, operationRes.FaultReaction);
-                return UploadResult.GetFailed(FaultReaction.RetryUpload, 0);
+                return UploadResult.GetFailed(FaultReaction.ReplayFromStartWithRollback, 0);
             }
 
             // A zero chunk count or data size means thinning produced nothing to send, which is
@@ -241,7 +241,7 @@ namespace TalreRix.AgentBLL.Uploading
             {
                 _ErrorManager.AddError("Rev {0}. block count={1}, appr rev len={2}, data size for sending={3}, resuming={4}, metadataWasRecreated={5}",
                                revisionGuid, thinningResult.TotalCountChunksForSending, thinningResult.EstimatedDataSize, thinningResult.DataSizeForSending, _UmsConnector.ResumeUpload, thinningResult.MetadataWasRecreated);
-                return UploadResult.GetFailed(FaultReaction.RetryUpload, 0);
+                return UploadResult.GetFailed(FaultReaction.ReplayFromStartWithRollback, 0);
             }
 
             operationRes = TryStartRevision(sqlServerInstance, database, revisionGuid, revStorageType, thinningResult.TotalCountChunksForSending, thinningResult.DataSizeForSending, thinningResult.EstimatedDataSize);
@@ -331,7 +331,7 @@ namespace TalreRix.AgentBLL.Uploading
             // The log block count is the block total and the revision length serves as both the
             // data size and the estimated size.
             operationRes = TryStartRevision(sqlServerInstance,
-                                        database, revisionGuid, RevStorageType.All, logSize, _UploadHelper.RevisionForUpload.Length, _UploadHelper.RevisionForUpload.Length);
+                                        database, revisionGuid, RevStorageType.Stream, logSize, _UploadHelper.RevisionForUpload.Length, _UploadHelper.RevisionForUpload.Length);
             res = UploadResult.ConvertFrom(operationRes);
             if (res.Type == ResultType.Fail)
                 return res;
@@ -349,7 +349,7 @@ namespace TalreRix.AgentBLL.Uploading
 
         /// <summary>
         /// Returns false when the server reports corrupted revisions, and the caller then answers
-        /// with a checksum error and RetryUpload.
+        /// with a checksum error and ReplayFromStartWithRollback.
         /// </summary>
         private bool FindAndSendChecksums()
         {
@@ -395,10 +395,10 @@ namespace TalreRix.AgentBLL.Uploading
             PrepareUploadResult rslt = prepUploadResult as PrepareUploadResult;
             if (rslt == null)
                 return prepUploadResult;
-            // Corrupted or broken server-side data is turned into RetryUpload so the upload is
+            // Corrupted or broken server-side data is turned into ReplayFromStartWithRollback so the upload is
             // rolled back and prepared again.
-            if (rslt.Status == UploadStatus.FailCorruptedData || rslt.Status == UploadStatus.UploadBrokenOrCorrupted)
-                rslt.FaultReaction = FaultReaction.RetryUpload;
+            if (rslt.FailReason == RepoFailReason.RevisionCorrupted || rslt.FailReason == RepoFailReason.RevisionCorrutpedOnServer)
+                rslt.FaultReaction = FaultReaction.ReplayFromStartWithRollback;
 
             return rslt;
         }

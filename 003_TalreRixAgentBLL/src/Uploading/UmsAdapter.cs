@@ -228,7 +228,7 @@ namespace TalreRix.AgentBLL.Uploading
       var cloudEndTime = RevisionForUpload.UploadLocation.CloudExpirationDate;
       if (cloudEndTime.IsNull)
       {
-        _ErrorManager.AddError(ErrorSeverityType.Important, "Revision {0} have expiration date {1}", RevisionForUpload.Guid, cloudEndTime.Local);
+        _ErrorManager.AddError(ErrorSeverityType.Major, "Revision {0} have expiration date {1}", RevisionForUpload.Guid, cloudEndTime.Local);
       }
       else
       {

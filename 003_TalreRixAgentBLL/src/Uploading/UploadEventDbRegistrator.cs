@@ -7,6 +7,7 @@ using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.AgentBLL.DAL;
 using TalreRix.StorageSharedTypes;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 namespace TalreRix.AgentBLL.Uploading
 {
@@ -61,7 +62,7 @@ namespace TalreRix.AgentBLL.Uploading
                     // An expired differential copy is dropped before any upload. The check runs
                     // again on every attempt, so a copy that expires during a retry wait is
                     // skipped on the next pass.
-                    if (revision.RevBackupType == RevBackupType.Diff && revision.HasRev2Loc &&
+                    if (revision.RevBackupType == RevBackupType.Differential && revision.HasRev2Loc &&
                         !revision.UploadLocation.CloudExpirationDate.IsNull && revision.UploadLocation.CloudExpirationDate.Utc < DateTime.UtcNow)
                     {
                         _ErrorManager.Log("ExpirationDate={0}", revision.UploadLocation.CloudExpirationDate.Utc);

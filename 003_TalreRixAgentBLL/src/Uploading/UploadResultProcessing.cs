@@ -33,9 +33,9 @@ namespace TalreRix.AgentBLL.Uploading
             // precedence over them.
             switch (result.FaultReaction)
             {
-                case FaultReaction.PassVariableTimeout:
+                case FaultReaction.ReplayTheSame:
                     return RevisionUploadStatus.CommonError;
-                case FaultReaction.DenyDbUploading:
+                case FaultReaction.PlayNext:
                     return RevisionUploadStatus.RevisionStorageFileNotFound;
             }
 

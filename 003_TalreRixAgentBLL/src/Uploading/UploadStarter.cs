@@ -6,6 +6,7 @@ using TalreRix.AgentBLL.DAL;
 using TalreRix.AgentBLL.EventLogs;
 using TalreRix.AgentBLL.OutputListeners;
 using TalreRix.RepositoryBLL.Interfaces;
+using TalreRix.RepositoryBLL.ErrorListeners;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
@@ -13,6 +14,7 @@ using TalreRix.StorageSharedTypes;
 using UMS.Rest.Agent;
 using UMS.SharedTypes;
 using TalreRix.AgentBLL.Providers;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 namespace TalreRix.AgentBLL.Uploading
 {

@@ -76,7 +76,7 @@ namespace TalreRix.AgentBLL.Uploading
                 }
                 catch (Exception ex)
                 {
-                    _ErrorManager.AddError(ErrorSeverityType.Critical, ex);
+                    _ErrorManager.AddError(ErrorSeverityType.Сritical, ex);
                 }
             }
         }
@@ -115,7 +115,7 @@ namespace TalreRix.AgentBLL.Uploading
                     // cleared.
                     var lockReason = _LockedDbInfoCollector.OccupyDb(threadId, revision.Instance, revision.Database, revision.FileName, ThreadType.Upload);
                     //Если блокировка не удалась, то ничего не делаем, чтобы следующий тред не смог взять ту же базу.
-                    if (lockReason != LockFailReason.NoReason)
+                    if (lockReason != LockFailReason.None)
                     {
                         _DbProxy.MarkRevisionAsDelayed(revision, true);
                         return RevisionUploadStatus.Delayed;

@@ -12,6 +12,7 @@ using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
 using Revision = TalreRix.RepositoryBLL.Domain.Revision;
+using UploadStatus = TalreRix.StorageSharedTypes.UploadStatus;
 
 namespace TalreRix.AgentBLL.Uploading
 {

@@ -106,7 +106,7 @@ namespace TalreRix.AgentBLL
 
         private void CreateDecompressingStream(ChainNode chainNodes)
         {
-            if ((chainNodes & ChainNode.Compressed) == ChainNode.Compressed)
+            if ((chainNodes & ChainNode.Compress) == ChainNode.Compress)
             {
                 var compressStrem = new CompressReadingStream(TopChainNode);
                 TopChainNode = compressStrem;
@@ -115,7 +115,7 @@ namespace TalreRix.AgentBLL
 
         private void CreateReadingStream(int revisionId, string storagePath, IErrorManager errorManager, ChainNode chainNodes)
         {
-            if ((chainNodes & ChainNode.Diskstream) == ChainNode.Diskstream)
+            if ((chainNodes & ChainNode.Save) == ChainNode.Save)
             {
                 var storageReference = new RepoReadingStream2(errorManager, storagePath, revisionId, false);
                 TransferInfo = storageReference;
@@ -125,7 +125,7 @@ namespace TalreRix.AgentBLL
 
         private void CreateDecryptingStream(string passPhrase, StorageInfo storageInfo, ChainNode chainNodes)
         {
-            if ((chainNodes & ChainNode.Encrypted) == ChainNode.Encrypted)
+            if ((chainNodes & ChainNode.Encrypt) == ChainNode.Encrypt)
             {
                 if (string.IsNullOrEmpty(passPhrase))
                     throw new ArgumentException("Empty passphrase.");
@@ -236,7 +236,7 @@ namespace TalreRix.AgentBLL
                 // представленные типами данных text, ntext, image, xml, и varchar(max) read
                 // размер передаваемых данных может быть больше чем  прочитано за один ход,
                 // поэтому current_size должен быть разным 16*1024
-                if (_RestoreOperation && readBuffer != null && readBuffer.BlockType >= BackupSectionType.PreambleStart && _ProcessedCount < size)
+                if (_RestoreOperation && readBuffer != null && readBuffer.BlockType >= BackupSectionType.Metadata && _ProcessedCount < size)
                 {
                     cnt = _ProcessedCount;
                     for (; readBuffer != null && cnt < size; )

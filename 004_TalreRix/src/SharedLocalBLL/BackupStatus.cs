@@ -28,6 +28,20 @@ namespace TalreRix.SharedLocalBLL
         /// Backup has been failed.
         /// </summary>
         [Description("Failed")]
-        Failed
+        Failed,
+        /// <summary>
+        /// The backup file is damaged (its checksum does not match).
+        /// </summary>
+        [Description("Broken")]
+        Broken,
+
+        Created = InProgress,
+        Normal = Completed,
+        Ok = Completed,
+        Success = Completed,
+        Active = Completed,
+        Error = Failed,
+        Fail = Failed,
+        BackupFailed = Failed
     }
 }

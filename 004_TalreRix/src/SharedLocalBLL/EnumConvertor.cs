@@ -2,6 +2,7 @@ using CloudBLL.BLL;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 using System;
 
 namespace TalreRix.SharedLocalBLL
@@ -264,7 +265,7 @@ namespace TalreRix.SharedLocalBLL
                     return "Full";
                 case TalreRix.StorageSharedTypes.RevBackupType.Differential:
                     return "Differential";
-                case TalreRix.StorageSharedTypes.RevBackupType.Log:
+                case TalreRix.StorageSharedTypes.RevBackupType.TransactionLog:
                     return "Transaction log";
                 default:
                     return "Unknown";
@@ -280,14 +281,14 @@ namespace TalreRix.SharedLocalBLL
             switch (backupType)
             {
                 case TalreRix.StorageSharedTypes.RevBackupType.Full:
-                    if (storageType == TalreRix.StorageSharedTypes.RevStorageType.Deduplication)
+                    if (storageType == TalreRix.StorageSharedTypes.RevStorageType.ChangedFragments)
                     {
                         return "Full deduplicated";
                     }
                     return "Full";
                 case TalreRix.StorageSharedTypes.RevBackupType.Differential:
                     return "Differential";
-                case TalreRix.StorageSharedTypes.RevBackupType.Log:
+                case TalreRix.StorageSharedTypes.RevBackupType.TransactionLog:
                     return "Transaction log";
                 default:
                     throw new NotSupportedException(backupType.ToString());
@@ -307,7 +308,7 @@ namespace TalreRix.SharedLocalBLL
                 case CloudBLL.BLL.RevBackupType.Full:
                     return TalreRix.StorageSharedTypes.RevBackupType.Full;
                 case CloudBLL.BLL.RevBackupType.Log:
-                    return TalreRix.StorageSharedTypes.RevBackupType.Log;
+                    return TalreRix.StorageSharedTypes.RevBackupType.TransactionLog;
                 case CloudBLL.BLL.RevBackupType.Unknown:
                 default:
                     return TalreRix.StorageSharedTypes.RevBackupType.Unknown;
@@ -321,11 +322,11 @@ namespace TalreRix.SharedLocalBLL
             switch (revStorageType)
             {
                 case CloudBLL.BLL.RevStorageType.SingleFile:
-                    return TalreRix.StorageSharedTypes.RevStorageType.SingleFile;
+                    return TalreRix.StorageSharedTypes.RevStorageType.AllFragments;
                 case CloudBLL.BLL.RevStorageType.Striped:
-                    return TalreRix.StorageSharedTypes.RevStorageType.Striped;
+                    return TalreRix.StorageSharedTypes.RevStorageType.AllFragments;
                 case CloudBLL.BLL.RevStorageType.Deduplication:
-                    return TalreRix.StorageSharedTypes.RevStorageType.Deduplication;
+                    return TalreRix.StorageSharedTypes.RevStorageType.ChangedFragments;
                 case CloudBLL.BLL.RevStorageType.Unknown:
                 default:
                     return TalreRix.StorageSharedTypes.RevStorageType.Unknown;
@@ -336,11 +337,11 @@ namespace TalreRix.SharedLocalBLL
         {
             switch (fileType)
             {
-                case DatabaseFileType.Row:
+                case DatabaseFileType.Data:
                     return "Rows Data";
                 case DatabaseFileType.Log:
                     return "Log";
-                case DatabaseFileType.Filestream:
+                case DatabaseFileType.FileStream:
                     return "Filestream";
                 case DatabaseFileType.FullText:
                     return "Full Text";

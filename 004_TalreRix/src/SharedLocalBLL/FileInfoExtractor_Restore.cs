@@ -49,7 +49,7 @@ namespace TalreRix.SharedLocalBLL
             if (revisionInfo == null)
                 return string.Empty;
             // A changed-blocks revision with no previous revision id cannot be restored by itself.
-            if (_StorageInfo.SingleRevisionInFile && revisionInfo.RevStorageType == RevStorageType.ChangedBlocksOnly
+            if (_StorageInfo.SingleRevisionInFile && revisionInfo.RevStorageType == RevStorageType.ChangedFragments
                 && revisionInfo.PrevRevisionId == System.Guid.Empty)
             {
                 return "The required backup cannot be found in the specified folder. This backup is required to restore the specified backup.";

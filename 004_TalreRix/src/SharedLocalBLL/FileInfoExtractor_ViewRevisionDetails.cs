@@ -2,7 +2,6 @@ using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Domain;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
-using TalreRix.SharedLocalBLL.CloudHosted;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.DALSerializable;
 

@@ -22,6 +22,7 @@ namespace TalreRix.SharedLocalBLL
         SetupOption = 12,
         TestStorage = 13,
         ViewStatistics = 14,
+        GettingMetadata = 15,
 
         FullBackup = Backup,
         TransactionLogBackup = BackupTransactionLog,

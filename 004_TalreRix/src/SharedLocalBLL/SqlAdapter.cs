@@ -69,6 +69,14 @@ namespace TalreRix.SharedLocalBLL
         {
         }
 
+        /// <param name="instance">
+        /// A server as the GUI keeps it; with Windows authentication its login is not used.
+        /// </param>
+        public SqlAdapter(SqlServersInfo instance)
+            : this(ConnectionStringBuilder.GetConnectionString(instance.Name, instance.WinAuth ? null : instance.Login, instance.Password))
+        {
+        }
+
         public SqlAdapter(string instance, string database, string login, string password)
             : this(ConnectionStringBuilder.GetConnectionString(instance, database, login, password))
         {

@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using Ionic.Utils.Zip;
+using Ionic.Zip;
 using Microsoft.Win32;
 
 using TalreRix.GuiTool.Engine;

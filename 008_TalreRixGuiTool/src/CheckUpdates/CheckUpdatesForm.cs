@@ -4,7 +4,7 @@ using System.IO;
 using System.Net;
 using System.Threading;
 using System.Windows.Forms;
-using Ionic.Utils.Zip;
+using Ionic.Zip;
 using Microsoft.Win32;
 
 using TalreRix.GuiTool.Engine;
@@ -232,7 +232,7 @@ namespace TalreRix.GuiTool.CheckUpdates
                         throw new InvalidDataException(
                             string.Format("Invalid entry name in the update archive: {0}", ze.FileName));
 
-                    ze.ExtractWithPassword(tempPath, true, _Checker.Password);
+                    ze.ExtractWithPassword(tempPath, ExtractExistingFileAction.OverwriteSilently, _Checker.Password);
                     SetupFileName = ze.FileName;
                 }
 

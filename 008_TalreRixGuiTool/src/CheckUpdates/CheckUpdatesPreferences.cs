@@ -16,6 +16,8 @@ namespace TalreRix.GuiTool.CheckUpdates
         Daily = 1,
         Weekly = 7,
         Biweekly = 14,
-        Monthly = 30
+        Monthly = 30,
+        // Checks on every call, whatever the date of the last check.
+        EveryTime = -1
     }
 }

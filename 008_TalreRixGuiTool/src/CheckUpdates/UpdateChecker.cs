@@ -6,7 +6,6 @@ using Microsoft.Win32;
 using TalreRix.SharedLocalBLL;
 using CloudBLL;
 using CloudBLL.BLL;
-using CloudBLL.Service;
 using TalreRix.GuiTool.Ums;
 using System.Net;
 
@@ -69,7 +68,7 @@ namespace TalreRix.GuiTool.CheckUpdates
 
             if (response.Type == ResultType.Failure)
             {
-                throw new WebException(TalreRix.SharedLocalBLL.Ums.BaseUmsWrapper.GetErrorMessage(response));
+                throw new WebException(TalreRix.SharedLocalBLL.Ums.UmsResultManager.GetShortErrorMessage(response.FailReason));
             }
             UpdateInfo = response.VersionInfo;
             NeedUpdate = needUpdate(TalreRix.SharedLocalBLL.AppInfo.Version, response.VersionInfo.NewAgentVersion);

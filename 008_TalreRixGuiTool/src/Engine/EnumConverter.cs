@@ -40,6 +40,9 @@ namespace TalreRix.GuiTool.Engine
 		{
 			switch(rangeType)
 			{
+				case HistoryRangeType.LastDay: return "Last day";
+				case HistoryRangeType.LastWeek: return "Last week";
+				case HistoryRangeType.Full: return "Full";
 				case HistoryRangeType.Today: return "Today";
 				case HistoryRangeType.Yesterday: return "Yesterday";
 				case HistoryRangeType.LastThreeDays: return "Last 3 days";

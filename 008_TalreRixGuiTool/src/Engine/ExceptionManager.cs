@@ -18,9 +18,17 @@ namespace TalreRix.GuiTool.Engine
            var url = "https://aer.errorreports.example/ErrorReportingService.asmx";
            var agentId = AppActivationInfo.AgentID;
 
-           var sender = new GuiErrorReportSender(url, AppInfo.FullName, needExit);
-           var message = new ErrorMessage(Aer.SenderType.Gui, agentId, AppInfo.Version, sText, sStackTrace);
-           sender.SendReport(message);
+           var sender = new ErrorReportSender(url);
+           var message = new ErrorMessage(ErrorReporter.Aer.SenderType.GuiTool, ErrorReporter.Aer.SeverityType.Critical, ErrorReporter.Aer.PriorityType.Major, agentId, AppInfo.Version, sText, sStackTrace);
+           // As the library's SendingListener does, an unreachable service loses the report.
+           try
+           {
+               sender.SendReport(message);
+           }
+           catch (System.Net.WebException)
+           { }
+           if (needExit)
+               System.Windows.Forms.Application.Exit();
         }
 
         /// <summary>

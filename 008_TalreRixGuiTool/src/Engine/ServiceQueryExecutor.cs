@@ -64,7 +64,17 @@ namespace TalreRix.GuiTool.Engine
 
 		public bool IsServiceInstalled()
 		{
-			ServiceController[] services = ServiceController.GetServices();
+			ServiceController[] services;
+			try
+			{
+				services = ServiceController.GetServices();
+			}
+			catch (NotImplementedException)
+			{
+				// Mono has no service list; the agent may still run there (mono-service), so it
+				// counts as installed and a missing agent shows as not running.
+				return true;
+			}
 			foreach (ServiceController service in services)
 			{
 				if (service.ServiceName == ToolEnvironment.AgentServiceName)

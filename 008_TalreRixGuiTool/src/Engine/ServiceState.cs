@@ -10,6 +10,8 @@ namespace TalreRix.GuiTool.Engine
     {
         Running = 0, 
         NotRunning = 1, 
-        NotInstalled = 2
+        NotInstalled = 2, 
+        // Not known yet: the agent has not been asked.
+        Unknown = 3
     }
 }

@@ -8,11 +8,9 @@ using System.Xml;
 using Microsoft.Win32;
 using TalreRix.AgentBLL;
 using TalreRix.GuiTool.CheckUpdates;
-using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
-using TalreRix.SharedLocalBLL.SerializableTypes;
 
 namespace TalreRix.GuiTool.Engine
 {
@@ -69,7 +67,7 @@ namespace TalreRix.GuiTool.Engine
                 using( SqlAdapter talreRix = new SqlAdapter( instance ) )
                 {
                     talreRix.Open();
-                    List<string> names = talreRix.GetDbList();
+                    List<string> names = talreRix.GetDbNames();
 
                     foreach( string name in names )
                     {

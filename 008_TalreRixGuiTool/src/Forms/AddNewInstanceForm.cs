@@ -344,7 +344,7 @@ namespace TalreRix.GuiTool.Forms
                 try
                 {
                     sqlAdapter.Open();
-                    userIsSA = sqlAdapter.Has_SA_Privilege();
+                    userIsSA = sqlAdapter.CanBackupAndRestore();
                     return string.Empty;
                 }
                 catch (SqlException ex)

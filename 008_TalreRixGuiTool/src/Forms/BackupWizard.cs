@@ -12,7 +12,6 @@ using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using System.Web.Services.Protocols;
 using System.ServiceProcess;
-using TalreRix.RepositoryBLL.Security;
 using TalreRix.GuiTool.Utils;
 using TalreRix.RepositoryBLL.Utils;
 
@@ -489,13 +488,13 @@ namespace TalreRix.GuiTool.Forms
                 
                 try
                 {
-                    SqlAdapter da = new SqlAdapter(instance, login, password);
+                    SqlAdapter da = new SqlAdapter(ConnectionStringBuilder.GetConnectionString(instance, login, password));
                     da.Open();
 
                     // The credentials step is needed when no login was entered or the login lacks
-                    // the privilege Has_SA_Privilege checks. Logins are read only in that case;
+                    // the privilege CanBackupAndRestore checks. Logins are read only in that case;
                     // otherwise the array is empty, never null.
-                    bNeedCredentialsStep = string.IsNullOrEmpty(login) || !da.Has_SA_Privilege();
+                    bNeedCredentialsStep = string.IsNullOrEmpty(login) || !da.CanBackupAndRestore();
                     oLogins = (bNeedCredentialsStep ) ? da.GetSqlLogins().ToArray() : new string[0];
                     if(bNeedCredentialsStep)
                     {
@@ -608,12 +607,12 @@ namespace TalreRix.GuiTool.Forms
 
                 try
                 {
-                    SqlAdapter da = new SqlAdapter(instance, login, password);
+                    SqlAdapter da = new SqlAdapter(ConnectionStringBuilder.GetConnectionString(instance, login, password));
                     da.Open();
 
                     // Same privilege test as the first step, but here a failure is an error, not a
                     // reason to ask for credentials.
-                    bool needCredentialsStep = !da.Has_SA_Privilege();
+                    bool needCredentialsStep = !da.CanBackupAndRestore();
 
                     sError = needCredentialsStep ? "Selected account does not have permissions to back up databases." : string.Empty;
                 }

@@ -653,7 +653,7 @@ namespace TalreRix.GuiTool.Forms
                             using (SharedLocalBLL.SqlAdapter oSqlAdapter = new SharedLocalBLL.SqlAdapter(oInstance))
                             {
                                 oSqlAdapter.Open();
-                                bHasSaPermission = oSqlAdapter.Has_SA_Privilege();
+                                bHasSaPermission = oSqlAdapter.CanBackupAndRestore();
                             }
                         }
                         catch (System.Data.SqlClient.SqlException ex)
@@ -839,7 +839,7 @@ namespace TalreRix.GuiTool.Forms
                 if (scheduleActionControl.Action != UserControls.ScheduleActionControl.ScheduleAction.Edit)
                 {
                     Schedule.Status = (scheduleActionControl.Action == GuiTool.UserControls.ScheduleActionControl.ScheduleAction.Activate)
-                        ? SharedLocalBLL.DAL.ScheduleStatus.Enabled : SharedLocalBLL.DAL.ScheduleStatus.Disabled;
+                        ? SharedLocalBLL.DAL.CommonStatus.Enabled : SharedLocalBLL.DAL.CommonStatus.Disabled;
 
                     Thread appTread = new Thread(
                         delegate()
@@ -972,7 +972,7 @@ namespace TalreRix.GuiTool.Forms
                 backupOptionControl.Passphrase =		Schedule.PassPhrase;
                 backupOptionControl.CanModifyCompressEncrypt = false;
                 backupOptionControl.WhenCreateNewStorageFile = Schedule.StorageRecreationPeriod;
-                backupOptionControl.SavedFilesCount = Schedule.HowManyFilesCanBeStored;
+                backupOptionControl.SavedFilesCount = Schedule.StoredBackupsetCount;
                 
                 uploadingDatabaseControl.Passphrase = Schedule.PassPhrase;
                 uploadingDatabaseControl.CanModifyPassphrase = false;
@@ -1041,12 +1041,12 @@ namespace TalreRix.GuiTool.Forms
             s.BackupFileTemplate = backupOptionControl.FileNameTemplate;
 
             s.StorageRecreationPeriod = backupOptionControl.WhenCreateNewStorageFile;
-            s.HowManyFilesCanBeStored = backupOptionControl.SavedFilesCount;
+            s.StoredBackupsetCount = backupOptionControl.SavedFilesCount;
 
             s.Schedule = TalreRix.SharedLocalBLL.DAL.ScheduleTime.ToXml(_ScheduleTime);
             s.StartDate = scheduleControl.StartDate;
 
-            s.Status = SharedLocalBLL.DAL.ScheduleStatus.Enabled;
+            s.Status = SharedLocalBLL.DAL.CommonStatus.Enabled;
             return s;
         }
 
@@ -1054,7 +1054,7 @@ namespace TalreRix.GuiTool.Forms
         {
             TalreRix.SharedLocalBLL.DAL.ServiceQueryBoolResult revisionStatus;
 
-            if (Schedule.Status == TalreRix.SharedLocalBLL.DAL.ScheduleStatus.Disabled)
+            if (Schedule.Status == TalreRix.SharedLocalBLL.DAL.CommonStatus.Disabled)
             {
                 revisionStatus = Environment.ServiceWrapper.HasNotUploadedRevision(InstanceInfo);
                 if (!String.IsNullOrEmpty(revisionStatus.Error))
@@ -1098,7 +1098,7 @@ namespace TalreRix.GuiTool.Forms
             {
                 if (credentialsControl.UseCreateNewUser)
                 {
-                    _Adapter.CreateSA_User(credentialsControl.Login, credentialsControl.Password, credentialsControl.EnforcePasswordPolicy);
+                    _Adapter.CreateSA_SqlUser(credentialsControl.Login, credentialsControl.Password, credentialsControl.EnforcePasswordPolicy);
                 }
                 else if (_NeedGrantSA && _HasSA_Priv)
                 {
@@ -1107,7 +1107,7 @@ namespace TalreRix.GuiTool.Forms
                         string loginForAdd = TalreRix.GuiTool.Engine.ToolEnvironment.GetSqlCBA_ServiceUser();
                         if (!_Adapter.ExistsLogin(loginForAdd))
                         {
-                            _Adapter.CreateSA_User(loginForAdd);
+                            _Adapter.CreateSA_WinUser(loginForAdd);
                         }
                         else
                         {
@@ -1209,7 +1209,7 @@ namespace TalreRix.GuiTool.Forms
                 Schedule = result.Schedule;
                 if (ScheduleExists)
                 {
-                    scheduleActionControl.Mode = (Schedule.Status == TalreRix.SharedLocalBLL.DAL.ScheduleStatus.Enabled) ?
+                    scheduleActionControl.Mode = (Schedule.Status == TalreRix.SharedLocalBLL.DAL.CommonStatus.Enabled) ?
                             UserControls.ScheduleActionControl.EditMode.EditActiveSchedule : UserControls.ScheduleActionControl.EditMode.EditInactiveSchedule;
                 }
                 else
@@ -1324,7 +1324,7 @@ namespace TalreRix.GuiTool.Forms
             try
             {
                 _Adapter.Open();
-                _HasSA_Priv = _Adapter.Has_SA_Privilege();
+                _HasSA_Priv = _Adapter.CanBackupAndRestore();
                 logins = _Adapter.GetSqlLogins().ToArray();
                 _IsIntegratedSecurityOnly = _Adapter.IsIntegratedSecurityOnly();
 

@@ -9,27 +9,17 @@ using System.Threading;
 using TenTec.Windows.iGridLib;
 
 using TalreRix.RepositoryBLL;
-using TalreRix.AgentBLL.Loggers;
 using TalreRix.SharedLocalBLL;
-using TalreRix.SharedLocalBLL.Consts;
-using TalreRix.SharedLocalBLL.BackupConfig;
-using TalreRix.SharedLocalBLL.Common.Extensions;
+using TalreRix.SharedLocalBLL.DAL;
 
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.RepositoryBLL.Interfaces;
+using TalreRix.RepositoryBLL.RepoSections;
 
 using TalreRix.AgentBLL.BackupDB;
-using TalreRix.AgentBLL.BackupDB.FileExtensions;
-using TalreRix.AgentBLL.BackupDB.DataLinks;
-using TalreRix.AgentBLL.BackupDB.DataLinks.FTP;
-using TalreRix.AgentBLL.BackupDB.DataLinks.SFTP;
-using TalreRix.AgentBLL.BackupDB.DataLinks.AmazonS3;
 using TalreRix.AgentBLL.BackupDB.Configurations;
-using TalreRix.AgentBLL.BackupDB.Engine.Entries;
 
 using TalreRix.GuiTool.Engine;
-using TalreRix.GuiTool.Consts;
-using TalreRix.GuiTool.DataSources;
 
 using TalreRix.GuiTool.UserControls;
 
@@ -510,10 +500,10 @@ namespace TalreRix.GuiTool.Forms
             {
                 try
                 {
-                    SqlAdapter sqlAdapter = new SqlAdapter(instance, login, password);
+                    SqlAdapter sqlAdapter = new SqlAdapter(ConnectionStringBuilder.GetConnectionString(instance, login, password));
                     sqlAdapter.Open();
                                         
-                    bool hasSaPrivilege = sqlAdapter.Has_SA_Privilege();
+                    bool hasSaPrivilege = sqlAdapter.CanBackupAndRestore();
                     string sError = hasSaPrivilege ? string.Empty : "The specified account doesn’t have enough permissions to restore a database.";
 
                     bool bDbExists = sqlAdapter.IsDbExists(db);
@@ -587,52 +577,30 @@ namespace TalreRix.GuiTool.Forms
 
         #region Restore
 
-        private ConfigurationForServer BuildRestoreCommand()
+        private ConfigurationRestore BuildRestoreCommand()
         {
-            List<string> ArgList = new List<string>();
-            // The verb and the backup file name come first as positional arguments, and the
-            // switches follow.
-            ArgList.Add("restore"); 
-            ArgList.Add(restoreFileControl.FileName);
-
-            ArgList.Add(string.Format("/revision:{0}", restoreFileControl.RevisionId));
-
-            if (!restoreDestinationControl.ToDatabase)
+            // A restore to a file reads only the backup file and needs no server. With Windows
+            // authentication (OwnAuth) no credentials are passed.
+            ConnectionSettings connection = new ConnectionSettings();
+            if (restoreDestinationControl.ToDatabase)
             {
-                ArgList.Add(string.Format("/backupfile:{0}", restoreDestinationControl.FileName));
-            } else
-            {
-                ArgList.Add(string.Format("/server:{0}", restoreDestinationControl.SourceDb.InstanceName));
-                ArgList.Add(string.Format("/db:{0}", restoreDestinationControl.SourceDb.DatabaseName));
-                // With Windows authentication no credentials are passed.
-                if (!restoreDestinationControl.SourceDb.WinAuth)
-                {
-                    ArgList.Add(string.Format("/login:{0}", restoreDestinationControl.SourceDb.Login));
-                    ArgList.Add(string.Format("/pwd:{0}", restoreDestinationControl.SourceDb.Password));
-                }
+                connection.Instance = restoreDestinationControl.SourceDb.InstanceName;
+                connection.Database = restoreDestinationControl.SourceDb.DatabaseName;
+                connection.OwnAuth = restoreDestinationControl.SourceDb.WinAuth;
+                connection.Login = restoreDestinationControl.SourceDb.Login;
+                connection.Password = restoreDestinationControl.SourceDb.Password;
             }
 
-            // Exactly one of the key switch or /noencrypt is always passed.
-            if (restoreFileControl.NeedDecrypt)
-            {
-                ArgList.Add(string.Format("/encryptionkey:{0}", restoreFileControl.Passphrase));
-            }
-            else
-            {
-                ArgList.Add("/noencrypt");
-            }
+            // The data files keep the "Restore As" paths set in the options step on the file list
+            // of the worker that read it (RESTORE ... MOVE).
+            RestoringSettings settings = new RestoringSettings();
+            settings.Replace = restoreOptionsControl.ReplaceDb;
+            settings.DataFiles = BackupFileInfoForRestore.ConvertOrCopyArray(_RestoreWorker != null ? _RestoreWorker.FileList : null, string.Empty, string.Empty);
 
-            if (restoreOptionsControl.ReplaceDb)
-            {
-                ArgList.Add("/replace");
-            }
-
-            ArgList.Add("/sync");
-            ArgList.Add("/log");
-
-            // The cast assumes the "restore" verb makes CreateInstance return a
-            // ConfigurationForServer. Any other type throws InvalidCastException.
-            ConfigurationForServer cfg = (ConfigurationForServer)BaseConfiguration.CreateInstance(ArgList.ToArray());
+            // Without a passphrase the file is read without decryption.
+            ConfigurationRestore cfg = ConfigurationRestore.CreateRestoreConfiguration(restoreFileControl.FileName, restoreFileControl.RevisionId, Guid.Empty,
+                restoreFileControl.NeedDecrypt ? restoreFileControl.Passphrase : null, connection, settings);
+            cfg.NeedLogging = true;
             return cfg;
         }
 
@@ -662,7 +630,7 @@ namespace TalreRix.GuiTool.Forms
                 {
                     if (bRestoreToFile)
                     {
-                        _RestoreWorker.Merge(restoreCmd, false);
+                        _RestoreWorker.Merge(restoreCmd.StorageFile, restoreCmd.RevisionId, restoreDestinationControl.FileName, restoreCmd.PassPhrase, false);
                     }
                     else
                     {
@@ -712,7 +680,7 @@ namespace TalreRix.GuiTool.Forms
                 ExceptionResult oResult = ExceptionProcessing.GetFriendlyMessage(_ErrorManager.Exceptions[0]);
                 if (oResult.NeedSendReport)
                 {
-                    ExceptionManager.TrySendReport(_ErrorManager.Exceptions);
+                    ExceptionManager.TrySendReport(_ErrorManager.Exceptions, false, string.Empty);
                     // Closes without setting OK, so the caller does not treat the run as a
                     // successful restore.
                     Close();
@@ -729,12 +697,12 @@ namespace TalreRix.GuiTool.Forms
         #endregion Restore
 
         #region Get file list
-        private void GetFileList(ConfigurationForServer cfg)
+        private void GetFileList(ConfigurationRestore cfg)
         {
             _ErrorManager = new ExceptionStorage();
             _RestoreWorker = new BackupWorker(_ErrorManager);
 
-            cfg.OperationType = OperationType.GettingMetadata;
+            cfg.OperationType = OperationType.RestoreFileListOnly;
 
             _ErrorManager.Clear();
             _RestoreWorker.BackupOrRestore(cfg);
@@ -750,7 +718,7 @@ namespace TalreRix.GuiTool.Forms
                 ExceptionResult oResult = ExceptionProcessing.GetFriendlyMessage(_ErrorManager.Exceptions[0]);
                 if (oResult.NeedSendReport)
                 {
-                    ExceptionManager.TrySendReport(_ErrorManager.Exceptions);
+                    ExceptionManager.TrySendReport(_ErrorManager.Exceptions, false, string.Empty);
                     // After a report is sent no message is shown, and the wizard stays on the
                     // destination step.
                     return false;
@@ -829,7 +797,13 @@ namespace TalreRix.GuiTool.Forms
         public ExceptionStorage()
         {
             Exceptions = new List<Exception>();
+            DataCollector = new TalreRix.RepositoryBLL.ErrorListeners.AdditionalDataCollector();
         }
+
+        /// <summary>
+        /// The worker writes its trace here; the wizard reads only the exceptions.
+        /// </summary>
+        public TalreRix.RepositoryBLL.ErrorListeners.AdditionalDataCollector DataCollector { get; private set; }
 
         public bool HasErrors { get { return Exceptions.Count > 0; } }
 
@@ -847,6 +821,18 @@ namespace TalreRix.GuiTool.Forms
         public void AddError(Exception exception, string additionalInfo)
         {
             Exceptions.Add(exception);
+        }
+
+        /// <summary>
+        /// The severity is not kept: every exception counts as an error of the restore.
+        /// </summary>
+        public void AddError(ErrorSeverityType severity, Exception exception)
+        {
+            AddError(exception);
+        }
+
+        public void AddError(ErrorSeverityType severity, string format, params object[] args)
+        {
         }
 
         public void AddError(string format, params object[] args)

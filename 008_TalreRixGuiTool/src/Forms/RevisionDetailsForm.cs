@@ -306,7 +306,7 @@ namespace TalreRix.GuiTool.Forms
 		{
 			EventsInfo eventsInfo = gridEvents.Rows[e.RowIndex].Tag as EventsInfo;
 			// Anything other than Information, meaning warnings and errors, is drawn red.
-			if (eventsInfo != null && eventsInfo.EventType != EventsType.Information)
+			if (eventsInfo != null && eventsInfo.Severity != EventsType.Information)
 			{
 				e.Color = Color.Red;
 			}
@@ -340,7 +340,7 @@ namespace TalreRix.GuiTool.Forms
 			{
 				iGRow item = gridEvents.Rows.Add();
 				// EventType 1 maps to image 0, the green bullet, and so on through imageList.
-				item.Cells[0].ImageIndex = (int)(eventsInfo.EventType - 1);
+				item.Cells[0].ImageIndex = (int)(eventsInfo.Severity - 1);
 				item.Cells[1].Value = eventsInfo.Date.Local;
 				item.Tag = eventsInfo;
 			}

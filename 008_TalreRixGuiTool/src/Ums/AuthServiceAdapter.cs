@@ -33,7 +33,7 @@ namespace TalreRix.GuiTool.Ums
             return _HandshakeResponse.UserManagementServiceUrl;
         } }
 
-        public AuthServiceAdapter(string login, string password, Guid agentId, string authServiceUrl, ServiceFactory serviceFactory) : base(null)
+        public AuthServiceAdapter(string login, string password, Guid agentId, string authServiceUrl, ServiceFactory serviceFactory) : base(null, 0, false)
         {
             Login = login;
             Password = password;
@@ -102,7 +102,7 @@ namespace TalreRix.GuiTool.Ums
             if (_SessionKey == Guid.Empty)
             {
                 _ErrorManager.AddError("Session key is empty.");
-                return UmsResultFactory.GetFail(UmsFailReason.UnexpectedResult);
+                return UmsResultFactory.GetFail(UmsFailReason.UnexpectedResult, 0);
             }
 
             return loginResult;

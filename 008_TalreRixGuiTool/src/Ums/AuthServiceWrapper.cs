@@ -1,7 +1,6 @@
 using System;
 using CloudBLL.BLL;
 using TalreRix.SharedLocalBLL.Ums;
-using UMS.SharedTypes;
 
 namespace TalreRix.GuiTool.Ums
 {
@@ -12,7 +11,7 @@ namespace TalreRix.GuiTool.Ums
     internal class AuthServiceWrapper : BaseAuthServiceWrapper, IAuthService
     {
         public AuthServiceWrapper( UmsForAgent.ClientAuthentication authService )
-            : base( authService, null, 0 )
+            : base( authService, null, 0, false )
         {
 
         }
@@ -20,7 +19,7 @@ namespace TalreRix.GuiTool.Ums
         /// <summary>
         /// Actual Call to proxy
         /// </summary>
-        protected override OperationResult UmsDoIt( ServiceDelegate del )
+        public override OperationResult UmsDoIt( Func<OperationResult> del )
         {
             // Any exception from the proxy call is logged and turned into a ConnectionToUmsFailed
             // result, so no remote error reaches the caller as an exception.
@@ -70,7 +69,7 @@ namespace TalreRix.GuiTool.Ums
             // to a failed GuidMethodResult.
             if( op is CloudBLL.BLL.GuidMethodResult )
                 return (CloudBLL.BLL.GuidMethodResult)op;
-            return UmsResultFactory.GetFailGuidResult( op );
+            return CloudBLL.BLL.GuidMethodResult.GetFailed( op.FailReason, op.MinutesToWait );
         }
 
         public CloudBLL.BLL.CheckUpdateResponse CheckUpdates( Guid agentId, int productId, string agentVersion )

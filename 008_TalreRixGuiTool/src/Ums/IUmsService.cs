@@ -88,12 +88,6 @@ namespace TalreRix.GuiTool.Ums
     public interface IUmsService
     {
         /// <summary>
-        /// UmsServiceWrapper turns any other outcome into a failed LongMethodResult, so callers
-        /// check the result, not the type.
-        /// </summary>
-        LongMethodResult GetBandwidthQuota();
-
-        /// <summary>
         /// UmsServiceWrapper returns a failed UserInfoResponse when the call gives anything else.
         /// </summary>
         UserInfoResponse GetUserInfo();

@@ -1,4 +1,5 @@
 using CloudBLL.BLL;
+using TalreRix.AgentBLL;
 using TalreRix.RepositoryBLL;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.Ums;
@@ -15,21 +16,10 @@ namespace TalreRix.GuiTool.Ums
         readonly ClientUserManagementService _UMS;
         RepoProxy2Common _RepoProxy2Common;
 
-        public UmsServiceWrapper(ClientUserManagementService ums) : base(null)
+        public UmsServiceWrapper(ClientUserManagementService ums) : base(null, 0, false)
         {
             _UMS = ums;
             _RepoProxy2Common = new RepoProxy2Common(null);
-        }
-
-        public LongMethodResult GetBandwidthQuota()
-        {
-            var result = UmsDoIt(() => _RepoProxy2Common.ToSharedType<LongMethodResultString, LongMethodResult>(_UMS.GetBandwidthQuota()));
-            // Any outcome that is not a LongMethodResult is returned as a failed LongMethodResult
-            // made by UmsResultFactory.
-            if (result is LongMethodResult)
-                return (LongMethodResult)result;
-
-            return UmsResultFactory.GetFailLongResult(result);
         }
 
         public UserInfoResponse GetUserInfo()
@@ -38,7 +28,7 @@ namespace TalreRix.GuiTool.Ums
             if (result is UserInfoResponse)
                 return (UserInfoResponse)result;
 
-            return UmsResultFactory.GetFailUserInfoResponse(result);
+            return UserInfoResponse.GetFailed(result.FailReason, result.MinutesToWait);
         }
 
         public OperationResult ConfirmSLA()

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 
 using TalreRix.RepositoryBLL;
-using TalreRix.RepositoryBLL.Exceptions;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.RepositoryBLL.Utils;
@@ -308,7 +307,7 @@ namespace TalreRix.GuiTool.UserControls
           StreamCreator.GetBinaryReader(fileName),
           emanager))
         {
-          _StorageInfo = viewer.GetStatistics();
+          _StorageInfo = viewer.GetFileHeader();
 
           if (emanager.HasErrors)
           {
@@ -407,11 +406,11 @@ namespace TalreRix.GuiTool.UserControls
           {
             // When appending to an encrypted file, the hash of the typed passphrase must match the
             // hash stored in the file.
-            byte[] fromUser = StorageInfo.GetHashPassphrase(Passphrase);
+            byte[] fromUser = StorageInfo.GetHashOfPassphrase(Passphrase);
             
             int ret = ByteArray.CompareBytes(
                                   fromUser, 
-                                  _StorageInfo.PassPhrase);
+                                  _StorageInfo.PassPhraseHash);
 
             if (ret != 0)
             {
@@ -422,7 +421,7 @@ namespace TalreRix.GuiTool.UserControls
           {
             PasswordStrength strength = PasswordStrengthChecker.Verify(Passphrase);
 
-            if ((strength == PasswordStrength.None) || (strength == PasswordStrength.Weak))
+            if ((strength == PasswordStrength.VeryWeak) || (strength == PasswordStrength.Weak))
             {
               message = "The password you specified is not strong. Do you want to continue?";
               DialogResult res = MsgBox.ShowYesNo(

@@ -4,9 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.GuiTool.ServiceObjects;
-using SharedDlls;
 using CloudBLL.BLL;
-using TalreRix.GuiTool.Common;
 
 namespace TalreRix.GuiTool.UserControls
 {

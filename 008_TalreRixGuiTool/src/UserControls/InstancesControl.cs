@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using TalreRix.SharedLocalBLL.DAL;
-using TalreRix.GuiTool.Properties;
 
 namespace TalreRix.GuiTool.UserControls {
 	public class InstancesControl : UserControl {

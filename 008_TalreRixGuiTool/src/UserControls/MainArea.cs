@@ -1,11 +1,7 @@
 using System;
 using System.Windows.Forms;
-using TalreRix.GuiTool.UserControls.AD.BackupHistory;
 using TalreRix.GuiTool.UserControls.General;
-using TalreRix.GuiTool.UserControls.MA.Login;
-using TalreRix.GuiTool.UserControls.Common;
 using TalreRix.GuiTool.UserControls.MA;
-using TalreRix.GuiTool.UserControls.MA.SA;
 using TalreRix.SharedLocalBLL.Workers;
 
 namespace TalreRix.GuiTool.UserControls

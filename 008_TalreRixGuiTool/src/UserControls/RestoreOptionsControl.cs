@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
-using TalreRix.AgentBLL.BackupDB.Adapters;
-using TalreRix.GuiTool.i18n;
+using TalreRix.RepositoryBLL.RepoSections;
 using TenTec.Windows.iGridLib;
 
 namespace TalreRix.GuiTool.UserControls

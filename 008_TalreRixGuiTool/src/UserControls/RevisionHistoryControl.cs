@@ -41,6 +41,9 @@ namespace TalreRix.GuiTool.UserControls
         public const string S_KEY_ONDISK_COL = "OnDisk";
         public const string S_KEY_RATIO_COL = "Ratio";
         public const string S_KEY_UPLOAD_COL = "Upload";
+
+        // The range of each item of comboPreviewType, by position.
+        private static readonly HistoryRangeType[] PreviewTypes = { HistoryRangeType.LastDay, HistoryRangeType.LastWeek, HistoryRangeType.Full, HistoryRangeType.Custom };
         private System.Windows.Forms.DateTimePicker dtpCustomDate;
         private System.Windows.Forms.ComboBox comboPreviewType;
         private System.Windows.Forms.Label labelRange;
@@ -299,9 +302,8 @@ namespace TalreRix.GuiTool.UserControls
 
         void comboPreviewType_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // The index is cast straight to HistoryRangeType, so the combo items must stay in the
-            // same order as the enum values they were added for in the constructor.
-            HistoryRangeType range = (HistoryRangeType)comboPreviewType.SelectedIndex;
+            // The combo items must stay in the order of PreviewTypes, as added in the constructor.
+            HistoryRangeType range = PreviewTypes[comboPreviewType.SelectedIndex];
             labelDate.Visible = range == HistoryRangeType.Custom;
             dtpCustomDate.Visible = range == HistoryRangeType.Custom;
 
@@ -326,7 +328,7 @@ namespace TalreRix.GuiTool.UserControls
             // This matches the "Fail" and "Warning" rules in GetStatusTextFor. Change them
             // together.
             if (revision.BackupStatus == BackupStatus.Failed ||
-                (revision.NeedUpload && (revision.UploadStatus == UploadStatus.Failed || revision.UploadStatus == UploadStatus.Incomplete))
+                (revision.HasRev2Loc && (revision.UploadStatus == UploadStatus.Failed || revision.UploadStatus == UploadStatus.Incomplete))
             )
                 e.Color = Color.Red;
         }
@@ -425,7 +427,7 @@ namespace TalreRix.GuiTool.UserControls
             if (revision.BackupStatus == BackupStatus.InProgress)
                 return "In progress";
 
-            if (revision.NeedUpload && (revision.UploadStatus == UploadStatus.Failed || revision.UploadStatus == UploadStatus.Incomplete))
+            if (revision.HasRev2Loc && (revision.UploadStatus == UploadStatus.Failed || revision.UploadStatus == UploadStatus.Incomplete))
                     return "Warning";
 
             return "Success";
@@ -440,7 +442,7 @@ namespace TalreRix.GuiTool.UserControls
             if (revision.BackupStatus == BackupStatus.Failed)
                 return 2;
 
-            if (revision.NeedUpload && (revision.UploadStatus == UploadStatus.Failed || revision.UploadStatus == UploadStatus.Incomplete))
+            if (revision.HasRev2Loc && (revision.UploadStatus == UploadStatus.Failed || revision.UploadStatus == UploadStatus.Incomplete))
                     return 1;
 
             return 0;
@@ -452,7 +454,7 @@ namespace TalreRix.GuiTool.UserControls
         {
             // LocalDate is the picker value even when Type is not Custom, so callers must check
             // Type first.
-            return new HistoryRange() { Type = (HistoryRangeType)comboPreviewType.SelectedIndex, LocalDate = dtpCustomDate.Value };
+            return new HistoryRange() { Type = PreviewTypes[comboPreviewType.SelectedIndex], LocalDate = dtpCustomDate.Value };
         }
     }
 }

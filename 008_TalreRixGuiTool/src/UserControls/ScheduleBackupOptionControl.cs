@@ -246,7 +246,7 @@ namespace TalreRix.GuiTool.UserControls
             LinkHandlers();
             // Set after LinkHandlers so TextChanged fires and the preview is filled at
             // construction.
-            textTemplate.Text = "%db_%YYYY%MM%DD_%HH%mm." + AppInfo.Extension;
+            textTemplate.Text = "%db_%YYYY%MM%DD_%HH%mm." + RepositoryBLL.AppInfo.Extension;
             // Must follow LinkHandlers, because selecting index 0 there fires the handler that
             // disables the file count.
             InitComboItems();
@@ -444,7 +444,7 @@ namespace TalreRix.GuiTool.UserControls
                     var strength = PasswordStrengthChecker.Verify(Passphrase);
                     // An empty passphrase is already caught above. For a weak one the user
                     // decides, and the answer is returned directly without the information box.
-                    if (strength == PasswordStrength.Empty || strength == PasswordStrength.Weak)
+                    if (strength == PasswordStrength.VeryWeak || strength == PasswordStrength.Weak)
                     {
                         error = "The password you specified is not strong. Do you want to continue?";
                         var res = MsgBox.ShowYesNo(ParentForm, error, MessageBoxIcon.Question);

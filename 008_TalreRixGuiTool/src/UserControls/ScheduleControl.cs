@@ -444,7 +444,7 @@ namespace TalreRix.GuiTool.UserControls
 
 			if (this.radioOnceDay.Checked)
 			{
-				schedule.Type = ScheduleTime.ScheduleType.OnceADay;
+				schedule.Type = ScheduleTime.ScheduleType.OnceDay;
 				// Parse errors from bad combo text are not caught here; ValidateFields and
 				// TimeDescription depend on them being thrown.
 				schedule.Time = (TimeSpan)this.TimeConverter.ConvertFromInvariantString(this.comboOnceDay.Text);
@@ -452,7 +452,7 @@ namespace TalreRix.GuiTool.UserControls
 			else
 			if (this.radioEveryHours.Checked)
 			{
-				schedule.Type = ScheduleTime.ScheduleType.EveryHour;
+				schedule.Type = ScheduleTime.ScheduleType.Recurrent;
 				schedule.Time = (TimeSpan)this.TimeConverter.ConvertFromInvariantString(this.comboEveryDay.Text);
 				// The step is a whole number of hours from the combo, e.g. "6" gives 06:00:00.
 				schedule.Step = new TimeSpan(Convert.ToInt32(this.comboHourStep.Text), 0, 0);
@@ -492,14 +492,14 @@ namespace TalreRix.GuiTool.UserControls
 
 			switch (schedule.Type)
 			{
-				case ScheduleTime.ScheduleType.OnceADay:
+				case ScheduleTime.ScheduleType.OnceDay:
 					{
 						this.radioOnceDay.Checked = true;
 						this.comboOnceDay.SelectedIndex = -1;
 						this.comboOnceDay.Text = this.FormatTime(schedule.Time);
 					}
 					break;
-				case ScheduleTime.ScheduleType.EveryHour:
+				case ScheduleTime.ScheduleType.Recurrent:
 					{
 						this.radioEveryHours.Checked = true;
 						this.comboEveryDay.Text = this.FormatTime(schedule.Time);

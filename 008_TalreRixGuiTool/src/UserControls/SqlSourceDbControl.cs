@@ -325,9 +325,9 @@ namespace TalreRix.GuiTool.UserControls
                     {
                         try
                         {
-                            var oAdapter = new SqlAdapter(instance, login, password);
+                            var oAdapter = new SqlAdapter(ConnectionStringBuilder.GetConnectionString(instance, login, password));
                             oAdapter.Open();
-                            var databases = oAdapter.GetDbList();
+                            var databases = oAdapter.GetDbNames();
 
                             // The form may close while the server is being queried, and Invoke
                             // needs a live window handle.

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using TalreRix.SharedLocalBLL;
 using TalreRix.RepositoryBLL;
+using TalreRix.SharedLocalBLL.DAL;
 
 namespace TalreRix.GuiTool.UserControls
 {

@@ -106,6 +106,38 @@ namespace TalreRix.GuiTool.Utils
 
             return string.Format("{0:f}%", res);
         }
+
+        public static string GetFormatSizeWithRound(long dataSize)
+        {
+            string[] display = { "B", "KB", "MB", "GB", "TB" };
+            int index;
+            double size = Convert.ToDouble(dataSize);
+            // Same scaling as GetFormatSize, but rounded to a whole number. Example: 1536 gives "2
+            // KB".
+            for (index = 0; (dataSize / 1024) > 0; dataSize = dataSize / 1024)
+            {
+                size = ((double)dataSize / 1024);
+                index++;
+            }
+            var intSize = (int)Math.Round(size);
+            return string.Format("{0} {1}", intSize, (display[index]));
+        }
+
+        /// <summary>
+        /// Percentage saved, that is 100 minus revision as a percent of backup. Example: 30 of 100
+        /// gives 70. Either size zero gives 0. An exact 100 is shown as 99.99.
+        /// </summary>
+        public static double GetRatio(long revisionSize, long backupSize)
+        {
+            double ratio;
+            if (backupSize == 0 || revisionSize == 0)
+                ratio = 0;
+            else  ratio = 100 - (((double)revisionSize * 100) / (double)backupSize);
+            if (ratio == 100)
+                ratio = 99.99;
+            return ratio;
+        }
+
         public static string GetFormatDate(DateTime date)
         {
             return date.ToShortDateString() + " " + date.ToShortTimeString();
@@ -132,6 +164,44 @@ namespace TalreRix.GuiTool.Utils
             // Rebuilding the span drops milliseconds, so ToString prints d.hh:mm:ss.
             time = new TimeSpan(time.Days, time.Hours, time.Minutes, time.Seconds);
             return time.ToString();
+        }
+
+        public static string GetFormatRemainingTime(TimeSpan time)
+        {
+            // Up to and including 1 whole minute gives "less than 1 minute". From one day up, only
+            // total hours are shown.
+            if ((int)time.TotalMinutes <= 1)
+                return "less than 1 minute";
+            if ((int)time.TotalHours < 1)
+                return String.Format("{0} minute{1}", time.Minutes, time.Minutes > 1 ? "s" : "");
+            if ((int)time.TotalDays < 1)
+			{
+			    if (time.Minutes > 0)
+					return String.Format("{0} hour{1} {2} minute{3}", time.Hours, time.Hours > 1 ? "s" : "", time.Minutes, time.Minutes > 1 ? "s" : "");
+				else
+					return String.Format("{0} hour{1}", time.Hours, time.Hours > 1 ? "s" : "");
+			}
+            else
+            return String.Format("{0} hours", (int)time.TotalHours);
+        }
+
+        /// <summary>
+        /// Treats the span as a time of day. If adding it to today fails, the raw span text is
+        /// returned.
+        /// </summary>
+        public static string TimeSpanToString(TimeSpan time)
+        {
+            string result;
+            try
+            {
+                DateTime dt = DateTime.Today;
+                result = dt.Add(time).ToShortTimeString();
+            }
+            catch (Exception)
+            {
+                result = time.ToString();
+            }
+            return result;
         }
 
         /// <summary>

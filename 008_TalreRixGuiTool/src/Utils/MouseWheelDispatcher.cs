@@ -58,7 +58,15 @@ namespace TalreRix.GuiTool.Utils
                 point.x = unchecked((short)((int)m.LParam & 0xFFFF));
                 point.y = unchecked((short)(((int)m.LParam & 0xFFFF0000) >> 0x10));
 
-                m.HWnd = WindowFromPoint(point);
+                try
+                {
+                    m.HWnd = WindowFromPoint(point);
+                }
+                catch (EntryPointNotFoundException)
+                {
+                    // No user32 (Mono on Linux): the wheel stays with the focused control.
+                    return false;
+                }
 
                 if (m.HWnd == P.MA.PM.HistoryControl.historyGrid.Handle)
                 {

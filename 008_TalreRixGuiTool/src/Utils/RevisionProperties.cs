@@ -94,7 +94,7 @@ namespace TalreRix.GuiTool.Utils
             {
                 // A checksum that was never checked shows "Pending" whatever ChecksumEnc holds;
                 // once checked, only -1 counts as "Fail".
-                if (_Revision.ChecksumWasChecked)
+                if (_Revision.ValidationStatus == ValidationStatus.Ok || _Revision.ValidationStatus == ValidationStatus.Corrupted)
                 {
                     if (_Revision.ChecksumEnc == -1L)
                         return "Fail";
@@ -160,7 +160,7 @@ namespace TalreRix.GuiTool.Utils
             {
                 // The returned "Yes" must match the ShowOn value of the DynamicPropertyFilter
                 // attributes below, or the cloud rows stay hidden.
-                if (!_Revision.NeedUpload)
+                if (!_Revision.HasRev2Loc)
                     return "No";
                 else
                     return "Yes";

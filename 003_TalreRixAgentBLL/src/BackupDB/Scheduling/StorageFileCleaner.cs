@@ -93,12 +93,12 @@ namespace TalreRix.AgentBLL.BackupDB.Scheduling
             if (errors.Count > 0)
             {
                 info = string.Format("An error occurred when attempting to delete old backup files:\r\n{0}", string.Join(Environment.NewLine, errors.ToArray()));
-                AgentEventLog.Inst.WriteEntry(info, EventLogEntryType.Error, TalreRix.SharedLocalBLL.DAL.EventId.Error_AutoDeleteFiles, TaskCategory.General);
+                AgentEventLog.Inst.WriteEntry(info, EventLogEntryType.Error, TalreRix.SharedLocalBLL.DAL.EventId.AutoDeleteStorageFilesFailed, TaskCategory.General);
             }
             else
             {
                 info = "Old backup files were successfully deleted.";
-                AgentEventLog.Inst.WriteEntry(info, EventLogEntryType.Information, TalreRix.SharedLocalBLL.DAL.EventId.Info_AutoDeleteFiles, TaskCategory.General);
+                AgentEventLog.Inst.WriteEntry(info, EventLogEntryType.Information, TalreRix.SharedLocalBLL.DAL.EventId.AutoDeleteStorageFilesSuccess, TaskCategory.General);
             }
         }
 

@@ -9,6 +9,7 @@ using TalreRix.AgentBLL.DalFactories;
 using TalreRix.SharedLocalBLL.Downloading;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.Utils;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 namespace TalreRix.AgentBLL.DAL.Factories
 {
@@ -130,7 +131,7 @@ namespace TalreRix.AgentBLL.DAL.Factories
 
         /// <summary>
         /// Decides whether this revision's uploads are skipped, based on the database's skip flags.
-        /// A Full backup clears the flags. A DiffBase backup clears them only when they are exactly
+        /// A Full backup clears the flags. A Differential backup clears them only when they are exactly
         /// Log.
         /// </summary>
         private void Process_SkipUploadRevisionType(DatabaseInfo db, LocalRevisionInfo revision, SqlCeTransaction transaction)
@@ -146,7 +147,7 @@ namespace TalreRix.AgentBLL.DAL.Factories
                         DbFactory.Update_SkipUploadRevisionType(db.Id, RevBackupTypeFlags.Empty, transaction);
                     }
                     break;
-                case RevBackupType.DiffBase:
+                case RevBackupType.Differential:
                     // Skipping only changes the in-memory location statuses. They are persisted
                     // later, when the locations are inserted.
                     if (db.SkipUploadRevisionType == RevBackupTypeFlags.Full_DiffBase)
@@ -163,9 +164,9 @@ namespace TalreRix.AgentBLL.DAL.Factories
                         DbFactory.Update_SkipUploadRevisionType(db.Id, RevBackupTypeFlags.Empty, transaction);
                     }
                     break;
-                case RevBackupType.LogBase:
+                case RevBackupType.TransactionLog:
                     // Log is tested as a bit, so any flag combination that contains Log skips this
-                    // upload. DiffBase above uses exact equality instead.
+                    // upload. Differential above uses exact equality instead.
                     if (((db.SkipUploadRevisionType) & (RevBackupTypeFlags.Log)) == (RevBackupTypeFlags.Log))
                     {
                         if (revision.HasRev2Loc)

@@ -13,6 +13,7 @@ using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
 using TalreRix.AgentBLL.Uploading;
 using TalreRix.RepositoryBLL.Utils;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 #endregion Using Directives
 
 namespace TalreRix.AgentBLL.DAL.Factories
@@ -154,7 +155,7 @@ ORDER BY FinishCreateTS ASC");
 		}
 
 		/// <summary>
-		/// Returns the newest Full BinaryAndFragment revision this schedule group made for the
+		/// Returns the newest Full AllFragments revision this schedule group made for the
 		/// database (Maker = scheduleGroupId), or null when there is none. A second query reads the
 		/// creation date of the file that revision lives in.
 		/// </summary>
@@ -179,7 +180,7 @@ inner join files f on r.FileId = f.Id
 left join DatabaseToSchedule d2s on d2s.DatabaseId = {0} and GroupId = {1}
 where r.DatabaseId = {0} and Maker = {1} and RevBackupType = {2} and RevStorageType = {3}
 order by r.StartCreateTS desc
-", databaseId, scheduleGroupId, (int)RevBackupType.Full, (int)RevStorageType.BinaryAndFragment);
+", databaseId, scheduleGroupId, (int)RevBackupType.Full, (int)RevStorageType.AllFragments);
 				using (IDbCommand cmd = CreateCommand(transaction, sSql))
 				{
 					int iFileId = 0;
@@ -838,7 +839,7 @@ order by ss.DisplayName, d.Name
 
 		/// <summary>
 		/// Finds the newest completed, online revision of the database for the given backup type.
-		/// Full with BinaryAndFragment storage always returns null. Full with other storage and
+		/// Full with AllFragments storage always returns null. Full with other storage and
 		/// Differential both look for the newest Full. TransactionLog matches any type. Any other
 		/// backup type throws NotSupportedException.
 		/// </summary>
@@ -850,7 +851,7 @@ order by ss.DisplayName, d.Name
 			switch (backupType)
 			{
 				case RevBackupType.Full:
-					if (storageType == RevStorageType.BinaryAndFragment)
+					if (storageType == RevStorageType.AllFragments)
 					{
 						return null;
 					}

@@ -8,6 +8,7 @@ using System.Data;
 using System.Linq;
 using TalreRix.SharedLocalBLL.Downloading;
 using TalreRix.StorageSharedTypes;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 namespace TalreRix.AgentBLL.DAL.Factories
 {

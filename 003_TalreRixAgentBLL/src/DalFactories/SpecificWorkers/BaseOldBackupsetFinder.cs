@@ -8,6 +8,7 @@ using TalreRix.AgentBLL.DAL.Factories;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 
 namespace TalreRix.AgentBLL.DalFactories.SpecificWorkers

@@ -10,6 +10,7 @@ using TalreRix.StorageSharedTypes;
 using RevBackupType = CloudBLL.BLL.RevBackupType;
 using RevStorageType = CloudBLL.BLL.RevStorageType;
 using RevRetrievingMode = CloudBLL.BLL.RevRetrievingMode;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 namespace TalreRix.AgentBLL.DalFactories.SpecificWorkers
 {
     /// <summary>

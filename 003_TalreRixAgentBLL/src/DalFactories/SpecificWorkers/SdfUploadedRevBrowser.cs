@@ -11,6 +11,7 @@ namespace TalreRix.AgentBLL.DalFactories.SpecificWorkers
     using TalreRix.SharedLocalBLL.Downloading;
     using TalreRix.SharedLocalBLL.Utils;
     using TalreRix.StorageSharedTypes;
+    using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
     using System;
     using System.Collections.Generic;
     using System.Data;

@@ -9,7 +9,8 @@ CREATE TABLE [SchRestore_Tasks] (
 	[DateCreated] [datetime] NOT NULL,
 	[Status] [int] NOT NULL,
 	[SqlServerId] [int] NOT NULL,
-	[Parameters] [ntext] NOT NULL
+	[Parameters] [ntext] NOT NULL,
+	[TargetDbNameTemplate] [nvarchar](256) NULL
 )
 GO
 CREATE TABLE [SchRestore_SourceDatabases] (
@@ -29,7 +30,10 @@ CREATE TABLE [SchRestore_TargetDatabases] (
 	[TaskId] [int] NOT NULL,
 	[SourceSqlServerName] [nvarchar](128) NOT NULL,
 	[SourceDatabaseName] [nvarchar](128) NOT NULL,
-	[DatabaseName] [nvarchar](128) NULL
+	[DatabaseName] [nvarchar](128) NULL,
+	[IsActive] [int] NOT NULL,
+	[CloudDatabaseId] [int] NULL,
+	[Parameters] [ntext] NULL
 )
 GO
 CREATE TABLE [SchRestore_Revisions] (
@@ -44,7 +48,8 @@ CREATE TABLE [SchRestore_Revisions] (
 	[RevStorageType] [tinyint] NULL,
 	[RevisionSize] [bigint] NULL,
 	[SizeToDownload] [bigint] NULL,
-	[SourceDatabaseId] [int] NULL
+	[SourceDatabaseId] [int] NULL,
+	[IsGoingToBeDeleted] [bit] NOT NULL
 )
 GO
 CREATE TABLE [SchRestore_Rev2TargetDbs] (

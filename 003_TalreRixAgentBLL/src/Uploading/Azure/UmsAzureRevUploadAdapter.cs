@@ -196,7 +196,7 @@ namespace TalreRix.AgentBLL.Uploading.Azure
             // with DateTime.MinValue.
             if (cloudExpirationDate.IsNull)
             {
-                _ErrorManager.AddError(ErrorSeverityType.Error, "Revision {0} have expiration date {1}", revision.Guid, cloudExpirationDate.Local);
+                _ErrorManager.AddError(ErrorSeverityType.Major, "Revision {0} have expiration date {1}", revision.Guid, cloudExpirationDate.Local);
             }
             else
             {

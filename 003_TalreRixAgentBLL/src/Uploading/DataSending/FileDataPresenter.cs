@@ -43,7 +43,7 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
         {
             get
             {
-                return BackupSectionType.Database;
+                return BackupSectionType.Data;
             }
         }
 
@@ -55,7 +55,7 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
         {
             get
             {
-                return StorageSharedTypes.TransmittedSectionType.Database;
+                return StorageSharedTypes.TransmittedSectionType.BackupData;
             }
         }
 

@@ -144,7 +144,7 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
 
             _Buffer = buffer;
 
-            if ((state.Status == UploadStatus.Resumed) && (state.Section == _TransmittedSectionType))
+            if ((state.Status == UploadStatus.InProgressCurrent) && (state.Section == _TransmittedSectionType))
             {
                 // A negative chunk index is treated as 0. The start is chunk index times buffer
                 // length, e.g. index 3 with a 2 MB buffer starts at 6 MB. Resume applies only when
@@ -279,17 +279,17 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
         {
             switch (sectionType)
             {
-                case TransmittedSectionType.Metadata:
-                    return TransmittedSectionType.LogHeader;
+                case TransmittedSectionType.Fragments:
+                    return TransmittedSectionType.Chains;
 
-                case TransmittedSectionType.LogHeader:
-                    return TransmittedSectionType.TransactionLog;
+                case TransmittedSectionType.Chains:
+                    return TransmittedSectionType.HashList;
 
-                case TransmittedSectionType.TransactionLog:
-                    return TransmittedSectionType.Eof;
+                case TransmittedSectionType.HashList:
+                    return TransmittedSectionType.Finish;
             }
 
-            // Eof and any other value have no successor and throw.
+            // Finish and any other value have no successor and throw.
             throw new NotSupportedException(((int)sectionType).ToString());
         }
     }

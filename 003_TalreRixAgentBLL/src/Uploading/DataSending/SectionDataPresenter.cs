@@ -50,9 +50,9 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
 
     public TransmittedSectionType NextTransSection
     {
-      // A zero data length means the stream is exhausted, so no next section is reported, whatever
-      // section the stream last held.
-      get { return _DataLength == 0 ? TransmittedSectionType.NoSection : NextSection.Convert(); }
+      // A zero data length means the stream is exhausted, so the next section is the first metadata
+      // section sent after the data (Fragments), whatever section the stream last held.
+      get { return _DataLength == 0 ? TransmittedSectionType.Fragments : NextSection.Convert(); }
     }
 
     public int BlockId

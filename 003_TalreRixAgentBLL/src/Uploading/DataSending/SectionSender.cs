@@ -107,7 +107,7 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
 						}
 
 						// The attempt limit is reached and the session is ended.
-						return RepoResultFactory.GetFailed(FaultReaction.EndSession, 1);
+						return RepoResultFactory.GetFailed(FaultReaction.ReplayFromStart, 1);
 					}
 				}
 
@@ -149,7 +149,7 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
 			_ErrorManager.Log("{0} bytes sent(fragmentCount={1}). {2}", packetData.Length, fragmentCount, _Result != null ? (_Result.Type).ToString() : "NULL");
 			// Only an interrupted result stops sending. Other failure types still count as sent,
 			// and the set checksum catches them.
-			if (_Result != null && _Result.Type == ResultType.Interrupted)
+			if (_Result != null && _Result.FailReason == RepoFailReason.UploadWasInterrupted)
 			{
 				return false;
 			}
@@ -239,8 +239,8 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
 				try
 				{
 					var r = _RepoService.FixFragmentSet(_SessionKey, _DataObjectId, checksum, _DataPresenter.NextTransSection, uploadStartTime);
-					if (r.Type == ResultType.Interrupted && 
-						r.FaultReaction == FaultReaction.WaitLicenseObject)
+					if (r.FailReason == RepoFailReason.UploadWasInterrupted && 
+						r.FaultReaction == FaultReaction.ReplayTheSame)
 					{
 						var minutesToWait = Math.Max(r.MinutesToWait, 1);
 						_ErrorManager.Sleep(TimeSpan.FromMinutes(minutesToWait));

@@ -64,13 +64,13 @@ namespace TalreRix.AgentBLL.Uploading.Ftp
             }
         }
 
-        private BaseUploadAzureStream CreateRevisionStream(
+        internal static BaseUploadAzureStream CreateRevisionStream(
             IErrorManager errorManager,
             LocalRevisionInfo revision, string passphrase,
             bool encryptOnFly,
             bool mustBeEncrypted)
         {
-            if (revision.RevStorageType == RevStorageType.SolidRevStorage)
+            if (revision.RevStorageType == RevStorageType.Stream)
             {
                 return new SolidRevStream(errorManager, revision, passphrase, encryptOnFly, mustBeEncrypted);
             }

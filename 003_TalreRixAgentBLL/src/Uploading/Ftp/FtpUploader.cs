@@ -76,7 +76,7 @@ namespace TalreRix.AgentBLL.Uploading.Ftp {
 
 					// A full revision lowers the count by one before cleanup, so 3 becomes 2,
 					// while 1 stays 1.
-					if (backupsetCount > 1 && revision.RevStorageType == RevStorageType.FULL)
+					if (backupsetCount > 1 && revision.RevStorageType == RevStorageType.AllFragments)
 						--backupsetCount;
 
 					FtpClientProxy proxy = new FtpClientProxy(fo);

@@ -26,12 +26,12 @@ namespace TalreRix.AgentBLL.Uploading.LogSending
 
 		public BackupSectionType NextSection
 		{
-			get { return BackupSectionType.Logs; }
+			get { return BackupSectionType.LogAndMetadata; }
 		}
 
         public TransmittedSectionType NextTransSection
         {
-            get { return TransmittedSectionType.Logs; }
+            get { return TransmittedSectionType.BackupLogAndMetadata; }
         }
 
 		public int DataLength

@@ -46,9 +46,9 @@ namespace TalreRix.AgentBLL.Uploading.LogSending
             DataTransformer dataTransformer = null;
 
             var nodes = GetChainNodes(_StorageFile);
-            // Encryption is on when the CryptedBackup bit is set in the chain node flags of the
+            // Encryption is on when the Encrypt bit is set in the chain node flags of the
             // storage file.
-            var needEncrypt = ((byte)nodes & (byte)ChainNode.CryptedBackup) != 0;
+            var needEncrypt = ((byte)nodes & (byte)ChainNode.Encrypt) != 0;
 
             // The resume offset counts chunks of this size, so changing it moves the resume
             // position of uploads already under way. 196608 bytes is 192 KiB.

@@ -59,7 +59,7 @@ namespace TalreRix.AgentBLL.BackupDB
 			_RevBackupType = revBackupType;
 			// A full backup stream opens with a header. Any other backup type starts straight in
 			// log content.
-			SectionType = _RevBackupType == RevBackupType.Full ? BackupSectionType.Header : BackupSectionType.LogContent;
+			SectionType = _RevBackupType == RevBackupType.Full ? BackupSectionType.Metadata : BackupSectionType.LogAndMetadata;
 			DataProcessor = processor;
 			_RepoWritingStream = DataProcessor.CreateNodes(storagePath,
 				passPhrase,
@@ -122,8 +122,8 @@ namespace TalreRix.AgentBLL.BackupDB
 				DeltaDataWriter.Write(data, 0, size);
 			}
 
-			if (SectionType == BackupSectionType.Data || SectionType == BackupSectionType.BulkInsert ||
-				SectionType == BackupSectionType.LogContent || SectionType == BackupSectionType.LogMetadata)
+			if (SectionType == BackupSectionType.Data || SectionType == BackupSectionType.Filesream ||
+				SectionType == BackupSectionType.LogAndMetadata || SectionType == BackupSectionType.LogAndMetadataEnd)
 			{
 				
 				int hashlistIndex = BaseRepoWriter.GetIndexByType(SectionType);
@@ -154,8 +154,8 @@ namespace TalreRix.AgentBLL.BackupDB
 			TotalSize += size;
 			try
 			{
-				if (SectionType == BackupSectionType.Data || SectionType == BackupSectionType.BulkInsert ||
-				SectionType == BackupSectionType.LogContent || SectionType == BackupSectionType.LogMetadata)
+				if (SectionType == BackupSectionType.Data || SectionType == BackupSectionType.Filesream ||
+				SectionType == BackupSectionType.LogAndMetadata || SectionType == BackupSectionType.LogAndMetadataEnd)
 				{
 					if (!NeedProceed(data, size))
 					{
@@ -174,7 +174,7 @@ namespace TalreRix.AgentBLL.BackupDB
 					ProcessMetadata(SectionType != blockType);
 				}
 				// LogMetadata blocks do not change the current section.
-				if (blockType != BackupSectionType.LogMetadata) SectionType = blockType;
+				if (blockType != BackupSectionType.LogAndMetadataEnd) SectionType = blockType;
 			}
 			catch
 			{

@@ -43,7 +43,7 @@ namespace TalreRix.AgentBLL.BackupDB
     {
         public override BackupSectionType BlockType
         {
-            get { return BackupSectionType.SectionData; }
+            get { return BackupSectionType.Data; }
         }
         /// <summary>
         /// Holds the expected number of data blocks, taken from the metadata section's marker
@@ -67,7 +67,7 @@ namespace TalreRix.AgentBLL.BackupDB
             // Exact equality: the state switches only when the count reaches BlocksCount exactly.
             if (BlocksCount == CurrentBlock)
             {
-                return _StateSet.GetState(BackupSectionType.SectionMetadataFile);
+                return _StateSet.GetState(BackupSectionType.FilestreamMetadata);
             }
             return this;
         }
@@ -76,7 +76,7 @@ namespace TalreRix.AgentBLL.BackupDB
     {
         public override BackupSectionType BlockType
         {
-            get { return BackupSectionType.SectionMetadata; }
+            get { return BackupSectionType.Metadata; }
         }
 
         public StateBackupMetadata(BackupStateSet stateSet) : base(stateSet)
@@ -89,7 +89,7 @@ namespace TalreRix.AgentBLL.BackupDB
         {
             if (FileMarks.Count == currentMark)
             {
-                return _StateSet.GetState(BackupSectionType.SectionData);
+                return _StateSet.GetState(BackupSectionType.Data);
             }
             return this;
         }
@@ -105,7 +105,7 @@ namespace TalreRix.AgentBLL.BackupDB
     {
         public override BackupSectionType BlockType
         {
-            get { return BackupSectionType.SectionClosing; }
+            get { return BackupSectionType.LogAndMetadata; }
         }
         public StateClosingBackup(BackupStateSet stateSet) : base(stateSet)
         {
@@ -125,7 +125,7 @@ namespace TalreRix.AgentBLL.BackupDB
 
         public StateFilestream(BackupStateSet stateSet) : base(stateSet)
         {
-            _BlockType = BackupSectionType.SectionFilestream;
+            _BlockType = BackupSectionType.Filesream;
             FileMarks = new List<FileMark> {new FileMark("MSTL", 0)};
         }
         public override void FindMarks(byte[] buffer, uint size)
@@ -135,21 +135,21 @@ namespace TalreRix.AgentBLL.BackupDB
             // over to the closing state.
             if (currentMark > 0)
             {
-                _BlockType = BackupSectionType.SectionClosing;
+                _BlockType = BackupSectionType.LogAndMetadata;
             }
         }
         public override BaseState GetNextState()
         {
-            if (_BlockType == BackupSectionType.SectionClosing)
+            if (_BlockType == BackupSectionType.LogAndMetadata)
             {
-                return _StateSet.GetState(BackupSectionType.SectionClosing);
+                return _StateSet.GetState(BackupSectionType.LogAndMetadata);
             }
             return this;
         }
     }
     public class StateFilestreamMetadata : BaseState
     {
-        public override BackupSectionType BlockType { get { return BackupSectionType.SectionFilestreamMetadata; } }
+        public override BackupSectionType BlockType { get { return BackupSectionType.FilestreamMetadata; } }
         private bool _PresentInBackup;
         public override bool PresentInBackup
         {
@@ -179,11 +179,11 @@ namespace TalreRix.AgentBLL.BackupDB
         {
             if (!_PresentInBackup)
             {
-                return _StateSet.GetState(BackupSectionType.SectionClosing);
+                return _StateSet.GetState(BackupSectionType.LogAndMetadata);
             }
             if (FileMarks.Count == currentMark)
             {
-                return _StateSet.GetState(BackupSectionType.SectionFilestream);
+                return _StateSet.GetState(BackupSectionType.Filesream);
             }
             return this;
         }
@@ -193,13 +193,13 @@ namespace TalreRix.AgentBLL.BackupDB
         private Dictionary<BackupSectionType, BaseState> BackupStates;
         private void Initialize()
         {
-            BackupStates.Add(BackupSectionType.SectionMetadata, new StateBackupMetadata(this));
+            BackupStates.Add(BackupSectionType.Metadata, new StateBackupMetadata(this));
 			// The data state needs the block count from metadata, so it is created lazily in
 			// GetState.
-			BackupStates.Add(BackupSectionType.SectionData, null);
-            BackupStates.Add(BackupSectionType.SectionFilestreamMetadata, new StateFilestreamMetadata(this));
-            BackupStates.Add(BackupSectionType.SectionFilestream, new StateFilestream(this));
-            BackupStates.Add(BackupSectionType.SectionClosing, new StateClosingBackup(this));
+			BackupStates.Add(BackupSectionType.Data, null);
+            BackupStates.Add(BackupSectionType.FilestreamMetadata, new StateFilestreamMetadata(this));
+            BackupStates.Add(BackupSectionType.Filesream, new StateFilestream(this));
+            BackupStates.Add(BackupSectionType.LogAndMetadata, new StateClosingBackup(this));
 		}
 		public BackupStateSet()
 		{
@@ -210,15 +210,15 @@ namespace TalreRix.AgentBLL.BackupDB
         {
             switch (blockType)
             {
-                case BackupSectionType.SectionMetadata:
-                case BackupSectionType.SectionFilestreamMetadata:
-                case BackupSectionType.SectionFilestream:
-                case BackupSectionType.SectionClosing:
+                case BackupSectionType.Metadata:
+                case BackupSectionType.FilestreamMetadata:
+                case BackupSectionType.Filesream:
+                case BackupSectionType.LogAndMetadata:
                     return BackupStates[blockType];
-                case BackupSectionType.SectionData:
-                    if (BackupStates[BackupSectionType.SectionData] == null)
+                case BackupSectionType.Data:
+                    if (BackupStates[BackupSectionType.Data] == null)
                     {
-                        var stateBackupMetadata = BackupStates[BackupSectionType.SectionMetadata] as StateBackupMetadata;
+                        var stateBackupMetadata = BackupStates[BackupSectionType.Metadata] as StateBackupMetadata;
                         // Assumes the metadata state has already found its value marker; otherwise
                         // DataBlockSize fails.
                         BackupStates[blockType] = new StateBackupData(stateBackupMetadata.DataBlockSize, this);

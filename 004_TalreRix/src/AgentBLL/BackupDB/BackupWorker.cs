@@ -81,7 +81,7 @@ namespace TalreRix.AgentBLL.BackupDB {
                         FileList = (adapter.SqlExecuter as RestoreFileListExecuter).DataFiles;
                     }
                     // Check backup type or transaction log chain, as there are no way to get full revision info when no file is created.
-                    if(configuration.IsBackupOperation && (configuration.ChainNodes & ChainNode.BackupMetadata) == ChainNode.BackupMetadata &&
+                    if(configuration.IsBackupOperation && (configuration.ChainNodes & ChainNode.Save) == ChainNode.Save &&
                        File.Exists(configuration.StorageFile)) {
                         using(var dbViewer = new DbViewer(configuration.StorageFile, _ErrorManager)) {
                             var revisions = dbViewer.GetRevisions();

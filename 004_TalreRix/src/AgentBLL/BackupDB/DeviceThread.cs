@@ -133,7 +133,7 @@ namespace TalreRix.AgentBLL.BackupDB
                             byte[] buffer = new byte[deviceCmd.DataSize];
                             // The callback fills a fresh buffer of the requested size, which is
                             // then copied to the device.
-                            this.ProccessData(buffer, (int)deviceCmd.DataSize, BackupSectionType.Undefined);
+                            this.ProccessData(buffer, (int)deviceCmd.DataSize, BackupSectionType.Unknown);
                             deviceCmd.RestorePortion(buffer, (int)deviceCmd.DataSize);
                             bytesTransferred = deviceCmd.DataSize;
 
@@ -217,7 +217,7 @@ namespace TalreRix.AgentBLL.BackupDB
             {
                 // Only a full backup walks section states, starting at the header. Any other
                 // operation type selects the log writer.
-                state = backupStates.GetState(BackupSectionType.BDHeader);
+                state = backupStates.GetState(BackupSectionType.Metadata);
                 _BackupDataWriter = ProcessDataForFullBackup;
             }
             else
@@ -260,11 +260,11 @@ namespace TalreRix.AgentBLL.BackupDB
                     device.CompleteCommand(deviceCmd, cc, deviceCmd.DataSize, 0);
                 }
             }
-            _ErrorManager.DataCollector.AddSingleValue("Type" + ((int)BackupSectionType.ReadyData).ToString(), "");
+            _ErrorManager.DataCollector.AddSingleValue("Type" + ((int)BackupSectionType.LogAndMetadataEnd).ToString(), "");
             _ErrorManager.DataCollector.AddSingleValue("BackupSize", rev.ToString());
             // The last held block is only sent here, as ReadyData, after the device stops giving
             // commands. If no Write came, Data is null and Size is 0.
-            this.ProccessData(dataBuffer.Data, dataBuffer.Size, BackupSectionType.ReadyData);
+            this.ProccessData(dataBuffer.Data, dataBuffer.Size, BackupSectionType.LogAndMetadataEnd);
             return rev;
         }
 
@@ -276,7 +276,7 @@ namespace TalreRix.AgentBLL.BackupDB
         {
             if (dataBuffer.HasData)
             {
-                this.ProccessData(dataBuffer.Data, dataBuffer.Size, BackupSectionType.UnfinishedData);
+                this.ProccessData(dataBuffer.Data, dataBuffer.Size, BackupSectionType.LogAndMetadata);
             }
             dataBuffer.SetData(deviceCmd.Data, (int)deviceCmd.DataSize);
 

@@ -136,7 +136,7 @@ namespace TalreRix.AgentBLL.BackupDB
             while (true)
             {
                 var fd = _ReadingStream.ReadFragment();
-                var section = fd != null ? fd.BlockType : BackupSectionType.None;
+                var section = fd != null ? fd.BlockType : BackupSectionType.Unknown;
                 // An empty or missing fragment is read up to two more times; when a retry returns
                 // data, the reader state is logged as an error, and that error is cleared again if
                 // there were none before.
@@ -235,7 +235,7 @@ namespace TalreRix.AgentBLL.BackupDB
                 _ReadFragmentsCount = new int[5];
             switch (section)
             {
-                case BackupSectionType.None:
+                case BackupSectionType.Unknown:
                 case BackupSectionType.Metadata:
                     // Slot 0 holds fragments of both Metadata and None, the type given when no
                     // fragment was read.
@@ -244,14 +244,14 @@ namespace TalreRix.AgentBLL.BackupDB
                 case BackupSectionType.Data:
                     _ReadFragmentsCount[1]++;
                     return;
-                case BackupSectionType.FileStreamMetadata:
+                case BackupSectionType.FilestreamMetadata:
                     _ReadFragmentsCount[2]++;
                     return;
-                case BackupSectionType.FileStreamData:
+                case BackupSectionType.Filesream:
                     _ReadFragmentsCount[3]++;
                     return;
                 case BackupSectionType.LogAndMetadata:
-                case BackupSectionType.Log:
+                case BackupSectionType.LogAndMetadataEnd:
                     // Both log section types share slot 4.
                     _ReadFragmentsCount[4]++;
                     break;

@@ -1,5 +1,6 @@
 using System;
 using TalreRix.RepositoryBLL.Utils;
+using TalreRix.RepositoryBLL.Crypting;
 using System.Collections.Generic;
 using System.Text;
 
@@ -53,7 +54,7 @@ namespace TalreRix.SharedLocalBLL.Crypting
 		}
 
 		public void Encrypt(byte[] data, int offset, int count, bool finalBlock) {
-			this._ProcessedData = MemoryWorker.ExpandBuffer(this._ProcessedData, count);
+			this._ProcessedData = MemoryWorker.ExpandBuffer(this._ProcessedData, count, false);
 			Buffer.BlockCopy(data, offset, this.ProcessedData, 0, count);
 			this._ProcessedCount = (UInt32)count;
 
@@ -62,7 +63,7 @@ namespace TalreRix.SharedLocalBLL.Crypting
 				CryptoAPI.Failed("Encrypt");
 		}
 		public void Decrypt(byte[] data, int offset, int count, bool finalBlock) {
-			this._ProcessedData = MemoryWorker.ExpandBuffer(this._ProcessedData, count);
+			this._ProcessedData = MemoryWorker.ExpandBuffer(this._ProcessedData, count, false);
 			Buffer.BlockCopy(data, offset, this.ProcessedData, 0, count);
 			this._ProcessedCount = (UInt32)count;
 

@@ -74,7 +74,7 @@ namespace TalreRix.SharedLocalBLL.Azure
                     _ErrorManager.Log("There are blocks for blob {0} uploaded earlier:", blobName);
                     try
                     {
-                        ListBlockItem[] blocks = blob.DownloadBlockList(options: blobRequestOptions);
+                        IEnumerable<ListBlockItem> blocks = blob.DownloadBlockList(options: blobRequestOptions);
                         foreach (ListBlockItem blockInfo in blocks)
                         {
                             _ErrorManager.Log("Block {0} (length={1}, committed={2})", blockInfo.Name, blockInfo.Length, blockInfo.Committed);

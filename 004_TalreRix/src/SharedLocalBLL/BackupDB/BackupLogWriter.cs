@@ -41,7 +41,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB
 		public BackupLogWriter(string storagePath, IErrorManager errorManager, 
 			string virtualDeviceName,
 			Guid revisionGuid)
-			: this(storagePath, errorManager, virtualDeviceName, null, ChainNode.Compress | ChainNode.DataEncrypt | ChainNode.FileStream, revisionGuid)
+			: this(storagePath, errorManager, virtualDeviceName, null, ChainNode.Compress | ChainNode.Encrypt | ChainNode.Save, revisionGuid)
 		{
 
 		}
@@ -65,7 +65,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB
 			{
 				// Without compression on top, the chain starts in the Header section. With
 				// compression, the section is left to the compressing stream.
-				_ChainState.CurrentSection = RepositoryBLL.BackupSectionType.Header;
+				_ChainState.CurrentSection = RepositoryBLL.BackupSectionType.Metadata;
 			}
 
 			// The order matters: each Create call wraps the current _TopChainNode, so the file
@@ -86,11 +86,11 @@ namespace TalreRix.SharedLocalBLL.BackupDB
 
 		private ChainNode DetectTopNodeType(ChainNode chainNodes)
 		{
-			ChainNode toptype = ChainNode.FileStream;
+			ChainNode toptype = ChainNode.Save;
 			if ((chainNodes & ChainNode.Compress) == ChainNode.Compress)
 				toptype = ChainNode.Compress;
-			else if ((chainNodes & ChainNode.DataEncrypt) == ChainNode.DataEncrypt)
-				toptype = ChainNode.DataEncrypt;
+			else if ((chainNodes & ChainNode.Encrypt) == ChainNode.Encrypt)
+				toptype = ChainNode.Encrypt;
 			return toptype;
 		}
 
@@ -108,7 +108,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB
 
 		private void CreateEncryptStream(ChainNode topChainNodeType, ChainNode chainNodes, LogStreamChainState chainStateViewer, string passPhrase)
 		{
-			if ((chainNodes & ChainNode.DataEncrypt) == ChainNode.DataEncrypt)
+			if ((chainNodes & ChainNode.Encrypt) == ChainNode.Encrypt)
 			{
 				if (string.IsNullOrEmpty(passPhrase))
 				{
@@ -116,7 +116,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB
 				}
 				CryptoKey cp = CryptoParamsLoader.GetDefaultCryptoParams(passPhrase);
 				BaseStream cstream = null;
-				if (topChainNodeType == ChainNode.DataEncrypt)
+				if (topChainNodeType == ChainNode.Encrypt)
 					cstream = new CryptingStream(_TopChainNode, cp, CryptoStreamMode.Write, _ChainState);
 				else
 					cstream = new CryptingStream(_TopChainNode, cp, CryptoStreamMode.Write, chainStateViewer);
@@ -128,7 +128,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB
 		private void CreateFileStream(ChainNode topChainNodeType, ChainNode chainNodes, LogStreamChainState chainStateViewer,
 			string virtualDeviceName, Guid revisionGuid)
 		{
-			if ((chainNodes & ChainNode.FileStream) == ChainNode.FileStream)
+			if ((chainNodes & ChainNode.Save) == ChainNode.Save)
 			{
 				_LogWritingStream = new LogWritingStream(chainStateViewer, _StoragePath, virtualDeviceName, _ErrorManager, revisionGuid);
 				_TransferInfo = _LogWritingStream;
@@ -154,7 +154,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB
 				_PreviousSection = _ChainState.CurrentSection;
 				if (_PreviousSection != blockType ||
 					blockType == RepositoryBLL.BackupSectionType.Data ||
-					blockType == RepositoryBLL.BackupSectionType.BulkInsert) // for BulkInsert and content data need always Begin Section
+					blockType == RepositoryBLL.BackupSectionType.Filesream) // for BulkInsert and content data need always Begin Section
 				{
 					_TopChainNode.BeforeWrite(blockType);
 				}

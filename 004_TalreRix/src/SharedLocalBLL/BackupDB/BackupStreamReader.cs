@@ -52,8 +52,8 @@ namespace TalreRix.SharedLocalBLL.BackupDB {
 
                         // Without the Repo flag, streamToRead stays null, and the later stages
                         // then wrap null.
-                        if((chainNodes & ChainNode.Repo) == ChainNode.Repo) {
-                                if(revInfo.CompressionType == StreamCompressionType.New) {
+                        if((chainNodes & ChainNode.Save) == ChainNode.Save) {
+                                if(revInfo.CompressionType == StreamCompressionType.QuickLz) {
                                         streamToRead = new StreamReadingStream(chainState, storagePath, revision, false, errorManager, _RevBackupType);
                                 }
                                 else {
@@ -74,7 +74,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB {
                                 else {
                                         тcryptoKey = CryptoParamsLoader.GetDefaultCryptoParams(passPhrase);
                                 }
-                                if(revInfo.CompressionType == StreamCompressionType.New) {
+                                if(revInfo.CompressionType == StreamCompressionType.QuickLz) {
                                         tmpStream = new CryptingStream(streamToRead, тcryptoKey, CryptoStreamMode.Read, chainState);
                                 }
                                 else {
@@ -123,11 +123,11 @@ namespace TalreRix.SharedLocalBLL.BackupDB {
                         }
                         try {
                                 _ProcessedCount = 0;
-                                if(previousSection != BackupSectionType.MetaOnly) {
+                                if(previousSection != BackupSectionType.Metadata) {
                                         _ProcessedCount = TopChainNode.Read(buffer, 0, size);
                                 }
                                 if(_ProcessedCount <= 0) {
-                                        if(TopChainNode.State.CurrentSection == BackupSectionType.MetaOnly) {
+                                        if(TopChainNode.State.CurrentSection == BackupSectionType.Metadata) {
                                                 // In a MetaOnly section, 16 bytes more than
                                                 // requested are read, so the buffer must have room
                                                 // for size + 16.

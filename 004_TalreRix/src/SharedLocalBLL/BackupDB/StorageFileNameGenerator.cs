@@ -136,14 +136,14 @@ namespace TalreRix.SharedLocalBLL.BackupDB
             switch (backupType)
             {
                 case RevBackupType.Full:
-                    if (storageType == RevStorageType.Incremental)
+                    if (storageType == RevStorageType.ChangedFragments)
                     {
                         return "full_delta";
                     }
                     return "full";
                 case RevBackupType.Differential:
                     return "diff";
-                case RevBackupType.Log:
+                case RevBackupType.TransactionLog:
                     return "log";
                 default:
                     // Any other backup type cannot be named and is rejected.

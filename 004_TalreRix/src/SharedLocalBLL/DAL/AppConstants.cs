@@ -1,10 +1,6 @@
-using TalreRix.RepositoryBLL.Errors;
 using CloudBLL;
-using VendUtils;
 using System.Data.SqlClient;
 using System.Data.Common;
-using CloudBLL.DBIntf;
-using SpecificConfiguredSbu;
 
 namespace TalreRix.SharedLocalBLL.DAL
 {

@@ -2,11 +2,11 @@ using System;
 using System.Linq;
 using System.Xml.Serialization;
 using TalreRix.RepositoryBLL;
-using TalreRix.RepositoryBLL.Extensions;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Workers;
 using TalreRix.StorageSharedTypes;
+using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 
 namespace TalreRix.SharedLocalBLL.DAL {
     [Serializable]
@@ -186,7 +186,7 @@ namespace TalreRix.SharedLocalBLL {
         /// <summary>
         /// Backup chain nodes
         /// </summary>
-        public ChainNode ChainNodes = ChainNode.Data | ChainNode.BackupMetadata | ChainNode.RevisionsData;
+        public ChainNode ChainNodes = ChainNode.Compress | ChainNode.Save | ChainNode.Encrypt;
         #endregion
         /// <summary>
         /// Command introduction
@@ -290,13 +290,13 @@ namespace TalreRix.SharedLocalBLL {
         /// <param name="singleRevisionInFile"> </param>
         /// <returns></returns>
         public static ConfigurationBackup Create(BackupConfiguration configuration, bool singleRevisionInFile) {
-            // Metadata is always on; encryption adds RevisionsData and compression adds Data.
-            ChainNode node = ChainNode.BackupMetadata;
+            // Metadata is always on; encryption adds Encrypt and compression adds Compress.
+            ChainNode node = ChainNode.Save;
             if(configuration.Encrypt) {
-                node |= ChainNode.RevisionsData;
+                node |= ChainNode.Encrypt;
             }
             if(configuration.Compress) {
-                node |= ChainNode.Data;
+                node |= ChainNode.Compress;
             }
             var result = new ConfigurationBackup(){
                     Instance = configuration.Instance,
@@ -331,11 +331,11 @@ namespace TalreRix.SharedLocalBLL {
         /// </summary>
         private static OperationType ConvertOperationType(RevBackupType revBackupType) {
             switch (revBackupType) {
-                case RevBackupType.FullBackup:
+                case RevBackupType.Full:
                     return SharedLocalBLL.OperationType.Backup;
-                case RevBackupType.DifferentialBackup:
+                case RevBackupType.Differential:
                     return SharedLocalBLL.OperationType.BackupDifferential;
-                case RevBackupType.LogBackup:
+                case RevBackupType.TransactionLog:
                     return SharedLocalBLL.OperationType.BackupTransactionLog;
                 default:
                     throw new NotSupportedException(revBackupType.ToString());

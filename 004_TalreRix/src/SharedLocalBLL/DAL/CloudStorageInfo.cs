@@ -44,7 +44,7 @@ namespace TalreRix.SharedLocalBLL.DAL
 			if (UploadSpeed <= 0)
 				return this.Name;
 
-			return string.Format("{0} (UL: {1}/s, DL: {2}/s)", Name, GuiTool.Utils.DataFormater.GetFormatSize(UploadSpeed), GuiTool.Utils.DataFormater.GetFormatSize(DownloadSpeed));
+			return string.Format("{0} (UL: {1}/s, DL: {2}/s)", Name, Utils.DisplayFormatter.GetFormatSize(UploadSpeed), Utils.DisplayFormatter.GetFormatSize(DownloadSpeed));
 		}
 
 		/// <summary>

@@ -11,6 +11,13 @@ namespace TalreRix.SharedLocalBLL.DAL
         public string Name;
         public bool IsUseFileStream;
         public bool IsMultipleFileDb;
+        /// <summary>
+        /// The GUI's choices for a schedule: back up this database, upload its backups. NotFound
+        /// marks a database the service knows that the server does not list.
+        /// </summary>
+        public bool NeedBackup;
+        public bool NeedUpload;
+        public bool NotFound;
 
         public RevBackupTypeFlags SkipUploadRevisionType { get; set; }
     }

@@ -21,6 +21,15 @@ namespace TalreRix.SharedLocalBLL.DAL
         /// The revision was uploaded to the FTP backup tool
         /// </summary>
         Ftp,
+
+        /// <summary>
+        /// A single backup file given as the source.
+        /// </summary>
+        File,
+
+        Cloud = GalviRen,
+        LocalFolder = LocalDisk,
+        Folder = LocalDisk,
     }
 
    /// <summary>
@@ -46,13 +55,34 @@ namespace TalreRix.SharedLocalBLL.DAL
         Decline = 0,
         AcceptLocal = 1,
         AcceptUms = 2,
+
+        /// <summary>
+        /// The service has not confirmed the agreement.
+        /// </summary>
+        NotAccepted = Decline,
+        NotConfirmed = Decline,
+        /// <summary>
+        /// Accepted on this machine; the confirmation still has to be sent to the service.
+        /// </summary>
+        Requested = AcceptLocal,
+        WaitingForConfirm = AcceptLocal,
+        /// <summary>
+        /// The service has confirmed the agreement.
+        /// </summary>
+        Accepted = AcceptUms,
+        Confirmed = AcceptUms,
+        AcceptMail = AcceptUms,
     }
 
     public enum ScenarioType
     {
         AutoValidate = 0,
         ColdStandby = 1,
-        KeepLiveCopy = 2
+        KeepLiveCopy = 2,
+        OneFileBackup = 3,
+
+        BackupVerification = AutoValidate,
+        PreparationForSecondary = ColdStandby
     }
 
     [System.Serializable]
@@ -64,7 +94,14 @@ namespace TalreRix.SharedLocalBLL.DAL
         Error = 3,
         Exception = 4,
         MaintenanceMode = 5,
-        SafeMode = 6
+        SafeMode = 6,
+        NoConnectionWithDb = 7,
+
+        None = Unknown,
+        NotInstalled = ServiceNotInstalled,
+        NotRunning = ServiceNotRunning,
+        SystemError = Error,
+        UnhandledException = Exception
     }
 
     [System.Serializable]
@@ -73,7 +110,10 @@ namespace TalreRix.SharedLocalBLL.DAL
         Success = 0,
         Warning = 1,
         Error = 2,
-        Unknown = 3
+        Unknown = 3,
+
+        Fail = Error,
+        NeverBeenRun = Unknown
     }
 
     /// <summary>
@@ -104,7 +144,23 @@ namespace TalreRix.SharedLocalBLL.DAL
         /// Biweekly was appended as 5 instead of sitting after Weekly; stored numbers rely on that
         /// order, so keep it.
         /// </summary>
-        Biweekly = 5
+        Biweekly = 5,
+        Annually = 6,
+
+        NotCreate = Never,
+        NoSplit = Never,
+        NoLimit = Never,
+        DisabledCreationOfTheFile = Never,
+        KeepForever = Never,
+        UseNewStorageFileMonthly = Monthly,
+        KeepEachMonth = Monthly,
+        UseNewStorageFileWeekly = Weekly,
+        KeepEachWeek = Weekly,
+        UseNewStorageFileBiWeekly = Biweekly,
+        CreateNewFileForEachBackup = Daily,
+        KeepEachDay = Daily,
+        CreateNewFileForEachRevision = Always,
+        Hourly = Always
     }
 
     /// <summary>
@@ -124,7 +180,16 @@ namespace TalreRix.SharedLocalBLL.DAL
         NoAction = 0,
         Preparing = 1,
         Uploading = 2,
-        Pending = 3
+        Pending = 3,
+
+        None = NoAction,
+        NotStarted = NoAction,
+        Completed = NoAction,
+        Started = Preparing,
+        FilesScanned = Preparing,
+        UploadInProgress = Uploading,
+        FilesUploading = Uploading,
+        Paused = Pending
     }
     
     /// <summary>
@@ -134,7 +199,16 @@ namespace TalreRix.SharedLocalBLL.DAL
     {
         Unknown,
         GalviRen,
-        Ftp
+        Ftp,
+
+        None = Unknown,
+        Cloud = GalviRen,
+        CloudStorage = GalviRen,
+        Azure = GalviRen,
+        Ums = GalviRen,
+        FTP = Ftp,
+        AzureIIS = Ftp,
+        Auto = Ftp
     }
 
     public enum ValidationStatus
@@ -143,6 +217,14 @@ namespace TalreRix.SharedLocalBLL.DAL
         NeedToValidate = 1,
         ValidatedSuccessfully = 2,
         Corrupted = 3,
-        ErrorOnValidation = 4
+        ErrorOnValidation = 4,
+        UnknownStatus = 5,
+        CorruptedAbsentInRecovery = 6,
+        Revision3TagValidated = 7,
+
+        NotValidated = Initial,
+        Ok = ValidatedSuccessfully,
+        Valid = ValidatedSuccessfully,
+        Completed = ValidatedSuccessfully
     }
 }

@@ -10,6 +10,8 @@ namespace TalreRix.SharedLocalBLL.DAL
     {
         Cloud,
         Smtp,
+
+        SMTP = Smtp,
     }
 
     /// <summary>
@@ -31,6 +33,13 @@ namespace TalreRix.SharedLocalBLL.DAL
         SubscriptionEnds = 2,
         ///labels *Места осталось мало, выполнение копий невозможно
         DiskOverdraft = 3,
+        Azure = 4,
+        TrialExpires = 5,
+        TrialExpired = 6,
+        UploadStop = 7,
+        SubscriptionExpired = 8,
+
+        Overdraft = DiskOverdraft,
     }
     ///labels END:BannerId{dbo.Taskbar}
 
@@ -39,7 +48,15 @@ namespace TalreRix.SharedLocalBLL.DAL
     {
         /// и статическая выноска
         info = 0,
-        warning
+        warning,
+        Important = 2,
+        Critical = 3,
+        Unknown = -1,
+
+        Info = info,
+        Information = info,
+        Warning = warning,
+        Error = Critical,
     }
 
 }

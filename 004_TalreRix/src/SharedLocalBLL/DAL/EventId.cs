@@ -24,6 +24,8 @@ namespace TalreRix.SharedLocalBLL.DAL
         RecoveryOperationCompletedSuccessfully = 15,
         InfoServFuncAvailable = 16,
         UpgradeYourself = 17,
+        GoodChecksumValidationResult = 18,
+        AutomaticallyDeletedBackupFiles = 19,
 
         // Warnings.
         WarnPreScriptExecFailed = 100,
@@ -38,6 +40,9 @@ namespace TalreRix.SharedLocalBLL.DAL
         LiveSyncPaused_InvalidLicense = 109,
         UploadNoAnySettings = 110,
         DestUpdStop = 111,
+        BackupTaskCancelled = 112,
+        RestoreTaskCancelled = 113,
+        BackupMainFileSlow = 114,
 
         // Backup errors.
         BackupProcessedException = 200,
@@ -100,6 +105,8 @@ namespace TalreRix.SharedLocalBLL.DAL
         IntegrityCheckFailedOnAgent = 401,
         IntegrityCheckFailedOnServer = 402,
         RevisionCorrupted = 403,
+        CorruptionInManualBackupChain = 404,
+        MssqlFileSystemCorrupted = 405,
 
         // Cloud service (UMS) errors.
         UmsHandshakeNeedDownloadUpdate = 500,
@@ -128,5 +135,6 @@ namespace TalreRix.SharedLocalBLL.DAL
         SystemIOError = 902,
         InternalError = 903,
         NotificationSendingFailedId = 904,
+        AgentException = 905,
     }
 }

@@ -8,7 +8,7 @@ namespace TalreRix.SharedLocalBLL.DAL
     /// Builds user-facing text for agent events. Success events are tried first, then
     /// event-specific failure texts, and anything unmatched falls back to a severity-based default.
     /// </summary>
-    public class EventIdInformer
+    public static class EventIdInformer
     {
         private const string ERROR_MSG_PREFIX = "Error 0x";
 
@@ -149,7 +149,7 @@ namespace TalreRix.SharedLocalBLL.DAL
         /// Context-free text for an event id, used where no revision or message is available. Ids
         /// without their own text get the standard "Error 0x.." form with an empty detail.
         /// </summary>
-        public static string GetEventMessage(EventId eventId)
+        public static string GetEventMessage(this EventId eventId)
         {
             switch (eventId)
             {

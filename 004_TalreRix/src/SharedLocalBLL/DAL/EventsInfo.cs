@@ -41,6 +41,21 @@ namespace TalreRix.SharedLocalBLL.DAL
         }
 
         /// <summary>
+        /// Rebuilds from the form the GUI receives (EventListQueryResult), which carries no event id:
+        /// EventId stays 0.
+        /// </summary>
+        public EventsInfo(SerializableEventsInfo eventInfo)
+        {
+            Id = eventInfo.Id;
+            RevisionId = eventInfo.RevisionId;
+            Message = eventInfo.Message;
+            Action = eventInfo.Action;
+            Severity = eventInfo.EventType;
+            Date = new DateTimeController(eventInfo.Date, eventInfo.TimeZoneOffset);
+            Crc32 = eventInfo.Crc32;
+        }
+
+        /// <summary>
         /// Stores Date as UTC plus the offset in ticks, which the converting constructor uses to
         /// restore the local time. Revision is not carried.
         /// </summary>

@@ -63,6 +63,46 @@ namespace TalreRix.SharedLocalBLL.DAL
 		public RevStorageType RevStorageType;
 		public bool Online = true;
 
+		/// <summary>
+		/// Size of the revision's data in its storage file.
+		/// </summary>
+		public long FileSize
+		{
+			get { return RevisionSize; }
+		}
+
+		/// <summary>
+		/// Upload state of the revision as a whole: that of the first location not yet Completed.
+		/// A revision with no upload location needs no upload and counts as Completed.
+		/// </summary>
+		public UploadStatus UploadStatus
+		{
+			get
+			{
+				if (HasRev2Loc)
+					foreach (Rev2UploadLocation location in this.UploadLocations)
+						if (location.UploadStatus != UploadStatus.Completed)
+							return location.UploadStatus;
+				return UploadStatus.Completed;
+			}
+		}
+
+		/// <summary>
+		/// When the latest upload of the revision finished; an empty (IsNull) value when none has.
+		/// </summary>
+		public DateTimeController FinishUploadTS
+		{
+			get
+			{
+				DateTimeController result = new DateTimeController();
+				if (HasRev2Loc)
+					foreach (Rev2UploadLocation location in this.UploadLocations)
+						if (!location.FinishUploadTS.IsNull && (result.IsNull || location.FinishUploadTS.Utc > result.Utc))
+							result = location.FinishUploadTS;
+				return result;
+			}
+		}
+
 		public LocalRevisionInfo()
 		{
 			this.StartCreateTS = new DateTimeController();

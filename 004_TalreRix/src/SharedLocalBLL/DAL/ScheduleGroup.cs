@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using TalreRix.GuiTool.Utils;
 using TalreRix.SharedLocalBLL.Utils;
 using TalreRix.StorageSharedTypes;
 
@@ -127,7 +126,7 @@ namespace TalreRix.SharedLocalBLL.DAL
 				throw new ArgumentException(RevBackupType.Full.ToString());
 			sb.AppendFormat("Full backup every {0} on {1}", 
 				DayOfWeekUtils.GetDaysPeriodText(time.DaysOfWeek), 
-				DataFormater.TimeSpanToString(time.Time)
+				DisplayFormatter.TimeSpanToString(time.Time)
 				);
 			if (time.Step.Ticks > 0)
 			{
@@ -135,7 +134,7 @@ namespace TalreRix.SharedLocalBLL.DAL
 				sb.AppendFormat("    repeat Full backup {0}", FrequencyToString(time.Step));
 			}
 
-			time = GetScheduleTime(RevBackupType.Diff);
+			time = GetScheduleTime(RevBackupType.Differential);
 			if (time != null)
 			{
 				sb.AppendLine();
@@ -143,7 +142,7 @@ namespace TalreRix.SharedLocalBLL.DAL
 					FrequencyToString(time.Step));
 			}
 
-			time = GetScheduleTime(RevBackupType.Log);
+			time = GetScheduleTime(RevBackupType.TransactionLog);
 			if (time != null)
 			{
 				sb.AppendLine();

@@ -28,6 +28,11 @@ namespace TalreRix.SharedLocalBLL.DAL
 			OnceDay = 0,
 			Recurrent,  // каждый день в заданное время
 			Custom,		// в определенные дни и время
+
+			Daily = OnceDay,
+			OnceADay = OnceDay,
+			Periodically = Recurrent,
+			EveryHour = Recurrent,
 		}
 		/// <summary>
 		/// тип расписания: Once = 0 = "время запуска"

@@ -8,6 +8,7 @@ using System.IO;
 using System.Xml;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
+using TalreRix.StorageSharedTypes;
 
 namespace TalreRix.SharedLocalBLL.DAL
 {
@@ -49,6 +50,14 @@ namespace TalreRix.SharedLocalBLL.DAL
         public string Passphrase;
         public bool RestoreAsNoRecovery;
         public bool RestoreWithSpecifiedName;
+
+        /// <summary>
+        /// The task's settings as XML, as they are stored with the task.
+        /// </summary>
+        public string Parameters
+        {
+            get { return ToXml(); }
+        }
 
         public bool ResultIsLiveDb()
         {
@@ -396,10 +405,23 @@ namespace TalreRix.SharedLocalBLL.DAL
     {
         public ScheduledRestoreTask Task;
         public DateTime? LastRestoreUtc;
+
+        public int Id;
+        public int SqlServerId;
+        public CommonStatus Status;
+        /// <summary>
+        /// The task's settings as XML (ScheduledRestoreTask.ToXml).
+        /// </summary>
+        public string Parameters;
+        public int TargetDatabaseCount;
     }
 
     public class RestoredRevision
     {
+        /// <summary>
+        /// Id of the revision's row in the scheduled restore storage.
+        /// </summary>
+        public int Id;
         public int TaskId;
         public int DatabaseId;
         public Guid Guid;
@@ -420,6 +442,11 @@ namespace TalreRix.SharedLocalBLL.DAL
         public int TaskId;
         public string Log;
         public bool Completed;
+        /// <summary>
+        /// The restored revision and its restore onto the target database.
+        /// </summary>
+        public RestoredRevision revision;
+        public RestoredRevision Rev2targetdb;
     }
 
     public class RestoreSummarySectionContent
@@ -432,6 +459,18 @@ namespace TalreRix.SharedLocalBLL.DAL
     {
         //sql server 2 DBs mapping
         public Dictionary<string, List<ScheduledRestoreSummaryItem>> SqlServer2Stats;
+
+        public int ActiveRestoringDbsCount;
+        public int CompletelyRestoredCount;
+        public int InProgressRestoreCount;
+        public int SuccessRestoreCount;
+        public int FailedRestoreCount;
+        /// <summary>
+        /// Downloaded revisions restored in the period, by backup type.
+        /// </summary>
+        public int FullBackups;
+        public int DiffBackups;
+        public int TlogBackups;
     }
 
     public class ScheduledRestoreSummaryItem
@@ -440,6 +479,16 @@ namespace TalreRix.SharedLocalBLL.DAL
         public int AllCount;
         public int SuccessfulCount;
         public DateTime? LastRestore;
+
+        /// <summary>
+        /// Per target database of a period: the source server, the target's parameters and its
+        /// restore counts by status.
+        /// </summary>
+        public string SourceSqlServerName;
+        public string TargetName;
+        public int CompletelyRestoredCount;
+        public int SuccessRestoreCount;
+        public int FailedRestoreCount;
 
         public override string ToString()
         {

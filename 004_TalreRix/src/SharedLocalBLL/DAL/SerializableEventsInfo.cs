@@ -1,6 +1,5 @@
 using System;
 using TalreRix.RepositoryBLL;
-using TalreRix.RepositoryBLL.DAL;
 
 namespace TalreRix.SharedLocalBLL.DAL
 {

@@ -1,5 +1,4 @@
 using System;
-using TalreRix.RepositoryBLL.DAL;
 using UmsForAgent;
 
 namespace TalreRix.SharedLocalBLL.DAL

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
+using static TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using System;
-using TalreRix.RepositoryBLL.DAL;
 
 namespace TalreRix.SharedLocalBLL.DAL
 {

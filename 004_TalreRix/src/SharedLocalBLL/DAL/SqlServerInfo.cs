@@ -1,5 +1,5 @@
 using System;
-using TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
+using static TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
 
 namespace TalreRix.SharedLocalBLL.DAL
 {

@@ -1,5 +1,6 @@
 using System;
-using UMS.SharedTypes;
+using CloudBLL.BLL;
+using TalreRix.SharedLocalBLL.DALSerializable;
 
 namespace TalreRix.SharedLocalBLL.DAL
 {

@@ -10,13 +10,19 @@ namespace TalreRix.SharedLocalBLL.DALSerializable
         DownloadFiles = 2,
         Completed = 3,
         Paused = 4,
-        Cancelled = 5
+        Cancelled = 5,
+
+        NotStarted = Unknown,
+        ReceivingFilesInfo = DownloadFileList,
+        DownloadingFiles = DownloadFiles
     }
 
     public enum DownloadFilesVersionType
     {
         Latest = 0,
-        ToPointInTime = 1
+        ToPointInTime = 1,
+
+        Version = ToPointInTime
     }
 
     public enum DownloadTaskFileStatus
@@ -25,7 +31,10 @@ namespace TalreRix.SharedLocalBLL.DALSerializable
         Pending = 1,
         InProgress = 2,
         Completed = 3,
-        Skipped = 4
+        Skipped = 4,
+
+        Waiting = Pending,
+        Downloaded = Completed
     }
 
     public enum FileSetFileStatus
@@ -33,7 +42,14 @@ namespace TalreRix.SharedLocalBLL.DALSerializable
         Unknown = 0,
         Pending = 1,
         InProgress = 2,
-        Synchronized = 3
+        Synchronized = 3,
+        Failed = 4,
+        NotUploaded = 5,
+
+        Uploading = InProgress,
+        Ok = Synchronized,
+        Committed = Synchronized,
+        Completed = Synchronized
     }
 
     public enum FileSetVersionStatus
@@ -47,7 +63,9 @@ namespace TalreRix.SharedLocalBLL.DALSerializable
     {
         Unknown = 0,
         File = 1,
-        Folder = 2
+        Folder = 2,
+
+        Directory = Folder
     }
 
     /// <summary>
@@ -57,7 +75,10 @@ namespace TalreRix.SharedLocalBLL.DALSerializable
     {
         Skip = 0,
         Overwrite = 1,
-        OverwriteIfNeed = 2
+        OverwriteIfNeed = 2,
+
+        NoOverwrite = Skip,
+        OverwriteOlderOnly = OverwriteIfNeed
     }
 
     public enum PeriodType

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using TalreRix.StorageSharedTypes.Entities;
 
 namespace TalreRix.SharedLocalBLL.DALSerializable
 {

@@ -1,5 +1,4 @@
 using System;
-using TalreRix.StorageSharedTypes.Entities;
 
 namespace TalreRix.SharedLocalBLL.DALSerializable
 {

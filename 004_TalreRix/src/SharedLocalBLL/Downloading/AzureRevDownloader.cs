@@ -19,6 +19,10 @@ using TalreRix.StorageSharedTypes;
 using TalreRix.SharedLocalBLL.Azure;
 using TalreRix.SharedLocalBLL.Ums;
 using TalreRix.SharedLocalBLL.Utils;
+using OperationResult = CloudBLL.BLL.OperationResult;
+using ResultType = CloudBLL.BLL.ResultType;
+using RevBackupType = TalreRix.StorageSharedTypes.RevBackupType;
+using RevStorageType = TalreRix.StorageSharedTypes.RevStorageType;
 
 namespace TalreRix.SharedLocalBLL.Downloading
 {
@@ -316,7 +320,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
 				// полный url кэштруем в словаре, чтобы вторично не дергать UMS
 				string containerLinkUrl;
 				string sUrl;
-				string s = string.Format("Download {0} backup created at {1}...", backupType.ToLower(), backupCreatedUtc.GetLocalDateTimeString());
+				string s = string.Format("Download {0} backup created at {1}...", backupType.ToLower(), DateTimeController.GetLocalDateTimeString(backupCreatedUtc));
 				s = TextWorker.FormatWithDate(s).TrimEnd();
 				LogListener.LogWithNoReturn(s);
 

@@ -5,11 +5,10 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using CloudBLL.BLL;
-using CloudBLL.DAL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.SharedLocalBLL.Workers;
-using TalreRix.SharedLocalBLL.Workers.EventLogService;
 using TalreRix.StorageSharedTypes;
+using RevBackupType = TalreRix.StorageSharedTypes.RevBackupType;
 
 namespace TalreRix.SharedLocalBLL.Downloading
 {

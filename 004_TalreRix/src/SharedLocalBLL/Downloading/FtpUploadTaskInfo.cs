@@ -1,7 +1,6 @@
 using System.IO;
 using System.Xml;
-using TalreRix.SharedLocalBLL.CloudHosted;
-using TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
+using static TalreRix.SharedLocalBLL.Crypting.SettingsCrypter;
 using TalreRix.SharedLocalBLL.Workers;
 
 namespace TalreRix.SharedLocalBLL.Downloading

@@ -111,7 +111,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
             var ci = CultureInfo.InvariantCulture;
             // A missing date becomes DateTime.MinValue, which GetConvertedDbName treats as "no
             // date" and leaves the name unsubstituted.
-            BackupDateUtc = XmlWorker.GetXmlDateTime(doc, "Action/@backupDate", ci, sysMin: DateTime.MinValue);
+            BackupDateUtc = XmlWorker.GetXmlDateTime(doc, "Action/@backupDate", ci, DateTime.MinValue);
 
             var revIdStr = XmlWorker.GetXmlString(doc, "Action/@revisionId", string.Empty);
             // A missing or empty attribute gives Guid.Empty; a non-empty value that is not a GUID

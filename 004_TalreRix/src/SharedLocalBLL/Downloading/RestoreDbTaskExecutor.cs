@@ -73,7 +73,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
                 string sFilename = item.GetNewFileName();
                 string sIPath = Path.GetDirectoryName( sFilename );
 
-                sResult = IoWorker.CreateFolderIfNotExists( sIPath, throwEx: false );
+                sResult = IoWorker.CreateFolderIfNotExists( sIPath, false );
                 if( !string.IsNullOrEmpty( sResult ) )
                 {
                     errorManager.Log( sResult );

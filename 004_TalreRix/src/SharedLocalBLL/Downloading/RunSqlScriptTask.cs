@@ -113,6 +113,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
             WriteInternal(writer, includeInternal);
             writer.WriteAttributeString("version", VERSION.ToString());
             writer.WriteAttributeString("type", "runSqlScript");
+            writer.WriteAttributeString("databaseName", DatabaseName);
 
             string connectionData = XmlSerializationWorker.ObjectToXml(ConnectionSettings);
             writer.WriteStartElement("ConnectionSettings");
@@ -134,7 +135,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
             var connectStr = XmlWorker.GetXmlString(doc, "Action/ConnectionSettings");
             ServiceQueryResult<ConnectionSettings> connectResult = worker.GetServiceQueryResultFromXml<ConnectionSettings>(connectStr);
             ConnectionSettings = connectResult.Value;
-            DatabaseName = ConnectionSettings.Database;
+            DatabaseName = XmlWorker.GetXmlString(doc, "Action/@databaseName", ConnectionSettings.Database);
 
             var script = XmlWorker.GetXmlString(doc, "/Action/SqlScript");
             ScriptType = GetSqlScriptTaskType(script);

@@ -105,7 +105,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
                 bool bNeedDelete = ( new DirectoryInfo( sTargetDir ).GetFileSystemInfos().Length == 0 );
                 if( bNeedDelete )
                 {
-                    IoWorker.DeleteFolder( sTargetDir, throwEx: false );
+                    IoWorker.DeleteFolder( sTargetDir, false );
                 }
                 sResultMessage = bFilesFound ? "Downloaded files were successfully deleted." : "Downloaded file was successfully deleted.";
             }

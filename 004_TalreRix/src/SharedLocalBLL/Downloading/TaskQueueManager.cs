@@ -391,7 +391,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
                 status = UniversalTaskStatus.Failed;
                 if (errorManager != null)
                 {
-                    errorManager.AddError(ErrorSeverityType.CriticalError, ex);
+                    errorManager.AddError(ErrorSeverityType.Сritical, ex);
                 }
                 
                 ExceptionResult er = ExceptionProcessing.GetFriendlyMessage(ex);
@@ -428,7 +428,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
             {
                 if (errorManager != null)
                 {
-                    errorManager.AddError(ErrorSeverityType.CriticalError, ex);
+                    errorManager.AddError(ErrorSeverityType.Сritical, ex);
                 }
             }
             finally

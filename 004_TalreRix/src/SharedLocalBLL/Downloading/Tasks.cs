@@ -18,7 +18,11 @@ namespace TalreRix.SharedLocalBLL.Downloading
     {
         Unknown = 0,
         DbccCheckDb = 1,
-        DropDb = 2
+        DropDb = 2,
+
+        // Other names the callers use for DBCC CHECKDB.
+        CheckDb = DbccCheckDb,
+        DbCheck = DbccCheckDb
     }
 
 
@@ -33,7 +37,22 @@ namespace TalreRix.SharedLocalBLL.Downloading
         Completed = 3,
         Paused = 4,
         Failed = 5,
-        Cancelled = 6
+        Cancelled = 6,
+
+        // Other names the callers use for the same states.
+        Queued = Pending,
+        Processing = InProgress,
+        Receiving = InProgress,
+        Complete = Completed,
+        Success = Completed,
+        Finished = Completed,
+        Suspended = Paused,
+        Error = Failed,
+        Fail = Failed,
+        TaskFail = Failed,
+        Canceled = Cancelled,
+        Terminated = Cancelled,
+        Interrupted = Cancelled
     }
 
     /// <summary>
@@ -48,6 +67,12 @@ namespace TalreRix.SharedLocalBLL.Downloading
         RunSqlScript = 4,
         SendEmailNotification = 5,
         MsgBox = 6,
-        DeleteFile = 7
+        DeleteFile = 7,
+
+        // Other names the callers use for the same types.
+        Restore = RestoreDb,
+        RunSql = RunSqlScript,
+        EmailNotify = SendEmailNotification,
+        ShowMsgBox = MsgBox
     }
 }

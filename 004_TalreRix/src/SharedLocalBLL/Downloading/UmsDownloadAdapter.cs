@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CloudBLL.BLL;
+using TalreRix.AgentBLL;
 using UmsForAgent;
 using RevBackupType = UmsForAgent.RevBackupType;
 using TalreRix.SharedLocalBLL.DAL;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CloudBLL.BLL;
+using TalreRix.AgentBLL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.SharedLocalBLL.DAL;

@@ -89,7 +89,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
             if (parsingErrors)
             {
                 string errText = string.Format("xml download task parsing error: {0}", xmlTask);
-                _ErrorManager.AddError(ErrorSeverityType.Internal, errText);
+                _ErrorManager.AddError(ErrorSeverityType.Trivial, errText);
             }
 
             return tasks;

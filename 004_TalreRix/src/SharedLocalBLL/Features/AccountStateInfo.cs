@@ -10,10 +10,6 @@ using System.Globalization;
 using System.IO;
 using TalreRix.SharedLocalBLL.DAL;
 using System.Runtime.Remoting.Contexts;
-using TalreRix.ErrorReporter.Reporters;
-using TalreRix.ErrorReporter.Helpers.Types;
-using TalreRix.ErrorReporter.Collectors;
-using TalreRix.ErrorReporter.Interfaces;
 
 namespace TalreRix.SharedLocalBLL.Features
 {
@@ -269,7 +265,7 @@ namespace TalreRix.SharedLocalBLL.Features
             doc.LoadXml(xml);
             // The version written by ToXml is kept in Version, with 0 when the attribute is
             // absent.
-            this.Version = doc.SelectSingleNode("/root").GetAttributeInt("version", 0);
+            this.Version = XmlWorker.GetAttributeInt(doc.SelectSingleNode("/root"), "version", 0);
             XmlNode node = doc.SelectSingleNode("/root/Plan");
             this.MainPlan = LoadAccountStateFromXML(node);
             this.NextPlanStates = new List<AccountStateInfoBase>();
@@ -281,24 +277,24 @@ namespace TalreRix.SharedLocalBLL.Features
                     NextPlanStates.Add(LoadAccountStateFromXML(prevPlanNode));
                 }
             }
-            this.AccountId = doc.GetXmlInt("/root/AccountId", 0);
-            this.Status = (AccountStatus)doc.GetXmlInt("/root/AccountStatus", (int)AccountStatus.Undefined);
-            this.AgentStatus = (EntityStatus)doc.GetXmlInt("/root/AgentStatus", (int)EntityStatus.NotActivated);
-            this.SLAState = (SLA_State)doc.GetXmlInt("/root/SLAState", (int)SLA_State.Decline);
-            this.IsPaid = doc.GetXmlBool("/root/IsPaid/text()", false);
-            this.IsBasic = doc.GetXmlBool("/root/IsBasic/text()", false);
-            this.FirstName = doc.GetXmlString("/root/FirstName/text()", string.Empty);
-            this.LastName = doc.GetXmlString("/root/LastName/text()", string.Empty);
-            this.CompanyName = doc.GetXmlString("/root/CompanyName/text()", string.Empty);
-            this.Email = doc.GetXmlString("/root/Email/text()", string.Empty);
-            this.AccountInfoTimeStamp = doc.GetXmlDateTime("/root/AccountInfoTimeStamp/text()", 
+            this.AccountId = XmlWorker.GetXmlInt(doc, "/root/AccountId", 0);
+            this.Status = (AccountStatus)XmlWorker.GetXmlInt(doc, "/root/AccountStatus", (int)AccountStatus.Undefined);
+            this.AgentStatus = (EntityStatus)XmlWorker.GetXmlInt(doc, "/root/AgentStatus", (int)EntityStatus.NotActivated);
+            this.SLAState = (SLA_State)XmlWorker.GetXmlInt(doc, "/root/SLAState", (int)SLA_State.Decline);
+            this.IsPaid = XmlWorker.GetXmlBool(doc, "/root/IsPaid/text()", false);
+            this.IsBasic = XmlWorker.GetXmlBool(doc, "/root/IsBasic/text()", false);
+            this.FirstName = XmlWorker.GetXmlString(doc, "/root/FirstName/text()", string.Empty);
+            this.LastName = XmlWorker.GetXmlString(doc, "/root/LastName/text()", string.Empty);
+            this.CompanyName = XmlWorker.GetXmlString(doc, "/root/CompanyName/text()", string.Empty);
+            this.Email = XmlWorker.GetXmlString(doc, "/root/Email/text()", string.Empty);
+            this.AccountInfoTimeStamp = XmlWorker.GetXmlDateTime(doc, "/root/AccountInfoTimeStamp/text()", 
                 CultureInfo.InvariantCulture.DateTimeFormat, DateTime.MinValue);
-            this.DiskSpaceThreshold = doc.GetXmlInt("/root/DiskSpaceThreshold", 0);
-            this.DiskSpaceThresholdNonStrict = doc.GetXmlInt("/root/DiskSpaceThresholdNonStrict", 0);
-            this.UsedDiskSpace = doc.GetXmlLong("/root/UsedDiskSpace", 0);
-            this.ActivatedAgentCount = doc.GetXmlInt("/root/ActivatedAgentCount", 0);
-            this.AgentStorageType = (StorageType)doc.GetXmlInt("/root/AgentStorageType", (int)StorageType.Amazon);
-            this.AgentStorageId = doc.GetXmlInt("/root/AgentStorageId", 0);
+            this.DiskSpaceThreshold = XmlWorker.GetXmlInt(doc, "/root/DiskSpaceThreshold", 0);
+            this.DiskSpaceThresholdNonStrict = XmlWorker.GetXmlInt(doc, "/root/DiskSpaceThresholdNonStrict", 0);
+            this.UsedDiskSpace = XmlWorker.GetXmlLong(doc, "/root/UsedDiskSpace", 0);
+            this.ActivatedAgentCount = XmlWorker.GetXmlInt(doc, "/root/ActivatedAgentCount", 0);
+            this.AgentStorageType = (StorageType)XmlWorker.GetXmlInt(doc, "/root/AgentStorageType", (int)StorageType.Amazon);
+            this.AgentStorageId = XmlWorker.GetXmlInt(doc, "/root/AgentStorageId", 0);
             XmlNode nodeTrialIsOver = doc.SelectSingleNode("/root/TrialIsOver/Plan");
             if(nodeTrialIsOver != null)
                 this._TrialIsOverPlan = LoadAccountStateFromXML(nodeTrialIsOver);
@@ -494,17 +490,17 @@ namespace TalreRix.SharedLocalBLL.Features
         private static AccountStateInfoBase LoadAccountStateFromXML(XmlNode nodePlan)
         {
             AccountStateInfoBase plan = new AccountStateInfoBase();
-            plan.PlanId = nodePlan.GetAttributeInt("id", 0);
-            plan.PlanName = nodePlan.GetAttributeString("name");
-            plan.PaymentType = (PaymentType)nodePlan.GetXmlInt("./PaymentType/text()", 0);
-            plan.IsTrial = nodePlan.GetXmlBool("./IsTrial/text()", false);
-            plan.TrialStartDate = nodePlan.GetXmlDateTime("./TrialStartDate/text()",
+            plan.PlanId = XmlWorker.GetAttributeInt(nodePlan, "id", 0);
+            plan.PlanName = XmlWorker.GetAttributeString(nodePlan, "name");
+            plan.PaymentType = (PaymentType)XmlWorker.GetXmlInt(nodePlan, "./PaymentType/text()", 0);
+            plan.IsTrial = XmlWorker.GetXmlBool(nodePlan, "./IsTrial/text()", false);
+            plan.TrialStartDate = XmlWorker.GetXmlDateTime(nodePlan, "./TrialStartDate/text()",
                 CultureInfo.InvariantCulture.DateTimeFormat, DateTime.MinValue);
             if (plan.TrialStartDate.Value == DateTime.MinValue) plan.TrialStartDate = null;
-            plan.PeriodEndDate = nodePlan.GetXmlDateTime("./PeriodEndDate/text()",
+            plan.PeriodEndDate = XmlWorker.GetXmlDateTime(nodePlan, "./PeriodEndDate/text()",
                 CultureInfo.InvariantCulture.DateTimeFormat, DateTime.MinValue);
             if (plan.PeriodEndDate.Value == DateTime.MinValue) plan.PeriodEndDate = null;
-            plan.GracePeriodEndDate = nodePlan.GetXmlDateTime("./GracePeriodEndDate/text()",
+            plan.GracePeriodEndDate = XmlWorker.GetXmlDateTime(nodePlan, "./GracePeriodEndDate/text()",
                 CultureInfo.InvariantCulture.DateTimeFormat, DateTime.MinValue);
             if (plan.GracePeriodEndDate.Value == DateTime.MinValue) plan.GracePeriodEndDate = null;
             plan.Quotas = new List<QuotaValuesInfoLite>();
@@ -515,10 +511,10 @@ namespace TalreRix.SharedLocalBLL.Features
                 {
                     plan.Quotas.Add(new QuotaValuesInfoLite()
                     {
-                        QuotaCode = (QuotaCode)node.GetAttributeInt("code"),
-                        QuotaName = node.GetAttributeString("name", string.Empty),
-                        QuotaSize = node.GetAttributeLong("value"),
-                        QuotaSizeType = (QuotaSizeType)node.GetAttributeInt("measuresize")
+                        QuotaCode = (QuotaCode)XmlWorker.GetAttributeInt(node, "code"),
+                        QuotaName = XmlWorker.GetAttributeString(node, "name", string.Empty),
+                        QuotaSize = XmlWorker.GetAttributeLong(node, "value"),
+                        QuotaSizeType = (QuotaSizeType)XmlWorker.GetAttributeInt(node, "measuresize")
                     });
                 }
             }

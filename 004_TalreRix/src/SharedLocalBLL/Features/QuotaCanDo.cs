@@ -80,8 +80,40 @@ namespace TalreRix.SharedLocalBLL.Features
         /// <summary>
         /// Backup files can be uploaded to Universal Management System Storage Service (AKA Galley CloudDisk). 
         /// </summary>
-        UploadToStorageService = 17
+        UploadToStorageService = 17,
 
+        // Features granted by the plan quotas of the cloud service (see FeaturesManager).
+        FullBackup = 18,
+        ManualBackup = 19,
+        EncryptionData = 20,
+        EncryptionFiles = 21,
+        LocalBackup = 22,
+        SqlServer2008 = 23,
+        AmazonDataCenter = 24,
+        UlimitedUploadFrequency = 25,
+        ProxyServer = 26,
+        LocalDataEncryption = 27,
+        EmailSupport = 28,
+        AdvancedSupport = 29,
+        FTPServer = 30,
+        NetworkFileShare = 31,
+        LiveSync = 32,
+
+        // Names the checks use for the features above.
+        AutomatedBackup = ScheduledBackups,
+        CanUseSchedule = ScheduledBackups,
+        CreateBackupsSchedule = ScheduledBackups,
+        SheduledUploadingRevision = ScheduledBackups,
+        ManuallyUploadingRevision = ManualBackup,
+        RemoteAgent = RemoteAdministration,
+        DifferentialBackup = CreateDifferentialBackups,
+        DatabasesWithFileStreams = BackupFileStreamData,
+        DatabasesWithMultipleFiles = MultipleFileDatabaseSupport,
+        LogBackups = CreateTransactionLogBackups,
+        FileBackups = FileBackup,
+        CreateRestoreSchedule = ScheduledRestores,
+        SendSummaryNotification = NotificationsSummaryReports,
+        UseEmailNotificationService = EmailNotificationsViaCloud
     }
 
     /// <summary>
@@ -127,6 +159,11 @@ namespace TalreRix.SharedLocalBLL.Features
         /// <summary>
         /// SQL Server count limitation per agent installation. 0 means unlimited.
         /// </summary>
-        ServersUsage = 9
+        ServersUsage = 9,
+
+        /// <summary>
+        /// Maximum number of fragments kept in one storage file.
+        /// </summary>
+        StorageFragmentsLimit = 10
     }
 }

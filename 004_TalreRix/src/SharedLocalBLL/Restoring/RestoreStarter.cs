@@ -210,7 +210,7 @@ namespace TalreRix.SharedLocalBLL.Restoring
         private string GetTargetFileName(bool folder, string storageFile, string backupPath, int index, RevHeader revHeader,
             StorageInfo storageInfo, bool overridePrevious, List<string> processedFiles)
         {
-            var backupTime = StorageFileNameGenerator.BackupTypeToShortString(revHeader.RevBackupType, RevStorageType.Database);
+            var backupTime = StorageFileNameGenerator.BackupTypeToShortString(revHeader.RevBackupType, RevStorageType.AllFragments);
 
             //путь указанный для файла
             if (!folder)

@@ -39,28 +39,28 @@ namespace TalreRix.SharedLocalBLL.Ums
                 }
             }
             // Explicit table for repository reasons whose names have no UmsFailReason counterpart;
-            // anything not listed becomes Unknown.
+            // anything not listed becomes Unknown. Cases commented out name reasons RepoFailReason lacks.
             switch (repoFailReason)
             {
-                case RepoFailReason.DAL: return CloudBLL.BLL.UmsFailReason.UmsDatabaseOnService;
-                case RepoFailReason.CannotConnectService: return CloudBLL.BLL.UmsFailReason.UploadStorageServerError;
-                case RepoFailReason.CannotConnectSqlServer: return CloudBLL.BLL.UmsFailReason.UmsLoginAccountDisabled;
-                case RepoFailReason.UnknownClient: return CloudBLL.BLL.UmsFailReason.UmsLoginEmailOrPasswordDoNotMatch;
-                case RepoFailReason.DatabaseNotFound: return CloudBLL.BLL.UmsFailReason.UmsLoginIncorrectAgentId;
-                case RepoFailReason.DamagedFile: return CloudBLL.BLL.UmsFailReason.UmsHandshakeNeedDownloadUpdate;
-                case RepoFailReason.CantCreateUploadRevStructure: return CloudBLL.BLL.UmsFailReason.ParentRevisionNotFound;
-                case RepoFailReason.InvalidPassphrase: return CloudBLL.BLL.UmsFailReason.UmsRevisionNotExists;
-                case RepoFailReason.RevisionHashNotMatch: return CloudBLL.BLL.UmsFailReason.SplitStorageRevision;
-                case RepoFailReason.ServiceOverloaded: return CloudBLL.BLL.UmsFailReason.UmsBackupNotActive;
-                case RepoFailReason.ForbiddenUsedSpace: return CloudBLL.BLL.UmsFailReason.UmsBackupNotFound;
+                // case RepoFailReason.DAL: return CloudBLL.BLL.UmsFailReason.UmsDatabaseOnService;
+                // case RepoFailReason.CannotConnectService: return CloudBLL.BLL.UmsFailReason.UploadStorageServerError;
+                // case RepoFailReason.CannotConnectSqlServer: return CloudBLL.BLL.UmsFailReason.UmsLoginAccountDisabled;
+                case RepoFailReason.UmsLoginIncorrectAgentId: return CloudBLL.BLL.UmsFailReason.UmsLoginEmailOrPasswordDoNotMatch;
+                // case RepoFailReason.DatabaseNotFound: return CloudBLL.BLL.UmsFailReason.UmsLoginIncorrectAgentId;
+                case RepoFailReason.RevisionCorrupted: return CloudBLL.BLL.UmsFailReason.UmsHandshakeNeedDownloadUpdate;
+                // case RepoFailReason.CantCreateUploadRevStructure: return CloudBLL.BLL.UmsFailReason.ParentRevisionNotFound;
+                // case RepoFailReason.InvalidPassphrase: return CloudBLL.BLL.UmsFailReason.UmsRevisionNotExists;
+                case RepoFailReason.RevisionCorrutpedOnServer: return CloudBLL.BLL.UmsFailReason.SplitStorageRevision;
+                // case RepoFailReason.ServiceOverloaded: return CloudBLL.BLL.UmsFailReason.UmsBackupNotActive;
+                case RepoFailReason.QuotaDiskUsageLimit: return CloudBLL.BLL.UmsFailReason.UmsBackupNotFound;
                 // Frequency, backup and server-quota refusals all collapse into the same generic
                 // upload failure.
-                case RepoFailReason.ForbiddenFrequency:
-                case RepoFailReason.ForbiddenBackup:
-                case RepoFailReason.ForbiddenServersQuota: return CloudBLL.BLL.UmsFailReason.UploadFailed;
-                case RepoFailReason.FILE_OR_SQL_IS_NOT_FOUND: return CloudBLL.BLL.UmsFailReason.UmsDataNotFound;
-                case RepoFailReason.DATABASE_EXISTS: return CloudBLL.BLL.UmsFailReason.UmsInvalidArgument;
-                case RepoFailReason.UPLOAD_WAS_INTERRUPTED: return CloudBLL.BLL.UmsFailReason.UmsUploadNotCompleted;
+                case RepoFailReason.QuotaBackupFrequencyLimit:
+                // case RepoFailReason.ForbiddenBackup:
+                case RepoFailReason.QuotaServersLimit: return CloudBLL.BLL.UmsFailReason.UploadFailed;
+                case RepoFailReason.RequestedObjectNotFound: return CloudBLL.BLL.UmsFailReason.UmsDataNotFound;
+                // case RepoFailReason.DATABASE_EXISTS: return CloudBLL.BLL.UmsFailReason.UmsInvalidArgument;
+                case RepoFailReason.UploadWasInterrupted: return CloudBLL.BLL.UmsFailReason.UmsUploadNotCompleted;
                 default:
                     return CloudBLL.BLL.UmsFailReason.Unknown;
             }
@@ -68,20 +68,20 @@ namespace TalreRix.SharedLocalBLL.Ums
 
 
         /// <summary>
-        /// Info and Error map one to one; every other value becomes Unknown.
+        /// Success and Fail map one to one; every other value becomes Unknown.
         /// </summary>
         public static CloudBLL.BLL.ResultType ConvertResultType(StorageSharedTypes.ResultType resultType)
         {
             switch (resultType)
             {
-                case StorageSharedTypes.ResultType.Info: return CloudBLL.BLL.ResultType.Info;
-                case StorageSharedTypes.ResultType.Error: return CloudBLL.BLL.ResultType.Error;    
+                case StorageSharedTypes.ResultType.Success: return CloudBLL.BLL.ResultType.Success;
+                case StorageSharedTypes.ResultType.Fail: return CloudBLL.BLL.ResultType.Error;    
                 default: return CloudBLL.BLL.ResultType.Unknown;
             }
         }
 
         /// <summary>
-        /// Tells the caller how to react to a failure. Anything not listed falls to Retry, so a new
+        /// Tells the caller how to react to a failure. Anything not listed falls to ReplayFromStart, so a new
         /// fail reason retries by default.
         /// </summary>
         public static FaultReaction GetFaultReactionFromFailReason(CloudBLL.BLL.UmsFailReason umsFailReason)
@@ -97,28 +97,28 @@ namespace TalreRix.SharedLocalBLL.Ums
                 case CloudBLL.BLL.UmsFailReason.UmsBackupNotActive:
                 case CloudBLL.BLL.UmsFailReason.UmsNextRevMustBeFull:
                 case CloudBLL.BLL.UmsFailReason.AgentTrialNotActive:
-                    return FaultReaction.KillService;
+                    return FaultReaction.Skip;
 
                 // Server or database count limits are tied to the chosen storage, so the caller is
                 // asked to pick another.
                 case CloudBLL.BLL.UmsFailReason.UploadQuotaSQLServersLimit2:
                 case CloudBLL.BLL.UmsFailReason.UploadQuotaSQLServersLimit:
                 case CloudBLL.BLL.UmsFailReason.UploadQuotaDatabasesLimit:
-                    return FaultReaction.SelectOtherStorage;
+                    return FaultReaction.PlayNext;
 
                 case CloudBLL.BLL.UmsFailReason.CloudConnectionProblem:
-                    return FaultReaction.ShowMessage;
+                    return FaultReaction.ReplayFromStart;
 
                 case CloudBLL.BLL.UmsFailReason.UmsRevisionIsNotActive:
-                    return FaultReaction.KillService;
+                    return FaultReaction.Skip;
 
                 // Only an overloaded server waits before retrying; the wait comes from
                 // GetMinutesToWaitFromFailReason.
                 case CloudBLL.BLL.UmsFailReason.ServerIsOverloaded:
-                    return FaultReaction.WaitAndRetry;
+                    return FaultReaction.ReplayTheSame;
 
                 default:
-                    return FaultReaction.Retry;
+                    return FaultReaction.ReplayFromStart;
             }
         }
 

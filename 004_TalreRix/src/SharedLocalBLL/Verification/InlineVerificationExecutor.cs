@@ -4,10 +4,8 @@ using System.Linq;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL.DAL;
-using TalreRix.SharedLocalBLL.DAL.ServiceRequestQueries;
 using TalreRix.SharedLocalBLL.DALSerializable;
 using TalreRix.SharedLocalBLL.Downloading;
-using TalreRix.SharedLocalBLL.DAL.ServiceRequestQueryExecutors;
 
 namespace TalreRix.SharedLocalBLL.Verification
 {

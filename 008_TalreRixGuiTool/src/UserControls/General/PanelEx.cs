@@ -267,12 +267,12 @@ namespace TalreRix.GuiTool.UserControls.General
 
         void PanelEx_Paint(object sender, PaintEventArgs e)
         {
-            // A header height of 0 or 1 suppresses all custom drawing, including the border.
+            // Width - 1 and Height - 1 keep the right and bottom border lines inside the
+            // control.
+            ControlPaint.DrawBorder(e.Graphics, new Rectangle(0, 0, Width - 1, Height - 1), _borderColor, ButtonBorderStyle.Solid);
+            // A header height of 0 or 1 leaves only the border: that is PanelWithBorder.
             if (_headerHeight > 1)
             {
-                // Width - 1 and Height - 1 keep the right and bottom border lines inside the
-                // control.
-                ControlPaint.DrawBorder(e.Graphics, new Rectangle(0, 0, Width - 1, Height - 1), _borderColor, ButtonBorderStyle.Solid);
                 DrawHeader(e.Graphics);
                 DrawText(e.Graphics);
                 DrawIcon(e.Graphics);
@@ -365,5 +365,16 @@ namespace TalreRix.GuiTool.UserControls.General
 
         #endregion Collapse/Expand implementation
 
+    }
+
+    /// <summary>
+    /// A PanelEx without header: a one-pixel border and a padding of one pixel on each side.
+    /// </summary>
+    public class PanelWithBorder : PanelEx
+    {
+        public PanelWithBorder()
+        {
+            HeaderHeight = 0;
+        }
     }
 }

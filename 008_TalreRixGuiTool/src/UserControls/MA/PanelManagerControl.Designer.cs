@@ -50,7 +50,7 @@ namespace TalreRix.GuiTool.UserControls.MA
             this.linkDetails = new System.Windows.Forms.ToolStripLabel();
             this.linkOpenFolder = new System.Windows.Forms.ToolStripLabel();
             this.linkHistorySetting = new System.Windows.Forms.ToolStripLabel();
-            this.HistoryControl = new TalreRix.GuiTool.UserControls.MA.RevisionHistoryControl();
+            this.HistoryControl = new TalreRix.GuiTool.UserControls.RevisionHistoryControl();
             this.panelInformer = new System.Windows.Forms.Panel();
             this.linkActivate = new System.Windows.Forms.LinkLabel();
             this.panelParent.SuspendLayout();

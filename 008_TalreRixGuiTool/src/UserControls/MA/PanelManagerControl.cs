@@ -7,7 +7,7 @@ using TalreRix.GuiTool.UiStyle;
 using TalreRix.GuiTool.UserControls.General;
 using TalreRix.GuiTool.Utils;
 using TalreRix.SharedLocalBLL.DAL;
-using CbStatus = TalreRix.SharedLocalBLL.DAL.ScheduleStatus;
+using CbStatus = TalreRix.SharedLocalBLL.DAL.CommonStatus;
 
 namespace TalreRix.GuiTool.UserControls.MA
 {
@@ -168,8 +168,8 @@ namespace TalreRix.GuiTool.UserControls.MA
 
             if (_Instance.Schedule != null)
             {
-                // Any status other than Scheduled is shown as suspended.
-                panelSchedule.SubTitle = _Instance.Schedule.Status == CbStatus.Scheduled
+                // Any status other than Active is shown as suspended.
+                panelSchedule.SubTitle = _Instance.Schedule.Status == CbStatus.Active
                                                                          ? "A regular scheduled backup is configured for this server."
                                                                          : "A regular scheduled backup is suspended for this server.";
 

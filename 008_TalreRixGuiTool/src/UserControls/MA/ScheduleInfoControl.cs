@@ -80,8 +80,15 @@ namespace TalreRix.GuiTool.UserControls.MA
     {
       InitializeComponent();
 
-      // The browser only displays content; it takes no input.
-      webSchedule.Enabled = false;
+      // The browser only displays content; it takes no input. Mono's WebBrowser does not support
+      // Enabled.
+      try
+      {
+        webSchedule.Enabled = false;
+      }
+      catch (System.NotSupportedException)
+      {
+      }
     }
 
 
@@ -95,6 +102,14 @@ namespace TalreRix.GuiTool.UserControls.MA
       if (webSchedule.Document == null)
       {
         webSchedule.DocumentText = string.Empty;
+      }
+      // Mono's WebBrowser has no engine and its Document stays null: the text is shown plain.
+      if (webSchedule.Document == null)
+      {
+        int height = TalreRix.GuiTool.Utils.WebBrowserText.Show(webSchedule, htmlText);
+        this.Size = new System.Drawing.Size(this.Size.Width, string.IsNullOrEmpty(htmlText) ? 100 : height);
+        webSchedule.Visible = true;
+        return;
       }
       webSchedule.Document.OpenNew(true);
 

@@ -15,7 +15,14 @@ namespace TalreRix.GuiTool.UserControls.MA
         {
             InitializeComponent();
             webSummary.Visible = false;
-            webSummary.Enabled = false;
+            // Mono's WebBrowser does not support Enabled.
+            try
+            {
+                webSummary.Enabled = false;
+            }
+            catch (NotSupportedException)
+            {
+            }
         }
 
         #region Private Methods
@@ -93,6 +100,14 @@ DataFormater.GetFormatSize(summary.Backups.TotalRevisionsSize),
             // that load before OpenNew.
             if (webSummary.Document == null) 
                 webSummary.DocumentText = string.Empty;
+
+            // Mono's WebBrowser has no engine and its Document stays null: the text is shown plain.
+            if (webSummary.Document == null)
+            {
+                Size = new Size(Size.Width, WebBrowserText.Show(webSummary, content) + 10);
+                webSummary.Visible = true;
+                return;
+            }
 
             // OpenNew replaces the previous summary instead of appending to it.
             webSummary.Document.OpenNew(true);

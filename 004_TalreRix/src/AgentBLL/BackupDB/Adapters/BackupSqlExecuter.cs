@@ -8,6 +8,7 @@ using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.Crypting;
+using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
 
 namespace TalreRix.AgentBLL.BackupDB.Adapters
@@ -63,22 +64,22 @@ namespace TalreRix.AgentBLL.BackupDB.Adapters
             RevStorageType storageType;
             if (RevBackupType != RevBackupType.Full)
             {
-                storageType = RevStorageType.Addition;
+                storageType = RevStorageType.Stream;
             }
             else
             {
                 if (!dbInfo.SingleRevisionInFile)
                 {
                     if (File.Exists(Config.StorageFile))
-                        storageType = RevStorageType.Custom;
+                        storageType = RevStorageType.ChangedFragments;
                     else
-                        storageType = RevStorageType.New;
+                        storageType = RevStorageType.AllFragments;
                 }
                 else
                 {
-                    if (config.WantedStorageType != RevStorageType.New && config.WantedStorageType != RevStorageType.Custom)
+                    if (config.WantedStorageType != RevStorageType.AllFragments && config.WantedStorageType != RevStorageType.ChangedFragments)
                     {
-                        config.WantedStorageType = RevStorageType.New;
+                        config.WantedStorageType = RevStorageType.AllFragments;
                     }
                     storageType = config.WantedStorageType;
                 }

@@ -61,9 +61,9 @@ namespace TalreRix.AgentBLL.BackupDB.Adapters
                     else if (type == "F")
                         dataType = DatabaseFileType.FullText;
                     else if (type == "S")
-                        dataType = DatabaseFileType.DataFileStream;
+                        dataType = DatabaseFileType.FileStream;
                     else
-                        dataType = DatabaseFileType.Unknow;
+                        dataType = DatabaseFileType.Unknown;
 
                     var fileInfo = new BackupFileInfo(reader["LogicalName"].ToString(),
                                                       dataType,

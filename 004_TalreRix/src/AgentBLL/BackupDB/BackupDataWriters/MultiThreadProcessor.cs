@@ -86,7 +86,7 @@ namespace TalreRix.AgentBLL.BackupDB.BackupDataWriters {
 
                 private RepoWritingStream CreateRepoStream(string storagePath, ChainNode chainNodes, List<object[]> threadArgs, string virtualDeviceName, RevBackupType revBackupType) {
                         IWritableStream repoStream;
-                        if((chainNodes & ChainNode.Repo) != 0) {
+                        if((chainNodes & ChainNode.Save) != 0) {
                                 repoStream = TalreRix.AgentBLL.BackupDB.Streams.ChainStreamCreator.GetSavingStream(storagePath, virtualDeviceName, revBackupType, _ErrorManager);
                         } else {
                                 repoStream = new TalreRix.AgentBLL.BackupDB.Streams.PsevdoStream();
@@ -181,7 +181,7 @@ namespace TalreRix.AgentBLL.BackupDB.BackupDataWriters {
                         if(TopChainNode != null) {
                                 // Sends a zero-length End fragment into the top buffer. Each stage
                                 // passes it on and then exits, which lets the joins below finish.
-                                var lastFragment = new FragmentData(new byte[] { }, 0, BackupSectionType.End);
+                                var lastFragment = new FragmentData(new byte[] { }, 0, BackupSectionType.Unknown);
                                 TopChainNode.WriteFragment(lastFragment);
                         }
 

@@ -63,7 +63,7 @@ namespace TalreRix.AgentBLL.BackupDB.BackupDataWriters {
                 }
 
                 private RepoWritingStream CreateFileStream(string storagePath, ChainNode topChainNodeType, ChainNode chainNodes, string virtualDeviceName, RevBackupType revBackupType) {
-                        if((chainNodes & ChainNode.Repo) == ChainNode.Repo) {
+                        if((chainNodes & ChainNode.Save) == ChainNode.Save) {
                                 var result = new RepoWritingStream(storagePath, virtualDeviceName, revBackupType, _ErrorManager);
                                 TopChainNode = result;
                                 return result;
@@ -81,7 +81,7 @@ namespace TalreRix.AgentBLL.BackupDB.BackupDataWriters {
                 /// The callers pass the result along, but these methods do not read it.
                 /// </summary>
                 private ChainNode DetectTopNodeType(ChainNode chainNodes) {
-                        var result = ChainNode.Repo;
+                        var result = ChainNode.Save;
 
                         if((chainNodes & ChainNode.Compress) == ChainNode.Compress) {
                                 result = ChainNode.Compress;

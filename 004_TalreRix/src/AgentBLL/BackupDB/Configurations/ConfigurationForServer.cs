@@ -78,7 +78,7 @@ namespace TalreRix.AgentBLL.BackupDB.Configurations
 		}
 		
 		private bool _NeedUpload;
-		public ChainNode ChainNodes = ChainNode.Compress | ChainNode.Encrypt | ChainNode.SaveToFile;
+		public ChainNode ChainNodes = ChainNode.Compress | ChainNode.Encrypt | ChainNode.Save;
 		protected override void ParseParameter( string arg )
 		{
 			string parameter = arg.ToLower();
@@ -114,7 +114,7 @@ namespace TalreRix.AgentBLL.BackupDB.Configurations
 
 			if( string.Compare( parameter, "/nosave", true ) == 0 )
 			{
-				ChainNodes &= ~ChainNode.SaveToFile;
+				ChainNodes &= ~ChainNode.Save;
 				return;
 			}
 

@@ -31,7 +31,7 @@ namespace TalreRix.AgentBLL.BackupDB.Streams
             }
 
             // Delta blocks are stored uncompressed, so they pass through unchanged.
-            if (dataSet.BlockType == BackupSectionType.Delta)
+            if (dataSet.BlockType == BackupSectionType.Unknown)
             {
                 return dataSet;
             }

@@ -30,7 +30,7 @@ namespace TalreRix.AgentBLL.BackupDB.Streams
         {
             // Delta blocks and empty fragments are forwarded untouched, as the reading side never
             // decompresses Delta blocks.
-            if (dataSet.BlockType == BackupSectionType.Delta || dataSet.Length == 0)
+            if (dataSet.BlockType == BackupSectionType.Unknown || dataSet.Length == 0)
             {
                 _BaseWritableStream.WriteFragment(dataSet);
                 return;

@@ -20,7 +20,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Adapters
 
         protected override RevBackupType GetBackupType()
         {
-            return RevBackupType.Log;
+            return RevBackupType.TransactionLog;
         }
 
         public override  string GetCommand(List<string> deviceNames)

@@ -16,7 +16,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Adapters
         /// </summary>
         protected override RevBackupType BackupType
         {
-            get { return RevBackupType.Differentical; }
+            get { return RevBackupType.Differential; }
         }
 
         /// <summary>

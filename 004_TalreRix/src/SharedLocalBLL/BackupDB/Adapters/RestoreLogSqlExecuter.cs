@@ -17,7 +17,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Adapters
     {
         protected override RevBackupType BackupType
         {
-            get { return RevBackupType.Log; }
+            get { return RevBackupType.TransactionLog; }
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Adapters
 
             // Only one stop option is used, in order STOPAT, STOPATMARK, STOPBEFOREMARK;
             // surrounding quotes are trimmed from StopAt before it is quoted again.
-            if (BackupType != RevBackupType.Differentical && _Settings.UseStopSettings)
+            if (BackupType != RevBackupType.Differential && _Settings.UseStopSettings)
             {
                 if (!string.IsNullOrEmpty(_Settings.StopAt))
                 {

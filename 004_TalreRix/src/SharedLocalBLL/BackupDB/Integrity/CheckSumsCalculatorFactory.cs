@@ -19,14 +19,14 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
                                                          string passPhrase, RevHeader revHeader, int maxCpuUsage)
         {
             // stream revisions have a checksums inside header
-            if (revHeader.RevStorageType == RevStorageType.TalreRixStream)
+            if (revHeader.RevStorageType == RevStorageType.Stream)
             {
                 // select calculator depending on compression type
                 switch (revHeader.CompressionType)
                 {
                     // The uncompressed case also passes the compression type to the stream
                     // calculator.
-                    case StreamCompressionType.None:
+                    case StreamCompressionType.QuickLz:
                         return new StreamCheckSumCalculator(revisionId, storagePath, errorManager, passPhrase, revHeader.RevBackupType, revHeader.CompressionType);
 
                     // Every compression type other than None is treated as Gzip.

@@ -47,22 +47,22 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
 
         private void CreateStreamToCalcEncDataChecksum(ChainNode chainNodes, string passPhrase)
         {
-            var hasCustomCrypt = (chainNodes & ChainNode.DoubleEncrypt) > 0
+            var hasCustomCrypt = (chainNodes & ChainNode.Encrypt) > 0
                                  || String.IsNullOrEmpty(passPhrase) == false;
             var state = new LogStreamChainState
             {
-                CurrentSection = BackupSectionType.SectionClosing
+                CurrentSection = BackupSectionType.LogAndMetadata
             };
             CheckSumStreamEncrypted = new TransactionLogCheckSumStream(state);
             StreamToEncrypted = CheckSumStreamEncrypted;
             if (hasCustomCrypt == false) return;
             // Encryption is added only when the stored data is not already double-encrypted;
             // compression is then stacked above it, so data is compressed before it is encrypted.
-            if ((chainNodes & ChainNode.DoubleEncrypt) <= 0)
+            if ((chainNodes & ChainNode.Encrypt) <= 0)
             {
                 StreamToEncrypted = CreateCryptoStream(passPhrase, StreamToEncrypted, CryptoOperation.Encrypt, state);
             }
-            if ((chainNodes & ChainNode.SecondaryCompression) <= 0)
+            if ((chainNodes & ChainNode.Compress) <= 0)
             {
                 StreamToEncrypted = CompressingStreamFactory.CreateWritingStream(StreamToEncrypted, state);
             }
@@ -83,21 +83,21 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
         {
             // False only for double-encrypted storage with no passphrase; then the original data
             // cannot be decoded and the raw stored bytes are hashed.
-            var dontNeedCrypt = (chainNodes & ChainNode.DoubleEncrypt) == 0 || String.IsNullOrEmpty(passPhrase) == false;
+            var dontNeedCrypt = (chainNodes & ChainNode.Encrypt) == 0 || String.IsNullOrEmpty(passPhrase) == false;
             var state = new LogStreamChainState
             {
-                CurrentSection = BackupSectionType.SectionClosing
+                CurrentSection = BackupSectionType.LogAndMetadata
             };
             CheckSumStreamOriginal = new TransactionLogCheckSumStream(state);
             StreamToOriginal = CheckSumStreamOriginal;
             if (dontNeedCrypt == false) return;
             // The decompressor is built first so that it sits under the decryptor: incoming bytes
             // are decrypted, then decompressed, then hashed.
-            if ((chainNodes & ChainNode.SecondaryCompression) > 0)
+            if ((chainNodes & ChainNode.Compress) > 0)
             {
                 StreamToOriginal = CompressingStreamFactory.CreateDecompressAndWriteStream(compressionType, StreamToOriginal, state);
             }
-            if ((chainNodes & ChainNode.DoubleEncrypt) > 0)
+            if ((chainNodes & ChainNode.Encrypt) > 0)
             {
                 if (string.IsNullOrEmpty(passPhrase))
                 {
@@ -159,14 +159,14 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
         {
             if (StreamToEncrypted == null) return;
             StreamToEncrypted.Write(data, 0, length);
-            StreamToEncrypted.AfterWrite(BackupSectionType.SectionClosing);
+            StreamToEncrypted.AfterWrite(BackupSectionType.LogAndMetadata);
         }
 
         private void calcForOriginal(byte[] data, int length)
         {
             if (StreamToOriginal == null) return;
             StreamToOriginal.Write(data, 0, length);
-            StreamToOriginal.AfterWrite(BackupSectionType.SectionClosing);
+            StreamToOriginal.AfterWrite(BackupSectionType.LogAndMetadata);
         }
 
         public void Dispose()

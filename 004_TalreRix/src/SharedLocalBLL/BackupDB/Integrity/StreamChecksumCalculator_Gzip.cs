@@ -51,11 +51,11 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
             // A stored-form checksum needs an extra layer only when the storage is
             // double-encrypted or a passphrase was supplied; otherwise the raw bytes are hashed as
             // they are.
-            var hasCustomCrypt = (chainNodes & ChainNode.DoubleEncrypt) > 0
+            var hasCustomCrypt = (chainNodes & ChainNode.Encrypt) > 0
                                  || String.IsNullOrEmpty(passPhrase) == false;
             var state = new LogStreamChainState
             {
-                CurrentSection = BackupSectionType.SectionClosing
+                CurrentSection = BackupSectionType.LogAndMetadata
             };
             CheckSumStreamEncrypted = new TransactionLogCheckSumStream(state);
             StreamToEncrypted = CheckSumStreamEncrypted;
@@ -64,13 +64,13 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
 
             // Encryption is added only when the stored data lacks it; double-encrypted data
             // already carries it.
-            if ((chainNodes & ChainNode.DoubleEncrypt) <= 0)
+            if ((chainNodes & ChainNode.Encrypt) <= 0)
             {
                 StreamToEncrypted = CreateCryptoStream(passPhrase, StreamToEncrypted, CryptoOperation.Encrypt, state);
             }
             // Compression wraps outermost, so bytes are compressed first and then encrypted before
             // reaching the checksum stream.
-            if ((chainNodes & ChainNode.SecondaryCompression) <= 0)
+            if ((chainNodes & ChainNode.Compress) <= 0)
             {
                 StreamToEncrypted = CreateCompressStream(StreamToEncrypted, CompressionMode.Compress, state);
             }
@@ -98,14 +98,14 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
         {
             var state = new LogStreamChainState
             {
-                CurrentSection = BackupSectionType.SectionClosing
+                CurrentSection = BackupSectionType.LogAndMetadata
             };
 
             _ReadData = new BufferStreamForLog(state);
             StreamToOriginal = _ReadData;
             // Undoes the stored layers in reverse: decrypt first, then decompress, then hash the
             // result.
-            if ((chainNodes & ChainNode.DoubleEncrypt) > 0)
+            if ((chainNodes & ChainNode.Encrypt) > 0)
             {
                 if (string.IsNullOrEmpty(passPhrase))
                 {
@@ -113,7 +113,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
                 }
                 StreamToOriginal = CreateCryptoStream(passPhrase, StreamToOriginal, CryptoOperation.Decrypt, state);
             }
-            if ((chainNodes & ChainNode.SecondaryCompression) > 0)
+            if ((chainNodes & ChainNode.Compress) > 0)
             {
                 StreamToOriginal = CreateCompressStream(StreamToOriginal, CompressionMode.Decompress, state);
             }
@@ -170,7 +170,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
             if (StreamToEncrypted == null) return;
             var quantityForRead = length;
             StreamToEncrypted.Write(data, 0, quantityForRead);
-            StreamToEncrypted.AfterWrite(BackupSectionType.SectionClosing);
+            StreamToEncrypted.AfterWrite(BackupSectionType.LogAndMetadata);
         }
 
         private void calcForOriginal(byte[] data, int length)

@@ -30,7 +30,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
                 case StreamCompressionType.Gzip:
                     return new GzipCompressingStream(baseStream, System.IO.Compression.CompressionMode.Decompress, state);
 
-                case StreamCompressionType.QuickLZ:
+                case StreamCompressionType.QuickLz:
                     return new QuickLzReadAndDecompressStream(baseStream, state);
             }
 
@@ -55,7 +55,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
                 case StreamCompressionType.Gzip:
                     return new GzipDecompressAndWriteStream(baseStream, state);
 
-                case StreamCompressionType.QuickLZ:
+                case StreamCompressionType.QuickLz:
                     return new QuickLzDecompressAndWriteStream(baseStream, state);
             }
 

@@ -261,7 +261,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
         /// </summary>
         public override void AfterWrite(RepositoryBLL.BackupSectionType sectionType)
         {
-            if (sectionType != RepositoryBLL.BackupSectionType.Header)
+            if (sectionType != RepositoryBLL.BackupSectionType.Metadata)
             {
                 State.CurrentSection = sectionType;
             }

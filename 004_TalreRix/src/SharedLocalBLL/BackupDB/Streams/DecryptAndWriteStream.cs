@@ -125,7 +125,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
         /// </summary>
         public override void AfterWrite(BackupSectionType sectionType)
         {
-            if (sectionType != BackupSectionType.SectionEncryptionSettings)
+            if (sectionType != BackupSectionType.Metadata)
                 State.CurrentSection = sectionType;
         }
 

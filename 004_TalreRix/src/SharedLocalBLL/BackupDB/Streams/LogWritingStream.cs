@@ -96,8 +96,8 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
             _StorageInfo = info;
             _RevHeader = revHeader;
 
-            _RevHeader.RevStorageType = RevStorageType.Concrete;
-            _RevHeader.CompressionType = StreamCompressionType.Lmza;
+            _RevHeader.RevStorageType = RevStorageType.Stream;
+            _RevHeader.CompressionType = StreamCompressionType.QuickLz;
             _RevHeader.AgentVersion = AppInfo.Version;
             _RevHeader.VirtualDeviceName = VirtualDeviceName;
 
@@ -144,7 +144,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
         {
             // Only Log and LogContinue revisions are accepted. The values set here stay in memory
             // until Close writes the header.
-            if (_RevHeader.RevBackupType != RevBackupType.Log && _RevHeader.RevBackupType != RevBackupType.LogContinue)
+            if (_RevHeader.RevBackupType != RevBackupType.TransactionLog && _RevHeader.RevBackupType != RevBackupType.TransactionLog)
                 throw new NotSupportedException(_RevHeader.RevBackupType.ToString());
 
             _RevHeader.BackupSize = backupSize;

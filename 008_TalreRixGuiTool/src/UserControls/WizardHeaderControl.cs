@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace TalreRix.GuiTool.UserControls
 {
-    public partial class WizardHeader : UserControl
+    public partial class WizardHeaderControl : UserControl
     {
         private Icon iconForm = null;
         private ResourceLocationType IconLocationType;
@@ -14,7 +14,7 @@ namespace TalreRix.GuiTool.UserControls
 
 
 
-        public WizardHeader()
+        public WizardHeaderControl()
         {
             InitializeComponent();
             TabStop = false;
@@ -73,6 +73,45 @@ namespace TalreRix.GuiTool.UserControls
          public void SetText(String title, String description)
          {
              textStepTitle.Text = title;    
+             textStepDescription.Text = description;
+         }
+
+         public string Title
+         {
+             get { return textStepTitle.Text; }
+             set { textStepTitle.Text = value; }
+         }
+
+         public string Description
+         {
+             get { return textStepDescription.Text; }
+             set { textStepDescription.Text = value; }
+         }
+
+         public Font TitleFont
+         {
+             get { return textStepTitle.Font; }
+             set { textStepTitle.Font = value; }
+         }
+
+         public Point TitleLocation
+         {
+             get { return textStepTitle.Location; }
+             set { textStepTitle.Location = value; }
+         }
+
+         /// <summary>
+         /// The description keeps the control's Font and wraps at the right edge; it fills the
+         /// space down to the bevel and follows the control's size.
+         /// </summary>
+         public Point DescriptionLocation
+         {
+             get { return textStepDescription.Location; }
+             set
+             {
+                 textStepDescription.Location = value;
+                 textStepDescription.Size = new Size(Math.Max(0, Width - value.X - 10), Math.Max(0, Height - value.Y - bevel.Height - 2));
+             }
          }
     }
 

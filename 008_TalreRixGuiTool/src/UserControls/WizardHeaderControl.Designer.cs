@@ -1,10 +1,11 @@
 namespace TalreRix.GuiTool.UserControls
 {
-    partial class WizardHeader
+    partial class WizardHeaderControl
     {
         void InitializeComponent()
         {
             textStepTitle = new System.Windows.Forms.Label();
+            textStepDescription = new System.Windows.Forms.Label();
             bevel = new System.Windows.Forms.Label();
             SuspendLayout();
 
@@ -14,6 +15,12 @@ namespace TalreRix.GuiTool.UserControls
             textStepTitle.Name = "textStepTitle";
             textStepTitle.Size = new System.Drawing.Size(0, 14);
             textStepTitle.TabIndex = 1;
+
+            textStepDescription.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
+            textStepDescription.Location = new System.Drawing.Point(85, 47);
+            textStepDescription.Name = "textStepDescription";
+            textStepDescription.Size = new System.Drawing.Size(589, 20);
+            textStepDescription.TabIndex = 3;
 
             bevel.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
             bevel.Dock = System.Windows.Forms.DockStyle.Bottom;
@@ -26,13 +33,15 @@ namespace TalreRix.GuiTool.UserControls
             BackColor = System.Drawing.Color.White;
             Controls.Add(bevel);
             Controls.Add(textStepTitle);
-            Name = "WizardHeader";
+            Controls.Add(textStepDescription);
+            Name = "WizardHeaderControl";
             Size = new System.Drawing.Size(684, 72);
             ResumeLayout(false);
             PerformLayout();
         }
 
         public System.Windows.Forms.Label textStepTitle;
+        private System.Windows.Forms.Label textStepDescription;
         private System.Windows.Forms.Label bevel;
     }
 }
