@@ -67,7 +67,14 @@ namespace TalreRix.Agent
         protected override void OnStart(string[] args)
         {
             int additionalTimeout = RegistryWorker.Instance.GetInternalVariable<int>("AdditionalStartTimeout", 60000);
-            RequestAdditionalTime(additionalTimeout);
+            try
+            {
+                RequestAdditionalTime(additionalTimeout);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono's service host has no start timeout to extend.
+            }
             Thread thread = new Thread(new ThreadStart(_ThreadFunc));
             thread.IsBackground = true;
             thread.Start();

@@ -310,6 +310,12 @@ namespace TalreRix.GuiTool
             // Height is at least 57 + 70 = 127. Example: text 80 pixels high gives a 100-pixel
             // label and a Height of 170.
             Height = labelText.Height + 70;
+
+            // Mono draws only the last line of a wrapped LinkLabel whose text is not at its top, so
+            // the text is top-aligned and the label moved down to keep it centred.
+            labelText.TextAlign = ContentAlignment.TopLeft;
+            labelText.Top = (labelText.Height - labelHeight) / 2;
+            labelText.Height -= labelText.Top;
         }
 
         // Highlights links in form ...<L>link</L>... and removes Link tags

@@ -84,7 +84,9 @@ namespace TalreRix.GuiTool.UserControls
             // PM
             // 
             this.PM.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.PM.AutoSize = true;
+            // Not AutoSize: panelMain_Resize and PM's tableLayoutPanel_Resize set its width and height; on
+            // Mono an AutoSize PM keeps growing to its children and the two handlers resize it forever.
+            this.PM.AutoSize = false;
             this.PM.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
             this.PM.Location = new System.Drawing.Point(0, 0);
             this.PM.Name = "PM";

@@ -7,27 +7,37 @@ namespace TalreRix.GuiTool.Utils
 {
     /// <summary>
     /// Shows the HTML meant for a WebBrowser that has no browser engine (Mono's, whose Document
-    /// stays null) as plain text, in a label inside the browser. Line breaks come from br, div, p,
-    /// table rows and tables; table cells are separated by a space; other tags are dropped.
+    /// stays null) as plain text, in a label laid over the browser that is shown and hidden with
+    /// it. Line breaks come from br, div, p, table rows and tables; table cells are separated by a
+    /// space; other tags are dropped.
     /// </summary>
     static class WebBrowserText
     {
         /// <returns>The height the text needs at the browser's width, in pixels.</returns>
         public static int Show(WebBrowser browser, string html)
         {
-            Label label = browser.Controls.Count > 0 ? browser.Controls[0] as Label : null;
+            // A label inside the browser would not do: Mono never shows a WebBrowser that was
+            // hidden before its window was created, so the label is the browser's sibling.
+            Label label = browser.Tag as Label;
             if (label == null)
             {
                 label = new Label();
-                label.Dock = DockStyle.Fill;
                 label.BackColor = SystemColors.Window;
                 label.Padding = new Padding(8);
-                browser.Controls.Add(label);
+                label.Bounds = browser.Bounds;
+                label.Anchor = browser.Anchor;
+                label.Dock = browser.Dock;
+                browser.Parent.Controls.Add(label);
+                label.BringToFront();
+                browser.VisibleChanged += delegate { label.Visible = browser.Visible; };
+                browser.Tag = label;
             }
             label.Text = ToPlainText(html);
+            label.Visible = browser.Visible;
 
-            Size text = TextRenderer.MeasureText(label.Text, label.Font, new Size(browser.Width - 16, int.MaxValue), TextFormatFlags.WordBreak);
-            return text.Height + 16;
+            // The padding, the border of the browser's host and a little room for the last line.
+            using (Graphics graphics = label.CreateGraphics())
+                return (int)System.Math.Ceiling(graphics.MeasureString(label.Text, label.Font, label.Width - 16).Height) + 20;
         }
 
         private static string ToPlainText(string html)

@@ -1,0 +1,124 @@
+using System;
+using System.IO;
+using System.Linq;
+using TalreRix.AgentBLL.DAL;
+using TalreRix.AgentBLL.DalServiceObjects.ScheduledRestore;
+using LinqToSql;
+using TalreRix.SharedLocalBLL.DAL;
+using TalreRix.StorageSharedTypes;
+using Xunit;
+
+namespace TalreRix.Tests
+{
+	/// <summary>
+	/// The agent's local storages (settings.sdf, settingsSR.sdf) through its own factories and
+	/// LINQ to SQL classes.
+	/// </summary>
+	public class LocalStorageTests : IDisposable
+	{
+		private readonly string _Folder;
+
+		public LocalStorageTests()
+		{
+			_Folder = Path.Combine(Path.GetTempPath(), "trx-tests-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(_Folder);
+		}
+
+		public void Dispose()
+		{
+			Directory.Delete(_Folder, true);
+		}
+
+		[Fact]
+		public void ASqlServerAndItsBackupScheduleAreKeptInANewSettingsStorage()
+		{
+			string file = Path.Combine(_Folder, "settings.sdf");
+			int serverId;
+			using (var storage = new SettingsStorage(file))
+			{
+				Assert.Equal(SettingsStorage.CURRENT_SCHEMA_VERSION, storage.Configuration.FormatVersion.GetValue());
+				storage.SqlServers.AddSqlServer(new SqlServerInfo { Name = "HOST\\SQL01", DisplayName = "SQL01", WinAuth = true });
+				serverId = storage.SqlServers.SelectAllSqlServers(false).Single().Id;
+
+				var schedule = new ScheduleInfo
+				{
+					Name = "Nightly",
+					InstanceId = serverId,
+					BackupType = RevBackupType.Full,
+					BackupRootPath = _Folder,
+					BackupLogin = string.Empty,
+					BackupPwd = string.Empty,
+					BackupFileTemplate = "{0}",
+					CryptoProvider = string.Empty,
+					PassPhrase = string.Empty,
+					Schedule = new ScheduleTime { Type = ScheduleTime.ScheduleType.Daily, Time = TimeSpan.FromHours(2) }.ToXml(),
+					StartDate = DateTime.Today,
+					Status = CommonStatus.Enabled
+				};
+				storage.Schedules.Apply(new ScheduleGroup(0, new[] { schedule }, new[] { new DatabaseToScheduleInfo { DatabaseName = "Sales", SqlServerId = serverId } }), false, false);
+			}
+
+			using (var storage = new SettingsStorage(file))
+			{
+				SqlServerInfo server = storage.SqlServers.GetSqlServerWithId(serverId);
+				Assert.Equal("SQL01", server.DisplayName);
+				ScheduleGroup group = storage.Schedules.SelectScheduleGroups(serverId, false).Single();
+				Assert.Equal("Nightly", group.Schedules.Single().Name);
+				Assert.Equal(TimeSpan.FromHours(2), group.Schedules.Single().ToScheduleTime().Time);
+				Assert.Equal("Sales", group.Databases.Single().DatabaseName);
+			}
+		}
+
+		[Fact]
+		public void ScheduledRestoreRowsGoInAndComeBackThroughLinqToSql()
+		{
+			using (var storage = new SettingsStorageSR(Path.Combine(_Folder, "settingsSR.sdf")))
+			{
+				var task = new SchRestore_Task { DateCreated = DateTime.UtcNow, Status = 1, SqlServerId = 7, Parameters = "<p/>" };
+				task.SchRestore_SourceDatabases.Add(new SchRestore_SourceDatabase { DateCreated = DateTime.UtcNow, SqlServerName = "HOST\\SQL01", DatabaseName = "Sales" });
+				using (SettingsStorageObjects context = storage.GetContext())
+				{
+					context.SchRestore_Tasks.InsertOnSubmit(task);
+					context.SubmitChanges();
+				}
+				Assert.True(task.Id > 0);
+
+				using (SettingsStorageObjects context = storage.GetContext())
+				{
+					SchRestore_Task stored = context.SchRestore_Tasks.Single(t => t.Id == task.Id);
+					Assert.Equal("Sales", stored.SchRestore_SourceDatabases.Single().DatabaseName);
+					stored.Status = 2;
+					context.SubmitChanges();
+				}
+				using (SettingsStorageObjects context = storage.GetContext())
+					Assert.Equal(2, context.SchRestore_Tasks.Where(t => t.SqlServerId == 7).Select(t => t.Status).Single());
+			}
+		}
+
+		[Fact]
+		public void IdentityValuesComeBackTopLimitsAndAFailedTransactionLeavesNothing()
+		{
+			using (var storage = new SettingsStorage(Path.Combine(_Folder, "settings.sdf")))
+			{
+				int first = 0, second = 0;
+				storage.Engine.ExecuteInTransaction(transaction =>
+				{
+					first = storage.Files.Save(new FileStorageInfo { DatabaseId = 1, FileName = "a.talrerix" }, transaction);
+					second = storage.Files.Save(new FileStorageInfo { DatabaseId = 1, FileName = "O'Brien.talrerix" }, transaction);
+					// the same name again is found (SELECT TOP(1)) and updated, not added
+					Assert.Equal(second, storage.Files.Save(new FileStorageInfo { DatabaseId = 2, FileName = "O'Brien.talrerix" }, transaction));
+				});
+				Assert.True(first > 0 && second > first);
+				storage.Engine.ExecuteInTransaction(transaction => Assert.Single(storage.Files.Select(1, null, transaction)));
+
+				Assert.Throws<InvalidOperationException>(() => storage.Engine.ExecuteInTransaction(transaction =>
+				{
+					storage.Files.Save(new FileStorageInfo { DatabaseId = 1, FileName = "c.talrerix" }, transaction);
+					throw new InvalidOperationException();
+				}));
+				Assert.Equal(new[] { "a.talrerix", "O'Brien.talrerix" }, storage.Files.SelectAll().Select(f => f.FileName).OrderBy(n => n.Length).ToArray());
+				Assert.Equal(2, storage.Files.SelectAll().Single(f => f.Id == second).DatabaseId);
+			}
+		}
+	}
+}
