@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Net;
 using System.Text.RegularExpressions;
@@ -13,7 +14,7 @@ namespace TalreRix.GuiTool.Utils
     /// </summary>
     static class WebBrowserText
     {
-        /// <returns>The height the text needs at the browser's width, in pixels.</returns>
+        /// <returns>The height the browser's host needs to show all the text, in pixels.</returns>
         public static int Show(WebBrowser browser, string html)
         {
             // A label inside the browser would not do: Mono never shows a WebBrowser that was
@@ -35,18 +36,19 @@ namespace TalreRix.GuiTool.Utils
             label.Text = ToPlainText(html);
             label.Visible = browser.Visible;
 
-            // The padding, the border of the browser's host and a little room for the last line.
+            // The text, the label's padding, and the part of the host around the label.
             using (Graphics graphics = label.CreateGraphics())
-                return (int)System.Math.Ceiling(graphics.MeasureString(label.Text, label.Font, label.Width - 16).Height) + 20;
+                return (int)Math.Ceiling(graphics.MeasureString(label.Text, label.Font, label.Width - 16).Height) + 16
+                    + browser.Parent.Height - label.Height;
         }
 
         private static string ToPlainText(string html)
         {
             string text = Regex.Replace(html ?? string.Empty, @"\s+", " ");
             text = Regex.Replace(text, @"<br\s*/?>|</(div|p|tr|table)>", "\n", RegexOptions.IgnoreCase);
-            text = Regex.Replace(text, @"</td>", " ", RegexOptions.IgnoreCase);
+            text = Regex.Replace(text, @"</td>|<span[^>]*>", " ", RegexOptions.IgnoreCase);
             text = WebUtility.HtmlDecode(Regex.Replace(text, @"<[^>]*>", string.Empty));
-            text = Regex.Replace(text, @" *\n *", "\n");
+            text = Regex.Replace(Regex.Replace(text, @" {2,}", " "), @" *\n *", "\n");
             return Regex.Replace(text, @"\n{3,}", "\n\n").Trim();
         }
     }

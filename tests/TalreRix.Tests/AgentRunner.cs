@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using TalreRix.Agent;
+using TalreRix.AgentBLL.DAL;
+using AppInfo = TalreRix.RepositoryBLL.AppInfo;
+
+namespace TalreRix.Tests
+{
+	/// <summary>
+	/// Starts and stops the agent as the service host does (AgentService.OnStart/OnStop), in this
+	/// process, with its data folder under the test run's own AppData and on a free port.
+	/// </summary>
+	public sealed class AgentRunner : IDisposable
+	{
+		public readonly int Port;
+		private readonly AgentService _Service = new AgentService();
+
+		public AgentRunner()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			File.WriteAllText(Path.Combine(AppInfo.AppDataLocal, "sqlcba.cfg"),
+				String.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><config version=\"2\"><Port>{0}</Port></config>", Port));
+			// no error reports to the vendor's service from a test run
+			using (var settings = new SettingsStorage(SettingsStorage.GetDefaultFileName()))
+				settings.Configuration.SendReportsFromAgent.SetValue(false);
+			Call("OnStart", new object[] { new string[0] });
+		}
+
+		public string Url
+		{
+			get { return String.Format("http://localhost:{0}/ServiceManager", Port); }
+		}
+
+		/// <summary>
+		/// Calls the agent until it answers: it opens its channel on a thread of its own.
+		/// </summary>
+		public T WaitFor<T>(Func<T> call)
+		{
+			for (int attempt = 0; ; attempt++)
+			{
+				try
+				{
+					return call();
+				}
+				catch (WebException)
+				{
+					if (attempt > 300)
+						throw;
+					Thread.Sleep(200);
+				}
+			}
+		}
+
+		public static string ReadLog()
+		{
+			string file = Directory.GetFiles(AppInfo.AppLogFolder, "Agent-*.log").Single();
+			using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			using (var reader = new StreamReader(stream))
+				return reader.ReadToEnd();
+		}
+
+		private void Call(string method, object[] args)
+		{
+			typeof(AgentService).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_Service, args);
+		}
+
+		public void Dispose()
+		{
+			Call("OnStop", new object[0]);
+		}
+	}
+}
