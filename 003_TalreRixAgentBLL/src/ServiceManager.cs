@@ -56,7 +56,7 @@ using UploadStatus = TalreRix.SharedLocalBLL.DAL.UploadStatus;
 namespace TalreRix.AgentBLL
 {
     [Serializable]
-    public class ServiceManager : MarshalByRefObject, IServiceManager_10, IVersionedServiceManager
+    public partial class ServiceManager : MarshalByRefObject, IServiceManager_10, IVersionedServiceManager
     {
         public static volatile ServiceAccessMode AccessMode = ServiceAccessMode.Unknown;
         public static volatile string SafeModeErrorMessage = null;

@@ -1,3 +1,4 @@
+using System;
 using System.Web.Services;
 using System.Web.Services.Protocols;
 
@@ -20,6 +21,10 @@ namespace TalreRix.ErrorReporter
 		[SoapDocumentMethod(ServiceNamespace + "SendReport", RequestNamespace = ServiceNamespace, ResponseNamespace = ServiceNamespace, Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
 		public void SendReport(ErrorMessage message)
 		{
+			// While the process ends (Mono then aborts the background threads, whose handlers
+			// report the abort) no request can complete any more.
+			if (Environment.HasShutdownStarted)
+				return;
 			this.Invoke("SendReport", new object[] { message });
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.ServiceProcess;
+using TalreRix.AgentBLL;
 using TalreRix.AgentBLL.BackupDB.Configurations;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
@@ -58,8 +59,12 @@ namespace TalreRix.GuiTool.Engine
 			// Activator.GetObject only builds a transparent proxy and does not contact the agent.
 			// A missing agent first shows up as a WebException on the first real call, which is
 			// why every method catches it.
+			BinaryHttpClientChannel.Register();
+			// The agent listens on the port of its sqlcba.cfg.
+			AgentConfig config = new AgentConfig();
+			config.Load();
 			_Service = (IServiceManager)Activator.GetObject(typeof(IServiceManager),
-				String.Format("http://localhost:{0}/ServiceManager", 777));
+				String.Format("http://localhost:{0}/ServiceManager", config.Port));
 		}
 
 		public bool IsServiceInstalled()
@@ -93,6 +98,19 @@ namespace TalreRix.GuiTool.Engine
 			{
 				ServiceController service = new ServiceController(ToolEnvironment.AgentServiceName);
 				return service.Status == ServiceControllerStatus.Running;
+			}
+			catch (NotImplementedException)
+			{
+				// Mono has no service manager: the agent runs when it answers.
+				try
+				{
+					_Service.GetGuiState();
+					return true;
+				}
+				catch (WebException)
+				{
+					return false;
+				}
 			}
 			catch { return false; }
 		}
