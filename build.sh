@@ -18,7 +18,8 @@ runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 results=$(mktemp -d)
 # The tests keep the product's data folders (AppData) in a folder of their own.
 export XDG_DATA_HOME="$results/data" MONO_IOMAP=all
-mono "$runner" tests/TalreRix.Tests/bin/Release/net48/TalreRix.Tests.dll -noshadow -xml "$results/results.xml"
+# The GUI's forms need a display: Xvfb's.
+xvfb-run -a mono "$runner" tests/TalreRix.Tests/bin/Release/net48/TalreRix.Tests.dll -noshadow -xml "$results/results.xml"
 python3 - "$results/results.xml" <<'PY'
 import sys, xml.etree.ElementTree as ET
 tests = ET.parse(sys.argv[1]).getroot().iter("test")

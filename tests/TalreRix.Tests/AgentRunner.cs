@@ -31,6 +31,9 @@ namespace TalreRix.Tests
 			// no error reports to the vendor's service from a test run
 			using (var settings = new SettingsStorage(SettingsStorage.GetDefaultFileName()))
 				settings.Configuration.SendReportsFromAgent.SetValue(false);
+			// The GUI's client channel comes first, as in the GUI's own process; the agent's
+			// HttpChannel would also serve as a (SOAP) client channel in this one.
+			TalreRix.GuiTool.Engine.BinaryHttpClientChannel.Register();
 			Call("OnStart", new object[] { new string[0] });
 		}
 

@@ -5,26 +5,33 @@ using Xunit;
 
 namespace TalreRix.Tests
 {
+	/// <summary>
+	/// One agent for the tests that need it: Remoting keeps the well-known "ServiceManager" of a
+	/// process, so the agent starts once per process, as it does as a service.
+	/// </summary>
 	[CollectionDefinition("Agent")]
-	public class AgentCollection
+	public class AgentCollection : ICollectionFixture<AgentRunner>
 	{
 	}
 
 	[Collection("Agent")]
 	public class AgentStartTests
 	{
-		[Fact]
-		public void TheAgentStartsServesItsRemotingEndpointAndStops()
+		private readonly AgentRunner _Agent;
+
+		public AgentStartTests(AgentRunner agent)
 		{
-			using (var agent = new AgentRunner())
-			{
-				var manager = (ServiceManager)Activator.GetObject(typeof(ServiceManager), agent.Url);
-				VersionQueryResult versions = agent.WaitFor(() => manager.GetVersions());
-				Assert.Equal(TalreRix.RepositoryBLL.AppInfo.Version, versions.Version);
-				Assert.True(versions.InterfaceVersion > 0);
-				Assert.Contains("Agent service has started successfully", AgentRunner.ReadLog());
-			}
-			Assert.Contains("Agent service has been stopped", AgentRunner.ReadLog());
+			_Agent = agent;
+		}
+
+		[Fact]
+		public void TheStartedAgentServesItsRemotingEndpoint()
+		{
+			var manager = (ServiceManager)Activator.GetObject(typeof(ServiceManager), _Agent.Url);
+			VersionQueryResult versions = _Agent.WaitFor(() => manager.GetVersions());
+			Assert.Equal(TalreRix.RepositoryBLL.AppInfo.Version, versions.Version);
+			Assert.True(versions.InterfaceVersion > 0);
+			Assert.Contains("Agent service has started successfully", AgentRunner.ReadLog());
 		}
 	}
 }

@@ -27,7 +27,6 @@ namespace TalreRix.GuiTool.Engine
 					return;
 				var properties = new Hashtable();
 				properties["name"] = "GuiToolHttpClient";
-				properties["priority"] = 10;
 				var formatter = new BinaryClientFormatterSinkProvider { Next = new BinaryHttpClientChannel() };
 				ChannelServices.RegisterChannel(new HttpClientChannel(properties, formatter), false);
 				_Registered = true;

@@ -1,0 +1,103 @@
+using System;
+using System.Linq;
+using System.Threading;
+using TalreRix.AgentBLL;
+using TalreRix.GuiTool;
+using TalreRix.GuiTool.Engine;
+using TalreRix.GuiTool.Utils;
+using TalreRix.SharedLocalBLL.DAL;
+using TalreRix.StorageSharedTypes;
+using Xunit;
+
+namespace TalreRix.Tests
+{
+	[Collection("Agent")]
+	public class GuiToolTests
+	{
+		private readonly AgentRunner _Agent;
+
+		public GuiToolTests(AgentRunner agent)
+		{
+			_Agent = agent;
+		}
+
+		private static string DailySchedule()
+		{
+			return new ScheduleTime { Type = ScheduleTime.ScheduleType.Daily, Time = TimeSpan.FromHours(2) }.ToXml();
+		}
+
+		[Fact]
+		public void TheGuiGetsTheSqlServersAndSchedulesTheAgentHolds()
+		{
+			{
+				var executor = new ServiceQueryExecutor();
+				ServersQueryResult servers = executor.GetSqlServers(false);
+				for (int attempt = 0; servers.Error != null && attempt < 300; attempt++)
+				{
+					Thread.Sleep(200);
+					servers = executor.GetSqlServers(false);
+				}
+				Assert.Null(servers.Error);
+
+				// the agent's own factories hold a server and its schedule
+				var settings = ServiceCore.Instance.Settings;
+				settings.SqlServers.AddSqlServer(new SqlServerInfo { Name = "HOST\\SQL02", DisplayName = "SQL02", WinAuth = true });
+				int serverId = settings.SqlServers.SelectAllSqlServers(false).Single(s => s.DisplayName == "SQL02").Id;
+				var schedule = new ScheduleInfo
+				{
+					Name = "Nightly", InstanceId = serverId, BackupType = RevBackupType.Full, BackupRootPath = "/backups",
+					BackupLogin = string.Empty, BackupPwd = string.Empty, BackupFileTemplate = "{0}", CryptoProvider = string.Empty,
+					PassPhrase = string.Empty, Schedule = DailySchedule(), StartDate = DateTime.Today, Status = CommonStatus.Enabled
+				};
+				settings.Schedules.Apply(new ScheduleGroup(0, new[] { schedule }, new[] { new DatabaseToScheduleInfo { DatabaseName = "Sales", SqlServerId = serverId } }), false, false);
+
+				servers = executor.GetSqlServers(true);
+				Assert.Null(servers.Error);
+				SqlServersInfo server = servers.Instanses.Single(s => s.DisplayName == "SQL02");
+				ScheduleQueryResult stored = executor.GetSchedule(server);
+				Assert.Null(stored.Error);
+				Assert.Equal("/backups", stored.Schedule.BackupRootPath);
+				Assert.Equal("Sales", executor.GetDatabases(server).Databases.Single().Name);
+			}
+		}
+
+		[Fact]
+		public void TheMenusFollowTheServiceState()
+		{
+			using (var form = new MainForm(0, 0))
+			{
+				var executor = new ServiceQueryExecutor();
+				var changer = new UIStateChanger(form, executor);
+
+				executor.State = ServiceState.NotRunning;
+				changer.UpdateGuiState();
+				Assert.True(form.menuItemStartService.Enabled);
+				Assert.False(form.menuItemStopService.Enabled);
+				Assert.False(form.barButtonBackup.Enabled);
+				Assert.True(form.barButtonRestore.Enabled);
+
+				// running, but the account is not activated: only restore and the service commands
+				executor.State = ServiceState.Running;
+				changer.UpdateGuiState();
+				Assert.False(form.menuItemStartService.Enabled);
+				Assert.True(form.menuItemStopService.Enabled);
+				Assert.True(form.menuItemActivate.Enabled);
+				Assert.False(form.menuItemBackup.Enabled);
+			}
+		}
+
+		[Fact]
+		public void TheScheduleTextNamesTheDatabasesTheFrequencyAndTheFolder()
+		{
+			var schedule = new ScheduleInfo { Schedule = DailySchedule(), BackupRootPath = "/backups" };
+			string one = DataFormater.GetHTMLFormatScheduleInfo(schedule, new[] { new DatabaseInfo { Name = "Sales", NeedUpload = true } });
+			Assert.Contains("The following databases <nobr>Sales</nobr><br>is backed up daily<br>to the /backups", one);
+			Assert.Contains("is uploaded to the cloud", one);
+
+			schedule.Schedule = new ScheduleTime { Type = ScheduleTime.ScheduleType.Custom, CustomTimes = { TimeSpan.FromHours(1), TimeSpan.FromHours(13) } }.ToXml();
+			var many = Enumerable.Range(1, 4).Select(i => new DatabaseInfo { Name = "Db" + i }).ToArray();
+			string four = DataFormater.GetHTMLFormatScheduleInfo(schedule, many);
+			Assert.Contains("padding-left:35px;'><nobr>Db1</nobr>, <nobr>Db2</nobr>, <nobr>Db3</nobr>, <nobr>Db4</nobr> </div>are backed up 2 times a day", four);
+		}
+	}
+}
