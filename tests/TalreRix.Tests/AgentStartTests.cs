@@ -3,6 +3,10 @@ using TalreRix.AgentBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using Xunit;
 
+// The product keeps process-wide state (its AppData folder, registry values, Remoting), so the
+// test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TalreRix.Tests
 {
 	/// <summary>
