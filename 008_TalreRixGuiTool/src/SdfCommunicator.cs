@@ -18,7 +18,7 @@ namespace TalreRix.GuiTool
         public enum Options
         {
             AgentId = 0,
-            LoginEmail = 4,
+            AuthServiceUrl = 1,
             ProductInfo = 12
         }
 

@@ -60,10 +60,10 @@ namespace TalreRix.GuiTool.CheckUpdates
             ReadOptions();
 
             SdfCommunicator sdfCommunicator = new SdfCommunicator(ServiceWrapper);
-            string loginEmail = (string)sdfCommunicator.GetOption((int)SdfCommunicator.Options.LoginEmail);
+            string authServiceUrl = (string)sdfCommunicator.GetOption((int)SdfCommunicator.Options.AuthServiceUrl);
             Guid agentId = (Guid)sdfCommunicator.GetOption<Guid>((int)SdfCommunicator.Options.AgentId);
             ServiceFactory factory = new ServiceFactory();
-            var authService = factory.CreateAuthServiceAdapter(String.Empty, String.Empty, agentId, loginEmail);
+            var authService = factory.CreateAuthServiceAdapter(String.Empty, String.Empty, agentId, authServiceUrl);
             CheckUpdateResponse response = authService.CheckUpdates(agentId, ProductId, TalreRix.SharedLocalBLL.AppInfo.Version);
 
             if (response.Type == ResultType.Failure)

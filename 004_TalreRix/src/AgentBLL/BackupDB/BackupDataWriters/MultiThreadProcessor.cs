@@ -199,6 +199,10 @@ namespace TalreRix.AgentBLL.BackupDB.BackupDataWriters {
                                         // A thread exception is read under the same lock it was
                                         // written with.
                                         hasFailed = _ExceptionInThread != null || _ErrorManager.HasErrors;
+                                        // The revision is rolled back; the caller learns why from the error manager.
+                                        if(_ExceptionInThread != null) {
+                                                _ErrorManager.AddError(_ExceptionInThread);
+                                        }
                                 }
                         }
                         return !hasFailed;
