@@ -38,6 +38,8 @@ namespace TalreRix.Tests
 					servers = executor.GetSqlServers(false);
 				}
 				Assert.Null(servers.Error);
+				// no service manager under Mono: the answering agent counts as running
+				Assert.True(executor.IsServiceRunning());
 
 				// the agent's own factories hold a server and its schedule
 				var settings = ServiceCore.Instance.Settings;
