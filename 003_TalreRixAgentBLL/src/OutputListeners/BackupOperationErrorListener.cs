@@ -174,7 +174,7 @@ namespace TalreRix.AgentBLL.OutputListeners
             // No collected exceptions means the run is recorded as a success with no message.
             ev = ev ?? new EventsInfo
             {
-                EventId = EventId.RecoveryOperationCompletedSuccessfully,
+                EventId = EventId.BackupSuccess,
                 Message = null,
                 Severity = EventsType.Success
             };

@@ -153,10 +153,10 @@ where
         /// </summary>
         private string GetConnectionString(ConfigurationBackup configuration)
         {
-            // Asynchronous Processing=true is needed because executers use BeginExecuteReader on
-            // this connection.
+            // The executers' BeginExecuteReader needs no Asynchronous Processing keyword (ignored since
+            // .NET 4.5, refused by Mono).
             string connectionString =
-                string.Format("Data Source={0};Initial Catalog=master;Integrated Security=SSPI;Asynchronous Processing=true;",
+                string.Format("Data Source={0};Initial Catalog=master;Integrated Security=SSPI;",
                               configuration.Instance);
             if (!string.IsNullOrEmpty(configuration.Login))
             {

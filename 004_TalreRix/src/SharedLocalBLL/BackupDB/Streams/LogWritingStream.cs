@@ -142,9 +142,9 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
 
         public void EndProcess(long backupSize, byte[] originalBackupHash)
         {
-            // Only Log and LogContinue revisions are accepted. The values set here stay in memory
-            // until Close writes the header.
-            if (_RevHeader.RevBackupType != RevBackupType.TransactionLog && _RevHeader.RevBackupType != RevBackupType.TransactionLog)
+            // Only transaction log and differential revisions are accepted. The values set here
+            // stay in memory until Close writes the header.
+            if (_RevHeader.RevBackupType != RevBackupType.TransactionLog && _RevHeader.RevBackupType != RevBackupType.Differential)
                 throw new NotSupportedException(_RevHeader.RevBackupType.ToString());
 
             _RevHeader.BackupSize = backupSize;
