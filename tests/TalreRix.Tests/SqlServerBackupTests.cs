@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using TalreRix.AgentBLL;
 using TalreRix.AgentBLL.BackupDB;
 using TalreRix.GuiTool.Engine;
 using TalreRix.GuiTool.Forms;
+using TalreRix.GuiTool.UserControls;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Domain;
 using TalreRix.RepositoryBLL.Interfaces;
@@ -111,6 +113,10 @@ namespace TalreRix.Tests
 					"/login:" + SqlServerRunner.Login, "/pwd:" + SqlServerRunner.Password, "/noencrypt", "/sync", "/log" }, null);
 				Assert.True(String.IsNullOrEmpty(result.Error), result.Error);
 				Revision revision = WaitForBackup(file, 1).Single();
+				// the restore wizard's first step lists it
+				var source = new RestoreFileControl();
+				typeof(RestoreFileControl).GetMethod("ReadFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(source, new object[] { file });
+				Assert.Equal(revision.ID, source.RevisionId);
 
 				ExceptionStorage errors = RestoreAs(server, file, revision.ID, "Sales", "Sales2");
 				Assert.False(errors.HasErrors, errors.HasErrors ? errors.Exceptions[0].ToString() : null);
