@@ -54,8 +54,23 @@ namespace TalreRix.AgentBLL
                         proxyPropVal = Enum.Parse(pSharedTypeProp.PropertyType, "Unknown");
                     }
                 }
+                else if (pProxyProperty.PropertyType.IsArray
+                    && pProxyProperty.PropertyType.Namespace == typeof(TProxy).Namespace
+                    && proxyPropVal != null)
+                {
+                    var toSharedTypeMethod = typeof(RepoProxy2Common).GetMethod("ToSharedType")
+                        .MakeGenericMethod(pProxyProperty.PropertyType.GetElementType(), pSharedTypeProp.PropertyType.GetElementType());
+                    var proxyArray = (Array)proxyPropVal;
+                    var sharedTypeArray = Array.CreateInstance(pSharedTypeProp.PropertyType.GetElementType(), proxyArray.Length);
+                    for (int i = 0; i < proxyArray.Length; i++)
+                    {
+                        sharedTypeArray.SetValue(toSharedTypeMethod.Invoke(this, new[] { proxyArray.GetValue(i) }), i);
+                    }
+
+                    proxyPropVal = sharedTypeArray;
+                }
                 else if (pProxyProperty.PropertyType.IsClass
-                    && pProxyProperty.PropertyType.Namespace.Contains("CloudBLL.BLL")
+                    && (pProxyProperty.PropertyType.Namespace.Contains("CloudBLL.BLL") || pProxyProperty.PropertyType.Namespace == typeof(TProxy).Namespace)
                     && proxyPropVal != null)
                 {
                     var genericToSharedTypeMethod = typeof(RepoProxy2Common).GetMethod("ToSharedType");

@@ -106,7 +106,7 @@ namespace TalreRix.Agent
                 bool sendReportsFromAgent = _ServiceCore.Settings.Configuration.SendReportsFromAgent.GetValue();
                 if (sendReportsFromAgent)
                 {
-                    String aerAddress = "https://reports.vendor.example/ErrorReportingService.asmx";
+                    String aerAddress = _ServiceCore.Settings.Configuration.ErrorReportingServiceURL.GetValue();
                     SendingListener sl = new SendingListener(wslw, aerAddress,
                         ErrorSenderType.Agent, agentId, AppInfo.Version);
 

@@ -19,7 +19,10 @@ namespace TalreRix.GuiTool
         {
             AgentId = 0,
             AuthServiceUrl = 1,
-            ProductInfo = 12
+            Login = 4,
+            Password = 5,
+            ProductInfo = 12,
+            GuiErrorReportingServiceUrl = 29
         }
 
         private readonly IServiceManager _Service;

@@ -166,6 +166,10 @@ namespace UmsForAgent {
         
         private string repositoreServiceUploadURLField;
         
+        private string repositoreServiceDownloadHashlistUrlField;
+        
+        private int debugFlagsField;
+        
         /// <remarks/>
         public bool IsFirstRevision {
             get {
@@ -203,6 +207,26 @@ namespace UmsForAgent {
             }
             set {
                 this.repositoreServiceUploadURLField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public string RepositoreServiceDownloadHashlistUrl {
+            get {
+                return this.repositoreServiceDownloadHashlistUrlField;
+            }
+            set {
+                this.repositoreServiceDownloadHashlistUrlField = value;
+            }
+        }
+        
+        /// <remarks/>
+        public int DebugFlags {
+            get {
+                return this.debugFlagsField;
+            }
+            set {
+                this.debugFlagsField = value;
             }
         }
     }

@@ -16,6 +16,15 @@ namespace TalreRix.GuiTool.Engine
         private static void SendReport_Body(bool needExit, string sText, string sStackTrace)
         {
            var url = "https://aer.errorreports.example/ErrorReportingService.asmx";
+           // The agent's setting (of the same default) names the service where the agent answers.
+           try
+           {
+               string setting = (string)new SdfCommunicator(new ServiceQueryExecutor()).GetOption((int)SdfCommunicator.Options.GuiErrorReportingServiceUrl);
+               if (setting.Length > 0)
+                   url = setting;
+           }
+           catch (InvalidOperationException)
+           { }
            var agentId = AppActivationInfo.AgentID;
 
            var sender = new ErrorReportSender(url);

@@ -68,6 +68,8 @@ namespace TalreRix.AgentBLL.DAL.Factories
         public readonly ConfigurationItem<DateTime> LastHistoryCleaningDate;
         public readonly ConfigurationItem<int> StoredHistoryLengthInMonths;
         public readonly ConfigurationItem<bool> NeedCompactDatabases;
+        public readonly ConfigurationItem<string> ErrorReportingServiceURL;
+        public readonly ConfigurationItem<string> GuiErrorReportingServiceURL;
         #endregion Constructors
 
         /// <summary>
@@ -178,6 +180,8 @@ namespace TalreRix.AgentBLL.DAL.Factories
             LastHistoryCleaningDate = new ConfigurationItem<DateTime>(this, new DateTime(1900, 01, 01), 25);
             StoredHistoryLengthInMonths = new ConfigurationItem<int>(this, 6, 26);
             NeedCompactDatabases = new ConfigurationItem<bool>(this, false, 27);
+            ErrorReportingServiceURL = new ConfigurationItem<string>(this, "https://reports.vendor.example/ErrorReportingService.asmx", 28);
+            GuiErrorReportingServiceURL = new ConfigurationItem<string>(this, "https://aer.errorreports.example/ErrorReportingService.asmx", 29);
         }
 
         /// <summary>
@@ -233,6 +237,8 @@ namespace TalreRix.AgentBLL.DAL.Factories
             Insert(I_COL_ID + 23, "Validation CPU usage", 100.ToString(), transaction);
             Insert(I_COL_ID + 26, "Stored history length", "6", transaction);
             Insert(I_COL_ID + 27, "Db shrink request", "0", transaction);
+            Insert(I_COL_ID + 28, "ErrorReportingServiceURL", "https://reports.vendor.example/ErrorReportingService.asmx", transaction);
+            Insert(I_COL_ID + 29, "GuiErrorReportingServiceURL", "https://aer.errorreports.example/ErrorReportingService.asmx", transaction);
 
             var assignedState = AccountStateInfo.CreateDefault();
             
@@ -364,6 +370,12 @@ namespace TalreRix.AgentBLL.DAL.Factories
                     break;
                 case I_COL_ID + 27:
                     NeedCompactDatabases.UpdateValue(value);
+                    break;
+                case I_COL_ID + 28:
+                    ErrorReportingServiceURL.UpdateValue(value);
+                    break;
+                case I_COL_ID + 29:
+                    GuiErrorReportingServiceURL.UpdateValue(value);
                     break;
             }
         }
