@@ -93,6 +93,8 @@ namespace TalreRix.GuiTool
             menuItemStartService.Click += new EventHandler(menuItemStartService_Click);
             menuItemStopService.Click += new EventHandler(menuItemStopService_Click);
             menuItemCheckUpdates.Click += new EventHandler(menuItemCheckUpdates_Click);
+            menuItemActivate.Click += new EventHandler(activate_Click);
+            MA.PM.linkActivate.Click += new EventHandler(activate_Click);
             menuItemExit.Click += new EventHandler(menuItemExit_Click);
 
             MA.PM.linkDetails.Click += new EventHandler(linkDetails_Click);
@@ -500,6 +502,15 @@ namespace TalreRix.GuiTool
             string error = Env.ServiceWrapper.StopService();
             if (!String.IsNullOrEmpty(error))
                 MsgBox.ShowError(this, error);
+        }
+
+        private void activate_Click(object sender, EventArgs e)
+        {
+            using (ActivationForm form = new ActivationForm(Env.ServiceWrapper))
+            {
+                if (form.ShowDialog(this) == DialogResult.OK)
+                    RefreshInstances();
+            }
         }
 
         private void menuItemCheckUpdates_Click(object sender, EventArgs e)
