@@ -11,6 +11,12 @@ if [ ${#missing[@]} -gt 0 ]; then
     apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null || exit 1
 fi
 
+# Blob storage for the services stand-in (./services.sh): npm's azurite.
+if ! command -v azurite-blob >/dev/null 2>&1; then
+    command -v npm >/dev/null 2>&1 || { apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq nodejs npm >/dev/null; } || exit 1
+    npm install -g azurite@3.37.0 >/dev/null 2>&1 || exit 1
+fi
+
 dotnet build TalreRix.sln -c Release -nologo -v quiet || exit 1
 
 packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: *//')

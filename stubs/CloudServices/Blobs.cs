@@ -3,6 +3,7 @@
 using System;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
+using Microsoft.WindowsAzure.Storage.RetryPolicies;
 
 namespace CloudServices
 {
@@ -23,16 +24,36 @@ namespace CloudServices
 		{
 			var account = CloudStorageAccount.Parse(String.Format("DefaultEndpointsProtocol=http;AccountName={0};AccountKey={1};BlobEndpoint={2}", AccountName, AccountKey, endpoint));
 			_Client = account.CreateCloudBlobClient();
+			_Client.DefaultRequestOptions = new BlobRequestOptions { RetryPolicy = new NoRetry(), MaximumExecutionTime = TimeSpan.FromSeconds(10) };
+		}
+
+		/// <summary>
+		/// Makes the containers that are missing, trying again until Azurite answers.
+		/// </summary>
+		public void CreateContainers(string[] names)
+		{
+			while (true)
+			{
+				try
+				{
+					foreach (string name in names)
+						_Client.GetContainerReference(name).CreateIfNotExists();
+					return;
+				}
+				catch (StorageException)
+				{
+					System.Threading.Thread.Sleep(2000);
+				}
+			}
 		}
 
 		/// <summary>
 		/// The URL of the container with a SAS query that lets its holder read, write, list and
-		/// delete blobs for a day; the container is made when missing.
+		/// delete blobs for a day.
 		/// </summary>
 		public string SasUrl(string containerName)
 		{
 			CloudBlobContainer container = _Client.GetContainerReference(containerName);
-			container.CreateIfNotExists();
 			string sas = container.GetSharedAccessSignature(new SharedAccessBlobPolicy
 			{
 				Permissions = SharedAccessBlobPermissions.Read | SharedAccessBlobPermissions.Write | SharedAccessBlobPermissions.List | SharedAccessBlobPermissions.Delete | SharedAccessBlobPermissions.Create | SharedAccessBlobPermissions.Add,

@@ -52,6 +52,8 @@ namespace CloudServices
 				cloud.Catalogue.Storages.Add(new Storage { Id = id, Name = "Azurite", Container = "storage" + id });
 			}
 			cloud.Catalogue.Save();
+			string[] containers = cloud.Catalogue.Storages.Select(s => s.Container).ToArray();
+			new Thread(() => blobs.CreateContainers(containers)) { IsBackground = true }.Start();
 
 			var ums = new UserManagementService(cloud);
 			var signalR = new SignalR();

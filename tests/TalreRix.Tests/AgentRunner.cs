@@ -18,6 +18,7 @@ namespace TalreRix.Tests
 	public sealed class AgentRunner : IDisposable
 	{
 		public readonly int Port;
+		public readonly CloudServicesRunner Cloud = new CloudServicesRunner();
 		private readonly AgentService _Service = new AgentService();
 
 		public AgentRunner()
@@ -28,9 +29,12 @@ namespace TalreRix.Tests
 			listener.Stop();
 			File.WriteAllText(Path.Combine(AppInfo.AppDataLocal, "sqlcba.cfg"),
 				String.Format("<?xml version=\"1.0\" encoding=\"utf-8\"?><config version=\"2\"><Port>{0}</Port></config>", Port));
-			// no error reports to the vendor's service from a test run
+			// the vendor's services (sign-in, error reports) are the stand-in's
 			using (var settings = new SettingsStorage(SettingsStorage.GetDefaultFileName()))
-				settings.Configuration.SendReportsFromAgent.SetValue(false);
+			{
+				settings.Configuration.SetOption(1, Cloud.AuthenticationServiceUrl);
+				settings.Configuration.SetOption(28, Cloud.Url + "/ErrorReportingService.asmx");
+			}
 			// The GUI's client channel comes first, as in the GUI's own process; the agent's
 			// HttpChannel would also serve as a (SOAP) client channel in this one.
 			TalreRix.GuiTool.Engine.BinaryHttpClientChannel.Register();
@@ -78,6 +82,7 @@ namespace TalreRix.Tests
 		public void Dispose()
 		{
 			Call("OnStop", new object[0]);
+			Cloud.Dispose();
 		}
 	}
 }
