@@ -44,6 +44,14 @@ namespace CloudServices
 			}
 		}
 
+		/// <summary>
+		/// A call that only an agent's session makes.
+		/// </summary>
+		private T DoAgent<T>(Func<Account, Agent, T> call) where T : OperationResultString, new()
+		{
+			return Do<T>((account, agent) => agent == null ? Cloud.Fail<T>("UmsLoginIncorrectAgentId") : call(account, agent));
+		}
+
 		private static T Ok<T>(Action<T> fill) where T : OperationResultString, new()
 		{
 			T result = Cloud.Ok<T>();
@@ -124,7 +132,7 @@ namespace CloudServices
 
 		public OperationResultString RegisterSqlServer(SqlServerInfo sqlServer)
 		{
-			return Do<OperationResultString>((account, agent) =>
+			return DoAgent<OperationResultString>((account, agent) =>
 			{
 				if (FindServer(account, sqlServer.SQLServerName) != null)
 					return Cloud.Ok<OperationResultString>();
@@ -476,9 +484,9 @@ namespace CloudServices
 
 		public OperationResultString SelectStorage(int storageId)
 		{
-			return Do<OperationResultString>((account, agent) =>
+			return DoAgent<OperationResultString>((account, agent) =>
 			{
-				if (agent == null || !C.Storages.Any(s => s.Id == storageId))
+				if (!C.Storages.Any(s => s.Id == storageId))
 					return Cloud.Fail<OperationResultString>("UmsDataNotFound");
 				agent.StorageId = storageId;
 				account.TimeStamp = DateTime.UtcNow;
@@ -506,7 +514,7 @@ namespace CloudServices
 		/// </summary>
 		public OperationResultString2OfArrayOfStartUploadingFilesResult_File StartUploadingFilesA(FileForUpload2[] files)
 		{
-			return Do<OperationResultString2OfArrayOfStartUploadingFilesResult_File>((account, agent) =>
+			return DoAgent<OperationResultString2OfArrayOfStartUploadingFilesResult_File>((account, agent) =>
 			{
 				if (C.UsedSpace(account) + files.Sum(f => f.Size) > _Cloud.Quota(account, "StorageSpace"))
 					return Cloud.Fail<OperationResultString2OfArrayOfStartUploadingFilesResult_File>("ExceedLimitOfSpaceOnAccount");
@@ -529,7 +537,7 @@ namespace CloudServices
 
 		public OperationResultString CommitUploadingFilesC(int storageId, CommittedFile[] files, int expireAfterDays)
 		{
-			return Do<OperationResultString>((account, agent) =>
+			return DoAgent<OperationResultString>((account, agent) =>
 			{
 				foreach (CommittedFile committed in files ?? new CommittedFile[0])
 				{
@@ -547,7 +555,7 @@ namespace CloudServices
 
 		public OperationResultString StopFilesUploading()
 		{
-			return Do<OperationResultString>((account, agent) =>
+			return DoAgent<OperationResultString>((account, agent) =>
 			{
 				C.Files.RemoveAll(f => f.AgentId == agent.Id && !f.Committed);
 				return Cloud.Ok<OperationResultString>();
@@ -556,7 +564,7 @@ namespace CloudServices
 
 		public OperationResultString MarkFilesAsDeleted(string[] files)
 		{
-			return Do<OperationResultString>((account, agent) =>
+			return DoAgent<OperationResultString>((account, agent) =>
 			{
 				foreach (BackedUpFile file in C.Files.Where(f => f.AgentId == agent.Id && files.Contains(f.FullName)))
 					file.Deleted = true;
@@ -566,7 +574,7 @@ namespace CloudServices
 
 		public OperationResultString MarkAllFilesAsDeleted()
 		{
-			return Do<OperationResultString>((account, agent) =>
+			return DoAgent<OperationResultString>((account, agent) =>
 			{
 				foreach (BackedUpFile file in C.Files.Where(f => f.AgentId == agent.Id))
 					file.Deleted = true;
