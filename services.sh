@@ -9,7 +9,7 @@ cd "$(dirname "$0")"
 port=${CLOUD_PORT:-8080}
 data=${CLOUD_DATA:-${XDG_DATA_HOME:-$HOME/.local/share}/cloud-services}
 mkdir -p "$data/azurite"
-azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --location "$data/azurite" --skipApiVersionCheck --loose --silent &
+azurite-blob --blobHost 127.0.0.1 --blobPort 10000 --location "$data/azurite" --skipApiVersionCheck --loose --silent --disableTelemetry &
 azurite=$!
 trap 'kill $azurite' EXIT
 case " $* " in *" --account "*) account=() ;; *) account=(--account user@example.com:secret) ;; esac
