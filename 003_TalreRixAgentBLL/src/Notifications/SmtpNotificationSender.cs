@@ -35,8 +35,8 @@ namespace TalreRix.AgentBLL.Notifications
 
             var smClient = new SmtpClient(st.Host, st.Port);
             // Without authentication the process's Windows credentials are sent; otherwise the
-            // stored login and password are used.
-            smClient.UseDefaultCredentials = !(st.AuthenticationRequired);
+            // stored login and password are used. The credentials alone say so: Mono's SmtpClient
+            // refuses UseDefaultCredentials.
             smClient.DeliveryMethod = SmtpDeliveryMethod.Network;
             if (!st.AuthenticationRequired)
             {
