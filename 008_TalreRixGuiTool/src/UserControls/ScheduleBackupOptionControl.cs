@@ -259,13 +259,13 @@ namespace TalreRix.GuiTool.UserControls
             comboNewFileCreateType.Items.Add(
                 EnumConvertor.TypeCreateNewStorageFileToString(TypeCreateNewStorageFile.NotCreate));
             comboNewFileCreateType.Items.Add(
-                EnumConvertor.TypeCreateNewStorageFileToString(TypeCreateNewStorageFile.Daily));
+                EnumConvertor.TypeCreateNewStorageFileToString(TypeCreateNewStorageFile.Monthly));
             comboNewFileCreateType.Items.Add(
                 EnumConvertor.TypeCreateNewStorageFileToString(TypeCreateNewStorageFile.Weekly));
             comboNewFileCreateType.Items.Add(
-                EnumConvertor.TypeCreateNewStorageFileToString(TypeCreateNewStorageFile.Monthly));
+                EnumConvertor.TypeCreateNewStorageFileToString(TypeCreateNewStorageFile.Daily));
             comboNewFileCreateType.Items.Add(
-                EnumConvertor.TypeCreateNewStorageFileToString(TypeCreateNewStorageFile.Annually));
+                EnumConvertor.TypeCreateNewStorageFileToString(TypeCreateNewStorageFile.Always));
             comboNewFileCreateType.SelectedIndex = 0;
         }
 

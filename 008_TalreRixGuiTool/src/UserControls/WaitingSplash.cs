@@ -9,7 +9,8 @@ namespace TalreRix.GuiTool.UserControls
     /// <summary>
     /// A "please wait" box shown in the middle of a form while a worker thread runs. The controls
     /// given to SetDisabledControls are disabled while it shows and get their own Enabled state
-    /// back when it is removed.
+    /// back when it is removed, unless the form enabled them meanwhile (a wizard enables Next
+    /// while its next step loads).
     /// </summary>
     public class WaitingSplash : Component
     {
@@ -155,7 +156,7 @@ namespace TalreRix.GuiTool.UserControls
             foreach (KeyValuePair<Control, bool> pair in _EnabledStates)
             {
                 if (!pair.Key.IsDisposed)
-                    pair.Key.Enabled = pair.Value;
+                    pair.Key.Enabled = pair.Value || pair.Key.Enabled;
             }
             _EnabledStates.Clear();
             _Parent = null;

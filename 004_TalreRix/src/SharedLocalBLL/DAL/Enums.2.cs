@@ -145,7 +145,6 @@ namespace TalreRix.SharedLocalBLL.DAL
         /// order, so keep it.
         /// </summary>
         Biweekly = 5,
-        Annually = 6,
 
         NotCreate = Never,
         NoSplit = Never,
