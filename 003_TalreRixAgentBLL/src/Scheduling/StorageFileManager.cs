@@ -182,7 +182,8 @@ namespace TalreRix.AgentBLL.Scheduling
                     ChainNodes = chainNodes,
                     Instance = instanceName,
                     Database = dbName,
-                    PassPhraseHash = passPhraseHash
+                    PassPhraseHash = passPhraseHash,
+                    SingleRevisionInFile = !schedule.AllRevsToSingleFile
                 };
         }
 
