@@ -462,7 +462,9 @@ namespace TalreRix.GuiTool.Forms
                     {
                         return false;
                     }
-                    break;
+                    // The credentials step follows only when the first step found it needed.
+                    AfterBackupOptions();
+                    return false;
 
                 case WizardStep.Summary:
                     return true;
@@ -684,8 +686,9 @@ namespace TalreRix.GuiTool.Forms
             if(!Credentials.UseServiceCredentials)
             {
 
-                string login = (Credentials.UseScheduleCredentials) ? _ExistsSchedule.BackupLogin : Credentials.Login;
-                string password = (Credentials.UseScheduleCredentials) ? _ExistsSchedule.BackupPwd : Credentials.Password;
+                // Without the credentials step, the first step's login (checked there) backs up.
+                string login = !_NeedCredentialsStep ? SourceDb.Login : (Credentials.UseScheduleCredentials) ? _ExistsSchedule.BackupLogin : Credentials.Login;
+                string password = !_NeedCredentialsStep ? SourceDb.Password : (Credentials.UseScheduleCredentials) ? _ExistsSchedule.BackupPwd : Credentials.Password;
 
                 oList.Add(string.Format("/login:{0}", login));
                 oList.Add(string.Format("/pwd:{0}", password));
