@@ -289,10 +289,15 @@ namespace TalreRix.AgentBLL
             return UncheckNeedUploadRevisions(instance.Id);
         }
 
+        /// <summary>
+        /// The GUI's events carry no event id: their message is the event's text, as the agent
+        /// writes it for the revision.
+        /// </summary>
         EventListQueryResult IServiceManager.GetEventsFor(int revisionId)
         {
             ServiceQueryResult<TransEventsInfo[]> events = GetEventsFor(revisionId);
-            return ToGuiResult(events, new EventListQueryResult { Events = events.Value != null ? Array.ConvertAll(events.Value, ToGuiEvent) : null });
+            LocalRevisionInfo revision = events.Value != null ? _Service.Settings.Revisions.GetRevisionById(revisionId) : null;
+            return ToGuiResult(events, new EventListQueryResult { Events = events.Value != null ? Array.ConvertAll(events.Value, x => ToGuiEvent(x, revision)) : null });
         }
 
         RevisionListQueryResult IServiceManager.GetRevisionsBackupInProgress()
@@ -500,13 +505,13 @@ namespace TalreRix.AgentBLL
             return result;
         }
 
-        private static SerializableEventsInfo ToGuiEvent(TransEventsInfo info)
+        private static SerializableEventsInfo ToGuiEvent(TransEventsInfo info, LocalRevisionInfo revision)
         {
             return new SerializableEventsInfo
             {
                 Id = info.Id,
                 RevisionId = info.RevisionId,
-                Message = info.Message,
+                Message = new EventsInfo(info) { Revision = revision }.GetEventMessage(),
                 Action = info.Action,
                 EventType = info.EventType,
                 Date = info.Date,
