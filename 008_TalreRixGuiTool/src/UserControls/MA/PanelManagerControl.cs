@@ -64,6 +64,7 @@ namespace TalreRix.GuiTool.UserControls.MA
         void LinkHandlers()
         {
             tableLayoutPanel.Resize += new EventHandler(tableLayoutPanel_Resize);
+            this.Resize += new EventHandler(PanelManagerControl_Resize);
             // Details and Open Folder act on the selected history row, so they follow the current
             // row.
             this.HistoryControl.historyGrid.CurRowChanged += new EventHandler(historyGrid_CurRowChanged);
@@ -115,6 +116,15 @@ namespace TalreRix.GuiTool.UserControls.MA
             }
             catch
             { }
+        }
+
+        /// <summary>
+        /// The table stays as wide as the control: Mono counts the right-anchored link bars in the
+        /// preferred width of their panels, so the auto-sized table would grow past the control.
+        /// </summary>
+        void PanelManagerControl_Resize(object sender, EventArgs e)
+        {
+            tableLayoutPanel.MaximumSize = new Size(Width - tableLayoutPanel.Left - Padding.Right, 0);
         }
 
         void tableLayoutPanel_Resize(object sender, EventArgs e)
