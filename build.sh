@@ -4,7 +4,7 @@ set -uo pipefail
 cd "$(dirname "$0")"
 
 missing=()
-for package in mono-complete mono-4.0-service libgdiplus libsqlite3-0 xvfb xauth gcc; do
+for package in mono-complete mono-4.0-service libgdiplus libsqlite3-0 xvfb xauth gcc python3-aiosmtpd; do
     dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
 if [ ${#missing[@]} -gt 0 ]; then

@@ -6,7 +6,9 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using TalreRix.Agent;
+using TalreRix.AgentBLL;
 using TalreRix.AgentBLL.DAL;
+using Xunit;
 using AppInfo = TalreRix.RepositoryBLL.AppInfo;
 
 namespace TalreRix.Tests
@@ -19,6 +21,11 @@ namespace TalreRix.Tests
 	{
 		public readonly int Port;
 		public readonly CloudServicesRunner Cloud = new CloudServicesRunner();
+		/// <summary>
+		/// The machine's SQL Server, on the default port: the agent keeps one default instance and
+		/// its servers without a port.
+		/// </summary>
+		public readonly SqlServerRunner Sql = new SqlServerRunner();
 		private readonly AgentService _Service = new AgentService();
 
 		public AgentRunner()
@@ -39,6 +46,10 @@ namespace TalreRix.Tests
 			// HttpChannel would also serve as a (SOAP) client channel in this one.
 			TalreRix.GuiTool.Engine.BinaryHttpClientChannel.Register();
 			Call("OnStart", new object[] { new string[0] });
+			// it starts on a thread of its own: its threads are up once its task queue is made
+			for (int attempt = 0; (ServiceCore.Instance == null || ServiceCore.Instance.QueueManager == null) && attempt < 300; attempt++)
+				Thread.Sleep(200);
+			WaitFor(() => ((ServiceManager)Activator.GetObject(typeof(ServiceManager), Url)).GetVersions());
 		}
 
 		public string Url
@@ -66,6 +77,31 @@ namespace TalreRix.Tests
 			}
 		}
 
+		/// <summary>
+		/// Activates the agent as the GUI's dialog does and has it take the account's plan: a paid
+		/// one with these quotas that the stand-in gives, or the free one.
+		/// </summary>
+		public ServiceManager Activate(params CloudBLL.BLL.QuotaCode[] quotas)
+		{
+			using (var form = new TalreRix.GuiTool.Forms.ActivationForm(new TalreRix.GuiTool.Engine.ServiceQueryExecutor()))
+				Assert.Null(form.Activate(CloudServicesRunner.Email, CloudServicesRunner.Password));
+			Cloud.SetPlan(quotas);
+			// the agent's own manager: its generic results are not remoted (only the GUI's contract is)
+			var manager = new ServiceManager();
+			Assert.True(String.IsNullOrEmpty(manager.UpdateProductState().Error));
+			return manager;
+		}
+
+		/// <summary>
+		/// The agent as it started: not activated, the free plan.
+		/// </summary>
+		public void Deactivate()
+		{
+			Cloud.SetPlan();
+			ServiceCore.Instance.Settings.Configuration.ResetAccountLinks();
+			Assert.True(String.IsNullOrEmpty(new ServiceManager().UpdateProductState().Error));
+		}
+
 		public static string ReadLog()
 		{
 			string file = Directory.GetFiles(AppInfo.AppLogFolder, "Agent-*.log").Single();
@@ -83,6 +119,7 @@ namespace TalreRix.Tests
 		{
 			Call("OnStop", new object[0]);
 			Cloud.Dispose();
+			Sql.Dispose();
 		}
 	}
 }

@@ -3,6 +3,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Linq;
+using System.Xml.Serialization;
+using CloudBLL.BLL;
+using UmsForAgent;
 
 namespace TalreRix.Tests
 {
@@ -38,6 +42,23 @@ namespace TalreRix.Tests
 		public string AuthenticationServiceUrl
 		{
 			get { return Url + "/AuthenticationService.asmx"; }
+		}
+
+		/// <summary>
+		/// The stand-in's own call that gives the account a paid plan with these quotas (100 each),
+		/// or the free plan again with none.
+		/// </summary>
+		public void SetPlan(params QuotaCode[] quotas)
+		{
+			var body = new StringWriter();
+			if (quotas.Length > 0)
+				new XmlSerializer(typeof(PlanForAgentString)).Serialize(body, new PlanForAgentString
+				{
+					PlanId = 7, PlanName = "Paid", PaymentType = "Subscription",
+					Quotas = quotas.Select(q => new QuotaValuesInfoLiteString { QuotaCode = q.ToString(), QuotaName = q.ToString(), QuotaSize = 100, QuotaSizeType = "Day" }).ToList()
+				});
+			using (var client = new WebClient())
+				client.UploadString(Url + "/admin/plan?email=" + Email, body.ToString());
 		}
 
 		public void Dispose()

@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using TalreRix.AgentBLL;
 using TalreRix.GuiTool;
 using TalreRix.GuiTool.Engine;
+using TalreRix.GuiTool.UserControls;
 using TalreRix.GuiTool.Utils;
+using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
 using Xunit;
@@ -100,6 +103,20 @@ namespace TalreRix.Tests
 			var many = Enumerable.Range(1, 4).Select(i => new DatabaseInfo { Name = "Db" + i }).ToArray();
 			string four = DataFormater.GetHTMLFormatScheduleInfo(schedule, many);
 			Assert.Contains("padding-left:35px;'><nobr>Db1</nobr>, <nobr>Db2</nobr>, <nobr>Db3</nobr>, <nobr>Db4</nobr> </div>are backed up 2 times a day", four);
+		}
+
+		[Fact]
+		public void TheScheduleWizardsNewFileChoicesAreTheAgentsPeriods()
+		{
+			using (var control = new ScheduleBackupOptionControl())
+			{
+				var combo = (System.Windows.Forms.ComboBox)typeof(ScheduleBackupOptionControl).GetField("comboNewFileCreateType", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
+				for (int i = 0; i < combo.Items.Count; i++)
+				{
+					combo.SelectedIndex = i;
+					Assert.Equal(combo.Items[i], EnumConvertor.TypeCreateNewStorageFileToString(control.WhenCreateNewStorageFile));
+				}
+			}
 		}
 	}
 }

@@ -37,18 +37,6 @@ namespace TalreRix.Tests
 			_Agent = agent;
 		}
 
-		/// <summary>Puts a database into the stand-in's data folder: its data file and its log file.</summary>
-		private static byte[][] PutDatabase(SqlServerRunner server, string name)
-		{
-			var files = new[] { new byte[300000], new byte[40000] };
-			var random = new Random(name.Length);
-			foreach (byte[] file in files)
-				random.NextBytes(file);
-			File.WriteAllBytes(server.Data(name + ".mdf"), files[0]);
-			File.WriteAllBytes(server.Data(name + "_log.ldf"), files[1]);
-			return files;
-		}
-
 		private static void AssertFiles(SqlServerRunner server, string name, byte[][] files)
 		{
 			Assert.Equal(files[0], File.ReadAllBytes(server.Data(name + ".mdf")));
@@ -74,7 +62,7 @@ namespace TalreRix.Tests
 
 		private static ConfigurationRestore RestoreCommand(SqlServerRunner server, string file, int revisionId, string database, RestoringSettings settings)
 		{
-			var connection = new ConnectionSettings { Instance = server.Instance, Database = database, OwnAuth = false, Login = SqlServerRunner.Login, Password = SqlServerRunner.Password };
+			var connection = new ConnectionSettings { Instance = SqlServerRunner.Instance, Database = database, OwnAuth = false, Login = SqlServerRunner.Login, Password = SqlServerRunner.Password };
 			return ConfigurationRestore.CreateRestoreConfiguration(file, revisionId, Guid.Empty, null, connection, settings);
 		}
 
@@ -105,69 +93,65 @@ namespace TalreRix.Tests
 		[Fact]
 		public void ADatabaseBackedUpThroughTheAgentIsRestoredUnderAnotherName()
 		{
-			using (var server = new SqlServerRunner())
-			{
-				byte[][] files = PutDatabase(server, "Sales");
-				string file = Path.Combine(server.Folder, "Sales.trx");
-				ServiceQueryResult result = new ServiceQueryExecutor().Backup(new[] { "backup", file, "/server:" + server.Instance, "/db:Sales",
-					"/login:" + SqlServerRunner.Login, "/pwd:" + SqlServerRunner.Password, "/noencrypt", "/sync", "/log" }, null);
-				Assert.True(String.IsNullOrEmpty(result.Error), result.Error);
-				Revision revision = WaitForBackup(file, 1).Single();
-				// the restore wizard's first step lists it
-				var source = new RestoreFileControl();
-				typeof(RestoreFileControl).GetMethod("ReadFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(source, new object[] { file });
-				Assert.Equal(revision.ID, source.RevisionId);
+			SqlServerRunner server = _Agent.Sql;
+			byte[][] files = server.PutDatabase("Sales");
+			string file = Path.Combine(server.Folder, "Sales.trx");
+			ServiceQueryResult result = new ServiceQueryExecutor().Backup(new[] { "backup", file, "/server:" + SqlServerRunner.Instance, "/db:Sales",
+				"/login:" + SqlServerRunner.Login, "/pwd:" + SqlServerRunner.Password, "/noencrypt", "/sync", "/log" }, null);
+			Assert.True(String.IsNullOrEmpty(result.Error), result.Error);
+			Revision revision = WaitForBackup(file, 1).Single();
+			// the restore wizard's first step lists it
+			var source = new RestoreFileControl();
+			typeof(RestoreFileControl).GetMethod("ReadFile", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(source, new object[] { file });
+			Assert.Equal(revision.ID, source.RevisionId);
 
-				ExceptionStorage errors = RestoreAs(server, file, revision.ID, "Sales", "Sales2");
-				Assert.False(errors.HasErrors, errors.HasErrors ? errors.Exceptions[0].ToString() : null);
-				AssertFiles(server, "Sales2", files);
-			}
+			ExceptionStorage errors = RestoreAs(server, file, revision.ID, "Sales", "Sales2");
+			Assert.False(errors.HasErrors, errors.HasErrors ? errors.Exceptions[0].ToString() : null);
+			AssertFiles(server, "Sales2", files);
 		}
 
 		[Fact]
 		public void AFullDifferentialAndLogChainRestoresTheLastStateAndAnExistingDatabaseIsNotOverwritten()
 		{
-			using (var server = new SqlServerRunner())
+			SqlServerRunner server = _Agent.Sql;
+			byte[][] files = server.PutDatabase("Orders");
+			string file = Path.Combine(server.Folder, "Orders.trx");
+			var manager = (ServiceManager)Activator.GetObject(typeof(ServiceManager), _Agent.Url);
+			var backup = new BackupConfiguration { Instance = SqlServerRunner.Instance, Database = "Orders", Login = SqlServerRunner.Login, Password = SqlServerRunner.Password, FileName = file, BackupType = RevBackupType.Full };
+			Assert.Equal(String.Empty, _Agent.WaitFor(() => manager.Backup(backup)).Error);
+			WaitForBackup(file, 1);
+			// the database changes between the backups: a page of its data file, then its log grows
+			files[0][20000] ^= 0xFF;
+			File.WriteAllBytes(server.Data("Orders.mdf"), files[0]);
+			backup.BackupType = RevBackupType.Differential;
+			Assert.Equal(String.Empty, manager.Backup(backup).Error);
+			WaitForBackup(file, 2);
+			files[1] = files[1].Concat(Enumerable.Repeat((byte)7, 9000)).ToArray();
+			File.WriteAllBytes(server.Data("Orders_log.ldf"), files[1]);
+			backup.BackupType = RevBackupType.TransactionLog;
+			Assert.Equal(String.Empty, manager.Backup(backup).Error);
+			List<Revision> revisions = WaitForBackup(file, 3);
+
+			// each backup restored as the user picks it: the full one and the differential left restoring
+			var errors = new ExceptionStorage();
+			var settings = new RestoringSettings
 			{
-				byte[][] files = PutDatabase(server, "Orders");
-				string file = Path.Combine(server.Folder, "Orders.trx");
-				var manager = (ServiceManager)Activator.GetObject(typeof(ServiceManager), _Agent.Url);
-				var backup = new BackupConfiguration { Instance = server.Instance, Database = "Orders", Login = SqlServerRunner.Login, Password = SqlServerRunner.Password, FileName = file, BackupType = RevBackupType.Full };
-				Assert.Equal(String.Empty, _Agent.WaitFor(() => manager.Backup(backup)).Error);
-				WaitForBackup(file, 1);
-				// the database changes between the backups: a page of its data file, then its log grows
-				files[0][20000] ^= 0xFF;
-				File.WriteAllBytes(server.Data("Orders.mdf"), files[0]);
-				backup.BackupType = RevBackupType.Differential;
-				Assert.Equal(String.Empty, manager.Backup(backup).Error);
-				WaitForBackup(file, 2);
-				files[1] = files[1].Concat(Enumerable.Repeat((byte)7, 9000)).ToArray();
-				File.WriteAllBytes(server.Data("Orders_log.ldf"), files[1]);
-				backup.BackupType = RevBackupType.TransactionLog;
-				Assert.Equal(String.Empty, manager.Backup(backup).Error);
-				List<Revision> revisions = WaitForBackup(file, 3);
-
-				// each backup restored as the user picks it: the full one and the differential left restoring
-				var errors = new ExceptionStorage();
-				var settings = new RestoringSettings
-				{
-					DataFiles = new[] { new BackupFileInfoForRestore("Orders", DatabaseFileType.Data, "", server.Data("Copy.mdf")), new BackupFileInfoForRestore("Orders_log", DatabaseFileType.Log, "", server.Data("Copy_log.ldf")) }
-				};
-				for (int i = 0; i < revisions.Count; i++)
-				{
-					settings.RecoveryMode = i < revisions.Count - 1 ? RestoreRecoveryType.NoRecovery : RestoreRecoveryType.Recovery;
-					new RestoreStarter(errors).ExecuteRestore(RestoreCommand(server, file, revisions[i].ID, "Copy", settings));
-				}
-				Assert.False(errors.HasErrors, String.Join("\n", errors.Exceptions));
-				AssertFiles(server, "Copy", files);
-
-				// a restore over the database without REPLACE: SQL Server's refusal, which the product maps
-				var refusals = new ExceptionStorage();
-				Assert.False(new BackupWorker(refusals).BackupOrRestore(RestoreCommand(server, file, revisions[0].ID, "Orders", new RestoringSettings())));
-				var refusal = (SqlException)refusals.Exceptions.First();
-				Assert.Equal(3159, refusal.Number);
-				Assert.False(ExceptionProcessing.GetFriendlyMessage(refusal).NeedSendReport);
+				DataFiles = new[] { new BackupFileInfoForRestore("Orders", DatabaseFileType.Data, "", server.Data("Copy.mdf")), new BackupFileInfoForRestore("Orders_log", DatabaseFileType.Log, "", server.Data("Copy_log.ldf")) }
+			};
+			for (int i = 0; i < revisions.Count; i++)
+			{
+				settings.RecoveryMode = i < revisions.Count - 1 ? RestoreRecoveryType.NoRecovery : RestoreRecoveryType.Recovery;
+				new RestoreStarter(errors).ExecuteRestore(RestoreCommand(server, file, revisions[i].ID, "Copy", settings));
 			}
+			Assert.False(errors.HasErrors, String.Join("\n", errors.Exceptions));
+			AssertFiles(server, "Copy", files);
+
+			// a restore over the database without REPLACE: SQL Server's refusal, which the product maps
+			var refusals = new ExceptionStorage();
+			Assert.False(new BackupWorker(refusals).BackupOrRestore(RestoreCommand(server, file, revisions[0].ID, "Orders", new RestoringSettings())));
+			var refusal = (SqlException)refusals.Exceptions.First();
+			Assert.Equal(3159, refusal.Number);
+			Assert.False(ExceptionProcessing.GetFriendlyMessage(refusal).NeedSendReport);
 		}
 	}
 }

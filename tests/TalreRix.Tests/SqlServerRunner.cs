@@ -1,41 +1,31 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 
 namespace TalreRix.Tests
 {
 	/// <summary>
-	/// Runs the SQL Server stand-in (stubs/SqlServer) on a free port with a data folder of its own,
-	/// in a temporary folder that also takes the test's backup files.
+	/// Runs the SQL Server stand-in (stubs/SqlServer) as the machine's default instance (port
+	/// 1433: the agent keeps its servers without a port) with a data folder of its own, in a
+	/// temporary folder that also takes the tests' backup files.
 	/// </summary>
 	public sealed class SqlServerRunner : IDisposable
 	{
 		public const string Login = "sa", Password = "Stand-in1";
+		public const string Instance = "127.0.0.1";
 		public readonly string Folder = Path.Combine(Path.GetTempPath(), "trx-sql-" + Guid.NewGuid().ToString("N"));
-		public readonly int Port;
 		private readonly Process _Process;
 
 		public SqlServerRunner()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
 			string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TalreRix.SqlServer.exe");
-			_Process = Process.Start(new ProcessStartInfo("mono", String.Format("\"{0}\" --data \"{1}\" --login {2} --password {3} --port {4}", exe, DataFolder, Login, Password, Port))
+			_Process = Process.Start(new ProcessStartInfo("mono", String.Format("\"{0}\" --data \"{1}\" --login {2} --password {3} --port 1433", exe, DataFolder, Login, Password))
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true
 			});
 			// it tells when it listens
 			_Process.StandardOutput.ReadLine();
-		}
-
-		public string Instance
-		{
-			get { return "127.0.0.1," + Port; }
 		}
 
 		public string DataFolder
@@ -46,6 +36,18 @@ namespace TalreRix.Tests
 		public string Data(string file)
 		{
 			return Path.Combine(DataFolder, file);
+		}
+
+		/// <summary>Puts a database into the data folder: its data file and its log file.</summary>
+		public byte[][] PutDatabase(string name)
+		{
+			var files = new[] { new byte[300000], new byte[40000] };
+			var random = new Random(name.Length);
+			foreach (byte[] file in files)
+				random.NextBytes(file);
+			File.WriteAllBytes(Data(name + ".mdf"), files[0]);
+			File.WriteAllBytes(Data(name + "_log.ldf"), files[1]);
+			return files;
 		}
 
 		public void Dispose()
