@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using TalreRix.AgentBLL;
+using TalreRix.AgentBLL.DalServiceObjects;
 using TalreRix.GuiTool;
 using TalreRix.GuiTool.Engine;
 using TalreRix.SharedLocalBLL;
@@ -54,6 +57,31 @@ namespace TalreRix.Tests
 			// what the details form lists: the backup's success, in words
 			EventListQueryResult events = executor.GetEventsFor(history.Revisions.Single().Id);
 			Assert.Contains(events.Events, e => e.EventType == EventsType.Success && e.Message.StartsWith("The 127.0.0.1.Audit database is backed up."));
+		}
+			[Fact]
+		public void TheDailyCleanupDropsTheHistoryOlderThanItsMonths()
+		{
+			SqlServerRunner server = _Agent.Sql;
+			server.PutDatabase("Journal");
+			var executor = new ServiceQueryExecutor();
+			for (int i = 0; i < 2; i++)
+				Assert.True(String.IsNullOrEmpty(executor.Backup(new[] { "backup", Path.Combine(server.Folder, "Journal" + i + ".talrerix"), "/server:" + SqlServerRunner.Instance, "/db:Journal",
+					"/login:" + SqlServerRunner.Login, "/pwd:" + SqlServerRunner.Password, "/noencrypt", "/sync" }, null).Error));
+			ServiceCore core = ServiceCore.Instance;
+			LocalRevisionInfo[] revisions = null;
+			for (int attempt = 0; attempt < 300 && (revisions == null || revisions.Count(r => r.BackupStatus == BackupStatus.Success) < 2); attempt++)
+			{
+				Thread.Sleep(200);
+				revisions = core.Settings.Revisions.GetRevisions(false).Where(r => r.Database == "Journal").OrderBy(r => r.Id).ToArray();
+			}
+			// the first backup was made six months and a few hours ago; history is kept for six (the default)
+			core.Settings.Revisions.Update(revisions[0].Guid, new Dictionary<string, object> { { "StartCreateTS", DateTime.UtcNow.AddMonths(-6).AddHours(-3) } });
+			core.Settings.Configuration.LastHistoryCleaningDate.SetValue(new DateTime(1900, 1, 1));
+
+			new HistoryCleaner(core.CoreErrorManager).DeleteOldHistoryIfNeed(core.Settings, core.GetScheduledRestoreSdfAdapter());
+			Assert.Equal(new[] { revisions[1].Id }, core.Settings.Revisions.GetRevisions(false).Where(r => r.Database == "Journal").Select(r => r.Id));
+			Assert.Empty(executor.GetEventsFor(revisions[0].Id).Events);
+			Assert.True(core.Settings.Configuration.NeedCompactDatabases.GetValue());
 		}
 	}
 }
