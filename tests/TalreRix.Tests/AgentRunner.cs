@@ -38,6 +38,8 @@ namespace TalreRix.Tests
 			// The GUI's client channel comes first, as in the GUI's own process; the agent's
 			// HttpChannel would also serve as a (SOAP) client channel in this one.
 			TalreRix.GuiTool.Engine.BinaryHttpClientChannel.Register();
+			// the upload threads look for work every second (the machine's internal variable)
+			TalreRix.SharedLocalBLL.RegistryWorker.Instance.InternalVariables.UploadErrorTimeout = 1;
 			Call("OnStart", new object[] { new string[0] });
 		}
 

@@ -8,7 +8,8 @@ namespace TalreRix.Tests
 {
 	/// <summary>
 	/// Runs the stand-in for the vendor's services (stubs/CloudServices) on a free loopback port,
-	/// with its data in a temporary folder and one account, until disposed.
+	/// with its data in a temporary folder and one account, and Azurite for its blobs, until
+	/// disposed.
 	/// </summary>
 	public sealed class CloudServicesRunner : IDisposable
 	{
@@ -16,17 +17,33 @@ namespace TalreRix.Tests
 		public const string Password = "secret";
 		public readonly string Url;
 		public readonly string DataFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-		private readonly Process _Process;
+		private readonly Process _Process, _Azurite;
 
-		public CloudServicesRunner(params string[] arguments)
+		public static int FreePort()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
+			return port;
+		}
+
+		public CloudServicesRunner(params string[] arguments)
+		{
+			int port = FreePort(), blobPort = FreePort();
 			Url = String.Format("http://127.0.0.1:{0}", port);
+			Directory.CreateDirectory(Path.Combine(DataFolder, "azurite"));
+			_Azurite = Process.Start(new ProcessStartInfo("azurite-blob", String.Format("--blobHost 127.0.0.1 --blobPort {0} --location \"{1}\" --skipApiVersionCheck --loose --silent --disableTelemetry", blobPort, Path.Combine(DataFolder, "azurite")))
+			{
+				UseShellExecute = false,
+				RedirectStandardOutput = true
+			});
+			// it tells when it listens
+			while (!_Azurite.StandardOutput.ReadLine().Contains("successfully listens"))
+			{
+			}
 			string exe = Path.Combine(Path.GetDirectoryName(typeof(CloudServicesRunner).Assembly.Location), "CloudServices.exe");
-			_Process = Process.Start(new ProcessStartInfo("mono", String.Format("\"{0}\" --port {1} --data \"{2}\" --account {3}:{4} {5}", exe, port, DataFolder, Email, Password, String.Join(" ", arguments)))
+			_Process = Process.Start(new ProcessStartInfo("mono", String.Format("\"{0}\" --port {1} --data \"{2}\" --account {3}:{4} --blob http://127.0.0.1:{5}/devstoreaccount1 {6}", exe, port, DataFolder, Email, Password, blobPort, String.Join(" ", arguments)))
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true
@@ -44,6 +61,8 @@ namespace TalreRix.Tests
 		{
 			_Process.Kill();
 			_Process.WaitForExit();
+			_Azurite.Kill();
+			_Azurite.WaitForExit();
 			Directory.Delete(DataFolder, true);
 		}
 	}

@@ -13,16 +13,16 @@ namespace TalreRix.AgentBLL.Uploading.Azure
     /// <summary>
     /// Read-only stream that presents one revision of a local storage file as a storage file of
     /// its own, the form in which it is put to blob storage or an FTP server:
-    /// block 0 the storage header, block 1 the revision list, block 2 its clone, block 3 the
-    /// revision header, then the revision body written by the subclass, and at the end another
-    /// clone of the revision list.
+    /// block 0 the storage header, block 1 the revision list, block 2 the revision header (the
+    /// body's first fragment is block id 4, as FragmentedRevStream numbers them), then the
+    /// revision body written by the subclass, and at the end a clone of the revision list.
     /// </summary>
     public abstract class BaseUploadAzureStream : Stream
     {
         /// <summary>
-        /// Storage header, revision list and its clone come before the revision.
+        /// Storage header and revision list come before the revision.
         /// </summary>
-        protected const long RevisionOffset = 3L * Constants.BlockSize;
+        protected const long RevisionOffset = 2L * Constants.BlockSize;
 
         protected readonly IErrorManager _ErrorManager;
         protected readonly LocalRevisionInfo _RevisionInDb;
@@ -120,7 +120,7 @@ namespace TalreRix.AgentBLL.Uploading.Azure
         }
 
         /// <summary>
-        /// The four blocks in front of the revision body. revisionLength is the length of the
+        /// The three blocks in front of the revision body. revisionLength is the length of the
         /// revision as sent, header block included.
         /// </summary>
         protected byte[] GetStartData(string fileName, RevHeader revHeader, long revisionLength)
@@ -154,8 +154,6 @@ namespace TalreRix.AgentBLL.Uploading.Azure
 
                 byte[] revList = GetRevListClone(fileName, revHeader, revisionLength);
                 ms.Position = Constants.BlockSize;
-                writer.Write(revList, 0, revList.Length);
-                ms.Position = 2L * Constants.BlockSize;
                 writer.Write(revList, 0, revList.Length);
 
                 var revHeaderWriter = factory.CreateRevHeaderWriter(writer, null);

@@ -30,6 +30,7 @@ namespace TalreRix.SharedLocalBLL.DAL
 		public ServiceFailReason FailReason;
     }
 
+    [Serializable]
     public class ServiceQueryResult<T> : ServiceQueryResult
     {
         public T Value;
