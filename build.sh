@@ -4,7 +4,7 @@ set -uo pipefail
 cd "$(dirname "$0")"
 
 missing=()
-for package in mono-complete mono-4.0-service libgdiplus libsqlite3-0 xvfb xauth gcc python3-pyftpdlib; do
+for package in mono-complete mono-4.0-service libgdiplus libsqlite3-0 xvfb xauth gcc python3-pyftpdlib openssl; do
     dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
 done
 if [ ${#missing[@]} -gt 0 ]; then
@@ -23,7 +23,7 @@ packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages:
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 results=$(mktemp -d)
 # The tests keep the product's data folders (AppData) in a folder of their own.
-export XDG_DATA_HOME="$results/data" MONO_REGISTRY_PATH="$results/registry" MONO_IOMAP=all
+export XDG_DATA_HOME="$results/data" XDG_CONFIG_HOME="$results/config" MONO_REGISTRY_PATH="$results/registry" MONO_IOMAP=all
 # The GUI's forms need a display: Xvfb's.
 xvfb-run -a mono "$runner" tests/TalreRix.Tests/bin/Release/net48/TalreRix.Tests.dll -noshadow -xml "$results/results.xml"
 python3 - "$results/results.xml" <<'PY'

@@ -33,7 +33,12 @@ namespace TalreRix.Tests
 			int port = FreePort(), blobPort = FreePort();
 			Url = String.Format("http://127.0.0.1:{0}", port);
 			Directory.CreateDirectory(Path.Combine(DataFolder, "azurite"));
-			_Azurite = Process.Start(new ProcessStartInfo("azurite-blob", String.Format("--blobHost 127.0.0.1 --blobPort {0} --location \"{1}\" --skipApiVersionCheck --loose --silent --disableTelemetry", blobPort, Path.Combine(DataFolder, "azurite")))
+			// Azurite on https (the agent downloads blobs only from https links), with a
+			// certificate for 127.0.0.1 that Mono's store of this user trusts
+			string cert = Path.Combine(DataFolder, "cert.pem"), key = Path.Combine(DataFolder, "key.pem");
+			Run("openssl", String.Format("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1 -keyout \"{0}\" -out \"{1}\"", key, cert));
+			Run("cert-sync", String.Format("--quiet --user \"{0}\"", cert));
+			_Azurite = Process.Start(new ProcessStartInfo("azurite-blob", String.Format("--blobHost 127.0.0.1 --blobPort {0} --location \"{1}\" --cert \"{2}\" --key \"{3}\" --skipApiVersionCheck --loose --silent --disableTelemetry", blobPort, Path.Combine(DataFolder, "azurite"), cert, key))
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true
@@ -43,13 +48,23 @@ namespace TalreRix.Tests
 			{
 			}
 			string exe = Path.Combine(Path.GetDirectoryName(typeof(CloudServicesRunner).Assembly.Location), "CloudServices.exe");
-			_Process = Process.Start(new ProcessStartInfo("mono", String.Format("\"{0}\" --port {1} --data \"{2}\" --account {3}:{4} --blob http://127.0.0.1:{5}/devstoreaccount1 {6}", exe, port, DataFolder, Email, Password, blobPort, String.Join(" ", arguments)))
+			_Process = Process.Start(new ProcessStartInfo("mono", String.Format("\"{0}\" --port {1} --data \"{2}\" --account {3}:{4} --blob https://127.0.0.1:{5}/devstoreaccount1 {6}", exe, port, DataFolder, Email, Password, blobPort, String.Join(" ", arguments)))
 			{
 				UseShellExecute = false,
 				RedirectStandardOutput = true
 			});
 			// it tells its address once it listens
 			_Process.StandardOutput.ReadLine();
+		}
+
+		private static void Run(string program, string arguments)
+		{
+			using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true }))
+			{
+				process.StandardOutput.ReadToEnd();
+				process.StandardError.ReadToEnd();
+				process.WaitForExit();
+			}
 		}
 
 		public string AuthenticationServiceUrl

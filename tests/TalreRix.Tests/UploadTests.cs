@@ -162,5 +162,34 @@ namespace TalreRix.Tests
 				Assert.Equal(files[0], File.ReadAllBytes(server.Data("Stock3.mdf")));
 			}
 		}
+
+		[Fact]
+		public void ARevisionUploadedToTheCloudIsListedDownloadedAndRestored()
+		{
+			using (var server = new SqlServerRunner())
+			using (new PaidAccount(_Agent))
+			{
+				// the storage: listed, tested and selected as the agent's settings do it
+				CloudStorageInfo storage = _Manager.GetStorageList().Value.Single();
+				storage = _Manager.RunStorageSpeedTest(storage).Value;
+				Assert.True(storage.WasTested && storage.UploadSpeed > 0);
+				Ok(_Manager.SetCurrentStorage(storage));
+
+				byte[][] files = PutDatabase(server, "Ledger");
+				UploadLocationInfo cloud = _Manager.GetUploadLocations().Value.Single(l => l.Type == UploadStorageType.Cloud);
+				LocalRevisionInfo revision = Backup(server, "Ledger", Path.Combine(server.Folder, "Ledger.trx"), new Schedule2UploadLocationInfo { LocationId = cloud.Id, StorageInfo = cloud, XmlParameters = new GalviRenTaskInfo().ToXml() });
+
+				UmsSqlServerInfo uploaded = null;
+				WaitUntil(() => (uploaded = _Manager.GetUploadedSqlServers().Value.SingleOrDefault(s => s.Databases.Any(d => d.DatabaseName == "Ledger"))) != null, "upload to the cloud");
+				CloudRevisionInfo[] revisions = null;
+				int databaseId = uploaded.Databases.Single(d => d.DatabaseName == "Ledger").Id;
+				WaitUntil(() => (revisions = _Manager.GetUploadedRevisions(databaseId, 10, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1), BackupTypeFilter.All).Value).Length == 1, "commit");
+				Assert.Equal(revision.Guid, revisions[0].RevisionId);
+
+				string downloaded = Path.Combine(server.Folder, "down", "Ledger.trx");
+				DownloadAndRestore(server, DownloadTask.CreateGalviRenTask(UploadStorageType.Cloud, uploaded.AgentId, server.Instance, "Ledger", revision.Guid, RevBackupType.Full, revisions[0].BackupCreationStarted, downloaded, RevRetrievingMode.OnlyCurrent), "Ledger", "Ledger2");
+				Assert.Equal(files[0], File.ReadAllBytes(server.Data("Ledger2.mdf")));
+			}
+		}
 	}
 }
