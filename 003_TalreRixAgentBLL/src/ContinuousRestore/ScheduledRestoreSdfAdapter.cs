@@ -248,6 +248,41 @@ namespace TalreRix.AgentBLL.ContinuousRestore
             ExecuteWithLogging("query04",
             () =>
             {
+                revision.DownloadStatus = downloadStatus;
+                // A new revision gets its source database (found or added) and an id before the
+                // link row takes it.
+                if (revision.Id == 0)
+                {
+                    var db = (from d in Context.SchRestore_SourceDatabases
+                              where d.SqlServerName == sourceSqlServerName && d.DatabaseName == sourceDbName && d.TaskId == revision.TaskId
+                              select d).FirstOrDefault();
+                    if (db == null)
+                    {
+                        db = new SchRestore_SourceDatabase
+                        {
+                            DateCreated = DateTime.UtcNow,
+                            TaskId = revision.TaskId,
+                            DatabaseName = sourceDbName,
+                            SqlServerName = sourceSqlServerName,
+                            CloudDatabaseId = cloudDbId
+                        };
+                        Context.SchRestore_SourceDatabases.InsertOnSubmit(db);
+                        Context.SubmitChanges();
+                    }
+                    if (revision.DateCreated == DateTime.MinValue)
+                        revision.DateCreated = DateTime.UtcNow;
+                    revision.SourceDatabaseId = db.Id;
+                    Context.SchRestore_Revisions.InsertOnSubmit(revision);
+                    Context.SubmitChanges();
+                    r2targetDb.RevisionId = revision.Id;
+                }
+                r2targetDb.TargetDatabaseId = targetDbId;
+                r2targetDb.RestoreStatus = restoreStatus;
+                r2targetDb.DateStarted = DateTime.UtcNow;
+                r2targetDb.DateEnded = null;
+                if (r2targetDb.Id == 0)
+                    Context.SchRestore_Rev2TargetDbs.InsertOnSubmit(r2targetDb);
+                Context.SubmitChanges();
             });
             ServiceManager.InstGuiStateSaver.SetGuiState(EGuiState.RestoredHistoryOrPending);
         }
@@ -395,6 +430,28 @@ namespace TalreRix.AgentBLL.ContinuousRestore
             ExecuteWithLogging("query13",
                                () =>
                                {
+                                   // A revision already stored for the task (the one whose
+                                   // download started it) is reused with the file name it gets.
+                                   var stored = (from bkp in Context.SchRestore_Revisions
+                                                 where bkp.Guid == blobInfo.RevisionId && bkp.TaskId == taskId
+                                                 select bkp).FirstOrDefault();
+                                   if (stored != null)
+                                   {
+                                       stored.FileName = filename;
+                                       stored.DownloadStatus = rev.DownloadStatus;
+                                       rev = stored;
+                                   }
+                                   else
+                                   {
+                                       var sourceDb = (from d in Context.SchRestore_SourceDatabases
+                                                       where d.CloudDatabaseId == cloudDbId && d.TaskId == taskId
+                                                       select d).FirstOrDefault();
+                                       if (sourceDb != null)
+                                           rev.SourceDatabaseId = sourceDb.Id;
+                                       rev.DateCreated = DateTime.UtcNow;
+                                       Context.SchRestore_Revisions.InsertOnSubmit(rev);
+                                   }
+                                   Context.SubmitChanges();
                                });
             ServiceManager.InstGuiStateSaver.SetGuiState(EGuiState.RevisionsDownloadingQueue);
             return rev;
@@ -1014,6 +1071,13 @@ namespace TalreRix.AgentBLL.ContinuousRestore
             ExecuteWithLogging("query24",
                 () =>
                 {
+                    // The revision may be stored already without a link to this target database.
+                    if (set.Revision == null)
+                    {
+                        set.Revision = (from bkp in Context.SchRestore_Revisions
+                                        where bkp.Guid == revisionId && bkp.TaskId == task.Id
+                                        select bkp).FirstOrDefault();
+                    }
                 });
 
             // Existing revision and link records found by RevisionWasRestored are reused. New ones
