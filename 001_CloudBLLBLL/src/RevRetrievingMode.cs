@@ -3,7 +3,8 @@ namespace CloudBLL.BLL
 	/// <summary>
 	/// What a download of a revision brings: the whole chain the revision needs, only the revision
 	/// itself, or one of the special forms below. Kept as an int in download task settings; Unknown
-	/// there means Default.
+	/// there means Default. The scheduled restore downloads OnlyChunks into a folder, which is
+	/// the downloader's Auto form.
 	/// </summary>
 	public enum RevRetrievingMode
 	{
@@ -14,8 +15,8 @@ namespace CloudBLL.BLL
 		DataWithFileNames = 4,
 		NewSingleFile = 5,
 		ByRevisionId = 6,
-		Auto = 7,
 
+		Auto = OnlyChunks,
 		Default = AllNecessary,
 		WholeFull = AllNecessary,
 		OneRevision = OnlyCurrent

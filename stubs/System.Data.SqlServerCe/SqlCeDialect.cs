@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server Compact (System.Data.SqlServerCe): translates the SQL CE
-// dialect to SQLite by rule: [names], TOP -> LIMIT, @@IDENTITY, GETDATE(), NEWID(), CONVERT/CAST,
+// dialect to SQLite by rule: [names], TOP -> LIMIT, OUTER APPLY -> scalar subqueries, @@IDENTITY, GETDATE(), NEWID(), CONVERT/CAST,
 // ISNULL, LEN, CHARINDEX, SUBSTRING, '+' between strings -> '||', INSERT/DELETE without INTO/FROM,
 // INFORMATION_SCHEMA.TABLES/COLUMNS, sp_rename, SET IDENTITY_INSERT and the CREATE/ALTER TABLE
 // forms (those SQLite lacks are carried out by SqlCeSchemaEditor). It also works out the SQL CE
@@ -199,6 +199,7 @@ namespace System.Data.SqlServerCe
             Scope scope = Analyze(nodes, null);
             if (first.IsWord("SELECT"))
                 hints = SelectItems(nodes, scope);
+            RewriteApply(nodes);
             Rewrite(nodes);
             result.Add(Finish(nodes, hints));
             return result;
@@ -946,6 +947,93 @@ namespace System.Data.SqlServerCe
         {
             level.RemoveAt(i + 1);
             level[i] = replacement;
+        }
+
+        /// <summary>
+        /// OUTER APPLY (SELECT [TOP (1)] items FROM ...) AS [tN], which SQLite lacks (LINQ to SQL
+        /// writes it for a FirstOrDefault inside a query), becomes one correlated scalar subquery
+        /// per use of an item: [tN].[item] turns into (SELECT item FROM ... LIMIT 1), which is
+        /// NULL where the APPLY found no row, and the APPLY itself is dropped. LINQ to SQL names
+        /// its aliases [t0], [t1] ... once a statement, so the uses are found by name. Inner
+        /// APPLYs go first.
+        /// </summary>
+        private static void RewriteApply(List<SqlNode> statement)
+        {
+            List<SqlNode> level;
+            int i;
+            while (FindApply(statement, out level, out i))
+            {
+                List<SqlNode> body = level[i + 2].Children;
+                int end = i + 3;
+                if (end < level.Count && level[end].IsWord("AS"))
+                    end++;
+                string alias = SqlText.NameOf(end < level.Count ? level[end] : null);
+                level.RemoveRange(i, end + 1 - i);
+
+                int start = 1;
+                if (start < body.Count && body[start].IsWord("TOP"))
+                    start += 2;
+                int from = SqlText.IndexOfWord(body, start, "FROM");
+                if (!body[0].IsWord("SELECT") || from < 0)
+                    throw SqlText.ParseError("OUTER APPLY without SELECT ... FROM");
+                var items = new Dictionary<string, List<SqlNode>>(StringComparer.OrdinalIgnoreCase);
+                foreach (List<SqlNode> item in SqlText.Split(body.GetRange(start, from - start), ","))
+                {
+                    int n = item.Count;
+                    bool named = n > 2 && item[n - 2].IsWord("AS");
+                    items[SqlText.NameOf(item[n - 1])] = named ? item.GetRange(0, n - 2) : item;
+                }
+                ReplaceApplied(statement, alias, items, body.GetRange(from, body.Count - from));
+            }
+        }
+
+        /// <summary>Finds an OUTER APPLY whose subquery holds no other.</summary>
+        private static bool FindApply(List<SqlNode> nodes, out List<SqlNode> level, out int index)
+        {
+            for (int i = 0; i < nodes.Count; i++)
+            {
+                if (nodes[i].Kind != SqlNodeKind.Token && FindApply(nodes[i].Children, out level, out index))
+                    return true;
+                if (nodes[i].IsWord("OUTER") && i + 2 < nodes.Count && nodes[i + 1].IsWord("APPLY") && nodes[i + 2].IsParens)
+                {
+                    level = nodes;
+                    index = i;
+                    return true;
+                }
+            }
+            level = null;
+            index = -1;
+            return false;
+        }
+
+        private static void ReplaceApplied(List<SqlNode> nodes, string alias, Dictionary<string, List<SqlNode>> items, List<SqlNode> rest)
+        {
+            for (int i = 0; i < nodes.Count; i++)
+            {
+                if (nodes[i].Kind != SqlNodeKind.Token)
+                {
+                    ReplaceApplied(nodes[i].Children, alias, items, rest);
+                    continue;
+                }
+                if (!nodes[i].IsName || !String.Equals(nodes[i].Token.Value, alias, StringComparison.OrdinalIgnoreCase) ||
+                    i + 2 >= nodes.Count || !nodes[i + 1].IsSymbol(".") || !nodes[i + 2].IsName)
+                    continue;
+                List<SqlNode> item;
+                if (!items.TryGetValue(nodes[i + 2].Token.Value, out item))
+                    throw SqlText.ParseError("The column name is not valid. [ Name = " + nodes[i + 2].Token.Value + " ]");
+                var query = new List<SqlNode> { SqlNode.Word("SELECT") };
+                query.AddRange(Copy(item));
+                query.AddRange(Copy(rest));
+                query.Add(SqlNode.Word("LIMIT"));
+                query.Add(SqlNode.Raw("1"));
+                nodes.RemoveRange(i, 3);
+                nodes.Insert(i, new SqlNode(SqlNodeKind.Parens, query));
+            }
+        }
+
+        private static List<SqlNode> Copy(List<SqlNode> nodes)
+        {
+            return nodes.ConvertAll(n => n.Kind == SqlNodeKind.Token ? new SqlNode(n.Token) : new SqlNode(n.Kind, Copy(n.Children)));
         }
 
         /// <summary>SELECT [DISTINCT] TOP n / TOP (n) ... becomes SELECT ... LIMIT n.</summary>

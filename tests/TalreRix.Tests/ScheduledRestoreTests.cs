@@ -8,6 +8,7 @@ using TalreRix.AgentBLL.ContinuousRestore;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
+using TalreRix.SharedLocalBLL.Downloading;
 using TalreRix.StorageSharedTypes;
 using Xunit;
 
@@ -98,6 +99,41 @@ namespace TalreRix.Tests
 					string log = WaitForRestore(task, revision.Guid, RestoredRevisionStatus.Success);
 					Assert.Equal(new byte[100000], File.ReadAllBytes(server.Data("Orders_checked.mdf")));
 					Assert.Contains("CHECKDB", log);
+				}
+				finally
+				{
+					_Manager.RemoveScheduledRestoringTask(task.Id, false);
+				}
+			}
+		}
+
+		[Fact]
+		public void AScheduledRestoreFromTheCloudHearsOfANewBackupAndRestoresIt()
+		{
+			var uploads = new UploadTests(_Agent);
+			using (var server = new SqlServerRunner())
+			using (new UploadTests.PaidAccount(_Agent))
+			{
+				byte[][] files = UploadTests.PutDatabase(server, "Payroll");
+				UploadLocationInfo cloud = _Manager.GetUploadLocations().Value.Single(l => l.Type == UploadStorageType.Cloud);
+				var link = new Schedule2UploadLocationInfo { LocationId = cloud.Id, StorageInfo = cloud, XmlParameters = new GalviRenTaskInfo().ToXml() };
+				uploads.Backup(server, "Payroll", Path.Combine(server.Folder, "Payroll1.trx"), link);
+				UmsSqlServerInfo uploaded = null;
+				WaitUntil(() => (uploaded = _Manager.GetUploadedSqlServers().Value.SingleOrDefault(s => s.Databases.Any(d => d.DatabaseName == "Payroll"))) != null, "upload to the cloud");
+
+				// a task for the database as another agent's: the service's hub tells of its backups
+				ScheduledRestoreTask task = Task(server, RevSourceType.Cloud);
+				task.AnotherAgentsCloudDatabaseIds = new[] { uploaded.Databases.Single().Id };
+				task.DownloadTargetFolder = Path.Combine(server.Folder, "down");
+				Assert.True(String.IsNullOrEmpty(_Manager.SaveScheduledRestoreInfo(task).Error));
+				task.Id = ServiceCore.Instance.GetScheduledRestoreSdfAdapter().SelectAllTasks(new ErrorManager()).Single().Id;
+				try
+				{
+					files[0][5000] ^= 0xFF;
+					File.WriteAllBytes(server.Data("Payroll.mdf"), files[0]);
+					LocalRevisionInfo revision = uploads.Backup(server, "Payroll", Path.Combine(server.Folder, "Payroll2.trx"), link);
+					Assert.Contains("CHECKDB", WaitForRestore(task, revision.Guid, RestoredRevisionStatus.Success));
+					Assert.Equal(files[0], File.ReadAllBytes(server.Data("Payroll_checked.mdf")));
 				}
 				finally
 				{

@@ -45,7 +45,7 @@ namespace TalreRix.Tests
 		/// Activates the agent through the dialog, gives the account a paid plan on the stand-in
 		/// and has the agent update its account state; undone on dispose.
 		/// </summary>
-		private sealed class PaidAccount : IDisposable
+		internal sealed class PaidAccount : IDisposable
 		{
 			private readonly AgentRunner _Agent;
 
@@ -78,7 +78,7 @@ namespace TalreRix.Tests
 			}
 		}
 
-		private static byte[][] PutDatabase(SqlServerRunner server, string name)
+		internal static byte[][] PutDatabase(SqlServerRunner server, string name)
 		{
 			var files = new[] { new byte[200000], new byte[30000] };
 			var random = new Random(name.Length);
@@ -89,12 +89,12 @@ namespace TalreRix.Tests
 			return files;
 		}
 
-		private static void Ok(ServiceQueryResult result)
+		internal static void Ok(ServiceQueryResult result)
 		{
 			Assert.True(String.IsNullOrEmpty(result.Error), result.Error);
 		}
 
-		private static void WaitUntil(Func<bool> condition, string what)
+		internal static void WaitUntil(Func<bool> condition, string what)
 		{
 			for (int attempt = 0; attempt < 600; attempt++)
 			{
@@ -105,7 +105,7 @@ namespace TalreRix.Tests
 			throw new TimeoutException(what);
 		}
 
-		private LocalRevisionInfo Backup(SqlServerRunner server, string database, string file, params Schedule2UploadLocationInfo[] links)
+		internal LocalRevisionInfo Backup(SqlServerRunner server, string database, string file, params Schedule2UploadLocationInfo[] links)
 		{
 			var backup = new BackupConfiguration { Instance = server.Instance, Database = database, Login = SqlServerRunner.Login, Password = SqlServerRunner.Password, FileName = file, BackupType = RevBackupType.Full, UploadLocationLinks = links };
 			Ok(_Agent.WaitFor(() => _Manager.Backup(backup)));

@@ -92,7 +92,9 @@ namespace TalreRix.AgentBLL.Uploading.Azure
 
             RevisionUploadStatus status = UploadResultProcessing.GetUploadStatus(res, problemType);
             EventId eventId = UploadResultProcessing.GetEventId(problemType, res.FailReason);
-            return new UploadStatusAndReason(status, eventId, res.MinutesToWait, false);
+            // The wait that ConvertFrom puts on every account service answer is for failures: a
+            // committed revision lets the next one go at once.
+            return new UploadStatusAndReason(status, eventId, res.Type == ResultType.Succeeded ? 0 : res.MinutesToWait, false);
         }
 
         private UploadResult Upload_Body(LocalRevisionInfo revision, ref AgentUploadProblemType problemType)
