@@ -624,11 +624,12 @@ namespace CloudServices
 		}
 
 		/// <summary>
-		/// The versions, as of the date, of the files named or lying under the folders named.
+		/// The versions, as of the date (DateTime.MinValue: the latest ones), of the files named or
+		/// lying under the folders named.
 		/// </summary>
 		private List<BackedUpFile> FilesAt(Guid agentId, DateTime date, string[] objectIds)
 		{
-			return C.Files.Where(f => f.AgentId == agentId && f.Committed && f.Uploaded <= date
+			return C.Files.Where(f => f.AgentId == agentId && f.Committed && (date == DateTime.MinValue || f.Uploaded <= date)
 					&& objectIds.Any(id => String.Join("\\", Parts(f.FullName)) == String.Join("\\", Parts(id)) || String.Join("\\", Parts(f.FullName)).StartsWith(String.Join("\\", Parts(id)) + "\\")))
 				.GroupBy(f => f.FullName).Select(g => g.OrderBy(f => f.Uploaded).Last()).ToList();
 		}

@@ -11,6 +11,7 @@ using TalreRix.GuiTool.Forms;
 using TalreRix.RepositoryBLL.RepoSections;
 using TalreRix.SharedLocalBLL;
 using TalreRix.SharedLocalBLL.DAL;
+using TalreRix.SharedLocalBLL.DALSerializable;
 using TalreRix.SharedLocalBLL.Downloading;
 using TalreRix.SharedLocalBLL.Restoring;
 using TalreRix.StorageSharedTypes;
@@ -189,6 +190,41 @@ namespace TalreRix.Tests
 				string downloaded = Path.Combine(server.Folder, "down", "Ledger.trx");
 				DownloadAndRestore(server, DownloadTask.CreateGalviRenTask(UploadStorageType.Cloud, uploaded.AgentId, server.Instance, "Ledger", revision.Guid, RevBackupType.Full, revisions[0].BackupCreationStarted, downloaded, RevRetrievingMode.OnlyCurrent), "Ledger", "Ledger2");
 				Assert.Equal(files[0], File.ReadAllBytes(server.Data("Ledger2.mdf")));
+			}
+		}
+
+		[Fact]
+		public void FilesBackedUpToTheCloudDownloadBackEqual()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "trx-files-" + Guid.NewGuid().ToString("N"));
+			string source = Path.Combine(folder, "source"), target = Path.Combine(folder, "target");
+			Directory.CreateDirectory(Path.Combine(source, "docs"));
+			var random = new Random(3);
+			var contents = new[] { new byte[70000], new byte[5000] };
+			foreach (byte[] content in contents)
+				random.NextBytes(content);
+			File.WriteAllBytes(Path.Combine(source, "a.bin"), contents[0]);
+			File.WriteAllBytes(Path.Combine(source, "docs", "b.txt"), contents[1]);
+			try
+			{
+				using (new PaidAccount(_Agent))
+				{
+					ServiceQueryResult<int> setup = _Manager.SetupFilesBackupTask(new FileSetTask { Compress = true, Passphrase = String.Empty, ExpireAfterDays = 30, Template = source, RescanPeriod = 1, RescanPeriodType = PeriodType.Hours });
+					Ok(setup);
+					Assert.Equal(0, setup.Value);
+					TransFileServerInfo files = null;
+					WaitUntil(() => (files = (_Manager.GetFileServerListFromUms().Value ?? new TransFileServerInfo[0]).SingleOrDefault()) != null, "file upload");
+
+					Ok(_Manager.StartFilesDownload(new DownloadFileSetTask { AgentId = files.AgentId, ItemIds = new[] { source }, VersionType = DownloadFilesVersionType.Latest, PointInTime = DateTime.UtcNow, Passphrase = String.Empty, OverwriteFilesMode = OverwriteFilesVariant.Overwrite, TargetFolder = target, TruncatedPath = DownloadFileSetTask.GetCommonAncestor(new[] { source }) }));
+					string downloaded = Path.Combine(target, "source", "docs", "b.txt");
+					WaitUntil(() => File.Exists(downloaded) && new FileInfo(downloaded).Length == contents[1].Length, "file download");
+					Assert.Equal(contents[1], File.ReadAllBytes(downloaded));
+					Assert.Equal(contents[0], File.ReadAllBytes(Path.Combine(target, "source", "a.bin")));
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
 			}
 		}
 	}

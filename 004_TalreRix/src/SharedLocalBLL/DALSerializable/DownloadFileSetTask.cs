@@ -44,7 +44,7 @@ namespace TalreRix.SharedLocalBLL.DALSerializable
             if(!this.RestoreToOriginalPaths)
             {
                 if(!string.IsNullOrEmpty(TruncatedPath) && sourcePath.StartsWith(TruncatedPath, StringComparison.InvariantCultureIgnoreCase))
-                    sourcePath = sourcePath.Substring(TruncatedPath.Length).TrimStart('\\');
+                    sourcePath = sourcePath.Substring(TruncatedPath.Length).TrimStart('\\', '/');
                 else
                 {
                     int index = sourcePath.IndexOf('\\');
