@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using TalreRix.AgentBLL.BackupDB;
+using TalreRix.AgentBLL.Uploading.Azure;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Crypting;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.RepoSections;
+using TalreRix.SharedLocalBLL.DAL;
 using TalreRix.StorageSharedTypes;
 using Xunit;
 
@@ -113,6 +115,35 @@ namespace TalreRix.Tests
 			byte[] read = Read(file, "other", errorManager);
 			Assert.True(errorManager.HasErrors);
 			Assert.NotEqual(Concat(blocks), read);
+		}
+
+		/// <summary>The revision of a backup file in the form it is put to FTP and the cloud.</summary>
+		private string UploadForm(string file, string passphraseForEncryptionOnFly)
+		{
+			string upload = file + ".upload.talrerix";
+			Guid revision;
+			using (var viewer = new DbViewer(file, new ErrorManager()))
+				revision = viewer.GetRevisions()[0].GUID;
+			var info = new LocalRevisionInfo { FileName = file, Guid = revision, RevStorageType = RevStorageType.AllFragments };
+			using (var form = new FragmentedRevStream(new ErrorManager(), info, passphraseForEncryptionOnFly, passphraseForEncryptionOnFly != null, false))
+			using (var output = File.Create(upload))
+				form.CopyTo(output);
+			return upload;
+		}
+
+		[Fact]
+		public void ARevisionPutInItsUploadFormReadsBackEqualAlsoEncryptedOnTheWay()
+		{
+			List<byte[]> blocks = Backup();
+			string packed = Path.Combine(_Folder, "packed.talrerix");
+			string plain = Path.Combine(_Folder, "plain.talrerix");
+			Write(packed, string.Empty, ChainNode.Compress | ChainNode.Save, blocks);
+			Write(plain, string.Empty, ChainNode.Save, blocks);
+
+			var errorManager = new ErrorManager();
+			Assert.Equal(Concat(blocks), Read(UploadForm(plain, "secret"), "secret", errorManager));
+			Assert.False(errorManager.HasErrors);
+			Assert.Equal(Concat(blocks), Read(UploadForm(packed, null), string.Empty, errorManager));
 		}
 	}
 }
