@@ -34,9 +34,10 @@ namespace TalreRix.Tests
 			Url = String.Format("http://127.0.0.1:{0}", port);
 			Directory.CreateDirectory(Path.Combine(DataFolder, "azurite"));
 			// Azurite on https (the agent downloads blobs only from https links), with a
-			// certificate for 127.0.0.1 that Mono's store of this user trusts
+			// certificate for 127.0.0.1 that Mono's store of this user trusts; each runner's has
+			// a subject of its own, as the store keeps certificates by subject
 			string cert = Path.Combine(DataFolder, "cert.pem"), key = Path.Combine(DataFolder, "key.pem");
-			Run("openssl", String.Format("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1 -addext subjectAltName=IP:127.0.0.1 -keyout \"{0}\" -out \"{1}\"", key, cert));
+			Run("openssl", String.Format("req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=127.0.0.1/O={0} -addext subjectAltName=IP:127.0.0.1 -keyout \"{1}\" -out \"{2}\"", Path.GetFileName(DataFolder), key, cert));
 			Run("cert-sync", String.Format("--quiet --user \"{0}\"", cert));
 			_Azurite = Process.Start(new ProcessStartInfo("azurite-blob", String.Format("--blobHost 127.0.0.1 --blobPort {0} --location \"{1}\" --cert \"{2}\" --key \"{3}\" --skipApiVersionCheck --loose --silent --disableTelemetry", blobPort, Path.Combine(DataFolder, "azurite"), cert, key))
 			{
