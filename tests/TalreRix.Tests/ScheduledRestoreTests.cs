@@ -28,6 +28,8 @@ namespace TalreRix.Tests
 		{
 			_Agent = agent;
 			_Manager = (ServiceManager)Activator.GetObject(typeof(ServiceManager), agent.Url);
+			// the agent starts on a thread of its own: its account updater comes last
+			WaitUntil(() => ServiceCore.Instance != null && ServiceCore.Instance.FeaturesUpdater != null, "agent start");
 		}
 
 		private static void WaitUntil(Func<bool> condition, string what)
@@ -41,7 +43,7 @@ namespace TalreRix.Tests
 			throw new TimeoutException(what);
 		}
 
-		private static ScheduledRestoreTask Task(SqlServerRunner server, RevSourceType source)
+		private static ScheduledRestoreTask Task(string instance, string dataFolder, RevSourceType source)
 		{
 			return new ScheduledRestoreTask
 			{
@@ -53,9 +55,9 @@ namespace TalreRix.Tests
 				RunCheckDb = true,
 				TargetDbNameTemplate = "%db_checked",
 				DataFileNaming = RestoredDataFileNaming.AutomaticallyRename,
-				DataFilesFolder = server.DataFolder,
-				LogFilesFolder = server.DataFolder,
-				TargetConnectionSettings = new ConnectionSettings { Instance = server.Instance, OwnAuth = false, Login = SqlServerRunner.Login, Password = SqlServerRunner.Password }
+				DataFilesFolder = dataFolder,
+				LogFilesFolder = dataFolder,
+				TargetConnectionSettings = new ConnectionSettings { Instance = instance, OwnAuth = false, Login = SqlServerRunner.Login, Password = SqlServerRunner.Password }
 			};
 		}
 
@@ -90,7 +92,7 @@ namespace TalreRix.Tests
 				LocalRevisionInfo revision = null;
 				WaitUntil(() => (revision = ServiceCore.Instance.Settings.Revisions.GetRevisions(false).LastOrDefault(r => r.FileName == backup.FileName && r.BackupStatus == BackupStatus.Success)) != null, "backup");
 
-				ScheduledRestoreTask task = Task(server, RevSourceType.LocalFolder);
+				ScheduledRestoreTask task = Task(server.Instance, server.DataFolder, RevSourceType.LocalFolder);
 				task.SourceLocalFolder = folder;
 				Assert.True(String.IsNullOrEmpty(_Manager.SaveScheduledRestoreInfo(task).Error));
 				task.Id = ServiceCore.Instance.GetScheduledRestoreSdfAdapter().SelectAllTasks(new ErrorManager()).Single().Id;
@@ -122,7 +124,7 @@ namespace TalreRix.Tests
 				WaitUntil(() => (uploaded = _Manager.GetUploadedSqlServers().Value.SingleOrDefault(s => s.Databases.Any(d => d.DatabaseName == "Payroll"))) != null, "upload to the cloud");
 
 				// a task for the database as another agent's: the service's hub tells of its backups
-				ScheduledRestoreTask task = Task(server, RevSourceType.Cloud);
+				ScheduledRestoreTask task = Task(server.Instance, server.DataFolder, RevSourceType.Cloud);
 				task.AnotherAgentsCloudDatabaseIds = new[] { uploaded.Databases.Single().Id };
 				task.DownloadTargetFolder = Path.Combine(server.Folder, "down");
 				Assert.True(String.IsNullOrEmpty(_Manager.SaveScheduledRestoreInfo(task).Error));
@@ -139,6 +141,29 @@ namespace TalreRix.Tests
 				{
 					_Manager.RemoveScheduledRestoringTask(task.Id, false);
 				}
+			}
+		}
+
+		/// <summary>
+		/// The restore history keeps one row a revision, whichever step stores it first: the
+		/// download of a scheduled restore, then each blob's download, then a failure's mark.
+		/// </summary>
+		[Fact]
+		public void ARevisionOfAScheduledDownloadIsStoredOnceAndItsFailureMarked()
+		{
+			var adapter = (ScheduledRestoreSdfAdapter)ServiceCore.Instance.GetScheduledRestoreSdfAdapter();
+			using (var server = new SqlServerRunner())
+			{
+				ScheduledRestoreTask task = Task(server.Instance, server.DataFolder, RevSourceType.Cloud);
+				adapter.SaveTask(task);
+				var revision = new CloudBLL.BLL.RevisionInfoAD2 { RevisionId = Guid.NewGuid(), DatabaseId = 7, SqlServerName = "SQL01", DatabaseName = "Sales", BackupType = CloudBLL.BLL.RevBackupType.Full, BackupCreationStarted = DateTime.UtcNow, VisibleDataSize = 100 };
+				StartRestoreInfoSet set = adapter.BeforeRevisionDownload(task, revision, 100);
+				SchRestore_Revision blob = adapter.BeforePureDownload(task.Id, 7, "Sales.talrerix", new CloudBLL.BLL.Rev2Blob { RevisionId = revision.RevisionId, DatabaseId = 7, BackupType = CloudBLL.BLL.RevBackupType.Full, BackupCreationStarted = revision.BackupCreationStarted, DataSize = 100 });
+				Assert.NotEqual(0, set.Revision.Id);
+				Assert.Equal(set.Revision.Id, blob.Id);
+				adapter.AfterRevDownload(task.Id, revision.RevisionId, RestoredRevisionDownloadStatus.Interrupted);
+				Assert.Equal(RestoredRevisionDownloadStatus.Interrupted, adapter.GetRevision(task.Id, revision.RevisionId).DownloadStatus);
+				adapter.RemoveTask(task.Id);
 			}
 		}
 	}
