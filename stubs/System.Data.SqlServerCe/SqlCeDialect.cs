@@ -1,6 +1,7 @@
 // Stand-in for Microsoft SQL Server Compact (System.Data.SqlServerCe): translates the SQL CE
-// dialect to SQLite by rule: [names], TOP -> LIMIT, OUTER APPLY -> scalar subqueries, @@IDENTITY, GETDATE(), NEWID(), CONVERT/CAST,
-// ISNULL, LEN, CHARINDEX, SUBSTRING, '+' between strings -> '||', INSERT/DELETE without INTO/FROM,
+// dialect to SQLite by rule: [names], TOP -> LIMIT, OUTER APPLY -> scalar subqueries,
+// @@IDENTITY, GETDATE(), NEWID(), CONVERT/CAST, ISNULL, LEN, CHARINDEX, SUBSTRING, '+' between
+// strings -> '||', INSERT/DELETE without INTO/FROM,
 // INFORMATION_SCHEMA.TABLES/COLUMNS, sp_rename, SET IDENTITY_INSERT and the CREATE/ALTER TABLE
 // forms (those SQLite lacks are carried out by SqlCeSchemaEditor). It also works out the SQL CE
 // type of computed result columns (COUNT(*) is int, SUM over bigint is bigint ...), so the reader
