@@ -45,6 +45,8 @@ namespace TalreRix.Tests
 			// The GUI's client channel comes first, as in the GUI's own process; the agent's
 			// HttpChannel would also serve as a (SOAP) client channel in this one.
 			TalreRix.GuiTool.Engine.BinaryHttpClientChannel.Register();
+			// the upload threads look for work every second (the machine's internal variable)
+			TalreRix.SharedLocalBLL.RegistryWorker.Instance.InternalVariables.UploadErrorTimeout = 1;
 			Call("OnStart", new object[] { new string[0] });
 			// it starts on a thread of its own: its threads are up once its task queue is made
 			for (int attempt = 0; (ServiceCore.Instance == null || ServiceCore.Instance.QueueManager == null) && attempt < 300; attempt++)
@@ -79,27 +81,41 @@ namespace TalreRix.Tests
 
 		/// <summary>
 		/// Activates the agent as the GUI's dialog does and has it take the account's plan: a paid
-		/// one with these quotas that the stand-in gives, or the free one.
+		/// one with these quotas that the stand-in gives. Disposed, the agent is as it started: not
+		/// activated, on the free plan.
 		/// </summary>
-		public ServiceManager Activate(params CloudBLL.BLL.QuotaCode[] quotas)
+		public IDisposable Activate(params CloudBLL.BLL.QuotaCode[] quotas)
 		{
 			using (var form = new TalreRix.GuiTool.Forms.ActivationForm(new TalreRix.GuiTool.Engine.ServiceQueryExecutor()))
 				Assert.Null(form.Activate(CloudServicesRunner.Email, CloudServicesRunner.Password));
 			Cloud.SetPlan(quotas);
-			// the agent's own manager: its generic results are not remoted (only the GUI's contract is)
-			var manager = new ServiceManager();
-			Assert.True(String.IsNullOrEmpty(manager.UpdateProductState().Error));
-			return manager;
+			return new Activation(this);
 		}
 
-		/// <summary>
-		/// The agent as it started: not activated, the free plan.
-		/// </summary>
-		public void Deactivate()
+		private sealed class Activation : IDisposable
 		{
-			Cloud.SetPlan();
-			ServiceCore.Instance.Settings.Configuration.ResetAccountLinks();
-			Assert.True(String.IsNullOrEmpty(new ServiceManager().UpdateProductState().Error));
+			private readonly AgentRunner _Agent;
+
+			public Activation(AgentRunner agent)
+			{
+				_Agent = agent;
+				UpdateProductState();
+			}
+
+			/// <summary>
+			/// The agent's own manager: its results cross Remoting, but the call is the same.
+			/// </summary>
+			private static void UpdateProductState()
+			{
+				Assert.True(String.IsNullOrEmpty(new ServiceManager().UpdateProductState().Error));
+			}
+
+			public void Dispose()
+			{
+				_Agent.Cloud.SetPlan();
+				ServiceCore.Instance.Settings.Configuration.ResetAccountLinks();
+				UpdateProductState();
+			}
 		}
 
 		public static string ReadLog()

@@ -24,9 +24,6 @@ namespace TalreRix.Tests
 		public CloudServicesTests(AgentRunner agent)
 		{
 			_Agent = agent;
-			// the agent starts on a thread of its own: its account updater comes last
-			for (int attempt = 0; (ServiceCore.Instance == null || ServiceCore.Instance.FeaturesUpdater == null) && attempt < 300; attempt++)
-				Thread.Sleep(200);
 		}
 
 		[Fact]

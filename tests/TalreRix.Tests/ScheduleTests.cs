@@ -34,14 +34,13 @@ namespace TalreRix.Tests
 		{
 			SqlServerRunner server = _Agent.Sql;
 			server.PutDatabase("Stock");
-			_Agent.Activate(QuotaCode.AutomatedBackups, QuotaCode.ManualBackups, QuotaCode.FullBackup, QuotaCode.DatabasesUsage, QuotaCode.SQLServersUsage);
-			try
+			using (_Agent.Activate(QuotaCode.AutomatedBackups, QuotaCode.ManualBackups, QuotaCode.FullBackup, QuotaCode.DatabasesUsage, QuotaCode.SQLServersUsage))
 			{
 				var executor = new ServiceQueryExecutor();
 				Assert.True(String.IsNullOrEmpty(executor.AddSqlServerInfo(new SqlServersInfo { Name = SqlServerRunner.Instance, DisplayName = "Stand-in", Login = SqlServerRunner.Login, Password = SqlServerRunner.Password }).Error));
 				// (a backup of another test may have registered it before)
 				SqlServersInfo instance = executor.GetSqlServers(false).Instanses.Single(s => s.Name == SqlServerRunner.Instance);
-				string folder = Path.Combine(server.Folder, "backups");
+				string folder = Path.Combine(server.Folder, "scheduled");
 				// every 4 seconds from now, a file for each backup, the two newest kept
 				var time = new ScheduleTime { Type = ScheduleTime.ScheduleType.Periodically, Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromSeconds(2)), Step = TimeSpan.FromSeconds(4) };
 				var schedule = new ScheduleInfo
@@ -62,10 +61,6 @@ namespace TalreRix.Tests
 				Assert.False(revisions[0].Online);
 				Assert.Equal(revisions.Skip(revisions.Count - 2).Select(r => r.FileName).OrderBy(f => f, StringComparer.Ordinal), Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal));
 				Assert.All(revisions.Skip(revisions.Count - 2), r => Assert.True(r.Online));
-			}
-			finally
-			{
-				_Agent.Deactivate();
 			}
 		}
 
