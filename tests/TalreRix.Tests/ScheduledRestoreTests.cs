@@ -30,17 +30,6 @@ namespace TalreRix.Tests
 			_Manager = (ServiceManager)Activator.GetObject(typeof(ServiceManager), agent.Url);
 		}
 
-		private static void WaitUntil(Func<bool> condition, string what)
-		{
-			for (int attempt = 0; attempt < 600; attempt++)
-			{
-				if (condition())
-					return;
-				Thread.Sleep(200);
-			}
-			throw new TimeoutException(what);
-		}
-
 		private static ScheduledRestoreTask Task(string instance, string dataFolder, RevSourceType source)
 		{
 			return new ScheduledRestoreTask
@@ -67,7 +56,7 @@ namespace TalreRix.Tests
 		{
 			var adapter = (ScheduledRestoreSdfAdapter)ServiceCore.Instance.GetScheduledRestoreSdfAdapter();
 			SchRestore_Rev2TargetDb restore = null;
-			WaitUntil(() =>
+			UploadTests.WaitUntil(() =>
 			{
 				SchRestore_TargetDatabase target = adapter.GetTargetDatabases(task.SqlServerId, false).FirstOrDefault(d => d.TaskId == task.Id);
 				restore = target == null ? null : adapter.GetRestoredRevision(target.Id, revisionId).Key;
@@ -87,7 +76,7 @@ namespace TalreRix.Tests
 			var backup = new BackupConfiguration { Instance = SqlServerRunner.Instance, Database = "Shipments", Login = SqlServerRunner.Login, Password = SqlServerRunner.Password, FileName = Path.Combine(folder, "Shipments." + TalreRix.RepositoryBLL.AppInfo.Extension), BackupType = RevBackupType.Full };
 			Assert.True(String.IsNullOrEmpty(_Agent.WaitFor(() => _Manager.Backup(backup)).Error));
 			LocalRevisionInfo revision = null;
-			WaitUntil(() => (revision = ServiceCore.Instance.Settings.Revisions.GetRevisions(false).LastOrDefault(r => r.FileName == backup.FileName && r.BackupStatus == BackupStatus.Success)) != null, "backup");
+			UploadTests.WaitUntil(() => (revision = ServiceCore.Instance.Settings.Revisions.GetRevisions(false).LastOrDefault(r => r.FileName == backup.FileName && r.BackupStatus == BackupStatus.Success)) != null, "backup");
 
 			ScheduledRestoreTask task = Task(SqlServerRunner.Instance, server.DataFolder, RevSourceType.LocalFolder);
 			task.SourceLocalFolder = folder;
@@ -117,7 +106,7 @@ namespace TalreRix.Tests
 				var link = new Schedule2UploadLocationInfo { LocationId = cloud.Id, StorageInfo = cloud, XmlParameters = new GalviRenTaskInfo().ToXml() };
 				uploads.Backup(server, "Payroll", Path.Combine(server.Folder, "Payroll1.trx"), link);
 				UmsSqlServerInfo uploaded = null;
-				WaitUntil(() => (uploaded = _Manager.GetUploadedSqlServers().Value.SingleOrDefault(s => s.Databases.Any(d => d.DatabaseName == "Payroll"))) != null, "upload to the cloud");
+				UploadTests.WaitUntil(() => (uploaded = _Manager.GetUploadedSqlServers().Value.SingleOrDefault(s => s.Databases.Any(d => d.DatabaseName == "Payroll"))) != null, "upload to the cloud");
 
 				// a task for the database as another agent's: the service's hub tells of its backups
 				ScheduledRestoreTask task = Task(SqlServerRunner.Instance, server.DataFolder, RevSourceType.Cloud);
