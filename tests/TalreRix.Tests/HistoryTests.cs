@@ -58,7 +58,25 @@ namespace TalreRix.Tests
 			EventListQueryResult events = executor.GetEventsFor(history.Revisions.Single().Id);
 			Assert.Contains(events.Events, e => e.EventType == EventsType.Success && e.Message.StartsWith("The 127.0.0.1.Audit database is backed up."));
 		}
-			[Fact]
+
+		[Fact]
+		public void TheRecentHistoryShowsEachUploadStatusTheAgentStores()
+		{
+			var statuses = new[] { UploadStatus.InQueue, UploadStatus.Failed, UploadStatus.Released };
+			var result = new RevisionListQueryResult
+			{
+				Revisions = statuses.Select(s => new SerializableLocalRevisionInfo { Guid = Guid.NewGuid(), Database = s.ToString(), BackupStatus = BackupStatus.Success, StartCreateTS = DateTime.Now, Rev2Locs = new[] { new TransRev2Location { Status = s } } }).ToArray()
+			};
+			using (var form = new MainForm(0, 0))
+			{
+				form.MA.PM.SetHistory(new RevisionListQueryResult2(result));
+				var rows = form.MA.HistoryControl.historyGrid.Rows.Cast<TenTec.Windows.iGridLib.iGRow>().ToDictionary(r => ((LocalRevisionInfo)r.Tag).Database);
+				Assert.Equal(new[] { "In queue", "Failed", "Released" }, statuses.Select(s => rows[s.ToString()].Cells["Upload"].Value));
+				Assert.Equal(new[] { "Success", "Warning", "Success" }, statuses.Select(s => rows[s.ToString()].Cells["Status"].Value));
+			}
+		}
+
+		[Fact]
 		public void TheDailyCleanupDropsTheHistoryOlderThanItsMonths()
 		{
 			SqlServerRunner server = _Agent.Sql;

@@ -214,6 +214,18 @@ namespace TalreRix.SharedLocalBLL
                 // Pending.
                 case UploadStatus.PendingDelayed:
                     return "Delayed";
+                case UploadStatus.Canceled:
+                    return "Canceled";
+                case UploadStatus.Failed:
+                    return "Failed";
+                case UploadStatus.Released:
+                    return "Released";
+                case UploadStatus.InQueue:
+                    return "In queue";
+                case UploadStatus.BackupError:
+                    return "Backup error";
+                case UploadStatus.Broken:
+                    return "Broken";
                 default:
                 {
                     throw new NotImplementedException(((int)status).ToString());
