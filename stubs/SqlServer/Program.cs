@@ -1,8 +1,10 @@
 // Stands in for Microsoft SQL Server (a default instance, version 15.0) for the backup agent and its
-// GUI, which reach it with Mono's System.Data.SqlClient: a TDS server on 127.0.0.1 (port 1433
-// unless --port says otherwise) that logs in SQL Server logins (the sysadmin login of its arguments
-// and those CREATE LOGIN adds), runs the statements of Statements.cs and BACKUP/RESTORE through the
-// client's virtual device, and keeps its databases as files in the data folder of its arguments.
+// GUI, which reach it with Mono's System.Data.SqlClient: a TDS server on 127.0.0.1 and the
+// addresses of the machine's name (port 1433 unless --port says otherwise), recorded at its start
+// as the default instance MSSQLSERVER in the registry, as SQL Server's setup does, that logs in
+// SQL Server logins (the sysadmin login of its arguments and those CREATE LOGIN adds), runs the
+// statements of Statements.cs and BACKUP/RESTORE through the client's virtual device, and keeps
+// its databases as files in the data folder of its arguments.
 //   mono TalreRix.SqlServer.exe --data <folder> --login <name> --password <password> [--port <port>] [--log yes]
 // With --log yes it writes each statement and each error it answers to its standard output.
 using System;
@@ -10,6 +12,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Microsoft.Win32;
 
 namespace TalreRix.SqlServer
 {
@@ -34,7 +37,39 @@ namespace TalreRix.SqlServer
             var catalog = new Catalog(options["--data"], options["--login"], options["--password"]);
             var listener = new TcpListener(IPAddress.Loopback, Int32.Parse(options["--port"]));
             listener.Start();
-            Console.WriteLine("SQL Server stand-in on 127.0.0.1,{0}, data folder {1}", ((IPEndPoint)listener.LocalEndpoint).Port, catalog.Folder);
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            // The default instance is named by the machine's name: it is reached on the addresses
+            // that name resolves to as well.
+            foreach (IPAddress address in Dns.GetHostAddresses(Environment.MachineName))
+            {
+                if (address.Equals(IPAddress.Loopback))
+                {
+                    continue;
+                }
+                var other = new TcpListener(address, port);
+                try
+                {
+                    other.Start();
+                }
+                catch (SocketException e)
+                {
+                    Console.Error.WriteLine("not listening on {0}: {1}", address, e.Message);
+                    continue;
+                }
+                new Thread(() => Accept(other, catalog)) { IsBackground = true }.Start();
+            }
+            // As SQL Server's setup does on install: the default instance in the machine's registry.
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server"))
+            {
+                key.SetValue("InstalledInstances", new[] { "MSSQLSERVER" }, RegistryValueKind.MultiString);
+            }
+            Console.WriteLine("SQL Server stand-in on 127.0.0.1,{0} and {1},{0}, data folder {2}", port, Environment.MachineName, catalog.Folder);
+            Accept(listener, catalog);
+            return 0;
+        }
+
+        private static void Accept(TcpListener listener, Catalog catalog)
+        {
             while (true)
             {
                 Socket socket = listener.AcceptSocket();

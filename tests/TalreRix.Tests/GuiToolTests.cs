@@ -66,6 +66,38 @@ namespace TalreRix.Tests
 			}
 		}
 
+		private static T Field<T>(object control, string name)
+		{
+			return (T)control.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
+		}
+
+		[Fact]
+		public void TheBackupWizardListsTheLocalInstanceAndItsDatabases()
+		{
+			_Agent.Sql.PutDatabase("Ledger");
+			Assert.Contains(Environment.MachineName, SqlAdapter.GetLocalInstances());
+			using (var form = new System.Windows.Forms.Form())
+			{
+				var control = new SqlSourceDbControl();
+				form.Controls.Add(control);
+				form.Show();
+				Assert.Equal(Environment.MachineName, control.InstanceName);
+				Field<System.Windows.Forms.RadioButton>(control, "radioSql").Checked = true;
+				Field<System.Windows.Forms.TextBox>(control, "textLogin").Text = SqlServerRunner.Login;
+				Field<System.Windows.Forms.TextBox>(control, "textPassword").Text = SqlServerRunner.Password;
+				// the user drops the Database list down
+				var databases = Field<System.Windows.Forms.ComboBox>(control, "comboDbs");
+				typeof(System.Windows.Forms.ComboBox).GetMethod("OnDropDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(databases, new object[] { EventArgs.Empty });
+				for (int attempt = 0; attempt < 100 && !databases.Items.Contains("Ledger"); attempt++)
+				{
+					Thread.Sleep(100);
+					System.Windows.Forms.Application.DoEvents();
+				}
+				Assert.Contains("Ledger", databases.Items.Cast<string>());
+				Assert.Contains("master", databases.Items.Cast<string>());
+			}
+		}
+
 		[Fact]
 		public void TheMenusFollowTheServiceState()
 		{
