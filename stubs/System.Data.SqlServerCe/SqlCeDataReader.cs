@@ -301,9 +301,21 @@ namespace System.Data.SqlServerCe
             return new DbEnumerator(this, closeConnection);
         }
 
+        /// <summary>
+        /// The columns by name, position and the .NET type this reader gives their values: what
+        /// DataTable.Load needs, with which LINQ to SQL buffers a reader before a per-row subquery.
+        /// </summary>
         public override DataTable GetSchemaTable()
         {
-            throw new NotSupportedException("GetSchemaTable is not supported by this SQL Server Compact stand-in.");
+            CheckInner();
+            var table = new DataTable("SchemaTable");
+            table.Columns.Add(SchemaTableColumn.ColumnName, typeof(string));
+            table.Columns.Add(SchemaTableColumn.ColumnOrdinal, typeof(int));
+            table.Columns.Add(SchemaTableColumn.DataType, typeof(Type));
+            table.Columns.Add(SchemaTableColumn.AllowDBNull, typeof(bool));
+            for (int i = 0; i < FieldCount; i++)
+                table.Rows.Add(GetName(i), i, GetFieldType(i), true);
+            return table;
         }
 
         private void CheckInner()

@@ -87,6 +87,18 @@ namespace TalreRix.Tests
 				string log = WaitForRestore(task, revision.Guid, RestoredRevisionStatus.Success);
 				Assert.Equal(new byte[100000], File.ReadAllBytes(server.Data("Shipments_checked.mdf")));
 				Assert.Contains("CHECKDB", log);
+
+				// the read-backs, as a Remoting caller gets them
+				ServiceQueryResult<RestoreSummarySectionContent> tasks = _Manager.GetScheduledRestoringTasks(task.SqlServerId);
+				UploadTests.Ok(tasks);
+				Assert.Equal(1, tasks.Value.Tasks.Single(t => t.Id == task.Id).TargetDatabaseCount);
+				ServiceQueryResult<RestoredRevision[]> restored = _Manager.GetRestoredRevisionsForDb(task.SqlServerId, "Shipments", new HistoryRange { Type = HistoryRangeType.Last7Days }, false, RevBackupTypeFlags.Full);
+				UploadTests.Ok(restored);
+				Assert.Equal(revision.Guid, restored.Value.Single().Guid);
+				Assert.Empty(_Manager.GetRestoredRevisionsForDb(task.SqlServerId, "Shipments", new HistoryRange { Type = HistoryRangeType.Last7Days }, false, RevBackupTypeFlags.Diff).Value);
+				ServiceQueryResult<RestoringLogInfo[]> logs = _Manager.GetRestoringLogs2(revision.Guid, new[] { task.Id });
+				UploadTests.Ok(logs);
+				Assert.Contains("CHECKDB", logs.Value.Single().Log);
 			}
 			finally
 			{

@@ -174,18 +174,20 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                                    // The count adds active targets to all targets whose Parameters
                                    // contain the name template. An active target that also matches
                                    // the template is counted twice. A null template becomes an
-                                   // empty string, which every Parameters value contains.
+                                   // empty string, which every Parameters value contains. The
+                                   // template test runs on the rows once read (LINQ to SQL can't
+                                   // translate Contains over a column), where a null Parameters
+                                   // matches nothing, as in SQL.
                                    var taskAndDbCountQuery =
                                        from task in Context.SchRestore_Tasks
                                        where task.SqlServerId == sqlServerId
                                        let acceptableDbs = (from rv in Context.SchRestore_TargetDatabases where rv.IsActive > 0 && rv.TaskId == task.Id select rv)
                                        .Count()
                                        select
-                                             new { task, dbCount= acceptableDbs + Context.SchRestore_TargetDatabases.Count(tg=> tg.TaskId==task.Id 
-                                       && tg.Parameters.Contains(task.TargetDbNameTemplate??""))
-                                       }
+                                             new { task, acceptableDbs }
                                    ;
-                                   var tasks = taskAndDbCountQuery.ToArray();
+                                   var tasks = taskAndDbCountQuery.ToArray().Select(x => new { x.task, dbCount = x.acceptableDbs + Context.SchRestore_TargetDatabases.Where(tg => tg.TaskId == x.task.Id).ToArray()
+                                       .Count(tg => tg.Parameters != null && tg.Parameters.Contains(x.task.TargetDbNameTemplate ?? "")) }).ToArray();
                                    // The mapping relies on index i lining up with the tasks array,
                                    // which holds because Select keeps the order.
                                    resultTasks= tasks.Select(x=>FromProxy(x.task, errorManager)).Select((x, i) => new ScheduledRestoreTaskWithDetails{
@@ -858,11 +860,14 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                         let targetdb = Context.SchRestore_TargetDatabases.Where(x=>x.Id==rev2db.TargetDatabaseId).Single()
                         where  targetdb.TaskId ==id
                         where  targetdb.SourceDatabaseName== databaseName
-                        where linqRange.Body is ConstantExpression || linqRange.Compile().Invoke(rev2db)
                         let revision = Context.SchRestore_Revisions.Where(x=>x.Id==rev2db.RevisionId).Single()
-                        where ((int)(backupTypes & ((RevBackupTypeFlags)(1 << revision.RevBackupType))))!=0
-                        select revision;
-                    revisions = query.ToList().Select(Mapper.RevisionToClientRevision).ToArray();
+                        select new { rev2db, revision };
+                    // The range and the backup types are tested on the rows once read: LINQ to SQL
+                    // translates neither an invoked lambda nor a shift.
+                    revisions = query.ToList()
+                        .Where(x => linqRange.Body is ConstantExpression || linqRange.Compile().Invoke(x.rev2db))
+                        .Where(x => ((int)(backupTypes & ((RevBackupTypeFlags)(1 << x.revision.RevBackupType))))!=0)
+                        .Select(x => x.revision).Select(Mapper.RevisionToClientRevision).ToArray();
                 });
             return revisions;
 

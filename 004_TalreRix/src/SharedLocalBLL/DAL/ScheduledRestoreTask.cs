@@ -401,6 +401,7 @@ namespace TalreRix.SharedLocalBLL.DAL
         }
     }
 
+    [Serializable]
     public class ScheduledRestoreTaskWithDetails
     {
         public ScheduledRestoreTask Task;
@@ -416,6 +417,7 @@ namespace TalreRix.SharedLocalBLL.DAL
         public int TargetDatabaseCount;
     }
 
+    [Serializable]
     public class RestoredRevision
     {
         /// <summary>
@@ -437,6 +439,7 @@ namespace TalreRix.SharedLocalBLL.DAL
         public string TargetDbName;
     }
 
+    [Serializable]
     public class RestoringLogInfo
     {
         public int TaskId;
@@ -449,12 +452,14 @@ namespace TalreRix.SharedLocalBLL.DAL
         public RestoredRevision Rev2targetdb;
     }
 
+    [Serializable]
     public class RestoreSummarySectionContent
     {
         public ScheduledRestoreTaskWithDetails[] Tasks;
         public List<ScheduledRestoreSummaryItem> Databases;
     }
 
+    [Serializable]
     public class ScheduledRestoreSummary
     {
         //sql server 2 DBs mapping
@@ -473,6 +478,7 @@ namespace TalreRix.SharedLocalBLL.DAL
         public int TlogBackups;
     }
 
+    [Serializable]
     public class ScheduledRestoreSummaryItem
     {
         public string DatabaseName;

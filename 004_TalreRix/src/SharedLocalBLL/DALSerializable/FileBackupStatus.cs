@@ -27,6 +27,7 @@ namespace TalreRix.SharedLocalBLL.DALSerializable
         public FSItemInfo[] RootItems = new FSItemInfo[0];
     }
 
+    [Serializable]
     public class FSItemInfo
     {
         public string Path;
