@@ -84,8 +84,8 @@ namespace TalreRix.AgentBLL
         }
 
         /// <summary>
-        /// Runs a parsed backup command through the agent's own Backup. /enqueueupload is not
-        /// carried: the agent uploads to the locations a backup names, and the command names none.
+        /// Runs a parsed backup command through the agent's own Backup; /enqueueupload names the
+        /// cloud upload location.
         /// </summary>
         private ServiceQueryResult Backup(BaseConfiguration args, string passPhrase)
         {
@@ -111,8 +111,19 @@ namespace TalreRix.AgentBLL
                 Compress = (cfg.ChainNodes & RepositoryBLL.ChainNode.Compress) != 0,
                 Encrypt = (cfg.ChainNodes & RepositoryBLL.ChainNode.Encrypt) != 0,
                 Passphrase = passPhrase ?? cfg.PassPhrase,
-                LogOn = cfg.NeedLogging
+                LogOn = cfg.NeedLogging,
+                UploadLocationLinks = cfg.NeedUpload ? new[] { CloudUploadLink() } : null
             });
+        }
+
+        /// <summary>
+        /// The GUI's "Upload to the Cloud": the cloud upload location with its task info, as the
+        /// agent's callers name an upload.
+        /// </summary>
+        private Schedule2UploadLocationInfo CloudUploadLink()
+        {
+            UploadLocationInfo cloud = _Service.Settings.UploadLocations.SelectAll().Single(x => x.Id == DalFactories.Rev2UploadLocationsDbFactory.CLOUD_LOCATION_ID);
+            return new Schedule2UploadLocationInfo { LocationId = cloud.Id, StorageInfo = cloud, Status = CommonStatus.Enabled, XmlParameters = new SharedLocalBLL.Downloading.GalviRenTaskInfo().ToXml() };
         }
 
         #endregion
@@ -445,8 +456,9 @@ namespace TalreRix.AgentBLL
 
         /// <summary>
         /// The GUI's schedule takes the place of the schedule with its Id in its group; the group's
-        /// other schedules and its upload locations, which the GUI does not know, stay. The
-        /// databases are those the GUI marks NeedBackup.
+        /// other schedules and its other upload locations, which the GUI does not know, stay. The
+        /// databases are those the GUI marks NeedBackup; the group uploads to the cloud when the GUI
+        /// marks one NeedUpload.
         /// </summary>
         private ScheduleGroup ToScheduleGroup(ScheduleInfo schedule, DatabaseInfo[] databases)
         {
@@ -463,6 +475,9 @@ namespace TalreRix.AgentBLL
                 SqlServerId = schedule.InstanceId,
                 ScheduleGroupId = group.Id
             }).ToArray();
+            Schedule2UploadLocationInfo[] links = (group.UploadLocationLinks ?? new Schedule2UploadLocationInfo[0])
+                .Where(x => x.LocationId != DalFactories.Rev2UploadLocationsDbFactory.CLOUD_LOCATION_ID).ToArray();
+            group.UploadLocationLinks = databases.Any(x => x.NeedBackup && x.NeedUpload) ? links.Concat(new[] { CloudUploadLink() }).ToArray() : links;
             return group;
         }
 

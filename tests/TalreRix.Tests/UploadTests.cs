@@ -146,6 +146,50 @@ namespace TalreRix.Tests
 		}
 
 		[Fact]
+		public void TheGuisUploadToTheCloudReachesTheAgent()
+		{
+			SqlServerRunner server = _Agent.Sql;
+			using (_Agent.Activate(PaidQuotas))
+			{
+				// the Backup wizard's command with "Upload to the Cloud Storage" checked
+				server.PutDatabase("Receipts");
+				var executor = new ServiceQueryExecutor();
+				string file = Path.Combine(server.Folder, "Receipts.trx");
+				Ok(executor.Backup(new[] { "backup", file, "/server:" + SqlServerRunner.Instance, "/db:Receipts", "/login:" + SqlServerRunner.Login, "/pwd:" + SqlServerRunner.Password,
+					"/encryptionkey:secret", "/enqueueupload", "/sync", "/log" }, "secret"));
+				LocalRevisionInfo revision = null;
+				WaitUntil(() => (revision = ServiceCore.Instance.Settings.Revisions.GetRevisions(false).LastOrDefault(r => r.FileName == file)) != null && revision.BackupStatus == BackupStatus.Success, "backup");
+				UmsSqlServerInfo uploaded = null;
+				WaitUntil(() => (uploaded = _Manager.GetUploadedSqlServers().Value.SingleOrDefault(s => s.Databases.Any(d => d.DatabaseName == "Receipts"))) != null, "upload to the cloud");
+				int databaseId = uploaded.Databases.Single(d => d.DatabaseName == "Receipts").Id;
+				WaitUntil(() => _Manager.GetUploadedRevisions(databaseId, 10, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddDays(1), BackupTypeFilter.All).Value.Any(r => r.RevisionId == revision.Guid), "commit");
+
+				// the schedule wizard's upload database
+				SqlServersInfo instance = executor.GetSqlServers(false).Instanses.Single(s => s.Name == SqlServerRunner.Instance);
+				var schedule = new ScheduleInfo
+				{
+					Name = "Nightly", InstanceId = instance.Id, BackupRootPath = Path.Combine(server.Folder, "scheduled"), BackupFileTemplate = "%db.trx", WinAuth = false,
+					BackupLogin = SqlServerRunner.Login, BackupPwd = SqlServerRunner.Password, PassPhrase = "secret", CryptoProvider = String.Empty, Encrypt = true,
+					Schedule = new ScheduleTime { Type = ScheduleTime.ScheduleType.Daily, Time = TimeSpan.FromHours(2) }.ToXml(), StartDate = DateTime.Today, Status = CommonStatus.Enabled
+				};
+				// the database as the wizard lists it, the one the backup registered
+				DatabaseInfo receipts = executor.GetDatabases(instance).Databases.Single(d => d.Name == "Receipts");
+				receipts.NeedBackup = receipts.NeedUpload = true;
+				Ok(executor.SetSchedule(schedule, new[] { receipts }, false));
+				try
+				{
+					ScheduleInfo stored = executor.GetSchedule(instance).Schedule;
+					Assert.Equal(UploadStorageType.Cloud, stored.UploadLocationLinks.Single().StorageInfo.Type);
+					Assert.True(executor.GetDatabases(instance).Databases.Single(d => d.Name == "Receipts").NeedUpload);
+				}
+				finally
+				{
+					Ok(executor.RemoveSchedule(instance));
+				}
+			}
+		}
+
+		[Fact]
 		public void FilesBackedUpToTheCloudDownloadBackEqual()
 		{
 			string folder = Path.Combine(Path.GetTempPath(), "trx-files-" + Guid.NewGuid().ToString("N"));
@@ -166,6 +210,10 @@ namespace TalreRix.Tests
 					Assert.Equal(0, setup.Value);
 					TransFileServerInfo files = null;
 					WaitUntil(() => (files = (_Manager.GetFileServerListFromUms().Value ?? new TransFileServerInfo[0]).SingleOrDefault()) != null, "file upload");
+					ServiceQueryResult<FileBackupStatusInfo> status = _Manager.GetFileBackupStatusInfo();
+					Ok(status);
+					Assert.Equal(source, status.Value.RootItems.Single().Path);
+					Assert.Equal(2, status.Value.RootItems.Single().TotalFiles);
 
 					Ok(_Manager.StartFilesDownload(new DownloadFileSetTask { AgentId = files.AgentId, ItemIds = new[] { source }, VersionType = DownloadFilesVersionType.Latest, PointInTime = DateTime.UtcNow, Passphrase = String.Empty, OverwriteFilesMode = OverwriteFilesVariant.Overwrite, TargetFolder = target, TruncatedPath = DownloadFileSetTask.GetCommonAncestor(new[] { source }) }));
 					string downloaded = Path.Combine(target, "source", "docs", "b.txt");
