@@ -99,7 +99,7 @@ namespace TalreRix.AgentBLL
                 };
             }
 
-            return Backup(new BackupConfiguration
+            BackupConfiguration backup = new BackupConfiguration
             {
                 Instance = cfg.Instance,
                 Database = cfg.Database,
@@ -111,19 +111,24 @@ namespace TalreRix.AgentBLL
                 Compress = (cfg.ChainNodes & RepositoryBLL.ChainNode.Compress) != 0,
                 Encrypt = (cfg.ChainNodes & RepositoryBLL.ChainNode.Encrypt) != 0,
                 Passphrase = passPhrase ?? cfg.PassPhrase,
-                LogOn = cfg.NeedLogging,
-                UploadLocationLinks = cfg.NeedUpload ? new[] { CloudUploadLink() } : null
-            });
+                LogOn = cfg.NeedLogging
+            };
+            if (cfg.NeedUpload)
+                backup.UploadLocationLinks = new[] { CloudUploadLink(backup.Encrypt, backup.Passphrase) };
+            return Backup(backup);
         }
 
         /// <summary>
         /// The GUI's "Upload to the Cloud": the cloud upload location with its task info, as the
-        /// agent's callers name an upload.
+        /// agent's callers name an upload. As the agent's upgrade to upload locations
+        /// (UpgraderTo46) carried a schedule's upload over, a backup that is not encrypted is
+        /// encrypted on the way with the GUI's passphrase.
         /// </summary>
-        private Schedule2UploadLocationInfo CloudUploadLink()
+        private Schedule2UploadLocationInfo CloudUploadLink(bool encrypted, string passphrase)
         {
             UploadLocationInfo cloud = _Service.Settings.UploadLocations.SelectAll().Single(x => x.Id == DalFactories.Rev2UploadLocationsDbFactory.CLOUD_LOCATION_ID);
-            return new Schedule2UploadLocationInfo { LocationId = cloud.Id, StorageInfo = cloud, Status = CommonStatus.Enabled, XmlParameters = new SharedLocalBLL.Downloading.GalviRenTaskInfo().ToXml() };
+            var task = new SharedLocalBLL.Downloading.GalviRenTaskInfo { EncryptOnFly = !encrypted && !String.IsNullOrEmpty(passphrase), Passphrase = passphrase };
+            return new Schedule2UploadLocationInfo { LocationId = cloud.Id, StorageInfo = cloud, Status = CommonStatus.Enabled, XmlParameters = task.ToXml() };
         }
 
         #endregion
@@ -457,8 +462,9 @@ namespace TalreRix.AgentBLL
         /// <summary>
         /// The GUI's schedule takes the place of the schedule with its Id in its group; the group's
         /// other schedules and its other upload locations, which the GUI does not know, stay. The
-        /// databases are those the GUI marks NeedBackup; the group uploads to the cloud when the GUI
-        /// marks one NeedUpload.
+        /// databases are those the GUI marks NeedBackup; as the agent's upgrade to upload locations
+        /// (UpgraderTo46) turned databases marked NeedUpload into their group's cloud location, the
+        /// group uploads to the cloud when the GUI marks one NeedUpload.
         /// </summary>
         private ScheduleGroup ToScheduleGroup(ScheduleInfo schedule, DatabaseInfo[] databases)
         {
@@ -477,7 +483,7 @@ namespace TalreRix.AgentBLL
             }).ToArray();
             Schedule2UploadLocationInfo[] links = (group.UploadLocationLinks ?? new Schedule2UploadLocationInfo[0])
                 .Where(x => x.LocationId != DalFactories.Rev2UploadLocationsDbFactory.CLOUD_LOCATION_ID).ToArray();
-            group.UploadLocationLinks = databases.Any(x => x.NeedBackup && x.NeedUpload) ? links.Concat(new[] { CloudUploadLink() }).ToArray() : links;
+            group.UploadLocationLinks = databases.Any(x => x.NeedBackup && x.NeedUpload) ? links.Concat(new[] { CloudUploadLink(schedule.Encrypt, schedule.PassPhrase) }).ToArray() : links;
             return group;
         }
 

@@ -151,12 +151,12 @@ namespace TalreRix.Tests
 			SqlServerRunner server = _Agent.Sql;
 			using (_Agent.Activate(PaidQuotas))
 			{
-				// the Backup wizard's command with "Upload to the Cloud Storage" checked
+				// the Backup wizard's command: "Upload to the Cloud Storage" with a passphrase, not encrypted
 				server.PutDatabase("Receipts");
 				var executor = new ServiceQueryExecutor();
 				string file = Path.Combine(server.Folder, "Receipts.trx");
 				Ok(executor.Backup(new[] { "backup", file, "/server:" + SqlServerRunner.Instance, "/db:Receipts", "/login:" + SqlServerRunner.Login, "/pwd:" + SqlServerRunner.Password,
-					"/encryptionkey:secret", "/enqueueupload", "/sync", "/log" }, "secret"));
+					"/noencrypt", "/enqueueupload", "/sync", "/log" }, "secret"));
 				LocalRevisionInfo revision = null;
 				WaitUntil(() => (revision = ServiceCore.Instance.Settings.Revisions.GetRevisions(false).LastOrDefault(r => r.FileName == file)) != null && revision.BackupStatus == BackupStatus.Success, "backup");
 				UmsSqlServerInfo uploaded = null;
