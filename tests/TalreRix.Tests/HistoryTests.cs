@@ -65,7 +65,8 @@ namespace TalreRix.Tests
 			var statuses = new[] { UploadStatus.InQueue, UploadStatus.Failed, UploadStatus.Released };
 			var result = new RevisionListQueryResult
 			{
-				Revisions = statuses.Select(s => new SerializableLocalRevisionInfo { Guid = Guid.NewGuid(), Database = s.ToString(), BackupStatus = BackupStatus.Success, StartCreateTS = DateTime.Now, Rev2Locs = new[] { new TransRev2Location { Status = s } } }).ToArray()
+				Revisions = statuses.Select(s => new SerializableLocalRevisionInfo { Guid = Guid.NewGuid(), Database = s.ToString(), BackupStatus = BackupStatus.Success, StartCreateTS = DateTime.Now, Rev2Locs = new[] { new TransRev2Location { Status = s } } })
+					.Concat(new[] { new SerializableLocalRevisionInfo { Guid = Guid.NewGuid(), Database = "NoUpload", BackupStatus = BackupStatus.Success, StartCreateTS = DateTime.Now } }).ToArray()
 			};
 			using (var form = new MainForm(0, 0))
 			{
@@ -73,6 +74,8 @@ namespace TalreRix.Tests
 				var rows = form.MA.HistoryControl.historyGrid.Rows.Cast<TenTec.Windows.iGridLib.iGRow>().ToDictionary(r => ((LocalRevisionInfo)r.Tag).Database);
 				Assert.Equal(new[] { "In queue", "Failed", "Released" }, statuses.Select(s => rows[s.ToString()].Cells["Upload"].Value));
 				Assert.Equal(new[] { "Success", "Warning", "Success" }, statuses.Select(s => rows[s.ToString()].Cells["Status"].Value));
+				// a backup with no upload location leaves its Upload cell empty
+				Assert.Equal(String.Empty, rows["NoUpload"].Cells["Upload"].Value);
 			}
 		}
 

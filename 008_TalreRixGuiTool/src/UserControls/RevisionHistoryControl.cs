@@ -411,7 +411,7 @@ namespace TalreRix.GuiTool.UserControls
             row.Cells[S_KEY_SIZE_COL].Value = DataFormater.GetFormatSize(revision.BackupSize);
             row.Cells[S_KEY_ONDISK_COL].Value = DataFormater.GetFormatSize(revision.RevisionSize);
             row.Cells[S_KEY_RATIO_COL].Value = DataFormater.GetFormatRatio(revision.RevisionSize, revision.BackupSize);
-            row.Cells[S_KEY_UPLOAD_COL].Value = EnumConvertor.UploadStatusToString(revision.UploadStatus);
+            row.Cells[S_KEY_UPLOAD_COL].Value = EnumConvertor.UploadStatusToString(revision);
 
             row.Tag = revision;
         }
