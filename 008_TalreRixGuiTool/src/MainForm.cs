@@ -447,7 +447,7 @@ namespace TalreRix.GuiTool
             using (BackupWizard wizard = new BackupWizard(MA.instancesControl.SelectedInstance, MA.instancesControl.SelectedDb, Env.ServiceWrapper))
             {
                 if (wizard.ShowDialog() == DialogResult.OK)
-                    RefreshDashboard();
+                    RefreshInstances();
             }
         }
 
@@ -459,7 +459,7 @@ namespace TalreRix.GuiTool
             using (RestoreWizard wizard = new RestoreWizard(instance != null ? instance.Name : null, db != null ? db.Name : null))
             {
                 if (wizard.ShowDialog() == DialogResult.OK)
-                    RefreshDashboard();
+                    RefreshInstances();
             }
         }
 
