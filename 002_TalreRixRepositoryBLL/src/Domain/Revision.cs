@@ -47,8 +47,8 @@ namespace TalreRix.RepositoryBLL.Domain
 
         #region overriden methods
         /// <summary>
-        /// Equality looks only at ID, while GetHashCode uses the base reference hash, so equal
-        /// revisions can hash differently in hashed collections.
+        /// Equality looks only at ID, and GetHashCode is derived from ID as well, so equal
+        /// revisions hash alike in hashed collections.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -62,7 +62,7 @@ namespace TalreRix.RepositoryBLL.Domain
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return ID.GetHashCode();
         }
 
         public override string ToString()
