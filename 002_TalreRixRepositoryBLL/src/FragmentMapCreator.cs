@@ -106,8 +106,11 @@ namespace TalreRix.RepositoryBLL
         {
             var bst = (BackupSectionType)chain.SectionID;
             var index = chain.SectionID - 1;
-            // This runs before the revision check below, so the chain that ends the loop is also
-            // applied to its map.
+            // The chain that ends the loop is not applied to any map.
+            if (chain.RevisionID > _RevisionId)
+            {
+                return false;
+            }
             if (bst == BackupSectionType.Data || bst == BackupSectionType.Filesream || bst == BackupSectionType.LogAndMetadata || bst == BackupSectionType.LogAndMetadataEnd)
             {
                 int[] map = GetMap(index, chain.Length);
