@@ -139,7 +139,7 @@ namespace TalreRix.RepositoryBLL
       // Requires Hash to be non-null and at least as long as the given hash.
       for (int i = 0; i < hash.Length; ++i)
       {
-        Hash[i] = (byte)(Hash[i] ^ ~hash[i]);
+        Hash[i] = (byte)(Hash[i] ^ hash[i]);
       }
     }
 
