@@ -38,8 +38,8 @@ namespace TalreRix.RepositoryBLL.IO
 
     private long GetNewSize(long currentSize)
     {
-      // Any file at or below the initial size jumps straight to it.
-      if (currentSize <= InitialSize)
+      // Any file below the initial size jumps straight to it.
+      if (currentSize < InitialSize)
         return InitialSize;
 
       switch (Type)
