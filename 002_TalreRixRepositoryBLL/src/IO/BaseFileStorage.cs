@@ -31,9 +31,8 @@ namespace TalreRix.RepositoryBLL.IO
     {
         // Example: at position 16384, two blocks are written, so the next ID is 3.
         get { return (int) (_Writer.BaseStream.Position/8192L) + 1;}
-        // The getter and setter are not inverses. Setting ID n moves to the start of block n+1 by
-        // the getter's count.
-        set { _Writer.BaseStream.Position = (long)value*8192; }
+        // The setter is the inverse of the getter. Setting ID n moves to the start of block n.
+        set { _Writer.BaseStream.Position = ((long)value - 1)*8192; }
     }
 
     public long FragmentLength
