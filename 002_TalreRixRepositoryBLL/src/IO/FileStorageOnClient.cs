@@ -68,9 +68,9 @@ namespace TalreRix.RepositoryBLL.IO
             }
             set
             {
-                // The setter uses value * 8192 with no -1, so it is not the exact inverse of the
-                // getter; the product is an int and overflows for values of 262144 or more.
-                _Writer.BaseStream.Position = (long)(value * 8192);
+                // The setter moves to the start of the given block, the inverse of the getter; the
+                // product is computed as a long.
+                _Writer.BaseStream.Position = (long)(value - 1) * 8192L;
             }
         }
 
