@@ -30,10 +30,10 @@ namespace TalreRix.RepositoryBLL.IO
     public class HashSetKeeper
     {
         /// <summary>
-        /// One cache per section, indexed by sectionId - 1, unlike Entries which is indexed by
-        /// sectionId.
+        /// One cache per section, indexed by sectionId like Entries.
         /// </summary>
         private System.Collections.Generic.HashSet<string>[] _pageHashCachers = new System.Collections.Generic.HashSet<string>[5];
+        private NonUniqueFragment[][] _nonUniqueFragsBySection = new NonUniqueFragment[5][];
 
         public readonly HashEntry[][] Entries;
         private readonly List<HashEntry>[] EntriesForSorting;
@@ -128,7 +128,7 @@ namespace TalreRix.RepositoryBLL.IO
             _PrevSection = sectionId;
 
             // Sections outside the table return -1 before the cache index below, which uses
-            // sectionId - 1.
+            // sectionId.
             if (sectionId < 0 || sectionId >= EntriesWithUniqueHashs.Length)
                 return -1;
 
@@ -138,13 +138,13 @@ namespace TalreRix.RepositoryBLL.IO
 
 
             System.Collections.Generic.HashSet<string> cache;
-            if (_pageHashCachers[sectionId - 1] == null)
+            if (_pageHashCachers[sectionId] == null)
             {
                 cache = new System.Collections.Generic.HashSet<string>();
-                _pageHashCachers[sectionId - 1] = cache;
+                _pageHashCachers[sectionId] = cache;
             }
             else
-                cache = _pageHashCachers[sectionId - 1];
+                cache = _pageHashCachers[sectionId];
 
             var hashIsDublicated = false;
             string hashKey = ByteArray.BytesToString(hash);
@@ -165,13 +165,14 @@ namespace TalreRix.RepositoryBLL.IO
 
             // Hashes shared by several fragments hand out their OFIDs in ascending order, one per
             // call.
-            int nonUniqueIndex = System.Array.BinarySearch(NonUniqueFrags, new NonUniqueFragment() { Hash = hash });
+            NonUniqueFragment[] sectionFrags = _nonUniqueFragsBySection[sectionId];
+            int nonUniqueIndex = System.Array.BinarySearch(sectionFrags, new NonUniqueFragment() { Hash = hash });
 
             int iOFID;
             if (nonUniqueIndex < 0)
                 iOFID = hashList[hashIndex].OriginalFragmentID;
             else
-                iOFID = NonUniqueFrags[nonUniqueIndex].GetNextOFID();
+                iOFID = sectionFrags[nonUniqueIndex].GetNextOFID();
 
             // A repeated hash that would not move forward past the last OFID is reported as not
             // found.
@@ -210,6 +211,7 @@ namespace TalreRix.RepositoryBLL.IO
                 if (Entries[i] != null)
                 {
                     var list = Entries[i];
+                    List<NonUniqueFragment> sectionFragments = new List<NonUniqueFragment>();
                     for (int k = 0; k < list.Length; k++)
                     {
                         NonUniqueFragment nonUniqueFragment = null;
@@ -228,6 +230,7 @@ namespace TalreRix.RepositoryBLL.IO
                                 nonUniqueFragment.Add(list[j]);
 
                             nonUniqueFragments.Add(nonUniqueFragment);
+                            sectionFragments.Add(nonUniqueFragment);
                             // Skips the rest of the run; the loop increment then lands on the
                             // first different hash.
                             k = j - 1;
@@ -242,6 +245,7 @@ namespace TalreRix.RepositoryBLL.IO
 
                         hashSetKeeper.AddHash(i, iOFID, currElem.Hash);
                     }
+                    _nonUniqueFragsBySection[i] = sectionFragments.ToArray();
                 }
             }
 
