@@ -53,7 +53,7 @@ namespace TalreRix.RepositoryBLL.IO
             var row = new PageDataCachRow
             {
                 OriginalFragmentIdPrev = originalFragmentIdPrev,
-                OriginalFragmentIdNew = _OriginalFragmentID++,
+                OriginalFragmentIdNew = Interlocked.Increment(ref _OriginalFragmentID) - 1,
                 BlockID = -1,
                 DataLength = -1,
                 Hash = hash
@@ -119,7 +119,7 @@ namespace TalreRix.RepositoryBLL.IO
                         return;
                     }
                 }
-
+                Buffer.Clear();
             }
             finally
             {
