@@ -102,9 +102,9 @@ namespace TalreRix.RepositoryBLL.Interfaces
     public virtual void AddError(ErrorSeverityType severity, string format, params object[] args)
     {
       string errorText;
-      // With null args, the text is used as-is, so braces in raw messages do not break
+      // With null or empty args, the text is used as-is, so braces in raw messages do not break
       // string.Format.
-      if (args == null)
+      if (args == null || args.Length == 0)
         errorText = format;
       else
         errorText = string.Format(format, args);
@@ -146,7 +146,7 @@ namespace TalreRix.RepositoryBLL.Interfaces
           args[i] = string.Empty;
       }
 
-      string message = string.Format(format, args);
+      string message = args.Length == 0 ? format : string.Format(format, args);
 
 
       lock(Listeners)

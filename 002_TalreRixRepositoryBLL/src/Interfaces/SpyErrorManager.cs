@@ -42,7 +42,7 @@ namespace TalreRix.RepositoryBLL.Interfaces
       if (_Errors == null)
         _Errors = new List<string>();
 
-      string error = args == null ? format : string.Format(format, args);
+      string error = (args == null || args.Length == 0) ? format : string.Format(format, args);
       _Errors.Add(error);
 
       // The original format and args are passed on, so the base class formats the text again the
