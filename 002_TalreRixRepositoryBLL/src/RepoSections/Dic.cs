@@ -53,14 +53,14 @@ namespace TalreRix.RepositoryBLL.RepoSections
                     case SectionDataType.Boolean: return false;
                     case SectionDataType.Byte:
                         if (ListMetadata[key].Size == 1)
-                            return 0;
+                            return (byte)0;
                         return null;
-                    case SectionDataType.Int16:
-                    case SectionDataType.Int32:
-                    case SectionDataType.UInt32:
-                    // Unlike GetValue, all numeric defaults are boxed int, so unboxing one to long
-                    // or short would throw.
-                    case SectionDataType.Int64: return 0;
+                    case SectionDataType.Int16: return (Int16)0;
+                    case SectionDataType.Int32: return 0;
+                    case SectionDataType.UInt32: return 0U;
+                    // As in GetValue, each numeric default is boxed as its declared type, so
+                    // unboxing it to that type succeeds.
+                    case SectionDataType.Int64: return (Int64)0;
                     case SectionDataType.Guid: return new byte[16];
                     case SectionDataType.SubSection:
                     case SectionDataType.String: return null;
