@@ -128,9 +128,11 @@ namespace TalreRix.RepositoryBLL.RepoSections.Readers
 
         public bool Read()
         {
+            // Empty sections at the start position are skipped here, because the skip loop in
+            // GoToNextFragment only runs when advancing.
+            while (SectionIndex < MapSizes.Length && FragmentIndex == 0 && MapSizes[SectionIndex] == 0) SectionIndex++;
             if (SectionIndex >= MapSizes.Length) return false;
-            // Covers a start position beyond the map, and a first section that is empty, because
-            // the skip loop only runs when advancing.
+            // Covers a start position beyond the map.
             if (FragmentIndex >= MapSizes[SectionIndex]) return false;
 
             Read(Maps[SectionIndex][FragmentIndex]);
