@@ -57,7 +57,7 @@ namespace TalreRix.RepositoryBLL.RepoSections
             string idString = fileId.ToString();
 
             const int numIsWidth = 5;
-            return prefix + zeroString.Insert(zeroString.Length - idString.Length, idString).Remove(numIsWidth);
+            return prefix + zeroString.Insert(Math.Max(0, zeroString.Length - idString.Length), idString).Remove(numIsWidth);
         }
 
         public string GetSavedHashListForRevision(int fileId)
