@@ -70,6 +70,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
                 _BufferWriter.Write(new byte[PrecLength - _MemoryStream.Length]);
             }
             _MemoryStream.Position = _MemoryStream.Length;
+            PrecLength = _Writer.BaseStream.Position + _MemoryStream.Position - StartPosition;
             EndWrite_Body();
         }
 
