@@ -123,6 +123,7 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 
         public void Write(StoredFragment frag)
         {
+            this.ValidateBlockID(frag.BlockID);
             this.InitSection(5);
             this.WriteRecord(frag.ID, frag.SectionID, frag.BlockID, frag.PrecLength);
         }
