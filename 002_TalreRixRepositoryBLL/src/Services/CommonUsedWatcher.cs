@@ -44,13 +44,14 @@ namespace TalreRix.RepositoryBLL.Services
                     SleepManualResetEvent.Set();
                     return;
                 }
+                // The thread is created inside the lock and marked active at once, so concurrent
+                // Start calls create only one thread.
+                IsActive = true;
+                WorkingThread = new Thread(ThreadFunc);
+                WorkingThread.IsBackground = true;
+                WorkingThread.Priority = ThreadPriority.Lowest;
+                WorkingThread.Start();
             }
-            // The thread is created outside the lock, so two concurrent Start calls made before
-            // the first thread sets IsActive can both create threads.
-            WorkingThread = new Thread(ThreadFunc);
-            WorkingThread.IsBackground = true;
-            WorkingThread.Priority = ThreadPriority.Lowest;
-            WorkingThread.Start();
         }
 
         /// <summary>
