@@ -46,7 +46,9 @@ public static class StreamCreator
 
 	public static BinaryWriter GetAppendingWriter(string filename)
 	{
-        return new BinaryWriter(GetReadWriteStream(filename));
+        var stream = GetReadWriteStream(filename);
+        stream.Seek(0, SeekOrigin.End);
+        return new BinaryWriter(stream);
 	}
 
     public static FileStream GetReadWriteStream(string fileName)
