@@ -82,7 +82,7 @@ namespace TalreRix
                 throw new ArgumentException("filename");
 			try
 			{
-				if (!Directory.Exists(directory))
+				if (!string.IsNullOrEmpty(directory) && !Directory.Exists(directory))
 				{
 					Directory.CreateDirectory(directory);
 				}
