@@ -59,7 +59,7 @@ namespace TalreRix.RepositoryBLL.Utils
         {
             _Utc = utcTime;
             _UtcOffset = utcOffset;
-            _Local = _Utc + _UtcOffset;
+            _Local = GetLocalDateTime(_Utc, _UtcOffset.Ticks);
         }
 
         public DateTimeController()
