@@ -33,8 +33,8 @@ namespace TalreRix.RepositoryBLL.Utils
 			if (RetryCount <= 0 || CurrentRetryCount < RetryCount)
 			{
 				// For example, min 1, delta 2, max 30 gives 1, 3, 7, 15, 30, 30 minutes.
-				long expValue = Convert.ToInt64(Math.Pow(2, CurrentRetryCount) - 1) * Delta;
-				long seconds = Math.Min(MinInterval + expValue, MaxInterval);
+				double expValue = (Math.Pow(2, CurrentRetryCount) - 1) * Delta;
+				double seconds = Math.Min(MinInterval + expValue, MaxInterval);
 				retryInterval = TimeSpan.FromMinutes(seconds);
 				CurrentRetryCount++;
 				return true;
