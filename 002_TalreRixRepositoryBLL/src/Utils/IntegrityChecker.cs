@@ -117,7 +117,8 @@ namespace TalreRix.RepositoryBLL.Utils
 			{
 				// Dispose can flag errors it finds while closing, so the result is read only
 				// afterwards.
-				RepoStream.Dispose();
+				if (RepoStream != null)
+					RepoStream.Dispose();
 				
 				// Эта установка должна быть только после RepoStream.Dispose. Так как в RepoStream могли попасть ошибки, 
 				// которые были записаны в файл-журнал, и должны быть отражены в результате.
