@@ -38,11 +38,11 @@ public ScheduledTask FindNextTask(DateTime fromDate, bool reread)
                 if (_Planner == null || reread)
                 {
                     var scheduleGroup = _SettingsStorage.Schedules.SelectScheduleGroupById(_GroupId);
-                    if (scheduleGroup == null) return null;
+                    if (scheduleGroup == null) { _Planner = null; return null; }
                     // Status is checked on the first schedule only, so that one switches the whole
                     // group on or off.
                     var schedule = scheduleGroup.Schedules[0];
-                    if (schedule.Status != CommonStatus.On) return null;
+                    if (schedule.Status != CommonStatus.On) { _Planner = null; return null; }
                     var sqlInstance = _SettingsStorage.SqlServers.GetSqlServerWithId(schedule.InstanceId);
                     var databases = _SettingsStorage.Schedules.GetDatabasesByScheduleId(scheduleGroup.Id);
                     // A full backup is forced only if every database needs one, and the loop stops
