@@ -108,7 +108,7 @@ namespace TalreRix.AgentBLL
                     // reached or the handle is signalled.
                     while (waitingTime.Ticks > 0)
                     {
-                        wasWakedUp = _WaitHandle.WaitOne(waitingTime, false);
+                        wasWakedUp = _WaitHandle.WaitOne(waitingTime.TotalMilliseconds > int.MaxValue ? TimeSpan.FromMilliseconds(int.MaxValue) : waitingTime, false);
                         if (wasWakedUp)
                             break;
                         waitingTime = task.StartTime - DateTime.Now;
