@@ -227,11 +227,28 @@ namespace TalreRix.AgentBLL
 
             // The revision is registered before the actions run so that UpdateRevisionInfo can
             // find it as in progress afterwards.
-            BeforeExecute( oTaskState, _ErrorManager );
-            oAdminConsole.ExecuteActions( );
-            AfterExecute( oTaskState, oListener, _ErrorManager );
+            try
+            {
+                BeforeExecute( oTaskState, _ErrorManager );
+                oAdminConsole.ExecuteActions( );
+                AfterExecute( oTaskState, oListener, _ErrorManager );
+            }
+            catch ( System.Exception )
+            {
+                if ( oTaskState.Result == null )
+                    oTaskState.Result = oListener.ReadAll( );
+            }
+            finally
+            {
+                lock ( locker )
+                {
+                    Thread oCurrent;
+                    if ( Workers.TryGetValue( oTaskState.Cmd, out oCurrent ) && oCurrent == Thread.CurrentThread )
+                        Workers.Remove( oTaskState.Cmd );
+                }
 
-            DoNextTask( );
+                DoNextTask( );
+            }
         }
 
         void BeforeExecute( Task oTaskState, IErrorManager oErrorManager )
@@ -398,8 +415,8 @@ namespace TalreRix.AgentBLL
         #region Cancel
 
         /// <summary>
-        /// A running command's thread is aborted and dropped from Workers; its own cleanup and
-        /// DoNextTask do not run, so queued commands wait for another worker to finish.
+        /// A running command's thread is aborted and dropped from Workers; its revision cleanup
+        /// does not run, but the aborted worker still starts the next queued command.
         /// </summary>
         public void Cancel( BaseConfiguration cmd )
         {
