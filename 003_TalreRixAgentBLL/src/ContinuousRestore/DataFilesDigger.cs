@@ -36,7 +36,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 			var locFolder = Task.GetLocalRevFolder();
 			var subFRev = (Task.IncludeSubfolders ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
 			var files = new DirectoryInfo(locFolder)
-				.GetFiles("*." + AppInfo.Extension, subFRev).ToList();
+				.GetFiles("*." + AppInfo.Extension, subFRev).OrderBy(f => f.LastWriteTimeUtc).ToList();
 
 			var map = new Dictionary<string, DbDataFilesInfo>();
 			foreach (FileInfo fileInfo in files)
@@ -72,7 +72,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 					if (revisions.Count > 0)
 					{
 						// The last revision in the list is taken as the newest. When several files
-						// share a key, the last file enumerated overwrites the others.
+						// share a key, the most recently written file overwrites the others.
 						var header = dbViewer.GetRevisionInfo(revisions[revisions.Count - 1].GUID);
 						var filesXml = header.DatabaseFilesToXmlString();
 
