@@ -70,8 +70,12 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 			{
 				// Taking a snapshot and clearing first means events raised during processing stay
 				// queued for the next call.
-				var flNames = PendingFiles.ToArray();
-				PendingFiles.Clear();
+				string[] flNames;
+				lock (PendingFiles)
+				{
+					flNames = PendingFiles.ToArray();
+					PendingFiles.Clear();
+				}
 
 				foreach (var flName in flNames)
 				{
@@ -114,9 +118,10 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 			{
 				FsWatcher.Dispose();
 			}
-			// IncludeSubdirectories is left at its default of false, so changes in subfolders are
-			// only seen on a full rescan.
+			// IncludeSubdirectories follows the task setting, so changes in subfolders are
+			// reported when the task includes them.
 			FsWatcher = new FileSystemWatcher(folder);
+			FsWatcher.IncludeSubdirectories = Task.IncludeSubfolders;
 			FsWatcher.Changed += FsWatcher_Updated;
 			FsWatcher.Created += FsWatcher_Updated;
 			FsWatcher.Renamed += FsWatcher_Updated;
@@ -126,7 +131,10 @@ namespace TalreRix.AgentBLL.ContinuousRestore
 		private void FsWatcher_Updated(object sender, FileSystemEventArgs e)
 		{
 			_ErrorManager.Log("{0} {1}", e.Name, e.ChangeType);
-			PendingFiles.Add(e.FullPath);
+			lock (PendingFiles)
+			{
+				PendingFiles.Add(e.FullPath);
+			}
 		}
 
 		private void ProcessFileInfo(FileInfo fileInfo)
