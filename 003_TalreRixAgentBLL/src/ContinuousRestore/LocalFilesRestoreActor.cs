@@ -452,7 +452,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 settings.RestoreSingleRevision = false;
             }
 
-            // Only logged; GetDataFiles still reads DatabaseFiles afterwards.
+            // Only logged; the restore then goes on with no data-file relocation.
             if (revHeader.DatabaseFiles == null)
             {
                 string msg = string.Format(
@@ -468,7 +468,9 @@ namespace TalreRix.AgentBLL.ContinuousRestore
             // This changes the shared task settings, so later tasks that use
             // TargetConnectionSettings point at the restored database.
             Task.TargetConnectionSettings.Database = targetDbName;
-            settings.DataFiles = GetDataFiles(revHeader.DatabaseFiles, fileHeader.Instance, fileHeader.Database, targetDbName, backupType);
+            settings.DataFiles = revHeader.DatabaseFiles != null
+                                     ? GetDataFiles(revHeader.DatabaseFiles, fileHeader.Instance, fileHeader.Database, targetDbName, backupType)
+                                     : new BackupFileInfoForRestore[0];
             DateTime lastFileWriteTimeUtc = revHeader.StartBackupTime.Utc;
             var restoreDbTask = new RestoreDbTask(filename, Task.Passphrase, revision.GUID, lastFileWriteTimeUtc,
                 Task.TargetConnectionSettings, settings);
