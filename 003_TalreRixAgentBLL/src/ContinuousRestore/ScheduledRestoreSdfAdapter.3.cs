@@ -256,17 +256,22 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                         // The backup folder on the target server is cleaned under the task's OS
                         // credentials; impersonation is undone only after the cleanup.
                         impersonator.Impersonate(t.TargetSqlServer.SqlServer, couName, couPswdDecrypted);
-
-                        // The subfolder name joins source server, source database and target
-                        // database with "#", e.g. "SRV1#Sales#Sales_copy".
-                        var destinationSubFolder = t.SourceSqlServerName + "#" + t.SourceDatabaseName + "#" + t.DatabaseName;
-                        destinationParent = System.IO.Path.Combine(destinationParent, destinationSubFolder);
-                        File.CleanupBackup2DaysFolder(destinationParent, DateTime.UtcNow);
-                        impersonator.UndoImpersonation();
+                        try
+                        {
+                            // The subfolder name joins source server, source database and target
+                            // database with "#", e.g. "SRV1#Sales#Sales_copy".
+                            var destinationSubFolder = t.SourceSqlServerName + "#" + t.SourceDatabaseName + "#" + t.DatabaseName;
+                            destinationParent = System.IO.Path.Combine(destinationParent, destinationSubFolder);
+                            File.CleanupBackup2DaysFolder(destinationParent, DateTime.UtcNow);
+                        }
+                        finally
+                        {
+                            impersonator.UndoImpersonation();
+                        }
                     }
-                    // Without takeUps2days this removes the parent folder itself rather than a
-                    // per-database subfolder.
-                    removeFolder(destinationParent);
+                    // Either way this removes the per-database subfolder, not the parent folder
+                    // itself.
+                    removeFolder(takeUps2days ? destinationParent : System.IO.Path.Combine(destinationParent, t.SourceSqlServerName + "#" + t.SourceDatabaseName + "#" + t.DatabaseName));
 
                     #region linked server end
                     removeLinkedServer(t.Id, t.TargetSqlServer.SqlServer);
@@ -275,10 +280,9 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 catch { }
             }
 
-            // Revision links are matched against the restore-status list, while revisions are
-            // matched against the download-status list, so a link whose restore status is outside
-            // the list is not deleted here.
-            Context.SchRestore_Rev2TargetDbs.DeleteAllOnSubmit(from r in Context.SchRestore_Rev2TargetDbs where r.Revision.TaskId == taskId && updatableStatuses.Contains(r.RestoreStatus) select r);
+            // Revision links are matched on their revision's download status, so the links of
+            // every revision removed here are deleted too.
+            Context.SchRestore_Rev2TargetDbs.DeleteAllOnSubmit(from r in Context.SchRestore_Rev2TargetDbs where r.Revision.TaskId == taskId && updatableStatuses.Contains(r.Revision.DownloadStatus) select r);
             Context.SchRestore_Revisions.DeleteAllOnSubmit(storedReversions);
             // Only source databases with no revisions left are removed, so the same task's source
             // records that still back other revisions stay.
@@ -298,6 +302,8 @@ namespace TalreRix.AgentBLL.ContinuousRestore
         {
             // Files are deleted first because Directory.Delete without the recursive flag fails on
             // a folder that is not empty; subfolders still make it fail.
+            if (!System.IO.Directory.Exists(destinationPath))
+                return;
             var filePaths = System.IO.Directory.GetFiles(destinationPath);
             foreach (string filePath in filePaths)
                 System.IO.File.Delete(filePath);
@@ -313,7 +319,8 @@ namespace TalreRix.AgentBLL.ContinuousRestore
             try
             {
                 //Linked server still used by another target database?
-                if (Context.SchRestore_TargetDatabases.Where(x => x.SqlServerId == targetDbId).ToList().Count > 1)
+                var sqlServerId = Context.SchRestore_TargetDatabases.Where(d => d.Id == targetDbId).Select(d => d.SqlServerId).FirstOrDefault();
+                if (Context.SchRestore_TargetDatabases.Where(x => x.SqlServerId == sqlServerId).ToList().Count > 1)
                 {
                     return;
                 }
