@@ -26,10 +26,10 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 {
                     RestoredRevisionDownloadStatus.Timeout,
                     RestoredRevisionDownloadStatus.Failed,
+                    RestoredRevisionDownloadStatus.Downloading,
                 };
 
-            // Only Timeout and Failed downloads are reset here; rows already Downloading keep
-            // their state.
+            // Timeout, Failed and Downloading downloads are reset here.
             var rows = Context.SchRestore_Revisions.Where(x => updatableStatuses.Contains(x.DownloadStatus) && x.TaskId == taskId);
             foreach (var row in rows)
             {
