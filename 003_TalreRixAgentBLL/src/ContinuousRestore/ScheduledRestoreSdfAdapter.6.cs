@@ -130,7 +130,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 // CreateCommand.
                 IDbCommand cmdResetRev2TargetDbs = this._SettingsSR.Engine.CreateCommand(transaction, $@"
                     UPDATE SchRestore_Rev2TargetDbs SET RestoreStatus = {((int)RestoredRevisionStatus.Invalid)}, TargetPositionAfter = 1, SourcePositionAt = 0, TargetPositionBefore = 0 WHERE (TargetDatabaseId IN (SELECT Id FROM SchRestore_TargetDatabases WHERE (TaskId = {taskId})))
-                    DELETE FROM SchRestore_Revisions WHERE (TargetDatabaseId IN (SELECT Id FROM SchRestore_TargetDatabases WHERE (Not (TaskId = {taskId}))))
+                    DELETE FROM SchRestore_Revisions WHERE (TargetDatabaseId IN (SELECT Id FROM SchRestore_TargetDatabases WHERE (TaskId = {taskId})))
                 ");
                 cmdResetRev2TargetDbs.ExecuteNonQuery();
 
