@@ -297,10 +297,10 @@ namespace TalreRix.AgentBLL.ContinuousRestore
             // again.
             if (RestoredRevisionIds.Count >= RestoredRevisionGuidsMaxSize)
                 RestoredRevisionIds.Clear();
-            // The pair is cached before the status is saved, and whatever the status. Because
-            // RevisionWasRestored checks this cache first, a failed restore also reads as restored
-            // for as long as it stays cached.
-            RestoredRevisionIds.Add(new Pair<Guid, int>(r2targetDb.SchRestore_Revision.Guid, r2targetDb.TargetDatabaseId));
+            // The pair is cached before the status is saved, and only when the restore succeeded,
+            // because RevisionWasRestored checks this cache first.
+            if (status == RestoredRevisionStatus.Success)
+                RestoredRevisionIds.Add(new Pair<Guid, int>(r2targetDb.SchRestore_Revision.Guid, r2targetDb.TargetDatabaseId));
             ExecuteWithLogging("query05",
             () =>
             {
