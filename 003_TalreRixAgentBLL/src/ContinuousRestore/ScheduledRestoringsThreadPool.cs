@@ -66,6 +66,8 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                 {
                     watcher = CreateRestoreWatcher(task, out oErrorManager_download);
                     Watchers.Add(task.Id, watcher);
+                    // Without a watcher the task holds no subscription, so its ids are subscribed anew.
+                    prevTask = null;
                 }
                 else
                 {
