@@ -335,8 +335,7 @@ namespace TalreRix.AgentBLL.DAL.Factories
                     break;
                     
                 case I_COL_ID + 23:
-                    // The cached CPU usage is always reset to 100, whatever value was stored.
-                    ValidationCPUUsage.UpdateValue(100.ToString());
+                    ValidationCPUUsage.UpdateValue(value);
                     break;
                 
                 case I_COL_ID + 9:
