@@ -54,11 +54,10 @@ namespace TalreRix.AgentBLL.DAL.Factories
 
         private List<DatabaseInfo> SelectForServer(string where, IDbTransaction transaction)
         {
-            // The left join keeps databases with no schedule link, but a database linked to
-            // several schedules comes back once per link. Callers that take the first match rely
-            // on the joined columns being the same in every such row.
+            // The left join keeps databases with no schedule link, and DISTINCT returns a database
+            // linked to several schedules only once.
             string sql = string.Format(@"
-SELECT {0} FROM [Databases] [D]
+SELECT DISTINCT {0} FROM [Databases] [D]
 left join [DatabaseToSchedule] [D2S] ON [D].Id = [D2S].DatabaseId
 ", GetColumnList());
 
