@@ -171,8 +171,10 @@ inner join Databases d on d.Id = d2sch.DatabaseId
             }
 
             // The id list is built from integers only. Example: ids 3 and 7 give "NOT IN (3, 7)".
-            // An empty database list gives "NOT IN ()".
-            string query = string.Format(@"DELETE FROM [DatabaseToSchedule] WHERE DatabaseId NOT IN ({0}) AND GroupId = @GroupId", string.Join(", ", strDbIds));
+            // An empty database list removes every link of the group.
+            string query = strDbIds.Length == 0
+                ? @"DELETE FROM [DatabaseToSchedule] WHERE GroupId = @GroupId"
+                : string.Format(@"DELETE FROM [DatabaseToSchedule] WHERE DatabaseId NOT IN ({0}) AND GroupId = @GroupId", string.Join(", ", strDbIds));
             using (IDbCommand cmd = CreateCommand(transaction, query))
             {
                 AddParameterWithValue(cmd, "@GroupId", groupId);

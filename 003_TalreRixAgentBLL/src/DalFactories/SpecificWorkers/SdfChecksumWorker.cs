@@ -236,8 +236,10 @@ r2l.Status = @UploadStatus
                 param.Add("Online", false);
                 param.Add("ValidationStatus", (byte)ValidationStatus.UnknownStatus);
 
-                // When no revision matches, revisionIdsString is empty and the query becomes "Id
-                // in ()".
+                // When no revision matches, revisionIdsString is empty, and "in ()" would be
+                // invalid SQL, so nothing is updated.
+                if (string.IsNullOrEmpty(revisionIdsString))
+                    return;
                 this._Settings.Revisions.Update(
                     new SqlQueryPart(string.Format("Id in ({0})", revisionIdsString)),
                     param,
