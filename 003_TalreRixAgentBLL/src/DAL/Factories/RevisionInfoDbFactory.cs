@@ -299,7 +299,7 @@ where FileName = @FileName and maker > 0";
 			{
 				SqlQueryPart oWhere = new SqlQueryPart(
 				@"
-select r2l.RevisionId as Id
+select r2l.Id as Id
 from Revisions r
 inner join Revision2UploadLocations r2l on r2l.RevisionId = r.Id
 inner join Databases d on d.Id = r.DatabaseId
@@ -310,13 +310,15 @@ where r2l.Status not in (@UploadCompleted, @UploadSkipped) AND d.InstanceId = @I
 				oWhere.AddParameter("InstanceId", instanceId);
 
 				List<int> iIds = GetIds(transaction, oWhere, "Id");
+				if (iIds.Count == 0)
+					return;
 
 				string sIds = IdsToString(iIds);
 
 				Dictionary<string, object> updateLocProps = new Dictionary<string, object>();
 				updateLocProps.Add("Status", (int)UploadStatus.Skipped);
 
-				string sSql = string.Format(@"RevisionId in ({0})", sIds);
+				string sSql = string.Format(@"Id in ({0})", sIds);
 
 				this.Rev2LocDbFactory.Update(new SqlQueryPart(sSql), updateLocProps, transaction);
 			});
@@ -627,10 +629,10 @@ select ss.DisplayName, d.Name as DbName,
 	count(1) as TotalRevCount,
 	sum(r.RevisionSize) as TotalDataSize,
 	sum(r.BackupSize) as TotalBackupSize,
-	sum(case when r2l.Id is not null and r2l.Status = 2 then 1 else 0 end) as UploadedRevCount,
-	sum(case when r2l.Id is not null then 1 else 0 end) as NeedToUploadRevCount
+	sum(case when r2l.RevisionId is not null then r2l.UploadedCount else 0 end) as UploadedRevCount,
+	sum(case when r2l.RevisionId is not null then r2l.LocCount else 0 end) as NeedToUploadRevCount
 from revisions r
-left join Revision2UploadLocations r2l on r.Id = r2l.RevisionId
+left join (select RevisionId, sum(case when Status = 2 then 1 else 0 end) as UploadedCount, count(1) as LocCount from Revision2UploadLocations group by RevisionId) r2l on r.Id = r2l.RevisionId
 inner join databases d on d.id = r.databaseId
 inner join SqlServers ss on ss.id = d.InstanceId
 where r.StartCreateTS between @StartDate and @EndDate
