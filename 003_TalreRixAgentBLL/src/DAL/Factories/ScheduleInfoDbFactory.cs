@@ -369,7 +369,7 @@ inner join Databases d on d.Id = d2sch.DatabaseId
 
 			// A group counts as active by the status of its first schedule.
 			return _Schedules
-				.Where(x => x.Schedules != null && x.Schedules.Length > 0 && x.Schedules[0].Status == CommonStatus.Active)
+				.Where(x => !onlyActive || (x.Schedules != null && x.Schedules.Length > 0 && x.Schedules[0].Status == CommonStatus.Active))
 				.Select(x => x.CreateCopy()).ToList();
 		}
 	#endregion // Select
@@ -755,6 +755,10 @@ SET
 	[Compress] = @Compress,
 	[Encrypt] = @Encrypt,
 	[UseDeduplication] = @Deduplicate,
+	[CryptoProvider] = @CryptoProviderName,
+	[CryptoProviderType] = @CryptoProviderType,
+	[CryptoAlgorithmId] = @CryptoAlgorithmId,
+	[HashAlgorithmId] = @HashAlgorithmId,
 	[Passphrase] = @Passphrase,
 	[CreateNewStorage] = @CreateNewStorage,
 	[StoredBackupsetCount] = @StoredBackupsetCount,
@@ -780,6 +784,10 @@ WHERE
 				AddParameterWithValue(cmd, "@Compress", schedule.Compress);
 				AddParameterWithValue(cmd, "@Encrypt", schedule.Encrypt);
 				AddParameterWithValue(cmd, "@Deduplicate", schedule.Deduplicate);
+				AddParameterWithValue(cmd, "@CryptoProviderName", schedule.CryptoProvider);
+				AddParameterWithValue(cmd, "@CryptoProviderType", schedule.CryptoProviderType);
+				AddParameterWithValue(cmd, "@CryptoAlgorithmId", schedule.CryptoAlgorithmId);
+				AddParameterWithValue(cmd, "@HashAlgorithmId", schedule.HashAlgorithmId);
 				AddParameterWithValue(cmd, "@Passphrase", StringEncrypter.EncryptValue(schedule.PassPhrase));
 				AddParameterWithValue(cmd, "@CreateNewStorage", schedule.StorageRecreationPeriod);
 				AddParameterWithValue(cmd, "@StoredBackupsetCount", schedule.StoredBackupsetCount);
