@@ -64,7 +64,7 @@ namespace TalreRix.AgentBLL.DAL.Factories
             {
                 IDbDataParameter parameter = command.CreateParameter();
                 parameter.ParameterName = ParameterNames[i];
-                parameter.Value = ParameterValues[i];
+                parameter.Value = ParameterValues[i] ?? System.DBNull.Value;
                 command.Parameters.Add(parameter);
             }
         }
