@@ -216,7 +216,7 @@ order by e2d.Date desc
 				string dbCondition;
 				if (databaseId > 0)
 				{
-					dbCondition = string.Format("DatabaseId = {0}", databaseId);
+					dbCondition = string.Format("(LinkId={0} and LinkType={1})", databaseId, (byte)ErrorLinkType.Database);
 				}
 				else
 				{
