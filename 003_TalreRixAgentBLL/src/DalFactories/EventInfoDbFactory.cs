@@ -600,8 +600,7 @@ where [Filename] = @FileName AND [Online] = 1
 			}
 
 			// Ids are read before the insert with the same filter, so the UPDATE below touches
-			// every event of those revisions, old rows and the freshly inserted placeholders
-			// alike.
+			// only the freshly inserted placeholders (EventId 0) of those revisions.
 			revisionIds = GetIds(transaction, where, "Id");
 
 			// Placeholder rows are inserted with zeros and immediately overwritten by the UPDATE;
@@ -639,7 +638,7 @@ SET
 	TimeZoneOffset = @Offset,
 	Crc32 = @Crc32 
 WHERE
-	RevisionId in ({0})
+	RevisionId in ({0}) AND EventId = 0
 ", sIds));
 				using (var cmd = CreateCommand(transaction, updateEvent.Text))
 				{
