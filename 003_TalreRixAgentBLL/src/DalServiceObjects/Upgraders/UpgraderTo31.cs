@@ -246,7 +246,7 @@ SELECT
  1,
  2
 FROM [Revisions] r
-inner join Files f on r.[FileName] = f.[FileName] AND r.DatabaseId = f.DatabaseId AND r.PassPhrase = f.PassPhrase;
+inner join Files f on r.[FileName] = f.[FileName] AND r.DatabaseId = f.DatabaseId AND (r.PassPhrase = f.PassPhrase OR (r.PassPhrase IS NULL AND f.PassPhrase IS NULL));
 --SET IDENTITY_INSERT [tmp_Revisions] OFF---------------------------------------------
 SET IDENTITY_INSERT [tmp_Revisions] OFF;
 --Drop foreign key on Revisions
