@@ -81,6 +81,7 @@ where
 	and Online = 1
 	and DatabaseId = @DatabaseId
 and RevStorageType = @AllFragments
+ORDER BY Id
 ";
                             cmd.Parameters.AddWithValue("@BackupStatusActive", ((int)BackupStatus.Active));
                             cmd.Parameters.AddWithValue("@DatabaseId", dbaId);
@@ -102,8 +103,8 @@ and RevStorageType = @AllFragments
                         // times. Pack 0 holds the ids below the first boundary, pack k holds ids
                         // from boundary k-1 up to boundary k, and the last pack is open-ended. For
                         // example, boundaries 5 and 9 give the ranges <5, [5,9) and >=9. This
-                        // relies on the ids coming back in ascending order, which the query does
-                        // not request.
+                        // relies on the ids coming back in ascending order, which the query
+                        // requests.
                         for (int currRevIdsPackIndex = 0; currRevIdsPackIndex <= corectedRevIdsWithBackupSet.Count; currRevIdsPackIndex++)
                         {
                             var sqlQueryPart = new SqlQueryPart(@"
