@@ -127,11 +127,27 @@ namespace TalreRix.AgentBLL.FilesSync
                 }
                 else
                 {
-                    using (var stream = StreamCreator.GetCreatingStream(ti.TargetPath))
+                    try
                     {
-                        string uri = storage_2_url[ti.StorageId];
-                        CryptoKey ck = CryptoParamsLoader.GetDefaultCryptoParams(TaskDetails.Passphrase);
-                        _AzureWorker.DownloadFileToStream(uri, ti.BlobId, ti.Decompress, ck, stream);                    
+                        using (var stream = StreamCreator.GetCreatingStream(ti.TargetPath))
+                        {
+                            string uri = storage_2_url[ti.StorageId];
+                            CryptoKey ck = CryptoParamsLoader.GetDefaultCryptoParams(TaskDetails.Passphrase);
+                            _AzureWorker.DownloadFileToStream(uri, ti.BlobId, ti.Decompress, ck, stream);                    
+                        }
+                    }
+                    catch
+                    {
+                        try
+                        {
+                            if (File.Exists(ti.TargetPath))
+                                File.Delete(ti.TargetPath);
+                        }
+                        catch (Exception delEx)
+                        {
+                            _ErrorManager.AddError(delEx);
+                        }
+                        throw;
                     }
 
                     var fi = new FileInfo(ti.TargetPath);
