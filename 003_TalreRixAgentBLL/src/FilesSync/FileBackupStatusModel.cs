@@ -339,7 +339,7 @@ namespace TalreRix.AgentBLL.FilesSync
         {
             foreach (var item in _RootItems)
             {
-                if (file.Path.StartsWith(item.Path, StringComparison.InvariantCultureIgnoreCase))
+                if (string.Compare(file.Path, item.Path, true) == 0 || file.Path.StartsWith(item.Path + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
                 {
                     item.TotalFiles++;
                     item.TotalSize += file.Size;

@@ -120,7 +120,7 @@ namespace TalreRix.AgentBLL.FilesSync
                         bool bInside = false;
                         foreach (string templateName in normalizedTemplates)
                         {
-                            if (string.Compare(file.FullName, templateName, true) == 0 || file.Path.StartsWith(templateName, StringComparison.InvariantCultureIgnoreCase))
+                            if (string.Compare(file.FullName, templateName, true) == 0 || string.Compare(file.Path, templateName, true) == 0 || file.Path.StartsWith(templateName + Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
                             {
                                 bInside = true;
                                 break;
