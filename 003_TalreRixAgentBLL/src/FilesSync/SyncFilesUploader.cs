@@ -131,9 +131,10 @@ namespace TalreRix.AgentBLL.FilesSync
                 var committedFiles = new List<FileSetFile>();
                 var committedFileHashes = new List<byte[]>();
                 var filesUploadedEarlier = new List<FileSetFile>();
+                var committedStorageIds = new List<int>();
                 // Zero means no storage chosen yet. Only the first storage id of a newly uploaded
-                // file in this batch is kept, and the commit sends every committed blob under that
-                // single id.
+                // file in this batch is kept here; commits are grouped by each file's own storage
+                // id.
                 int iCommittedStorageId = 0;
                 for (int i = 0; i < FilesForUpload.Count; i++)
                 {
@@ -195,6 +196,7 @@ namespace TalreRix.AgentBLL.FilesSync
                                 committedBlobNames.Add(blobIds[i].BlobId);
                                 committedFiles.Add(FilesForUpload[i]);
                                 committedFileHashes.Add(uploadResult.Crc64);                                                                
+                                committedStorageIds.Add(blobIds[i].StorageId);
                                 break;
                             // The file stays out of the committed list, so its queue entry is not
                             // marked Committed and it is left for a later pass.
@@ -240,9 +242,12 @@ namespace TalreRix.AgentBLL.FilesSync
                 {
                     if(committedFiles.Count > 0)
                     {
+                        foreach(var storageId in committedStorageIds.Distinct())
+                        {
                         var confimedFiles = new List<CommittedFile>();
                         for(int i = 0;i < committedFiles.Count;i++)
                         { 
+                            if(committedStorageIds[i] != storageId) continue;
                             var commitedFile = new CommittedFile 
                             {
                                 BlobName = committedBlobNames[i],
@@ -257,9 +262,10 @@ namespace TalreRix.AgentBLL.FilesSync
                         timestats[0] += DateTime.Now - start;
                         start = DateTime.Now;
 
-                        UmsAdapter.CommitUploadingFiles(iCommittedStorageId,confimedFiles.ToArray(),TaskDetails.ExpireAfterDays);
+                        UmsAdapter.CommitUploadingFiles(storageId,confimedFiles.ToArray(),TaskDetails.ExpireAfterDays);
                         timestats[1] += DateTime.Now - start;
                         start = DateTime.Now;
+                        }
                     }
 
                     // Sums only the files uploaded in this pass, before the earlier-uploaded files
