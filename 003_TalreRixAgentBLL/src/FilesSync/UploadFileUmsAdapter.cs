@@ -174,18 +174,14 @@ namespace TalreRix.AgentBLL.FilesSync
         /// <see cref="UmsForAgent.FileServerInfo"/>
         public OperationResult<FileServerInfo[]> GetFileServerList()
         {
-            // Unlike the other calls, no proxy conversion is used: the data is copied directly and
-            // the result is always marked Success, whatever the service reported.
+            // The service result is converted by the proxy, so its status is kept.
             OperationResult res = this.UmsDoIt(() =>
             {
+                var proxy = new RepoProxy2Common(_ErrorManager);
                 OperationResultString2OfArrayOfFileServerInfo opRes = _Service.GetServersWithFiles();
 
-                var result = new OperationResult<FileServerInfo[]>();
-
-                result.Data = opRes.Data;
-                result.Type = ResultType.Success;
-
-                return result;
+                return proxy.ToSharedType<OperationResultString2OfArrayOfFileServerInfo,
+                    OperationResult<FileServerInfo[]>>(opRes);
             });
 
             // A fail inside UmsDoIt loses its reason here; the fixed FailProcessingRequest with a
@@ -207,10 +203,18 @@ namespace TalreRix.AgentBLL.FilesSync
         /// <see cref="UMS.SharedTypes.UploadedFileForDownload"/>
         public OperationResult<UploadedFileForDownload[]> GetFolderContent(Guid agentId, int folderId, bool showDeleted)
         {
-            // This call bypasses UmsDoIt, so service exceptions propagate to the caller, and a
-            // null Data array throws when its Length is read.
-            OperationResultString2OfArrayOfUploadedFileForDownloadString opRes =
-                _Service.GetFolderContent(agentId, folderId, showDeleted);
+            // The call runs inside UmsDoIt; a failed service result is returned as a typed failure.
+            OperationResultString2OfArrayOfUploadedFileForDownloadString opRes = null;
+            OperationResult res = this.UmsDoIt(() =>
+            {
+                var proxy = new RepoProxy2Common(_ErrorManager);
+                opRes = _Service.GetFolderContent(agentId, folderId, showDeleted);
+                return proxy.ToSharedType<OperationResultString2OfArrayOfUploadedFileForDownloadString,
+                    OperationResult>(opRes);
+            });
+
+            if (res.Type != ResultType.Success)
+                return UmsResultFactory.GetFailOperation<UploadedFileForDownload[]>(res);
 
 
             // Each entry is rebuilt into the shared type; EntityType is compared
@@ -232,7 +236,7 @@ namespace TalreRix.AgentBLL.FilesSync
 
 
 
-            // Always reported as Success with no wait time, regardless of the service result type.
+            // Reported as Success with no wait time once the service result is a success.
             return new OperationResult<UploadedFileForDownload[]>()
                     {
                         Data = files,
@@ -256,15 +260,12 @@ namespace TalreRix.AgentBLL.FilesSync
             // Passing no object IDs asks the server for the whole tree as of the given date.
             OperationResult res = this.UmsDoIt(() =>
             {
+                var proxy = new RepoProxy2Common(_ErrorManager);
                 OperationResultString2OfArrayOfDownloadedFileInfo opRes = 
                                                 _Service.GetFilesListForDownload(agentId, date, objectIds);
 
-                var result = new OperationResult<DownloadedFileInfo[]>();
-
-                result.Data = opRes.Data;
-                result.Type = ResultType.Success;
-
-                return result;
+                return proxy.ToSharedType<OperationResultString2OfArrayOfDownloadedFileInfo,
+                    OperationResult<DownloadedFileInfo[]>>(opRes);
             });
 
             // As in GetFileServerList, a failure is replaced by a generic FailProcessingRequest
@@ -341,18 +342,14 @@ namespace TalreRix.AgentBLL.FilesSync
         /// <returns>List of available storages.</returns>
         public OperationResult<StorageInfo[]> GetAvailableStorages()
         {
-            // The service status is ignored; on success the data is copied through with Type
-            // forced to Success.
+            // The service result is converted by the proxy, so its status is kept.
             OperationResult res = this.UmsDoIt(() =>
             {
+                var proxy = new RepoProxy2Common(_ErrorManager);
                 OperationResultString2OfArrayOfStorageInfo opRes = _Service.GetAvailableStorages();
 
-                var result = new OperationResult<StorageInfo[]>();
-
-                result.Data = opRes.Data;
-                result.Type = ResultType.Success;
-
-                return result;
+                return proxy.ToSharedType<OperationResultString2OfArrayOfStorageInfo,
+                    OperationResult<StorageInfo[]>>(opRes);
             });
 
             if (res is OperationResult<StorageInfo[]>)
