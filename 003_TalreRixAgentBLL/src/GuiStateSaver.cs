@@ -12,8 +12,8 @@ namespace TalreRix.AgentBLL
     public class GuiStateSaver
     {
         /// <summary>
-        /// Static, so every instance shares one lock; only GetStateObject and the cleanup take it,
-        /// and the SetGuiState methods iterate Sessions without it.
+        /// Static, so every instance shares one lock; GetStateObject, the cleanup and every method
+        /// that iterates Sessions take it.
         /// </summary>
         private static readonly object _LockObj = new object();
         private Dictionary<Guid, GuiStateInfo> Sessions;
@@ -42,6 +42,7 @@ namespace TalreRix.AgentBLL
 
         public void SetGuiState(EGuiState state)
         {
+            lock (_LockObj)
             foreach (var item in this.Sessions.Values)
             {
                 // Flags accumulate with OR until a session clears them through ResetGuiState.
@@ -51,6 +52,7 @@ namespace TalreRix.AgentBLL
 
         public void SetGuiState(EGuiState state, int instanceId, int dbId)
         {
+            lock (_LockObj)
             foreach (var item in this.Sessions.Values)
             {
                 if (item.InstanceId == instanceId)
@@ -67,6 +69,7 @@ namespace TalreRix.AgentBLL
 
         public void InformTasksetComplete(int tasksetId)
         {
+            lock (_LockObj)
             foreach (var item in this.Sessions.Values)
             {
                 // The list is created lazily the first time a taskset completes.
