@@ -140,8 +140,8 @@ namespace TalreRix.AgentBLL
         }
 
         /// <summary>
-        /// Removal is unconditional and keyed only by thread id and file name, so releasing a file
-        /// another thread still holds frees it for everyone.
+        /// Removal is keyed by thread id and file name; a file entry is removed only when it is held
+        /// under the releasing thread type.
         /// </summary>
         public void ReleaseDb(int threadId, string instance, string database, string fileName, ThreadType threadType)
         {
@@ -152,7 +152,7 @@ namespace TalreRix.AgentBLL
                 if (_thread_2_db.ContainsKey(threadId))
                     _thread_2_db.Remove(threadId);
 
-                if (_LockedFiles.ContainsKey(fileName))
+                if (_LockedFiles.ContainsKey(fileName) && _LockedFiles[fileName] == threadType)
                     _LockedFiles.Remove(fileName);
 
                 if (threadType == ThreadType.Retrieve && _backing_up_db_2_thread.ContainsKey(keyName))
