@@ -66,7 +66,17 @@ namespace TalreRix.AgentBLL.Notifications
 
             foreach (var missingMessage in missedMessages)
             {
-                var message = GetMessageForSending(missingMessage);
+                NotificationMessage message;
+                try
+                {
+                    message = GetMessageForSending(missingMessage);
+                }
+                catch (Exception ex)
+                {
+                    _ErrorManager.Log(ex.Message);
+                    _Settings.MissedNotifications.SetAttemptCount(missingMessage.Id, 0);
+                    continue;
+                }
                 // Uses Send rather than SendOrEnqueue, so a failure here only lowers the existing
                 // record's count and never adds a duplicate to the queue.
                 var result = sender.Send(missingMessage.ToEmail, message);
