@@ -110,8 +110,9 @@ namespace TalreRix.AgentBLL.Scheduling
                 {
                     return ErrorManager.PrepareErrorText(error, string.Empty);
                 }
-                // A storage that holds a single revision can never share an existing file.
-                if (storageInfo.SingleRevisionInFile)
+                // A storage that holds a single revision, or an existing file that does, can never
+                // share the file.
+                if (storageInfo.SingleRevisionInFile || existingFileHeader.SingleRevisionInFile)
                 {
                     return string.Format("File {0} can contain only only one backup", fileName);
                 }
