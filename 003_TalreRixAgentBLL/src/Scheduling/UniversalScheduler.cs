@@ -116,10 +116,11 @@ namespace TalreRix.AgentBLL.Scheduling
                         // Measured from a fresh DateTime.Now because logging and searching took
                         // time; a due time already passed gives a negative span and no sleep.
                         var time = date - DateTime.Now;
-                        if (time.TotalSeconds > 0)
+                        while (time.TotalSeconds > 0)
                         {
                             // sleep until date is not passed yet
-                            Thread.Sleep(time);
+                            Thread.Sleep(time.TotalMilliseconds > int.MaxValue ? int.MaxValue : (int)time.TotalMilliseconds);
+                            time = date - DateTime.Now;
                         }
 
                         // execute the tasks on time
