@@ -38,6 +38,7 @@ namespace TalreRix.AgentBLL
         public readonly AgentBLL.DalServiceObjects.ScheduledRestore.SettingsStorageSR SettingsSR;
         private readonly ScheduledRestoreSdfAdapter ScheduledRestoreAdapter;
         private LockedDbInfoCollector _LockedDbInfoCollector;
+        private readonly object _LockedDbInfoCollectorSyncRoot = new object();
 
         public readonly TalreRix.SharedLocalBLL.Features.FeaturesManager FeaturesInfo;
         public TalreRix.SharedLocalBLL.DAL.AgentConfigSettings NewConfigSettings;
@@ -152,20 +153,24 @@ namespace TalreRix.AgentBLL
 
         /// <summary>
         /// Creates the collector lazily on first use and loads the corrupted revision info once;
-        /// later calls reuse it. There is no lock, so two threads calling it first at the same time
-        /// can each build one.
+        /// later calls reuse it. Creation is locked, so threads calling it first at the same time
+        /// share one collector.
         /// </summary>
         public LockedDbInfoCollector GetLockedDbInfoCollector()
         {
-            if (this._LockedDbInfoCollector == null)
+            lock (this._LockedDbInfoCollectorSyncRoot)
             {
-                IntegrityValidation.LockedDbInfoEnvironment workerEnv = new IntegrityValidation.LockedDbInfoEnvironment(this.Settings, this.CoreErrorManager);
-                this._LockedDbInfoCollector = new LockedDbInfoCollector(workerEnv);
+                if (this._LockedDbInfoCollector == null)
+                {
+                    IntegrityValidation.LockedDbInfoEnvironment workerEnv = new IntegrityValidation.LockedDbInfoEnvironment(this.Settings, this.CoreErrorManager);
+                    LockedDbInfoCollector collector = new LockedDbInfoCollector(workerEnv);
 
-                this._LockedDbInfoCollector.LoadInfoAboutCorruptedRevisions();
+                    collector.LoadInfoAboutCorruptedRevisions();
+                    this._LockedDbInfoCollector = collector;
+                }
+
+                return this._LockedDbInfoCollector;
             }
-            
-            return this._LockedDbInfoCollector;
         }
 
         /// <summary>
@@ -993,20 +998,26 @@ namespace TalreRix.AgentBLL
         /// </summary>
         public void CancelFilesUploading()
         {
-            this.FileSyncScanner.Stop();
-            this.FileSyncUploadWatcher.Stop();
-            this.FileSyncUploadWatcher.Abort(true);
+            if (this.FileSyncScanner != null)
+            {
+                this.FileSyncScanner.Stop();
+            }
+            if (this.FileSyncUploadWatcher != null)
+            {
+                this.FileSyncUploadWatcher.Stop();
+                this.FileSyncUploadWatcher.Abort(true);
+            }
 
             System.Threading.Thread.Sleep(100);
 
-            if (this.FileSyncScanner.IsActive)
+            if (this.FileSyncScanner != null && this.FileSyncScanner.IsActive)
             {
                 this.FileSyncScanner.Abort(true);
             }
 
             this.SettingsFU.FileSetFiles.Delete("1=1");
             this.SettingsFU.FileSetTasks.Delete("1=1");
-            if (this.FileSyncUploadWatcher.Uploader != null)
+            if (this.FileSyncUploadWatcher != null && this.FileSyncUploadWatcher.Uploader != null)
             {
                 this.FileSyncUploadWatcher.Uploader.StopUploadInUms();
             }
