@@ -849,12 +849,12 @@ namespace TalreRix.AgentBLL
             if (existsSchedule == null || existsSchedule.UploadLocationLinks == null)
                 return;
 
-            bool ftpWasConnected = (existsSchedule.UploadLocationLinks.FirstOrDefault((x) => x.StorageInfo.Type == UploadStorageType.Azure) != null);
+            bool ftpWasConnected = (existsSchedule.UploadLocationLinks.FirstOrDefault((x) => x.StorageInfo != null && x.StorageInfo.Type == UploadStorageType.Azure) != null);
             if (!ftpWasConnected)
                 return;
 
             bool linksWasRemoved = (newSchedule == null || newSchedule.UploadLocationLinks == null);
-            if (linksWasRemoved || newSchedule.UploadLocationLinks.FirstOrDefault((x) => x.StorageInfo.Type == UploadStorageType.Azure) == null)
+            if (linksWasRemoved || newSchedule.UploadLocationLinks.FirstOrDefault((x) => x.StorageInfo != null && x.StorageInfo.Type == UploadStorageType.Azure) == null)
             {
                 excludeDatabasebNames = existsSchedule.Databases.Select((x) => x.DatabaseName).ToArray();
             }
