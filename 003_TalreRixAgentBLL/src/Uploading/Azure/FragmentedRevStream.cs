@@ -63,6 +63,11 @@ namespace TalreRix.AgentBLL.Uploading.Azure
         private SectionUploadState _State;
 
         /// <summary>
+        /// Revision data size computed from the rewritten fragment table.
+        /// </summary>
+        private long _RevisionDataSize;
+
+        /// <summary>
         /// Order in which the upload stream emits sections; each state moves only to the next one.
         /// </summary>
         private enum SectionUploadState
@@ -177,6 +182,7 @@ namespace TalreRix.AgentBLL.Uploading.Azure
                 }
 
                 var revisionDataSize = CreateFragmentTable();
+                _RevisionDataSize = revisionDataSize;
                 // 24576 bytes are added to the revision data size for the metadata written around
                 // it, giving the total that progress is measured against.
                 var totalMetatDataSize = revisionDataSize + 24576;
@@ -211,7 +217,7 @@ namespace TalreRix.AgentBLL.Uploading.Azure
             {
                 // Rebuilt at the end with the final revision length so the trailing copy of the
                 // rev list is up to date.
-                _Buffer = GetRevListClone(_RevisionInDb.FileName, _RevHeader, _Revision.Length);
+                _Buffer = GetRevListClone(_RevisionInDb.FileName, _RevHeader, _RevisionDataSize);
 
                 _BufferLength = _Buffer.Length;
                 _BufferIndex = 0;
