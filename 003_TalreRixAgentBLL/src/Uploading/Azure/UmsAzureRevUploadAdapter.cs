@@ -208,7 +208,7 @@ namespace TalreRix.AgentBLL.Uploading.Azure
             // Only full backups carry a hash list and a fragment map inside the revision, so only
             // they are reduced; e.g. a size of 1000000 with aligned lengths 8192 and 4096 reports
             // 987712.
-            if (revHeader.RevBackupType == RevBackupType.Full)
+            if (revHeader != null && revHeader.RevBackupType == RevBackupType.Full)
             {
                 lRevisionSize -= revHeader.HashListBounds.AlignedLen;
                 lRevisionSize -= revHeader.FragmentMapBounds.AlignedLen;
