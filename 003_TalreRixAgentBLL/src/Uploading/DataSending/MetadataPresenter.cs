@@ -150,9 +150,9 @@ namespace TalreRix.AgentBLL.Uploading.DataSending
                 // length, e.g. index 3 with a 2 MB buffer starts at 6 MB. Resume applies only when
                 // the server's section matches this one.
                 var iChunkIndex = state.ChunkIndex < 0 ? 0 : state.ChunkIndex;
-                // The product is computed in int, so a large chunk index times the buffer length
-                // can overflow before it is assigned to Position.
-                var iStartPosition = iChunkIndex * buffer.Length;
+                // The product is computed in long, so a large chunk index times the buffer length
+                // stays in range before it is assigned to Position.
+                var iStartPosition = (long)iChunkIndex * buffer.Length;
 
                 _Stream.Position = iStartPosition;
                 // Seeking past the end is allowed by FileStream and does not throw, so the
