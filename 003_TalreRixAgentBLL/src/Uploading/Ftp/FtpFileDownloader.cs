@@ -144,21 +144,28 @@ namespace TalreRix.AgentBLL.Uploading.Ftp
             // attempt so that bytes from a failed attempt are not counted twice.
             var oldProgress = CurrentDownloadedSize;
 
-            // The whole file is fetched again until the body returns true without a WebException.
-            // Other exceptions propagate to the caller.
+            // The whole file is fetched again, after a pause, until the body returns true without
+            // a WebException or the task is canceled. Other exceptions propagate to the caller.
             while (true)
             {
+                if (State.Status == UniversalTaskStatus.Canceled)
+                {
+                    break;
+                }
                 CurrentDownloadedSize = oldProgress;
                 try
                 {
                     bool success = DownloadRevision_body(location, path, targetFilename, singleFile);
                     if (!success)
                     {
+                        Thread.Sleep(WaitTimeInMilliseconds);
                         continue;
                     }
                 }
-                catch (System.Net.WebException)
+                catch (System.Net.WebException ex)
                 {
+                    _ErrorManager.Log("FTP download failed, retrying: {0}", ex.Message);
+                    Thread.Sleep(WaitTimeInMilliseconds);
                     continue;
                 }
                 break;
