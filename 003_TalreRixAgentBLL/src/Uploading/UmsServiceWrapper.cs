@@ -146,14 +146,16 @@ namespace TalreRix.AgentBLL.Uploading
                     if (!string.IsNullOrEmpty(adapter.MessageForUser))
                         _ErrorManager.AddError(adapter.MessageForUser);
                 }
-                // RepoService is replaced only when all three URLs came back; otherwise it keeps
-                // its earlier value, which may be null, and callers check it before rolling back.
+                // RepoService is replaced only when all three URLs came back; otherwise it is
+                // cleared to null, and callers check it before rolling back.
                 if (!string.IsNullOrEmpty(_StorageWebServiceUrl)
                     && !string.IsNullOrEmpty(_StorageUploadUrl)
                     && !string.IsNullOrEmpty(_StorageHashlistDownloadUrl))
                 {
                     RepoService = _ServiceFactory.CreateRepositoryService(_StorageWebServiceUrl, _StorageUploadUrl, _StorageHashlistDownloadUrl, SessionKey);
                 }
+                else
+                    RepoService = null;
             }
             else
             {

@@ -346,10 +346,12 @@ namespace TalreRix.AgentBLL.Uploading
                     _ErrorManager.Sleep(TimeSpan.FromMinutes(result.MinutesToWait));
                 }
 
-                // RepoService is created only when both URLs were returned; otherwise it keeps its
-                // previous value, which may be null.
+                // RepoService is created only when both URLs were returned; otherwise it is
+                // cleared to null.
                 if (!String.IsNullOrEmpty(RepositoryServiceUrl) && !String.IsNullOrEmpty(RepositoryUploadUrl))
                     RepoService = ServiceFactory.CreateRepositoryService(RepositoryServiceUrl, RepositoryUploadUrl, _SessionKey);
+                else
+                    RepoService = null;
 
                 return result;
             }
