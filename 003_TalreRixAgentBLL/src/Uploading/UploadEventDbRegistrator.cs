@@ -53,6 +53,7 @@ namespace TalreRix.AgentBLL.Uploading
 
                 int attemptCount = _SettingsStorage.AttemptCount;
                 DateTime attemptDateTime = DateTime.UtcNow;
+                _FirstAttemptUpload = false;
                 for (int i = 0; i < attemptCount; i++)
                 {
                     _ErrorManager.Log("Starting upload to the Cloud Storage database {0} on the {1} server.\r\nRevision Id: {2} "
@@ -70,10 +71,9 @@ namespace TalreRix.AgentBLL.Uploading
                         return RevisionUploadStatus.Skipped;
                     }
 
-                    // The first attempt leaves the stored status untouched. Only retries mark the
-                    // revision InProgress, and only then is _FirstAttemptUpload recomputed.
-                    if (i != 0)
-                        MarkRevisionAsInProgress(revision);
+                    // Every attempt marks the revision InProgress; _FirstAttemptUpload stays set
+                    // once any attempt of this call starts from NotStarted.
+                    MarkRevisionAsInProgress(revision);
 
                     Uploader = _UploaderRegistry[locationType];
                     UploadStatusAndReason operationResult = Uploader.UploadRevision(revision);
@@ -214,9 +214,9 @@ namespace TalreRix.AgentBLL.Uploading
 
         private void MarkRevisionAsInProgress(LocalRevisionInfo revision)
         {
-            // Only a retry that starts from NotStarted counts as a first upload.
+            // An upload that starts from NotStarted counts as a first upload.
             // RegisterSuccessfulEvent uses this flag to decide whether to dismiss old errors.
-            _FirstAttemptUpload = revision.UploadLocation.UploadStatus == UploadStatus.NotStarted;
+            _FirstAttemptUpload |= revision.UploadLocation.UploadStatus == UploadStatus.NotStarted;
 
             revision.UploadLocation.UploadStatus = UploadStatus.InProgress;
             revision.UploadLocation.StartUploadTS = new DateTimeController(DateTime.Now);
