@@ -73,9 +73,9 @@ namespace TalreRix.AgentBLL.Uploading
 
             RevisionUploadStatus result;
             var skippedDatabases = new List<int>();
-            // Loops until storage has no candidate left: quota failures move on to another
-            // revision, successes keep the same database eligible while nothing is skipped, and
-            // any other outcome excludes that database for the rest of this call.
+            // Loops until storage has no candidate left: quota failures move on to a revision of
+            // another database, successes keep the same database eligible while nothing is skipped,
+            // and any other outcome excludes that database for the rest of this call.
             while (true)
             {
                 _ErrorManager.Log("GetRevisionForUpload-start");
@@ -89,7 +89,10 @@ namespace TalreRix.AgentBLL.Uploading
                 result = UploadRevision(revision);
                 // if quota exceeded, find another revision
                 if (result == RevisionUploadStatus.QuotaExceeded)
+                {
+                    skippedDatabases.Add(revision.DatabaseId);
                     continue;
+                }
 
                 // if file was uploaded correctly and nothing was skipped yet, find this database in the next iteration
                 if (result == RevisionUploadStatus.Ok)
