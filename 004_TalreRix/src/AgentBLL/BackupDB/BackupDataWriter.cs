@@ -160,7 +160,7 @@ namespace TalreRix.AgentBLL.BackupDB
 					if (!NeedProceed(data, size))
 					{
 						// duplicate page
-						SectionType = blockType;
+						if (blockType != BackupSectionType.LogAndMetadataEnd) SectionType = blockType;
 						return 0;
 					}
 					FragmentData bs = CreateFragmentData(data, size);
