@@ -84,7 +84,7 @@ namespace TalreRix.AgentBLL.BackupDB
             // The whole range [start_, end) must lie inside size; each retry moves the window
             // forward by one KB, so with a non-fixed position the marker is looked for at start,
             // start+1024, start+2048 and so on.
-            while (size > end)
+            while (size >= end)
             {
                 bool find = true;
                 for (int i = start_; i < end; i++)
