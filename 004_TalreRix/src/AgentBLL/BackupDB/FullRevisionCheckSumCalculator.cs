@@ -89,7 +89,7 @@ namespace TalreRix.AgentBLL.BackupDB
             {
                 StreamToOriginal = CreateCompressStream(StreamToOriginal, CompressOperation.Decompress);
             }
-            else if (isEncrypted)
+            else if ((storageOperations & ChainNode.Encrypt) > 0)
             {
                 StreamToEncrypted = CreateCompressStream(StreamToEncrypted, CompressOperation.Compress);
             }
@@ -106,6 +106,8 @@ namespace TalreRix.AgentBLL.BackupDB
             else if (isEncrypted)
             {
                 StreamToEncrypted = CreateCryptoStream(passPhrase, StreamToEncrypted, CryptoOperation.Encrypt);
+                if ((storageOperations & ChainNode.Compress) == 0)
+                    StreamToEncrypted = CreateCompressStream(StreamToEncrypted, CompressOperation.Compress);
             }
         }
 
