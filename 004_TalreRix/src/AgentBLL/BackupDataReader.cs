@@ -227,8 +227,9 @@ namespace TalreRix.AgentBLL
                 // cnt keeps the bytes copied from the previous buffer; the new copy starts at that
                 // offset and the two counts are summed.
                 int cnt = _ProcessedCount;
-                if (_ProcessedCount > 0 && _ProcessedCount < size)
-                    GetDataFromBuffer(buffer, _ProcessedCount, size - _ProcessedCount);
+                _ProcessedCount = 0;
+                if (cnt > 0 && cnt < size)
+                    GetDataFromBuffer(buffer, cnt, size - cnt);
                 else
                     GetDataFromBuffer(buffer, size);
                 _ProcessedCount += cnt;
