@@ -22,7 +22,7 @@ namespace TalreRix.SharedLocalBLL.Crypting
 
 		public CryptoManager(CryptoKey key) {
 			this.Key = key;
-			this._BufferSize = BUFFER_BASESIZE - (BUFFER_BASESIZE % this.BlockSize); // <= 128 Kb (кратно 16 [у AES block length = 128 bits = 16 bytes])
+			this._BufferSize = this.BlockSize > 0 ? BUFFER_BASESIZE - (BUFFER_BASESIZE % this.BlockSize) : BUFFER_BASESIZE; // <= 128 Kb (кратно 16 [у AES block length = 128 bits = 16 bytes])
 			this._ProcessedData = new byte[this._BufferSize];
 			this._ProcessedCount = 0;
 		}

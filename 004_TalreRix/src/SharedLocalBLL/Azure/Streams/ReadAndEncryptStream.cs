@@ -118,7 +118,7 @@ namespace TalreRix.SharedLocalBLL.Azure.Streams
             int WriteCount;
             if (!State.FinalBlock)
             {
-                overplus = _BufferDataOffset % _Cryptor.BlockSize;
+                overplus = _Cryptor.BlockSize > 0 ? _BufferDataOffset % _Cryptor.BlockSize : 0;
                 WriteCount = _BufferDataOffset - overplus;
             }
             else
