@@ -54,7 +54,8 @@ namespace TalreRix.SharedLocalBLL.Azure
             var buf = new byte[65536];
             using (var pathToBlob = new BinaryWriter(outputStream))
             {
-                using (var blobStream = StreamCreator.GetBinaryReader(blobName))
+                string fullFilename = !string.IsNullOrEmpty(Filename) ? Filename : (Folder != null ? Path.Combine(Folder, blobName) : blobName);
+                using (var blobStream = StreamCreator.GetBinaryReader(fullFilename))
                 {
                     while (true)
                     {
