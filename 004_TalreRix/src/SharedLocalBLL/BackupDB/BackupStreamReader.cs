@@ -101,7 +101,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB {
                         if(_ErrorManager.HasErrors) {
                                 return null;
                         }
-                        var buffer = new byte[size];
+                        var buffer = new byte[size + 16];
                         try {
                                 this.ProcessData(buffer, size, 0);
                         }
@@ -109,6 +109,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB {
                                 _ErrorManager.AddError(ex);
                                 Dispose();
                         }
+                        Array.Resize(ref buffer, size);
                         return buffer;
                 }
 
