@@ -159,7 +159,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB
         public static bool IsMatch(string filename, string template)
         {
             // The template becomes a regular expression: instance and db match any text (lazily),
-            // date parts match fixed digit counts, and %type matches full, log or diff.
+            // date parts match fixed digit counts, and %type matches full_delta, full, log or diff.
             string pattern = template;
             pattern = pattern.Replace(TEMPLATE_SQL_SERVER, ".*?");
             pattern = pattern.Replace(TEMPLATE_DB, ".*?");
@@ -168,7 +168,7 @@ namespace TalreRix.SharedLocalBLL.BackupDB
             pattern = pattern.Replace("%DD", "\\d{2}");
             pattern = pattern.Replace("%HH", "\\d{2}");
             pattern = pattern.Replace("%mm", "\\d{2}");
-            pattern = pattern.Replace(TEMPLATE_REV_TYPE, @"(full|log|diff)");
+            pattern = pattern.Replace(TEMPLATE_REV_TYPE, @"(full_delta|full|log|diff)");
 
             // No placeholder was present, so the template is a literal name and is compared
             // case-insensitively instead of as a regex.
