@@ -133,7 +133,10 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
                 int encryptedLen = _BaseStream.Read(_EncryptedData, 0, len);
                 if (encryptedLen <= 0)
                 {
-                    return 0;
+                    if (_DecryptedDataLen == 0)
+                    {
+                        return 0;
+                    }
                 }
                 else
                 {
@@ -155,18 +158,19 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
                     _DecryptedDataLen += decryptedLen;
                 }
             }
+            int readCount = Math.Min(count, _DecryptedDataLen);
             //копируем данные из _DecryptedData в buffer
-            Buffer.BlockCopy(_DecryptedData, 0, buffer, offset, count);
+            Buffer.BlockCopy(_DecryptedData, 0, buffer, offset, readCount);
 
             //сдвигаем данные в начало
-            if (_DecryptedDataLen - count > 0)
+            if (_DecryptedDataLen - readCount > 0)
             {
-                Buffer.BlockCopy(_DecryptedData, count, _DecryptedData, 0, _DecryptedDataLen - count);
+                Buffer.BlockCopy(_DecryptedData, readCount, _DecryptedData, 0, _DecryptedDataLen - readCount);
             }
             //уменьшаем счетчик данных
-            _DecryptedDataLen -= count;
+            _DecryptedDataLen -= readCount;
 
-            return count;
+            return readCount;
         }
 
         #endregion
