@@ -29,9 +29,15 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Streams
 
         public override void Write(byte[] buffer, int offset, int count)
         {
+            long readPosition = _MemoryStream.Position;
             _MemoryStream.Write(buffer, offset, count);
+            _MemoryStream.Position = readPosition;
 
-            _GZipStream.Read(_Buffer, 0, _Buffer.Length);
+            int read;
+            while ((read = _GZipStream.Read(_Buffer, 0, _Buffer.Length)) > 0)
+            {
+                _BaseStream.Write(_Buffer, 0, read);
+            }
         }
 
         public override void FlushData()
