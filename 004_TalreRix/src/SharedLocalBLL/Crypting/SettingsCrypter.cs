@@ -31,7 +31,7 @@ namespace TalreRix.SharedLocalBLL.Crypting
 
             if (encrypt)
             {
-                byte[] valueBytes = Encoding.ASCII.GetBytes(value);
+                byte[] valueBytes = Encoding.UTF8.GetBytes(value);
 
                 _CryptoManager.Encrypt(valueBytes, 0, valueBytes.Length, true);
 
@@ -49,11 +49,11 @@ namespace TalreRix.SharedLocalBLL.Crypting
                 byte[] decrData = new byte[_CryptoManager.ProcessedCount];
                 Buffer.BlockCopy(_CryptoManager.ProcessedData, 0, decrData, 0, decrData.Length);
 
-                return Encoding.ASCII.GetString(decrData);
+                return Encoding.UTF8.GetString(decrData);
             }
         }
 
-        private static readonly Regex Base64Regex = new Regex(@"([A-Za-z0-9+/]{4})*([A-Za-z0-9+/]{4}|[A-Za-z0-9+/]{3}=|[A-Za-z0-9+/]{2}==)");
+        private static readonly Regex Base64Regex = new Regex(@"^([A-Za-z0-9+/]{4})*([A-Za-z0-9+/]{4}|[A-Za-z0-9+/]{3}=|[A-Za-z0-9+/]{2}==)$");
 
         public static bool IsBase64(string value)
         {
