@@ -196,10 +196,10 @@ namespace TalreRix.SharedLocalBLL {
                 switch(OperationType) {
                     case SharedLocalBLL.OperationType.Backup:
                     case SharedLocalBLL.OperationType.BackupTransactionLog:
+                    case SharedLocalBLL.OperationType.BackupDifferential:
                         return string.Format("Backing up {0}.{1} to {2}...", Instance, Database, StorageFile);
                     default:
-                        // Only full and log backups have a text here; differential and restore
-                        // types throw.
+                        // Only backup types have a text here; restore types throw.
                         throw new NotSupportedException(OperationType.ToString());
                 }
             }
@@ -210,12 +210,14 @@ namespace TalreRix.SharedLocalBLL {
         }
 
         /// <summary>
-        /// Copy constructor. It does not copy _Overwrite, _CopyOnly, BackupSetId, the
+        /// Copy constructor. It does not copy BackupSetId, the
         /// previous-revision fields, SingleRevisionInFile or WantedStorageType, so copies fall back
         /// to their defaults.
         /// </summary>
         public ConfigurationBackup(ConfigurationBackup info) {
             _NeedUpload = info._NeedUpload;
+            _Overwrite = info._Overwrite;
+            _CopyOnly = info._CopyOnly;
             ChainNodes = info.ChainNodes;
             Database = info.Database;
             Instance = info.Instance;
