@@ -36,6 +36,7 @@ namespace TalreRix.SharedLocalBLL.DAL
 			KeepReplication = settings.KeepReplication;
             RestrictedUser = settings.RestrictedUser;
             DataFiles = BackupFileInfoForRestore.ConvertOrCopyArray(settings.DataFiles, string.Empty, string.Empty);
+            UseStopSettings = settings.UseStopSettings;
             StopAt = settings.StopAt;
             StopAtMark = settings.StopAtMark;
             StopBeforeMark = settings.StopBeforeMark;
