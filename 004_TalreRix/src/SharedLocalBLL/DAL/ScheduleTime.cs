@@ -342,11 +342,11 @@ namespace TalreRix.SharedLocalBLL.DAL
 					}
 					return prevTime;
 				case ScheduleType.Custom:
-					// Moves to the next allowed day but keeps the time of day, so an earlier
+					// Moves to the start of the next allowed day, so an earlier
 					// custom time on that day can still be picked.
 					if (!DayOfWeekUtils.IsThatDay(DaysOfWeek, curDate.DayOfWeek))
 					{
-						curDate = GoToNextDay(curDate);
+						curDate = GoToNextDay(curDate).Date;
 					}
 					CustomTimes.Sort();
 
