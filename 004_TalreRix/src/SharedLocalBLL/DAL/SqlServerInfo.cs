@@ -44,6 +44,7 @@ namespace TalreRix.SharedLocalBLL.DAL
 			Login = info.Login;
 			Password = info.Password;
 			DisplayName = info.DisplayName;
+			Status = info.Status;
 			ServerLoginsInfo = info.ServerLoginsInfo;
 		}
 
@@ -87,8 +88,8 @@ namespace TalreRix.SharedLocalBLL.DAL
 				Instance = Name,
 				Database = string.Empty,
 				OwnAuth = useLastLoginFromList ? ServerLoginsInfo.OwnAuth : WinAuth,
-				Login = (useLastLoginFromList && ServerLoginsInfo.LastLogins != null) ? ServerLoginsInfo.LastLogins[0].Login : Login,
-				Password = (useLastLoginFromList && ServerLoginsInfo.LastLogins != null) ? ServerLoginsInfo.LastLogins[0].Password : Password
+				Login = (useLastLoginFromList && ServerLoginsInfo.LastLogins != null && ServerLoginsInfo.LastLogins.Length > 0) ? ServerLoginsInfo.LastLogins[0].Login : Login,
+				Password = (useLastLoginFromList && ServerLoginsInfo.LastLogins != null && ServerLoginsInfo.LastLogins.Length > 0) ? ServerLoginsInfo.LastLogins[0].Password : Password
 			};
 		}
 	}
