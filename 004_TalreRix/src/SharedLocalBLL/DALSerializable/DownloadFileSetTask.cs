@@ -33,10 +33,20 @@ namespace TalreRix.SharedLocalBLL.DALSerializable
             string res = Path.GetDirectoryName(paths[0]);
 
             for (int i = 1; i < paths.Length; i++ )
-                while(!string.IsNullOrEmpty(res) && !paths[i].StartsWith(res, StringComparison.CurrentCultureIgnoreCase))
+                while(!string.IsNullOrEmpty(res) && !IsUnderFolder(paths[i], res))
                     res = System.IO.Path.GetDirectoryName(res);
 
             return res ?? string.Empty;
+        }
+
+        private static bool IsUnderFolder(string path, string folder)
+        {
+            if (!path.StartsWith(folder, StringComparison.CurrentCultureIgnoreCase))
+                return false;
+            if (path.Length == folder.Length || folder.EndsWith("\\") || folder.EndsWith("/"))
+                return true;
+            char next = path[folder.Length];
+            return next == '\\' || next == '/';
         }
 
         public string GetTargetPath(string sourcePath)
