@@ -91,6 +91,8 @@ namespace TalreRix.SharedLocalBLL.Downloading
 			{
 				string error = string.Format("GetRevisionInfoForRestore: {0}", getBlobsResult.FailReason);
 				_ErrorManager.AddError(error);
+				if (getBlobsResult.Type == ResultType.Successful)
+					return OperationResult.GetFailed(UmsFailReason.NotFound, 0);
 				return getBlobsResult;
 			}
 
@@ -260,6 +262,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
 					// On interruption every file collected so far is removed, including ones
 					// already on disk before this run.
 					DropFiles(rowFileNames_Guids);
+					return OperationResult.GetFailed(State.Status == UniversalTaskStatus.Cancelled ? UmsFailReason.UserBreak : UmsFailReason.Undefined, 0);
 				}
 				else if (NeedRename)
 				{
