@@ -23,7 +23,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
 		protected readonly int WaitTimeInMilliseconds = 1000;
 		protected readonly IProgressSaver ProgressSaver;
 		
-		protected readonly int TaskId;
+		protected int TaskId;
 
 		public abstract OperationResult DownloadRevision(DownloadTask task);
 
@@ -38,6 +38,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
 				false)
 		{
 			LogListener = logListener;
+			ProgressSaver = progressSaver;
 			State = new DownloadProgressState();
 		}
 

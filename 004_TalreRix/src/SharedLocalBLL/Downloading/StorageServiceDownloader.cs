@@ -96,6 +96,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
       State.Status = UniversalTaskStatus.InProgress;
 
       TargetPath = task.TargetPath;
+      TaskId = task.Id;
 
       string targetFolder;
       string targetZipFileName;
