@@ -188,6 +188,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
             // LocationId is set after construction, so the CurrentAction generated inside the
             // constructor was built while LocationId was still zero.
             task.LocationId = locationId;
+            task.CurrentAction = task.GenerateCurrentAction();
             return task;
         }
 
