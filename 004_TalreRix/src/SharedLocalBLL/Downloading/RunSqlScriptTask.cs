@@ -82,6 +82,37 @@ namespace TalreRix.SharedLocalBLL.Downloading
             return SqlScriptTaskType.Unknown;
         }
 
+        /// <summary>
+        /// Recovers the target database name from the script text produced by SqlScript.
+        /// Returns null when the name cannot be found.
+        /// </summary>
+        private static string GetDatabaseName(string sqlScript, SqlScriptTaskType scriptType)
+        {
+            int start;
+            int end;
+            switch (scriptType)
+            {
+                case SqlScriptTaskType.DropDb:
+                    start = sqlScript.IndexOf('[');
+                    end = sqlScript.LastIndexOf(']');
+                    if (start >= 0 && end > start)
+                    {
+                        return sqlScript.Substring(start + 1, end - start - 1).Replace("]]", "]");
+                    }
+                    break;
+                case SqlScriptTaskType.DbccCheckDb:
+                    start = sqlScript.IndexOf('\'');
+                    end = sqlScript.LastIndexOf('\'');
+                    if (start >= 0 && end > start)
+                    {
+                        return sqlScript.Substring(start + 1, end - start - 1).Replace("''", "'");
+                    }
+                    break;
+            }
+
+            return null;
+        }
+
         public RunSqlScriptTask(ConnectionSettings connectionSettings, SqlScriptTaskType scriptType)
         {
             Type = UniversalTaskType.RunSqlScript;
@@ -139,6 +170,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
 
             var script = XmlWorker.GetXmlString(doc, "/Action/SqlScript");
             ScriptType = GetSqlScriptTaskType(script);
+            DatabaseName = GetDatabaseName(script, ScriptType) ?? DatabaseName;
         }
     }
 }
