@@ -132,8 +132,8 @@ namespace TalreRix.SharedLocalBLL.Downloading
       string url = string.Format("{0}{1}", _DownloadInfo.RepositoryURL, _DownloadInfo.DownloadKey);
 
       State.Status = UniversalTaskStatus.InProgress;
-      // A WebException restarts the download, and DownloadFile resumes from the saved position.
-      // There is no retry limit.
+      // A WebException restarts the download after a wait, and DownloadFile resumes from the saved
+      // position. There is no retry limit, but a persistent HTTP error ends the download.
       while (true)
       {
         try
@@ -147,8 +147,19 @@ namespace TalreRix.SharedLocalBLL.Downloading
           if (downloadingCompleted)
             break;
         }
-        catch (WebException)
+        catch (WebException ex)
         {
+          var httpResponse = ex.Response as HttpWebResponse;
+          if (ex.Status == WebExceptionStatus.ProtocolError && httpResponse != null &&
+              (httpResponse.StatusCode == HttpStatusCode.NotFound || httpResponse.StatusCode == HttpStatusCode.Forbidden ||
+               httpResponse.StatusCode == HttpStatusCode.Unauthorized || httpResponse.StatusCode == HttpStatusCode.Gone))
+          {
+            string errorMessage = string.Format("Download failed with status {0}", httpResponse.StatusCode);
+            LogListener.Log(errorMessage);
+            _ErrorManager.AddError(errorMessage);
+            return OperationResult<DownloadListInfo>.GetFailed(UmsFailReason.BadServerResponse, WaitTimeInMilliseconds);
+          }
+          Thread.Sleep(WaitTimeInMilliseconds);
           continue;
         }
       }
