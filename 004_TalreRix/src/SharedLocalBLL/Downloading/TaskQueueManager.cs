@@ -70,6 +70,8 @@ namespace TalreRix.SharedLocalBLL.Downloading
         /// </summary>
         private List<QueuedTaskInfo> FlatTaskList;
 
+        private readonly object _CacheLock = new object();
+
         private List<QueuedTaskInfo> DownloadStates;
         private List<QueuedTaskInfo> RestoreStates;
         private readonly XmlTaskWorker _XmlWorker;
@@ -219,6 +221,12 @@ namespace TalreRix.SharedLocalBLL.Downloading
         {
             Thread th;
 
+            if (FindFreeThread() <= 0)
+            {
+                _WaitHandle.WaitOne(TimeSpan.FromSeconds((double)TimeoutInSec));
+                return;
+            }
+
             lock (Threads)
             {
                 int iThreadId = FindFreeThread();
@@ -229,7 +237,6 @@ namespace TalreRix.SharedLocalBLL.Downloading
                 // again.
                 if (iThreadId <= 0)
                 {
-                    _WaitHandle.WaitOne(TimeSpan.FromSeconds((double)TimeoutInSec));
                     return;
                 }
 
@@ -711,10 +718,28 @@ namespace TalreRix.SharedLocalBLL.Downloading
             if (status == UniversalTaskStatus.Cancelled)
             {
                 // With no downloader in the slot, cancel aborts the whole thread and waits for it
-                // to end. The slot is then cleared here without taking the Threads lock.
-                this.Threads[taskThreadId - 1].Abort();
-                this.Threads[taskThreadId - 1].Join();
-                this.Threads[taskThreadId - 1] = null;
+                // to end. The slot is then released under the Threads lock.
+                Thread th;
+                lock (Threads)
+                {
+                    th = this.Threads[taskThreadId - 1];
+                    if (th == null || FindDownloadThreadByFilename(task.TargetPath) != taskThreadId)
+                    {
+                        return;
+                    }
+                }
+
+                th.Abort();
+                th.Join();
+                lock (Threads)
+                {
+                    if (this.Threads[taskThreadId - 1] == th)
+                    {
+                        this.ReleaseThread(taskThreadId);
+                    }
+                }
+
+                this._WaitHandle.Set();
                 this.ChangeStatusBody(task, status, true);
             }
 
@@ -726,7 +751,10 @@ namespace TalreRix.SharedLocalBLL.Downloading
             this._QueueWorker.ChangeStatus(task, status, string.Empty, resetState);
             // This reloads only the download view. If the cache was already dropped, the status
             // update just below finds nothing and does nothing.
-            this.LoadFlatTaskList(UniversalTaskType.Download);
+            lock (this._CacheLock)
+            {
+                this.LoadFlatTaskList(UniversalTaskType.Download);
+            }
             this.UpdateTaskStateInCache(task.Id, status, -1m);
         }
 
@@ -857,19 +885,28 @@ namespace TalreRix.SharedLocalBLL.Downloading
         {
             // A type other than Download or RestoreDb loads only the flat list; these getters
             // exist for the two typed views only.
-            this.LoadFlatTaskList(UniversalTaskType.RestoreDb);
-            return this.RestoreStates.ToArray();
+            lock (this._CacheLock)
+            {
+                this.LoadFlatTaskList(UniversalTaskType.RestoreDb);
+                return this.RestoreStates.ToArray();
+            }
         }
 
         public QueuedTaskInfo[] GetDownloadRevisionStates()
         {
-            this.LoadFlatTaskList(UniversalTaskType.Download);
-            return this.DownloadStates.ToArray();
+            lock (this._CacheLock)
+            {
+                this.LoadFlatTaskList(UniversalTaskType.Download);
+                return this.DownloadStates.ToArray();
+            }
         }
 
         private void ChangeStatusInCache(BaseTask task)
         {
-            this.LoadFlatTaskList(task.Type);
+            lock (this._CacheLock)
+            {
+                this.LoadFlatTaskList(task.Type);
+            }
             QueuedTaskInfo cache = this.FindTaskInfo(task.Id);
             if (cache == null)
             {
@@ -895,20 +932,26 @@ namespace TalreRix.SharedLocalBLL.Downloading
 
         private void ResetTaskList()
         {
-            this.FlatTaskList = null;
-            this.DownloadStates = null;
-            this.RestoreStates = null;
+            lock (this._CacheLock)
+            {
+                this.FlatTaskList = null;
+                this.DownloadStates = null;
+                this.RestoreStates = null;
+            }
         }
 
         private QueuedTaskInfo FindTaskInfo(int taskId)
         {
-            if (FlatTaskList != null)
+            lock (this._CacheLock)
             {
-                foreach (QueuedTaskInfo info in this.FlatTaskList)
+                if (FlatTaskList != null)
                 {
-                    if (info.TaskId == taskId)
+                    foreach (QueuedTaskInfo info in this.FlatTaskList)
                     {
-                        return info;
+                        if (info.TaskId == taskId)
+                        {
+                            return info;
+                        }
                     }
                 }
             }
@@ -952,9 +995,12 @@ namespace TalreRix.SharedLocalBLL.Downloading
         /// </summary>
         public void DeleteTask(int rootTaskId)
         {
-            DeleteTaskFromCache(this.DownloadStates, rootTaskId, false);
-            DeleteTaskFromCache(this.RestoreStates, rootTaskId, false);
-            DeleteTaskFromCache(this.FlatTaskList, rootTaskId, false);
+            lock (this._CacheLock)
+            {
+                DeleteTaskFromCache(this.DownloadStates, rootTaskId, false);
+                DeleteTaskFromCache(this.RestoreStates, rootTaskId, false);
+                DeleteTaskFromCache(this.FlatTaskList, rootTaskId, false);
+            }
             this._QueueWorker.DeleteTask(rootTaskId);
         }
 
