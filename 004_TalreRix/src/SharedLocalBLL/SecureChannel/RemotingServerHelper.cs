@@ -30,7 +30,7 @@ namespace TalreRix.SharedLocalBLL.SecureChannel
            var sf = new SecureServerChannelSinkProvider(provider);
             sf.Next = new System.Runtime.Remoting.Channels.SoapServerFormatterSinkProvider
             {
-                TypeFilterLevel = TypeFilterLevel.Full
+                TypeFilterLevel = TypeFilterLevel.Low
             };
 
             var ch = ChannelServices.GetChannel(channelName);
