@@ -229,13 +229,14 @@ else
             string whereStatement = !string.IsNullOrEmpty(dbName) ? " and d.name = @DbName" : string.Empty;
 
             string commandText;
-            // The version 8 query ignores whereStatement, so GetDbProperties on such servers gets
-            // the first database in name order, not the requested one.
+            // The version 8 query also applies whereStatement, so GetDbProperties on such servers
+            // gets the requested database.
             if (Version.Major <= 8)
             {
                 // Version 8 has no filestream, recovery model column or encryption, so constants
                 // stand in and Model is an empty string.
-                commandText = @"
+                commandText =
+string.Format(@"
 select
 	d.name,
 	0 as HasFileStream,
@@ -245,10 +246,10 @@ select
 	convert(bit, 0) as IsEncrypted
 from master.dbo.sysaltfiles f
 inner join master.dbo.sysdatabases d on d.dbid = f.dbid
-where f.groupid <> 0 and d.name <> 'tempdb'
+where f.groupid <> 0 and d.name <> 'tempdb' {0}
 group by d.name
 order by d.name
-";
+", whereStatement);
 
             }
             else if (Version.Major == 9)
@@ -414,8 +415,8 @@ order by d.name
                 // CREATE LOGIN does not accept parameters for the name or password, so both are
                 // escaped and inlined.
                 commandtext = string.Format("CREATE LOGIN [{0}] WITH PASSWORD = '{1}'", EscapeIdentifier(login), EscapeLiteral(password));
-                // CHECK_POLICY=off is appended when enforcePolicy is true.
-                if (enforcePolicy)
+                // CHECK_POLICY=off is appended when enforcePolicy is false.
+                if (!enforcePolicy)
                 {
                     commandtext = commandtext + ", CHECK_POLICY=off";
                 }
