@@ -78,7 +78,10 @@ namespace TalreRix.SharedLocalBLL.Ums
 
 						if (socketException.ErrorCode == 10053) // Software caused connection abort
 							if (_WaitHere && _ServiceExceptionTimeout > 0)
+							{
 								_ErrorManager.Sleep(TimeSpan.FromMinutes(_ServiceExceptionTimeout));
+								continue;
+							}
 							else
 							{
 								result = UmsResultFactory.GetFail(UmsFailReason.NoWebServiceConnection, _ServiceExceptionTimeout);
