@@ -26,7 +26,7 @@ namespace TalreRix.SharedLocalBLL.UmsLight {
                 // With no resolver, external entities and DTDs in server-sent XML are not fetched.
                 doc.XmlResolver = null;
                 doc.LoadXml(xml);
-                var main = doc.FirstChild;
+                var main = doc.DocumentElement;
                 var code = XmlWorker.GetAttributeString(main, "opcode");
                 if (string.Compare(code, "setVariable", true) == 0) {
                     result = new SetInternalVariablesArgs();
