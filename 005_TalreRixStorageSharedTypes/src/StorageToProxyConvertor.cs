@@ -24,11 +24,17 @@ namespace TalreRix.StorageSharedTypes
                 {
                     // An enum value that is not defined in the target enum is replaced by 0, so
                     // the target gets its first-declared member instead of an undefined value.
+                    if (propertyInfoShare.PropertyType.IsEnum && propertyValue is Enum &&
+                        propertyValue.GetType() != propertyInfoShare.PropertyType)
+                    {
+                        propertyValue = Enum.ToObject(propertyInfoShare.PropertyType, propertyValue);
+                    }
+
                     if (propertyInfoShare.PropertyType.IsEnum &&
                         !Enum.IsDefined(propertyInfoShare.PropertyType, propertyValue))
                     {
                         // there is no value of this type in the enum, so select the first one
-                        propertyValue = 0;  
+                        propertyValue = Enum.ToObject(propertyInfoShare.PropertyType, 0);
                     }
 
                     // A source and target property of the same name but different types make
