@@ -533,7 +533,7 @@ namespace TalreRix.GuiTool.Forms
                 {
                     ExceptionResult exResult = ExceptionProcessing.GetFriendlyMessage(ex);
                     if (exResult.NeedSendReport)
-                        throw ex;
+                        TalreRix.GuiTool.Engine.ExceptionManager.TrySendReport(ex, false);
                     sError = exResult.Message;
                 }
 
@@ -622,7 +622,7 @@ namespace TalreRix.GuiTool.Forms
                 {
                     ExceptionResult exResult = ExceptionProcessing.GetFriendlyMessage(ex);
                     if(exResult.NeedSendReport)
-                        throw ex;
+                        TalreRix.GuiTool.Engine.ExceptionManager.TrySendReport(ex, false);
                     sError = exResult.Message;
                 }
 

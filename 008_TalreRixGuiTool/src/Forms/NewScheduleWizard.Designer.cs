@@ -660,7 +660,10 @@ namespace TalreRix.GuiTool.Forms
                         {
                             TalreRix.RepositoryBLL.Utils.ExceptionResult fr = TalreRix.RepositoryBLL.Utils.ExceptionProcessing.GetFriendlyMessage(ex);
                             if (fr.NeedSendReport)
-                                throw;
+                            {
+                                TalreRix.GuiTool.Engine.ExceptionManager.TrySendReport(ex, false);
+                                sPermissionError = ex.Message;
+                            }
                             else
                                 sPermissionError = ex.Message;
                         }
@@ -1334,7 +1337,11 @@ namespace TalreRix.GuiTool.Forms
             {
                 TalreRix.RepositoryBLL.Utils.ExceptionResult fr = TalreRix.RepositoryBLL.Utils.ExceptionProcessing.GetFriendlyMessage(ex);
                 if (fr.NeedSendReport)
-                    throw;
+                {
+                    TalreRix.GuiTool.Engine.ExceptionManager.TrySendReport(ex, false);
+                    logins = new string[0];
+                    return ex.Message;
+                }
 
                 logins = new string[0];
                 return fr.Message;

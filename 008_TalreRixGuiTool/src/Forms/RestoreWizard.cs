@@ -526,10 +526,9 @@ namespace TalreRix.GuiTool.Forms
                     ExceptionResult oResult = ExceptionProcessing.GetFriendlyMessage(ex);
                     if (oResult.NeedSendReport)
                     {
-                        // Rethrown on the worker thread, so it reaches process-wide
-                        // unhandled-exception handling instead of a message box. Exceptions other
-                        // than SqlException are not caught here at all.
-                        throw;
+                        // Reported, then shown like any other failure. Exceptions other than
+                        // SqlException are not caught here at all.
+                        ExceptionManager.TrySendReport(ex, false);
                     }
 
                     if (IsDisposed || !IsHandleCreated)
@@ -643,7 +642,7 @@ namespace TalreRix.GuiTool.Forms
                     ExceptionResult oResult = ExceptionProcessing.GetFriendlyMessage(ex);
                     if (oResult.NeedSendReport)
                     {
-                        throw;
+                        ExceptionManager.TrySendReport(ex, false);
                     }
                     sError = oResult.Message;
                 }

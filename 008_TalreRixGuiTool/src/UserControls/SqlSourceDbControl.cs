@@ -347,10 +347,9 @@ namespace TalreRix.GuiTool.UserControls
                         {
                             ExceptionResult oResult = ExceptionProcessing.GetFriendlyMessage(oEx);
 
-                            // Errors flagged for reporting are rethrown rather than shown to the
-                            // user.
+                            // Errors flagged for reporting are reported, then shown to the user.
                             if (oResult.NeedSendReport)
-                                throw oEx;
+                                TalreRix.GuiTool.Engine.ExceptionManager.TrySendReport(oEx, false);
 
                             if (ParentForm == null || ParentForm.IsDisposed || !ParentForm.IsHandleCreated)
                                 return;
