@@ -275,10 +275,21 @@ namespace TalreRix.GuiTool.Forms
 				// Invoke needs a live window handle, so the result is dropped if the form is
 				// already being disposed.
 				if (!base.Disposing && IsHandleCreated)
-					this.Invoke(new MethodInvoker(delegate
+				{
+					try
 					{
-						AfterRetriveEvents(oResult);
-					}));
+						this.Invoke(new MethodInvoker(delegate
+						{
+							AfterRetriveEvents(oResult);
+						}));
+					}
+					catch (ObjectDisposedException)
+					{
+					}
+					catch (InvalidOperationException)
+					{
+					}
+				}
 			});
 			// The splash stays up until AfterRetriveEvents deactivates it, on both the error and
 			// success paths.
