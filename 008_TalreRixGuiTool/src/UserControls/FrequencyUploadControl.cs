@@ -211,6 +211,10 @@ namespace TalreRix.GuiTool.UserControls
             radioAllRevisions.CheckedChanged += new EventHandler(radioMode_CheckedChanged);
             radioSelectedRevisions.CheckedChanged += new EventHandler(radioMode_CheckedChanged);
 
+            listAvailableRevisions.Enabled = true;
+            listUploadRevisions.Enabled = true;
+            ActivateButtons();
+
             foreach (TimeSpan time in times)
             {
                 if (schedule.UploadTimes.Contains(time))
