@@ -312,10 +312,10 @@ namespace TalreRix.GuiTool.UserControls.General
                 int y = ((_headerHeight - size.Height) / 2) + 1;
                 graphics.DrawString(_headerText, HeaderFont, _HeaderBrushText,
                     p, y);
-                // HeaderText2 uses the regular Font and starts at x equal to the measured width of
-                // HeaderText.
+                // HeaderText2 uses the regular Font and starts at x equal to the left offset of
+                // HeaderText plus its measured width.
                 graphics.DrawString(_headerText2, Font, _HeaderBrushText,
-                    size.Width, y);
+                    p + size.Width, y);
             }
         }
 
@@ -327,9 +327,11 @@ namespace TalreRix.GuiTool.UserControls.General
                 // header.
                 Point p = new Point(Width - _icon.Width - 2, ((int)_headerHeight - (int)_icon.Height) / 2);
                 // Drawing from a copy means MakeTransparent never alters the Image held in _icon.
-                Bitmap b = new Bitmap(_icon);
-                b.MakeTransparent(_iconTransparentColor);
-                graphics.DrawImage(b, p);
+                using (Bitmap b = new Bitmap(_icon))
+                {
+                    b.MakeTransparent(_iconTransparentColor);
+                    graphics.DrawImage(b, p);
+                }
             }
         }
 
