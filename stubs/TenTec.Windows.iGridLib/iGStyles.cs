@@ -328,6 +328,30 @@ namespace TenTec.Windows.iGridLib
 
     public delegate void iGCellClickEventHandler(object sender, iGCellClickEventArgs e);
 
+    public class iGAfterCommitEditEventArgs : EventArgs
+    {
+        private readonly int _RowIndex;
+        private readonly int _ColIndex;
+
+        internal iGAfterCommitEditEventArgs(int rowIndex, int colIndex)
+        {
+            _RowIndex = rowIndex;
+            _ColIndex = colIndex;
+        }
+
+        public int RowIndex
+        {
+            get { return _RowIndex; }
+        }
+
+        public int ColIndex
+        {
+            get { return _ColIndex; }
+        }
+    }
+
+    public delegate void iGAfterCommitEditEventHandler(object sender, iGAfterCommitEditEventArgs e);
+
     /// <summary>
     /// Asks for the text color of one row; Color starts as the grid's ForeColor.
     /// </summary>

@@ -194,6 +194,17 @@ namespace TalreRix.GuiTool.UserControls
         private void LinkHandlers()
         {
             gridFiles.CellClick += gridFiles_CellClick;
+            gridFiles.AfterCommitEdit += gridFiles_AfterCommitEdit;
+        }
+
+        private void gridFiles_AfterCommitEdit( object sender, iGAfterCommitEditEventArgs e )
+        {
+            var backupFileInfo = gridFiles.Rows[e.RowIndex].Tag as BackupFileInfo;
+            if( e.ColIndex != I_COL_NEW_FILENAME || backupFileInfo == null )
+            {
+                return;
+            }
+            backupFileInfo.PhysicalName = (string)gridFiles.Rows[e.RowIndex].Cells[I_COL_NEW_FILENAME].Value;
         }
 
         #endregion
