@@ -273,6 +273,7 @@ namespace TalreRix.GuiTool.UserControls
             radioWin.CheckedChanged += radioConnectionMode_CheckedChanged;
             radioSql.CheckedChanged += radioConnectionMode_CheckedChanged;
             comboInstance.SelectedIndexChanged += comboInstances_SelectedIndexChanged;
+            comboInstance.TextChanged += comboInstances_SelectedIndexChanged;
             comboDbs.DropDown += comboDbs_DropDown;
         }
 
@@ -338,7 +339,8 @@ namespace TalreRix.GuiTool.UserControls
                                 new MethodInvoker(
                                     () =>
                                     {
-                                        OnSuccess(databases);
+                                        if (instance == InstanceName)
+                                            OnSuccess(databases);
                                     }
                                 )
                              );
