@@ -54,7 +54,7 @@ namespace TalreRix.GuiTool.Utils
 
             int temp = strings.Length - 1;
 
-            while (firstLength + lastLength + 5 < length)
+            while (firstLength + lastLength + 5 <= length)
             {
                 lastLength += strings[--temp].Length + 1;
             }
@@ -78,7 +78,7 @@ namespace TalreRix.GuiTool.Utils
 
             int i;
             double result = dataSize;
-            for (i = 0; (int)(dataSize / 1024) > 0; i++, dataSize /= 1024)
+            for (i = 0; dataSize / 1024 > 0 && i < file_size.Length - 1; i++, dataSize /= 1024)
             {
                 result = ((double)dataSize / 1024);
             }

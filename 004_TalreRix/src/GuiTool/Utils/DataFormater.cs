@@ -53,7 +53,7 @@ namespace TalreRix.GuiTool.Utils
             // Pulls trailing nodes in until the limit is reached, so the result may overshoot
             // length by one node. Example: "C:\a\bb\ccc\file.txt" with length 15 gives
             // "C:\...\ccc\file.txt".
-            while ((startNodeLength + endNodeLength) + 5 < length)
+            while ((startNodeLength + endNodeLength) + 5 <= length)
                 endNodeLength = endNodeLength + nodes[--lastNode].Length + 1;            
             string resStr = nodes[0] + separator + "..."; 
             for (int indexNode = lastNode + 1; indexNode < nodes.Length; indexNode++)
