@@ -55,8 +55,8 @@ namespace TalreRix.GuiTool.Utils
                 POINT point = new POINT();
                 // LParam packs screen coordinates as signed 16-bit values; the short cast keeps
                 // negative positions on monitors left of or above the primary one.
-                point.x = unchecked((short)((int)m.LParam & 0xFFFF));
-                point.y = unchecked((short)(((int)m.LParam & 0xFFFF0000) >> 0x10));
+                point.x = unchecked((short)((long)m.LParam & 0xFFFF));
+                point.y = unchecked((short)(((long)m.LParam & 0xFFFF0000) >> 0x10));
 
                 try
                 {
