@@ -108,10 +108,10 @@ namespace TalreRix.GuiTool.Utils
 
             // Both missing (-1) and maximized (0) return false, so the caller can place the form
             // itself.
-            if (value <= 0)
+            if (value == -1 || value == 0)
                 return false;
 
-            int left = value & 0xFFFF;
+            int left = unchecked((short)(value & 0xFFFF));
             int top = value >> 16;
             form.Location = new System.Drawing.Point(left, top);
 
@@ -129,7 +129,7 @@ namespace TalreRix.GuiTool.Utils
             if (form.WindowState == FormWindowState.Maximized)
                 value = 0;
             else
-                value = form.Left + (form.Top << 16);
+                value = (form.Left & 0xFFFF) | (form.Top << 16);
 
             SaveValue(name, value, Locations);
         }
