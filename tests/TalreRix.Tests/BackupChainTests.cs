@@ -68,8 +68,13 @@ namespace TalreRix.Tests
 
 		private static byte[] Read(string file, string passPhrase, IErrorManager errorManager)
 		{
+			return Read(file, passPhrase, errorManager, 65536);
+		}
+
+		private static byte[] Read(string file, string passPhrase, IErrorManager errorManager, int bufferSize)
+		{
 			var result = new MemoryStream();
-			var buffer = new byte[65536];
+			var buffer = new byte[bufferSize];
 			using (var reader = BackupDataReaderFactory.GetReader(1, file, errorManager, passPhrase, false))
 			{
 				reader.StartProcess();
@@ -101,6 +106,8 @@ namespace TalreRix.Tests
 			var errorManager = new ErrorManager();
 			Assert.Equal(Concat(blocks), Read(plain, string.Empty, errorManager));
 			Assert.Equal(Concat(blocks), Read(packed, "secret", errorManager));
+			// a buffer that ends inside a fragment gives the same bytes
+			Assert.Equal(Concat(blocks), Read(plain, string.Empty, errorManager, 40000));
 			Assert.False(errorManager.HasErrors);
 			Assert.True(new FileInfo(packed).Length < new FileInfo(plain).Length);
 		}

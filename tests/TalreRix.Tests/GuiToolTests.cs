@@ -95,6 +95,10 @@ namespace TalreRix.Tests
 				}
 				Assert.Contains("Ledger", databases.Items.Cast<string>());
 				Assert.Contains("master", databases.Items.Cast<string>());
+
+				// a server name typed in drops the other server's databases
+				Field<System.Windows.Forms.ComboBox>(control, "comboInstance").Text = "OtherServer";
+				Assert.Empty(databases.Items);
 			}
 		}
 
@@ -135,6 +139,17 @@ namespace TalreRix.Tests
 			var many = Enumerable.Range(1, 4).Select(i => new DatabaseInfo { Name = "Db" + i }).ToArray();
 			string four = DataFormater.GetHTMLFormatScheduleInfo(schedule, many);
 			Assert.Contains("padding-left:35px;'><nobr>Db1</nobr>, <nobr>Db2</nobr>, <nobr>Db3</nobr>, <nobr>Db4</nobr> </div>are backed up 2 times a day", four);
+		}
+
+		[Fact]
+		public void TheRunsToUploadCanBePickedWhenThePlanDoesNotTakeThemAll()
+		{
+			using (var control = new FrequencyUploadControl())
+			{
+				control.Init(new ScheduleTime { Type = ScheduleTime.ScheduleType.Custom, CustomTimes = { TimeSpan.FromHours(1), TimeSpan.FromHours(13) } }, null);
+				Assert.True(Field<System.Windows.Forms.ListBox>(control, "listAvailableRevisions").Enabled);
+				Assert.True(Field<System.Windows.Forms.ListBox>(control, "listUploadRevisions").Enabled);
+			}
 		}
 
 		[Fact]

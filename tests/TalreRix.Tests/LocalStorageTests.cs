@@ -29,6 +29,26 @@ namespace TalreRix.Tests
 			Directory.Delete(_Folder, true);
 		}
 
+		private ScheduleInfo NewSchedule(string name, int serverId)
+		{
+			return new ScheduleInfo
+			{
+				Name = name,
+				InstanceId = serverId,
+				BackupType = RevBackupType.Full,
+				BackupRootPath = _Folder,
+				BackupLogin = string.Empty,
+				BackupPwd = string.Empty,
+				BackupFileTemplate = "{0}",
+				CryptoProvider = string.Empty,
+				PassPhrase = string.Empty,
+				Schedule = new ScheduleTime { Type = ScheduleTime.ScheduleType.Daily, Time = TimeSpan.FromHours(2) }.ToXml(),
+				StartDate = DateTime.Today,
+				Status = CommonStatus.Enabled,
+				CryptoAlgorithmId = 1
+			};
+		}
+
 		[Fact]
 		public void ASqlServerAndItsBackupScheduleAreKeptInANewSettingsStorage()
 		{
@@ -40,32 +60,26 @@ namespace TalreRix.Tests
 				storage.SqlServers.AddSqlServer(new SqlServerInfo { Name = "HOST\\SQL01", DisplayName = "SQL01", WinAuth = true });
 				serverId = storage.SqlServers.SelectAllSqlServers(false).Single().Id;
 
-				var schedule = new ScheduleInfo
-				{
-					Name = "Nightly",
-					InstanceId = serverId,
-					BackupType = RevBackupType.Full,
-					BackupRootPath = _Folder,
-					BackupLogin = string.Empty,
-					BackupPwd = string.Empty,
-					BackupFileTemplate = "{0}",
-					CryptoProvider = string.Empty,
-					PassPhrase = string.Empty,
-					Schedule = new ScheduleTime { Type = ScheduleTime.ScheduleType.Daily, Time = TimeSpan.FromHours(2) }.ToXml(),
-					StartDate = DateTime.Today,
-					Status = CommonStatus.Enabled
-				};
-				storage.Schedules.Apply(new ScheduleGroup(0, new[] { schedule }, new[] { new DatabaseToScheduleInfo { DatabaseName = "Sales", SqlServerId = serverId } }), false, false);
+				ScheduleGroup nightly = storage.Schedules.Apply(new ScheduleGroup(0, new[] { NewSchedule("Nightly", serverId) }, new[] { new DatabaseToScheduleInfo { DatabaseName = "Sales", SqlServerId = serverId } }), false, false);
+				// a second schedule for the same database
+				storage.Schedules.Apply(new ScheduleGroup(0, new[] { NewSchedule("Weekly", serverId) }, new[] { new DatabaseToScheduleInfo { DatabaseId = nightly.Databases[0].DatabaseId, DatabaseName = "Sales", SqlServerId = serverId } }), false, false);
+
+				// a changed encryption algorithm is kept
+				nightly = storage.Schedules.SelectScheduleGroups(serverId, false).Single(g => g.Schedules[0].Name == "Nightly");
+				nightly.Schedules[0].CryptoAlgorithmId = 2;
+				storage.Schedules.Apply(nightly, false, false);
 			}
 
 			using (var storage = new SettingsStorage(file))
 			{
 				SqlServerInfo server = storage.SqlServers.GetSqlServerWithId(serverId);
 				Assert.Equal("SQL01", server.DisplayName);
-				ScheduleGroup group = storage.Schedules.SelectScheduleGroups(serverId, false).Single();
-				Assert.Equal("Nightly", group.Schedules.Single().Name);
+				ScheduleGroup group = storage.Schedules.SelectScheduleGroups(serverId, false).Single(g => g.Schedules[0].Name == "Nightly");
 				Assert.Equal(TimeSpan.FromHours(2), group.Schedules.Single().ToScheduleTime().Time);
+				Assert.Equal(2, group.Schedules.Single().CryptoAlgorithmId);
 				Assert.Equal("Sales", group.Databases.Single().DatabaseName);
+				// the database is listed once, whatever the number of its schedules
+				Assert.Equal("Sales", storage.Databases.SelectAll().Single().Name);
 			}
 		}
 

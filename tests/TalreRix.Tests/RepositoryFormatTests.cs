@@ -175,6 +175,38 @@ namespace TalreRix.Tests
 			}
 		}
 
+		[Fact]
+		public void AnOlderRevisionsMapLeavesOutLaterChainsAndDuplicatesAreFoundInTheirOwnSection()
+		{
+			// the replay for revision 1 stops at revision 2's chain without applying it
+			var mapCreator = new FragmentMapCreator();
+			mapCreator.GetFragmentIds(new List<Chain>
+			{
+				new Chain { SectionID = 2, RevisionID = 1, Operation = DeltaOperation.Insert, OFID = 1, SFID = 1, Length = 2 },
+				new Chain { SectionID = 2, RevisionID = 2, Operation = DeltaOperation.Insert, OFID = 3, SFID = 3, Length = 1 }
+			}, 1);
+			Assert.Equal(2, mapCreator.MapSizes[1]);
+
+			// the same page in two sections is found in the section asked for, also in section 0
+			byte[] hash = new HashCalculator().ComputeHash(Fragment(1));
+			var keeper = new HashSetKeeper();
+			keeper.AddHash(0, 1, hash);
+			keeper.AddHash(1, 1, hash);
+			keeper.AddHash(1, 2, hash);
+			keeper.AddHash(2, 5, hash);
+			keeper.AddHash(2, 6, hash);
+			keeper.SortHashes();
+			Assert.Equal(1, keeper.GetFragmentID2(0, hash));
+			Assert.Equal(5, keeper.GetFragmentID2(2, hash));
+
+			// a block's hash taken out of a total leaves the hash of the others
+			byte[] other = new HashCalculator().ComputeHash(Fragment(2));
+			var total = new HashCalculator();
+			total.SetHash(total.XORHashes((byte[])hash.Clone(), other));
+			total.SubtractHash(other);
+			Assert.Equal(hash, total.GetHash());
+		}
+
 		private static int IndexOf(byte[] content, byte[] part)
 		{
 			for (int i = 0; i + part.Length <= content.Length; i++)

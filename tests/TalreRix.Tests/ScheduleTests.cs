@@ -94,6 +94,9 @@ namespace TalreRix.Tests
 			var custom = new ScheduleTime { Type = ScheduleTime.ScheduleType.Custom, CustomTimes = { TimeSpan.FromHours(18), TimeSpan.FromHours(6) } };
 			Assert.Equal(new DateTime(2026, 12, 11, 18, 0, 0), Next(friday, false, Schedule(RevBackupType.Full, custom)));
 			Assert.Equal(new DateTime(2026, 12, 12, 6, 0, 0), Next(friday.Date.AddHours(19), false, Schedule(RevBackupType.Full, custom)));
+			// on the next allowed day the first time of the day comes first
+			custom.DaysOfWeek = DayOfWeekUtils.DayOfWeekToByte(DayOfWeek.Monday);
+			Assert.Equal(new DateTime(2026, 12, 14, 6, 0, 0), Next(friday, false, Schedule(RevBackupType.Full, custom)));
 
 			// a log schedule runs between the full ones, unless a full backup is due
 			var hourly = new ScheduleTime { Type = ScheduleTime.ScheduleType.Periodically, Time = TimeSpan.Zero, Step = TimeSpan.FromHours(1) };

@@ -159,6 +159,9 @@ namespace TalreRix.Tests
 			Assert.Equal(set.Revision.Id, blob.Id);
 			adapter.AfterRevDownload(task.Id, revision.RevisionId, RestoredRevisionDownloadStatus.Interrupted);
 			Assert.Equal(RestoredRevisionDownloadStatus.Interrupted, adapter.GetRevision(task.Id, revision.RevisionId).DownloadStatus);
+			// a failed restore is taken again
+			adapter.AfterRestoreCompleted(set.Rev2Db, RestoredRevisionStatus.Failed);
+			Assert.False(adapter.RevisionWasRestored(set.TargetDb.Id, revision.RevisionId));
 			adapter.RemoveTask(task.Id);
 		}
 	}

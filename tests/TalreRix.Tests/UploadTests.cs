@@ -110,7 +110,10 @@ namespace TalreRix.Tests
 				LocalRevisionInfo second = revisions[1];
 				string secondPath = Path.Combine(ftp.Folder, "backups", "Goods_2_full.trx");
 				string downloaded = Path.Combine(server.Folder, "down", "Goods.trx");
-				DownloadAndRestore(server, DownloadTask.CreateFtpTask(location.Id, SqlServerRunner.Instance, "Goods", second.Guid, RevBackupType.Full, second.StartCreateTS.Utc, downloaded, RevRetrievingMode.OnlyCurrent), "Goods", "Goods3");
+				DownloadTask download = DownloadTask.CreateFtpTask(location.Id, SqlServerRunner.Instance, "Goods", second.Guid, RevBackupType.Full, second.StartCreateTS.Utc, downloaded, RevRetrievingMode.OnlyCurrent);
+				// the action the queue stores names the location
+				Assert.Equal(location.Id, new DownloadTask(download.CurrentAction).LocationId);
+				DownloadAndRestore(server, download, "Goods", "Goods3");
 				Assert.Equal(File.ReadAllBytes(secondPath), File.ReadAllBytes(downloaded));
 				Assert.Equal(files[0], File.ReadAllBytes(server.Data("Goods3.mdf")));
 			}
@@ -201,6 +204,8 @@ namespace TalreRix.Tests
 				random.NextBytes(content);
 			File.WriteAllBytes(Path.Combine(source, "a.bin"), contents[0]);
 			File.WriteAllBytes(Path.Combine(source, "docs", "b.txt"), contents[1]);
+			// a folder whose name starts with another's is not under it
+			Assert.Equal(folder, DownloadFileSetTask.GetCommonAncestor(new[] { Path.Combine(source, "a.bin"), source + "2" }));
 			try
 			{
 				using (_Agent.Activate(PaidQuotas))
