@@ -24,7 +24,7 @@ namespace TalreRix.AgentBLL.BackupDB.Adapters
         /// <summary>
         /// Соединение БД.
         /// </summary>
-        protected SqlConnection _Сonnection;
+        protected SqlConnection _Connection;
 
         #endregion
 
@@ -78,10 +78,10 @@ namespace TalreRix.AgentBLL.BackupDB.Adapters
         public bool Open(ConfigurationBackup configuration)
         {
             string connectionString = this.GetConnectionString(configuration);
-            _Сonnection = new SqlConnection(connectionString);
+            _Connection = new SqlConnection(connectionString);
             try
             {
-                _Сonnection.Open();
+                _Connection.Open();
                 // Only backup operations check for a running BACKUP of the same kind; a hit
                 // reports another app and stops before file lookup.
                 if (configuration.IsBackupOperation)
@@ -105,7 +105,7 @@ namespace TalreRix.AgentBLL.BackupDB.Adapters
                 return false;
             }
 
-            return (_Сonnection.State == ConnectionState.Open);
+            return (_Connection.State == ConnectionState.Open);
         }
         /// <summary>
         /// Return all database file.
@@ -124,7 +124,7 @@ inner join master.sys.databases d on d.database_id = f.database_id
 where
 	d.name = @DbName
 ";
-            using (SqlCommand cmd = new SqlCommand(cmdText, _Сonnection))
+            using (SqlCommand cmd = new SqlCommand(cmdText, _Connection))
             {
                 cmd.Parameters.AddWithValue("@DbName", dbName);
                 using (SqlDataReader reader = cmd.ExecuteReader())
@@ -194,7 +194,7 @@ where
 SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED 
 SELECT 0 FROM sys.dm_exec_requests AS er 
 WHERE er.[command] = @Command and DB_NAME(er.[database_id]) = @DbName";
-            using (var command = _Сonnection.CreateCommand())
+            using (var command = _Connection.CreateCommand())
             {
                 command.CommandText = q;
                 command.Parameters.AddWithValue("@DbName", dbName);
@@ -258,25 +258,25 @@ WHERE er.[command] = @Command and DB_NAME(er.[database_id]) = @DbName";
             switch (config.OperationType)
             {
                 case OperationType.Backup:
-                    SqlExecuter = new BackupSqlExecuter(_Сonnection, cryptoOptions, transferInfo, _ErrorManager, config, dbFiles);
+                    SqlExecuter = new BackupSqlExecuter(_Connection, cryptoOptions, transferInfo, _ErrorManager, config, dbFiles);
                     break;
                 case OperationType.BackupTransactionLog:
-                    SqlExecuter = new BackupLogSqlExecuter(_Сonnection, cryptoOptions, transferInfo, _ErrorManager, config, dbFiles);
+                    SqlExecuter = new BackupLogSqlExecuter(_Connection, cryptoOptions, transferInfo, _ErrorManager, config, dbFiles);
                     break;
                 case OperationType.BackupDifferential:
-                    SqlExecuter = new BackupDiffSqlExecutor(_Сonnection,cryptoOptions, transferInfo, _ErrorManager, config, dbFiles);
+                    SqlExecuter = new BackupDiffSqlExecutor(_Connection,cryptoOptions, transferInfo, _ErrorManager, config, dbFiles);
                     break;
                 case OperationType.Restore:
-                    SqlExecuter = new RestoreSqlExecuter(_Сonnection, GetRestoreSettings(config), transferInfo, _ErrorManager);
+                    SqlExecuter = new RestoreSqlExecuter(_Connection, GetRestoreSettings(config), transferInfo, _ErrorManager);
                     break;
                 case OperationType.RestoreDifferential:
-                    SqlExecuter = new RestoreDiffSqlExecuter(_Сonnection, GetRestoreSettings(config), _ErrorManager);
+                    SqlExecuter = new RestoreDiffSqlExecuter(_Connection, GetRestoreSettings(config), _ErrorManager);
                     break;
                 case OperationType.RestoreTransactionLog:
-                    SqlExecuter = new RestoreLogSqlExecuter(_Сonnection, GetRestoreSettings(config), _ErrorManager);
+                    SqlExecuter = new RestoreLogSqlExecuter(_Connection, GetRestoreSettings(config), _ErrorManager);
                     break;
                 case OperationType.RestoreFileListOnly:
-                    SqlExecuter = new RestoreFileListExecuter(_Сonnection, transferInfo, _ErrorManager);
+                    SqlExecuter = new RestoreFileListExecuter(_Connection, transferInfo, _ErrorManager);
                     break;
                 default:
                     throw new NotSupportedException(config.OperationType.ToString());
@@ -313,7 +313,7 @@ WHERE er.[command] = @Command and DB_NAME(er.[database_id]) = @DbName";
         /// <param name="disposing"></param>
         private void Dispose(bool disposing)
         {
-            MemoryWorker.Dispose(ref _Сonnection);
+            MemoryWorker.Dispose(ref _Connection);
         }
         #endregion
 
@@ -331,7 +331,7 @@ WHERE er.[command] = @Command and DB_NAME(er.[database_id]) = @DbName";
         /// </summary>
         private void GetAllDatabases()
         {
-            SqlCommand cmd = new SqlCommand("select name from sys.databases", _Сonnection);
+            SqlCommand cmd = new SqlCommand("select name from sys.databases", _Connection);
             using (SqlDataReader reader = cmd.ExecuteReader())
             {
                 if (reader != null)
