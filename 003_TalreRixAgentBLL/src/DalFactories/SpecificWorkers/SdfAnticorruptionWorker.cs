@@ -81,29 +81,29 @@ namespace TalreRix.AgentBLL.DalFactories.SpecificWorkers
         /// </summary>
         public List<LocalRevisionInfo> GetCorruptedRevisionsForDeletion()
         {
-            Dictionary<string, object> argumets = new Dictionary<string, object>();
-            argumets.Add("r.Online", 1);
-            argumets.Add("ValidationStatus", (byte)3);
-            List<LocalRevisionInfo> CorruptedRevisions = this._Repository.Select(0, JoinType.Left, argumets, "ORDER BY [StartCreateTS]");
-            List<LocalRevisionInfo> aftervalidate = null;
-            foreach (LocalRevisionInfo business in CorruptedRevisions) {
+            Dictionary<string, object> arguments = new Dictionary<string, object>();
+            arguments.Add("r.Online", 1);
+            arguments.Add("ValidationStatus", (byte)3);
+            List<LocalRevisionInfo> CorruptedRevisions = this._Repository.Select(0, JoinType.Left, arguments, "ORDER BY [StartCreateTS]");
+            List<LocalRevisionInfo> revisionsToDelete = null;
+            foreach (LocalRevisionInfo revision in CorruptedRevisions) {
                 // Backups without a start time are skipped, since the offline marking filters by
                 // that time.
-                if (!business.StartCreateTS.IsNull) {
-                    if (aftervalidate == null)
-                        aftervalidate = new List<LocalRevisionInfo>();
-                    bool chekcudv = false;
-                    foreach (LocalRevisionInfo dimp in aftervalidate) {
-                        if (dimp.Instance == business.Instance && dimp.Database == business.Database) {
-                            chekcudv = true;
+                if (!revision.StartCreateTS.IsNull) {
+                    if (revisionsToDelete == null)
+                        revisionsToDelete = new List<LocalRevisionInfo>();
+                    bool alreadyListed = false;
+                    foreach (LocalRevisionInfo listed in revisionsToDelete) {
+                        if (listed.Instance == revision.Instance && listed.Database == revision.Database) {
+                            alreadyListed = true;
                             break;
                         }
                     }
-                    if (!chekcudv)
-                        aftervalidate.Add(business);
+                    if (!alreadyListed)
+                        revisionsToDelete.Add(revision);
                 }
             }
-            return aftervalidate;
+            return revisionsToDelete;
         }
     }
 }
