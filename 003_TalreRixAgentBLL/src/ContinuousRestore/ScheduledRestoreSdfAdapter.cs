@@ -524,7 +524,7 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                                    //которые имеют статус Failed
                                    //и не имеют ни одной записи с 
                                    //RestoredRevisionStatus=InProgress или Success
-                                   var foo = (from rev in Context.SchRestore_Revisions
+                                   var failedRevisions = (from rev in Context.SchRestore_Revisions
                                               where rev.TaskId == taskId && 
                                               (
                                               rev.DownloadStatus == RestoredRevisionDownloadStatus.Failed
@@ -547,13 +547,13 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                                    // Collects link rows of those revisions whose Id equals 1.
                                    // Those rows are deleted below, and every other link row is set
                                    // to Failed.
-                                   var badIdList = (from rev in foo
+                                   var badIdList = (from rev in failedRevisions
                                                     from rev2targetdb in rev.SchRestore_Rev2TargetDbs
                                                     where rev2targetdb.Id==1
                                                     select rev2targetdb.Id).ToList();
                                        
                                    (from revision in Context.SchRestore_Revisions
-                                    where foo.Contains(revision)
+                                    where failedRevisions.Contains(revision)
                                     select revision).ToList().ForEach(
                                         (x) =>
                                         {
@@ -908,15 +908,15 @@ namespace TalreRix.AgentBLL.ContinuousRestore
                     where Context.SchRestore_Rev2TargetDbs.Any(rev2db => rev2db.RevisionId == rev.Id && rev2db.TargetDatabaseId == targetDatabaseId) &&
                      rev.Guid == revisionId
                     select rev;
-                var foo=query.ToList().Select(Mapper.RevisionToClientRevision).ToArray();
-                result = new TalreRix.SharedLocalBLL.DAL.RestoringLogInfo[foo.Length];
+                var clientRevisions=query.ToList().Select(Mapper.RevisionToClientRevision).ToArray();
+                result = new TalreRix.SharedLocalBLL.DAL.RestoringLogInfo[clientRevisions.Length];
                 for (int i=0; i < result.Length;++i)
                 {
                     result[i] = new TalreRix.SharedLocalBLL.DAL.RestoringLogInfo();
-                    result[i].revision = foo[i];
+                    result[i].revision = clientRevisions[i];
                     // SingleOrDefault throws if a target holds two link rows for the same
                     // revision.
-                    result[i].Rev2targetdb =  Context.SchRestore_Rev2TargetDbs.Where(x => x.TargetDatabaseId == targetDatabaseId && x.RevisionId==foo[i].Id).Select(Mapper.Rev2TargetDbToClientRestoreInfo).WithDbList(Context.SchRestore_TargetDatabases,Mapper.TargetDbToClientRestoreInfo).SingleOrDefault();
+                    result[i].Rev2targetdb =  Context.SchRestore_Rev2TargetDbs.Where(x => x.TargetDatabaseId == targetDatabaseId && x.RevisionId==clientRevisions[i].Id).Select(Mapper.Rev2TargetDbToClientRestoreInfo).WithDbList(Context.SchRestore_TargetDatabases,Mapper.TargetDbToClientRestoreInfo).SingleOrDefault();
                 }
             });
             return result;
