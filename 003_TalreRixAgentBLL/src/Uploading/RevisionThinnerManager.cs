@@ -181,13 +181,12 @@ namespace TalreRix.AgentBLL.Uploading
 			wasError = false;
 			try
 			{
-				var dummy = _HashListFile;
-				if (string.IsNullOrEmpty(dummy) || !File.Exists(dummy) || _RevStorageType == RevStorageType.AllFragments)
+				if (string.IsNullOrEmpty(_HashListFile) || !File.Exists(_HashListFile) || _RevStorageType == RevStorageType.AllFragments)
 				{
 					return null;
 				}
 
-				using (var oStream = StreamCreator.GetReadStream(dummy))
+				using (var oStream = StreamCreator.GetReadStream(_HashListFile))
 				{
 					if (oStream.Length > 0)
 					{

@@ -187,17 +187,17 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
             byte[] firstHash = this.LoadFirstBlock();
             // Finds the last 64 KB block, which may be partial. For example, an end at 200000
             // gives a tail of 3392 bytes starting at 196608.
-            long num = this.CurrentSection.Header.StartPosition + this.CurrentSection.Header.SectionLength;
-            long num2 = num % 65536L;
-            if (num2 == 0L)
+            long sectionEnd = this.CurrentSection.Header.StartPosition + this.CurrentSection.Header.SectionLength;
+            long lastBlockLength = sectionEnd % 65536L;
+            if (lastBlockLength == 0L)
             {
-                num2 = 65536L;
+                lastBlockLength = 65536L;
             }
-            long num3 = num - num2;
-            byte[] lastHash = this.LoadLastBlock(num3, num2);
+            long lastBlockStart = sectionEnd - lastBlockLength;
+            byte[] lastHash = this.LoadLastBlock(lastBlockStart, lastBlockLength);
             this.CalculateHash(firstHash, lastHash);
             // Later writes start at the reloaded last block, so that block is rewritten in place.
-            this._Writer.BaseStream.Position = base.StartPosition + num3;
+            this._Writer.BaseStream.Position = base.StartPosition + lastBlockStart;
         }
 
         public override void StartWrite()
