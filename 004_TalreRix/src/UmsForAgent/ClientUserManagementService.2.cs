@@ -1,59 +1,59 @@
 namespace UmsForAgent {
     public partial class ClientUserManagementService : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
-        private ValidateDbPassphrasesCompletedEventHandler dp;
+        private ValidateDbPassphrasesCompletedEventHandler validateDbPassphrasesCompleted;
         
-        private ValidateRevisionPassphraseCompletedEventHandler dq;
+        private ValidateRevisionPassphraseCompletedEventHandler validateRevisionPassphraseCompleted;
         
-        private GetRevisionFileListCompletedEventHandler dr;
+        private GetRevisionFileListCompletedEventHandler getRevisionFileListCompleted;
         
-        private GetDataFilesForDbsCompletedEventHandler ds;
+        private GetDataFilesForDbsCompletedEventHandler getDataFilesForDbsCompleted;
         
-        private Upgrade_Agent_2_2CompletedEventHandler dt;
+        private Upgrade_Agent_2_2CompletedEventHandler upgrade_Agent_2_2Completed;
         
-        private PrepareBackupCompletedEventHandler du;
+        private PrepareBackupCompletedEventHandler prepareBackupCompleted;
         
-        private CheckBackupPreparationCompletedEventHandler dv;
+        private CheckBackupPreparationCompletedEventHandler checkBackupPreparationCompleted;
         
-        private PrepareNextRevisionCompletedEventHandler dw;
+        private PrepareNextRevisionCompletedEventHandler prepareNextRevisionCompleted;
         
-        private PrepareRevisionAfterDateCompletedEventHandler dx;
+        private PrepareRevisionAfterDateCompletedEventHandler prepareRevisionAfterDateCompleted;
         
-        private GetAvailableSqlServersCompletedEventHandler dy;
+        private GetAvailableSqlServersCompletedEventHandler getAvailableSqlServersCompleted;
         
-        private GetAvailableRevisionsCompletedEventHandler dz;
+        private GetAvailableRevisionsCompletedEventHandler getAvailableRevisionsCompleted;
         
-        private GetRevisionsForDownloadCompletedEventHandler ea;
+        private GetRevisionsForDownloadCompletedEventHandler getRevisionsForDownloadCompleted;
         
-        private GetRevInfoForRestoreCompletedEventHandler eb;
+        private GetRevInfoForRestoreCompletedEventHandler getRevInfoForRestoreCompleted;
         
-        private PrepareForUploadFilesCompletedEventHandler ec;
+        private PrepareForUploadFilesCompletedEventHandler prepareForUploadFilesCompleted;
         
-        private GetAzureCredentialsCompletedEventHandler ed;
+        private GetAzureCredentialsCompletedEventHandler getAzureCredentialsCompleted;
         
-        private GetActiveContainerInfoCompletedEventHandler ee;
+        private GetActiveContainerInfoCompletedEventHandler getActiveContainerInfoCompleted;
         
-        private GetContainerInfoCompletedEventHandler ef;
+        private GetContainerInfoCompletedEventHandler getContainerInfoCompleted;
         
-        private StartUploadingFilesCompletedEventHandler eg;
+        private StartUploadingFilesCompletedEventHandler startUploadingFilesCompleted;
         
-        private StartUploadingFilesACompletedEventHandler eh;
+        private StartUploadingFilesACompletedEventHandler startUploadingFilesACompleted;
         
-        private CommitUploadingFilesCompletedEventHandler ei;
+        private CommitUploadingFilesCompletedEventHandler commitUploadingFilesCompleted;
         
-        private CommitUploadingFilesACompletedEventHandler ej;
+        private CommitUploadingFilesACompletedEventHandler commitUploadingFilesACompleted;
         
-        private CommitUploadingFilesBCompletedEventHandler ek;
+        private CommitUploadingFilesBCompletedEventHandler commitUploadingFilesBCompleted;
         
-        private CommitUploadingFilesCCompletedEventHandler el;
+        private CommitUploadingFilesCCompletedEventHandler commitUploadingFilesCCompleted;
         
-        private StopFilesUploadingCompletedEventHandler em;
+        private StopFilesUploadingCompletedEventHandler stopFilesUploadingCompleted;
         
-        private MarkFilesAsDeletedCompletedEventHandler en;
+        private MarkFilesAsDeletedCompletedEventHandler markFilesAsDeletedCompleted;
         
-        private GetFolderContentCompletedEventHandler eo;
+        private GetFolderContentCompletedEventHandler getFolderContentCompleted;
         
-        private GetServersWithFilesCompletedEventHandler ep;
+        private GetServersWithFilesCompletedEventHandler getServersWithFilesCompleted;
         
         /// <summary>
         /// Each event keeps its handlers in its own field, so a handler added here runs only for
@@ -62,96 +62,96 @@ namespace UmsForAgent {
         public event ValidateDbPassphrasesCompletedEventHandler ValidateDbPassphrasesCompleted {
             // Combining appends the handler to the invocation list. Adding the same handler twice
             // makes it run twice per completion, and adding null leaves the list unchanged.
-            add { dp += value; }
+            add { validateDbPassphrasesCompleted += value; }
             // Removal takes out only the last matching occurrence. Removing a handler that was
             // never added, or null, changes nothing, and removing the only handler leaves the
             // field null.
-            remove { dp -= value; }
+            remove { validateDbPassphrasesCompleted -= value; }
         }
         
         public event ValidateRevisionPassphraseCompletedEventHandler ValidateRevisionPassphraseCompleted {
-            add { dq += value; }
-            remove { dq -= value; }
+            add { validateRevisionPassphraseCompleted += value; }
+            remove { validateRevisionPassphraseCompleted -= value; }
         }
         
         public event GetRevisionFileListCompletedEventHandler GetRevisionFileListCompleted {
-            add { dr += value; }
-            remove { dr -= value; }
+            add { getRevisionFileListCompleted += value; }
+            remove { getRevisionFileListCompleted -= value; }
         }
         
         public event GetDataFilesForDbsCompletedEventHandler GetDataFilesForDbsCompleted {
-            add { ds += value; }
-            remove { ds -= value; }
+            add { getDataFilesForDbsCompleted += value; }
+            remove { getDataFilesForDbsCompleted -= value; }
         }
         
         public event Upgrade_Agent_2_2CompletedEventHandler Upgrade_Agent_2_2Completed {
-            add { dt += value; }
-            remove { dt -= value; }
+            add { upgrade_Agent_2_2Completed += value; }
+            remove { upgrade_Agent_2_2Completed -= value; }
         }
         
         public event PrepareBackupCompletedEventHandler PrepareBackupCompleted {
-            add { du += value; }
-            remove { du -= value; }
+            add { prepareBackupCompleted += value; }
+            remove { prepareBackupCompleted -= value; }
         }
         
         public event CheckBackupPreparationCompletedEventHandler CheckBackupPreparationCompleted {
-            add { dv += value; }
-            remove { dv -= value; }
+            add { checkBackupPreparationCompleted += value; }
+            remove { checkBackupPreparationCompleted -= value; }
         }
         
         public event PrepareNextRevisionCompletedEventHandler PrepareNextRevisionCompleted {
-            add { dw += value; }
-            remove { dw -= value; }
+            add { prepareNextRevisionCompleted += value; }
+            remove { prepareNextRevisionCompleted -= value; }
         }
         
         public event PrepareRevisionAfterDateCompletedEventHandler PrepareRevisionAfterDateCompleted {
-            add { dx += value; }
-            remove { dx -= value; }
+            add { prepareRevisionAfterDateCompleted += value; }
+            remove { prepareRevisionAfterDateCompleted -= value; }
         }
         
         public event GetAvailableSqlServersCompletedEventHandler GetAvailableSqlServersCompleted {
-            add { dy += value; }
-            remove { dy -= value; }
+            add { getAvailableSqlServersCompleted += value; }
+            remove { getAvailableSqlServersCompleted -= value; }
         }
         
         public event GetAvailableRevisionsCompletedEventHandler GetAvailableRevisionsCompleted {
-            add { dz += value; }
-            remove { dz -= value; }
+            add { getAvailableRevisionsCompleted += value; }
+            remove { getAvailableRevisionsCompleted -= value; }
         }
         
         public event GetRevisionsForDownloadCompletedEventHandler GetRevisionsForDownloadCompleted {
-            add { ea += value; }
-            remove { ea -= value; }
+            add { getRevisionsForDownloadCompleted += value; }
+            remove { getRevisionsForDownloadCompleted -= value; }
         }
         
         public event GetRevInfoForRestoreCompletedEventHandler GetRevInfoForRestoreCompleted {
-            add { eb += value; }
-            remove { eb -= value; }
+            add { getRevInfoForRestoreCompleted += value; }
+            remove { getRevInfoForRestoreCompleted -= value; }
         }
         
         public event PrepareForUploadFilesCompletedEventHandler PrepareForUploadFilesCompleted {
-            add { ec += value; }
-            remove { ec -= value; }
+            add { prepareForUploadFilesCompleted += value; }
+            remove { prepareForUploadFilesCompleted -= value; }
         }
         
         public event GetAzureCredentialsCompletedEventHandler GetAzureCredentialsCompleted {
-            add { ed += value; }
-            remove { ed -= value; }
+            add { getAzureCredentialsCompleted += value; }
+            remove { getAzureCredentialsCompleted -= value; }
         }
         
         public event GetActiveContainerInfoCompletedEventHandler GetActiveContainerInfoCompleted {
-            add { ee += value; }
-            remove { ee -= value; }
+            add { getActiveContainerInfoCompleted += value; }
+            remove { getActiveContainerInfoCompleted -= value; }
         }
         
         public event GetContainerInfoCompletedEventHandler GetContainerInfoCompleted {
-            add { ef += value; }
-            remove { ef -= value; }
+            add { getContainerInfoCompleted += value; }
+            remove { getContainerInfoCompleted -= value; }
         }
         
         public event StartUploadingFilesCompletedEventHandler StartUploadingFilesCompleted {
-            add { eg += value; }
-            remove { eg -= value; }
+            add { startUploadingFilesCompleted += value; }
+            remove { startUploadingFilesCompleted -= value; }
         }
         
         /// <summary>
@@ -159,13 +159,13 @@ namespace UmsForAgent {
         /// StartUploadingFilesCompleted are not raised for it.
         /// </summary>
         public event StartUploadingFilesACompletedEventHandler StartUploadingFilesACompleted {
-            add { eh += value; }
-            remove { eh -= value; }
+            add { startUploadingFilesACompleted += value; }
+            remove { startUploadingFilesACompleted -= value; }
         }
         
         public event CommitUploadingFilesCompletedEventHandler CommitUploadingFilesCompleted {
-            add { ei += value; }
-            remove { ei -= value; }
+            add { commitUploadingFilesCompleted += value; }
+            remove { commitUploadingFilesCompleted -= value; }
         }
         
         /// <summary>
@@ -174,38 +174,38 @@ namespace UmsForAgent {
         /// variant it uses.
         /// </summary>
         public event CommitUploadingFilesACompletedEventHandler CommitUploadingFilesACompleted {
-            add { ej += value; }
-            remove { ej -= value; }
+            add { commitUploadingFilesACompleted += value; }
+            remove { commitUploadingFilesACompleted -= value; }
         }
         
         public event CommitUploadingFilesBCompletedEventHandler CommitUploadingFilesBCompleted {
-            add { ek += value; }
-            remove { ek -= value; }
+            add { commitUploadingFilesBCompleted += value; }
+            remove { commitUploadingFilesBCompleted -= value; }
         }
         
         public event CommitUploadingFilesCCompletedEventHandler CommitUploadingFilesCCompleted {
-            add { el += value; }
-            remove { el -= value; }
+            add { commitUploadingFilesCCompleted += value; }
+            remove { commitUploadingFilesCCompleted -= value; }
         }
         
         public event StopFilesUploadingCompletedEventHandler StopFilesUploadingCompleted {
-            add { em += value; }
-            remove { em -= value; }
+            add { stopFilesUploadingCompleted += value; }
+            remove { stopFilesUploadingCompleted -= value; }
         }
         
         public event MarkFilesAsDeletedCompletedEventHandler MarkFilesAsDeletedCompleted {
-            add { en += value; }
-            remove { en -= value; }
+            add { markFilesAsDeletedCompleted += value; }
+            remove { markFilesAsDeletedCompleted -= value; }
         }
         
         public event GetFolderContentCompletedEventHandler GetFolderContentCompleted {
-            add { eo += value; }
-            remove { eo -= value; }
+            add { getFolderContentCompleted += value; }
+            remove { getFolderContentCompleted -= value; }
         }
         
         public event GetServersWithFilesCompletedEventHandler GetServersWithFilesCompleted {
-            add { ep += value; }
-            remove { ep -= value; }
+            add { getServersWithFilesCompleted += value; }
+            remove { getServersWithFilesCompleted -= value; }
         }
     }
 }

@@ -8,45 +8,45 @@ namespace UmsForAgent
 
 
 	public partial class ClientUserManagementService : System.Web.Services.Protocols.SoapHttpClientProtocol {
-        private GetFilesListForDownloadCompletedEventHandler eq;
+        private GetFilesListForDownloadCompletedEventHandler getFilesListForDownloadCompleted;
 
-        private CanDownloadFilesCompletedEventHandler er;
+        private CanDownloadFilesCompletedEventHandler canDownloadFilesCompleted;
 
-        private MarkAllFilesAsDeletedCompletedEventHandler es;
+        private MarkAllFilesAsDeletedCompletedEventHandler markAllFilesAsDeletedCompleted;
 
-        private GetAvailableStoragesCompletedEventHandler et;
+        private GetAvailableStoragesCompletedEventHandler getAvailableStoragesCompleted;
 
-        private SaveSpeedStatsCompletedEventHandler eu;
+        private SaveSpeedStatsCompletedEventHandler saveSpeedStatsCompleted;
 
-        private SelectStorageCompletedEventHandler ev;
+        private SelectStorageCompletedEventHandler selectStorageCompleted;
 
-        private UpdateUploadProgressCompletedEventHandler ew;
+        private UpdateUploadProgressCompletedEventHandler updateUploadProgressCompleted;
 
-        private SendChecksumsCompletedEventHandler ey;
+        private SendChecksumsCompletedEventHandler sendChecksumsCompleted;
 
-        private CheckVersionApplicabilityCompletedEventHandler ez;
+        private CheckVersionApplicabilityCompletedEventHandler checkVersionApplicabilityCompleted;
 
-        private GetNotificationHubDetailsCompletedEventHandler fa;
+        private GetNotificationHubDetailsCompletedEventHandler getNotificationHubDetailsCompleted;
 
-        public event GetFilesListForDownloadCompletedEventHandler GetFilesListForDownloadCompleted { add { eq += value; } remove { eq -= value; } }
+        public event GetFilesListForDownloadCompletedEventHandler GetFilesListForDownloadCompleted { add { getFilesListForDownloadCompleted += value; } remove { getFilesListForDownloadCompleted -= value; } }
 
-        public event CanDownloadFilesCompletedEventHandler CanDownloadFilesCompleted { add { er += value; } remove { er -= value; } }
+        public event CanDownloadFilesCompletedEventHandler CanDownloadFilesCompleted { add { canDownloadFilesCompleted += value; } remove { canDownloadFilesCompleted -= value; } }
 
-        public event MarkAllFilesAsDeletedCompletedEventHandler MarkAllFilesAsDeletedCompleted { add { es += value; } remove { es -= value; } }
+        public event MarkAllFilesAsDeletedCompletedEventHandler MarkAllFilesAsDeletedCompleted { add { markAllFilesAsDeletedCompleted += value; } remove { markAllFilesAsDeletedCompleted -= value; } }
 
-        public event GetAvailableStoragesCompletedEventHandler GetAvailableStoragesCompleted { add { et += value; } remove { et -= value; } }
+        public event GetAvailableStoragesCompletedEventHandler GetAvailableStoragesCompleted { add { getAvailableStoragesCompleted += value; } remove { getAvailableStoragesCompleted -= value; } }
 
-        public event SaveSpeedStatsCompletedEventHandler SaveSpeedStatsCompleted { add { eu += value; } remove { eu -= value; } }
+        public event SaveSpeedStatsCompletedEventHandler SaveSpeedStatsCompleted { add { saveSpeedStatsCompleted += value; } remove { saveSpeedStatsCompleted -= value; } }
 
-        public event SelectStorageCompletedEventHandler SelectStorageCompleted { add { ev += value; } remove { ev -= value; } }
+        public event SelectStorageCompletedEventHandler SelectStorageCompleted { add { selectStorageCompleted += value; } remove { selectStorageCompleted -= value; } }
 
-        public event UpdateUploadProgressCompletedEventHandler UpdateUploadProgressCompleted { add { ew += value; } remove { ew -= value; } }
+        public event UpdateUploadProgressCompletedEventHandler UpdateUploadProgressCompleted { add { updateUploadProgressCompleted += value; } remove { updateUploadProgressCompleted -= value; } }
 
-        public event SendChecksumsCompletedEventHandler SendChecksumsCompleted { add { ey += value; } remove { ey -= value; } }
+        public event SendChecksumsCompletedEventHandler SendChecksumsCompleted { add { sendChecksumsCompleted += value; } remove { sendChecksumsCompleted -= value; } }
 
-        public event CheckVersionApplicabilityCompletedEventHandler CheckVersionApplicabilityCompleted { add { ez += value; } remove { ez -= value; } }
+        public event CheckVersionApplicabilityCompletedEventHandler CheckVersionApplicabilityCompleted { add { checkVersionApplicabilityCompleted += value; } remove { checkVersionApplicabilityCompleted -= value; } }
 
-        public event GetNotificationHubDetailsCompletedEventHandler GetNotificationHubDetailsCompleted { add { fa += value; } remove { fa -= value; } }
+        public event GetNotificationHubDetailsCompletedEventHandler GetNotificationHubDetailsCompleted { add { getNotificationHubDetailsCompleted += value; } remove { getNotificationHubDetailsCompleted -= value; } }
 
 		/// <summary>
 		/// The SoapHeader attribute sends whatever the AuthHeaderValue member holds at the moment

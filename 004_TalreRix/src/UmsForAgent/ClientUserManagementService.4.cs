@@ -34,18 +34,18 @@ namespace UmsForAgent {
         /// captured when that call started.
         /// </summary>
         private void OnGetDataFilesForDbsOperationCompleted(object arg) {
-            // The result is only wrapped and delivered when ds is non-null. Otherwise the outcome
+            // The result is only wrapped and delivered when getDataFilesForDbsCompleted is non-null. Otherwise the outcome
             // is dropped silently, and that includes any Error, so a failed call leaves no trace.
             // The field is read when the call completes, not when it starts, so a handler attached
             // while the call is in flight still receives the result.
-            if ((this.ds != null)) {
+            if ((this.getDataFilesForDbsCompleted != null)) {
                 // InvokeAsync always hands its callback an InvokeCompletedEventArgs, so this cast
                 // holds for every completion posted by this class.
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
                 // Error and Cancelled travel alongside Results. When the call failed or was
                 // cancelled, Results may carry no value, so a handler must test those two flags
                 // before it reads the result.
-                this.ds(this, new GetDataFilesForDbsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getDataFilesForDbsCompleted(this, new GetDataFilesForDbsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -104,13 +104,13 @@ namespace UmsForAgent {
         }
         
         /// <summary>
-        /// The same delivery rule applies here as for GetDataFilesForDbs: with dt null, the result
+        /// The same delivery rule applies here as for GetDataFilesForDbs: with upgrade_Agent_2_2Completed null, the result
         /// and any error are discarded.
         /// </summary>
         private void OnUpgrade_Agent_2_2OperationCompleted(object arg) {
-            if ((this.dt != null)) {
+            if ((this.upgrade_Agent_2_2Completed != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dt(this, new Upgrade_Agent_2_2CompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.upgrade_Agent_2_2Completed(this, new Upgrade_Agent_2_2CompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -153,9 +153,9 @@ namespace UmsForAgent {
         }
         
         private void OnPrepareBackupOperationCompleted(object arg) {
-            if ((this.du != null)) {
+            if ((this.prepareBackupCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.du(this, new PrepareBackupCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.prepareBackupCompleted(this, new PrepareBackupCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -199,9 +199,9 @@ namespace UmsForAgent {
         }
         
         private void OnCheckBackupPreparationOperationCompleted(object arg) {
-            if ((this.dv != null)) {
+            if ((this.checkBackupPreparationCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dv(this, new CheckBackupPreparationCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.checkBackupPreparationCompleted(this, new CheckBackupPreparationCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -242,9 +242,9 @@ namespace UmsForAgent {
         }
         
         private void OnPrepareNextRevisionOperationCompleted(object arg) {
-            if ((this.dw != null)) {
+            if ((this.prepareNextRevisionCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dw(this, new PrepareNextRevisionCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.prepareNextRevisionCompleted(this, new PrepareNextRevisionCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -285,9 +285,9 @@ namespace UmsForAgent {
         }
         
         private void OnPrepareRevisionAfterDateOperationCompleted(object arg) {
-            if ((this.dx != null)) {
+            if ((this.prepareRevisionAfterDateCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dx(this, new PrepareRevisionAfterDateCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.prepareRevisionAfterDateCompleted(this, new PrepareRevisionAfterDateCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -321,9 +321,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetAvailableSqlServersOperationCompleted(object arg) {
-            if ((this.dy != null)) {
+            if ((this.getAvailableSqlServersCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dy(this, new GetAvailableSqlServersCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getAvailableSqlServersCompleted(this, new GetAvailableSqlServersCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -370,9 +370,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetAvailableRevisionsOperationCompleted(object arg) {
-            if ((this.dz != null)) {
+            if ((this.getAvailableRevisionsCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dz(this, new GetAvailableRevisionsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getAvailableRevisionsCompleted(this, new GetAvailableRevisionsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -413,9 +413,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetRevisionsForDownloadOperationCompleted(object arg) {
-            if ((this.ea != null)) {
+            if ((this.getRevisionsForDownloadCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ea(this, new GetRevisionsForDownloadCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getRevisionsForDownloadCompleted(this, new GetRevisionsForDownloadCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -453,9 +453,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetRevInfoForRestoreOperationCompleted(object arg) {
-            if ((this.eb != null)) {
+            if ((this.getRevInfoForRestoreCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.eb(this, new GetRevInfoForRestoreCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getRevInfoForRestoreCompleted(this, new GetRevInfoForRestoreCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -493,9 +493,9 @@ namespace UmsForAgent {
         }
         
         private void OnPrepareForUploadFilesOperationCompleted(object arg) {
-            if ((this.ec != null)) {
+            if ((this.prepareForUploadFilesCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ec(this, new PrepareForUploadFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.prepareForUploadFilesCompleted(this, new PrepareForUploadFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -530,9 +530,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetAzureCredentialsOperationCompleted(object arg) {
-            if ((this.ed != null)) {
+            if ((this.getAzureCredentialsCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ed(this, new GetAzureCredentialsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getAzureCredentialsCompleted(this, new GetAzureCredentialsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -564,9 +564,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetActiveContainerInfoOperationCompleted(object arg) {
-            if ((this.ee != null)) {
+            if ((this.getActiveContainerInfoCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ee(this, new GetActiveContainerInfoCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getActiveContainerInfoCompleted(this, new GetActiveContainerInfoCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -605,12 +605,12 @@ namespace UmsForAgent {
         
         /// <summary>
         /// Like every other completion handler in this class, this one builds its event arguments
-        /// only when ef is non-null.
+        /// only when getContainerInfoCompleted is non-null.
         /// </summary>
         private void OnGetContainerInfoOperationCompleted(object arg) {
-            if ((this.ef != null)) {
+            if ((this.getContainerInfoCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ef(this, new GetContainerInfoCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getContainerInfoCompleted(this, new GetContainerInfoCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
     }

@@ -63,9 +63,9 @@ namespace UmsForAgent {
         /// below is null, the completion is dropped, along with any Error it carries.
         /// </summary>
         private void OnStartUploadingFilesOperationCompleted(object arg) {
-            if ((this.eg != null)) {
+            if ((this.startUploadingFilesCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.eg(this, new StartUploadingFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.startUploadingFilesCompleted(this, new StartUploadingFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -119,9 +119,9 @@ namespace UmsForAgent {
         /// two start calls stay separate.
         /// </summary>
         private void OnStartUploadingFilesAOperationCompleted(object arg) {
-            if ((this.eh != null)) {
+            if ((this.startUploadingFilesACompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.eh(this, new StartUploadingFilesACompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.startUploadingFilesACompleted(this, new StartUploadingFilesACompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -168,9 +168,9 @@ namespace UmsForAgent {
         }
         
         private void OnCommitUploadingFilesOperationCompleted(object arg) {
-            if ((this.ei != null)) {
+            if ((this.commitUploadingFilesCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ei(this, new CommitUploadingFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.commitUploadingFilesCompleted(this, new CommitUploadingFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -220,9 +220,9 @@ namespace UmsForAgent {
         }
         
         private void OnCommitUploadingFilesAOperationCompleted(object arg) {
-            if ((this.ej != null)) {
+            if ((this.commitUploadingFilesACompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ej(this, new CommitUploadingFilesACompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.commitUploadingFilesACompleted(this, new CommitUploadingFilesACompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -269,9 +269,9 @@ namespace UmsForAgent {
         }
         
         private void OnCommitUploadingFilesBOperationCompleted(object arg) {
-            if ((this.ek != null)) {
+            if ((this.commitUploadingFilesBCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ek(this, new CommitUploadingFilesBCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.commitUploadingFilesBCompleted(this, new CommitUploadingFilesBCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -323,9 +323,9 @@ namespace UmsForAgent {
         }
         
         private void OnCommitUploadingFilesCOperationCompleted(object arg) {
-            if ((this.el != null)) {
+            if ((this.commitUploadingFilesCCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.el(this, new CommitUploadingFilesCCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.commitUploadingFilesCCompleted(this, new CommitUploadingFilesCCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -368,9 +368,9 @@ namespace UmsForAgent {
         }
         
         private void OnStopFilesUploadingOperationCompleted(object arg) {
-            if ((this.em != null)) {
+            if ((this.stopFilesUploadingCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.em(this, new StopFilesUploadingCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.stopFilesUploadingCompleted(this, new StopFilesUploadingCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -412,9 +412,9 @@ namespace UmsForAgent {
         }
         
         private void OnMarkFilesAsDeletedOperationCompleted(object arg) {
-            if ((this.en != null)) {
+            if ((this.markFilesAsDeletedCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.en(this, new MarkFilesAsDeletedCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.markFilesAsDeletedCompleted(this, new MarkFilesAsDeletedCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -465,9 +465,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetFolderContentOperationCompleted(object arg) {
-            if ((this.eo != null)) {
+            if ((this.getFolderContentCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.eo(this, new GetFolderContentCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getFolderContentCompleted(this, new GetFolderContentCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -506,9 +506,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetServersWithFilesOperationCompleted(object arg) {
-            if ((this.ep != null)) {
+            if ((this.getServersWithFilesCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ep(this, new GetServersWithFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getServersWithFilesCompleted(this, new GetServersWithFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -559,9 +559,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetFilesListForDownloadOperationCompleted(object arg) {
-            if ((this.eq != null)) {
+            if ((this.getFilesListForDownloadCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.eq(this, new GetFilesListForDownloadCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getFilesListForDownloadCompleted(this, new GetFilesListForDownloadCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -616,9 +616,9 @@ namespace UmsForAgent {
         }
         
         private void OnCanDownloadFilesOperationCompleted(object arg) {
-            if ((this.er != null)) {
+            if ((this.canDownloadFilesCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.er(this, new CanDownloadFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.canDownloadFilesCompleted(this, new CanDownloadFilesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -661,9 +661,9 @@ namespace UmsForAgent {
         }
         
         private void OnMarkAllFilesAsDeletedOperationCompleted(object arg) {
-            if ((this.es != null)) {
+            if ((this.markAllFilesAsDeletedCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.es(this, new MarkAllFilesAsDeletedCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.markAllFilesAsDeletedCompleted(this, new MarkAllFilesAsDeletedCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }   
         }
         
@@ -709,9 +709,9 @@ namespace UmsForAgent {
         /// thread that received the reply.
         /// </summary>
         private void OnGetAvailableStoragesOperationCompleted(object arg) {
-            if ((this.et != null)) {
+            if ((this.getAvailableStoragesCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.et(this, new GetAvailableStoragesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getAvailableStoragesCompleted(this, new GetAvailableStoragesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
     }

@@ -63,11 +63,11 @@ namespace UmsForAgent {
         private void OnSaveSpeedStatsOperationCompleted(object arg) {
             // If the check fails, the result and any error from the call are discarded without
             // being raised anywhere.
-            if ((this.eu != null)) {
+            if ((this.saveSpeedStatsCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
                 // The error is carried in the event arguments rather than thrown, so the handler
                 // must inspect it before reading the result.
-                this.eu(this, new SaveSpeedStatsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.saveSpeedStatsCompleted(this, new SaveSpeedStatsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
 
@@ -103,9 +103,9 @@ namespace UmsForAgent {
         }
         
         private void OnSelectStorageOperationCompleted(object arg) {
-            if ((this.ev != null)) {
+            if ((this.selectStorageCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ev(this, new SelectStorageCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.selectStorageCompleted(this, new SelectStorageCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -148,9 +148,9 @@ namespace UmsForAgent {
         }
         
         private void OnUpdateUploadProgressOperationCompleted(object arg) {
-            if ((this.ew != null)) {
+            if ((this.updateUploadProgressCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ew(this, new UpdateUploadProgressCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.updateUploadProgressCompleted(this, new UpdateUploadProgressCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
 
@@ -187,9 +187,9 @@ namespace UmsForAgent {
         }
         
         private void OnSendChecksumsOperationCompleted(object arg) {
-            if ((this.ey != null)) {
+            if ((this.sendChecksumsCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ey(this, new SendChecksumsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.sendChecksumsCompleted(this, new SendChecksumsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
 
@@ -226,9 +226,9 @@ namespace UmsForAgent {
         }
         
         private void OnCheckVersionApplicabilityOperationCompleted(object arg) {
-            if ((this.ez != null)) {
+            if ((this.checkVersionApplicabilityCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.ez(this, new CheckVersionApplicabilityCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.checkVersionApplicabilityCompleted(this, new CheckVersionApplicabilityCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
 
@@ -266,9 +266,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetNotificationHubDetailsOperationCompleted(object arg) {
-            if ((this.fa != null)) {
+            if ((this.getNotificationHubDetailsCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fa(this, new GetNotificationHubDetailsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getNotificationHubDetailsCompleted(this, new GetNotificationHubDetailsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
 

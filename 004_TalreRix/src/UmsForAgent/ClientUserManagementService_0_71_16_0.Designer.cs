@@ -496,9 +496,9 @@ namespace UmsForAgent {
         }
         
         private void OnValidateDbPassphrasesOperationCompleted(object arg) {
-            if ((this.dp != null)) {
+            if ((this.validateDbPassphrasesCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dp(this, new ValidateDbPassphrasesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.validateDbPassphrasesCompleted(this, new ValidateDbPassphrasesCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
       
@@ -541,9 +541,9 @@ namespace UmsForAgent {
         }
         
         private void OnValidateRevisionPassphraseOperationCompleted(object arg) {
-            if ((this.dq != null)) {
+            if ((this.validateRevisionPassphraseCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dq(this, new ValidateRevisionPassphraseCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.validateRevisionPassphraseCompleted(this, new ValidateRevisionPassphraseCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
       
@@ -583,9 +583,9 @@ namespace UmsForAgent {
         }
         
         private void OnGetRevisionFileListOperationCompleted(object arg) {
-            if ((this.dr != null)) {
+            if ((this.getRevisionFileListCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.dr(this, new GetRevisionFileListCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.getRevisionFileListCompleted(this, new GetRevisionFileListCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
       
