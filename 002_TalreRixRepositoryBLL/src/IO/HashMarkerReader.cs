@@ -43,14 +43,14 @@ namespace TalreRix.RepositoryBLL.IO
                 // Works back from the marker to where the fragment starts, e.g. a 100-byte
                 // fragment with a 38-byte marker leaves 8054 pad bytes, and the start is one block
                 // before the end.
-                int bytesLeft = (int)(fragmentLength % 8192);
-                bytesLeft = 8192 - bytesLeft;
+                int bytesLeft = (int)(fragmentLength % Constants.BlockSize);
+                bytesLeft = Constants.BlockSize - bytesLeft;
 
                 int addtionalSpace;
                 if (bytesLeft >= IntegrityDataLength)
                     addtionalSpace = bytesLeft - IntegrityDataLength;
                 else
-                    addtionalSpace = bytesLeft + 8192 - IntegrityDataLength;
+                    addtionalSpace = bytesLeft + Constants.BlockSize - IntegrityDataLength;
 
                 // The position here is past the marker and length but before the hash, which is
                 // why HashSize is added back.
@@ -161,14 +161,14 @@ namespace TalreRix.RepositoryBLL.IO
         {
             // Same padding rule as HashMarkerWriter: when fewer than 38 bytes remain in the block,
             // the marker goes into the next block.
-            int bytesLeft = (int)(_Reader.BaseStream.Position % 8192);
-            bytesLeft = 8192 - bytesLeft;
+            int bytesLeft = (int)(_Reader.BaseStream.Position % Constants.BlockSize);
+            bytesLeft = Constants.BlockSize - bytesLeft;
 
             int addtionalSpace;
             if (bytesLeft >= IntegrityDataLength)
                 addtionalSpace = bytesLeft - IntegrityDataLength;
             else
-                addtionalSpace = bytesLeft + 8192 - IntegrityDataLength;
+                addtionalSpace = bytesLeft + Constants.BlockSize - IntegrityDataLength;
 
             _Reader.BaseStream.Position += addtionalSpace;
 

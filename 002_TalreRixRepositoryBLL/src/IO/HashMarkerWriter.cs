@@ -36,8 +36,8 @@ namespace TalreRix.RepositoryBLL.IO
 
         public void WriteCrc64(byte[] hash, long fragmentLength)
         {
-            int bytesLeft = (int)(Writer.BaseStream.Position % 8192);
-            bytesLeft = 8192 - bytesLeft;
+            int bytesLeft = (int)(Writer.BaseStream.Position % BlockSize);
+            bytesLeft = BlockSize - bytesLeft;
 
             int integrityDataLength = 18;
 
@@ -45,7 +45,7 @@ namespace TalreRix.RepositoryBLL.IO
             // bytes are left, so 8186 zero bytes are written.
             int padLength = bytesLeft - integrityDataLength;
             if (padLength < 0)
-                padLength += 8192;
+                padLength += BlockSize;
 
             WritePadZero(padLength);
 
@@ -57,12 +57,12 @@ namespace TalreRix.RepositoryBLL.IO
 
         private void write(byte[] hash, int fragmentLength, int integrityDataLength)
         {
-            int bytesLeft = (int)(Writer.BaseStream.Position % 8192);
-            bytesLeft = 8192 - bytesLeft;
+            int bytesLeft = (int)(Writer.BaseStream.Position % BlockSize);
+            bytesLeft = BlockSize - bytesLeft;
 
             int padLength = bytesLeft - integrityDataLength;
             if (padLength < 0)
-                padLength += 8192;
+                padLength += BlockSize;
 
             WritePadZero(padLength);
 
@@ -76,7 +76,7 @@ namespace TalreRix.RepositoryBLL.IO
             // Shared zero buffer, never written to, so sharing it between writers has no effect on
             // the output.
             if (PadBuffer == null)
-                PadBuffer = new byte[8192];
+                PadBuffer = new byte[BlockSize];
 
             Writer.Write(PadBuffer, 0, count);
         }
@@ -95,7 +95,7 @@ namespace TalreRix.RepositoryBLL.IO
             // Ceiling of the length over 8192 after the optional marker, e.g. 8154 + 38 gives
             // exactly 1.
             int blockSize = (int)(precLength >> 13);
-            if (precLength % 8192 > 0)
+            if (precLength % BlockSize > 0)
                 blockSize++;
 
             return blockSize;
@@ -107,7 +107,7 @@ namespace TalreRix.RepositoryBLL.IO
             precLength += 38;
             int blockSize = Constants.GetSizeInBlocks(precLength);
 
-            if (precLength % 8192 > 0)
+            if (precLength % BlockSize > 0)
                 blockSize++;
 
             return blockSize;
@@ -121,7 +121,7 @@ namespace TalreRix.RepositoryBLL.IO
 
             int blockSize = Constants.GetSizeInBlocks(precLength);
 
-            if (precLength % 8192 > 0)
+            if (precLength % BlockSize > 0)
                 blockSize++;
 
             return blockSize;
@@ -134,7 +134,7 @@ namespace TalreRix.RepositoryBLL.IO
         /// </summary>
         public static long GetAlignedSize(long precLength)
         {
-            if (precLength % 8192 == 0)
+            if (precLength % BlockSize == 0)
                 return precLength;
 
             long blocks = GetSizeInBlocks(precLength);

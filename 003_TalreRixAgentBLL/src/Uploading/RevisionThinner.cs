@@ -61,9 +61,9 @@ namespace TalreRix.AgentBLL.Uploading
 			foreach (var recCount in mapSizes) fragmentCount += recCount;
             var dataLen = fragmentCount*StoredFragment.RecordSize + 2;
 
-		    fragmentCount += GetChunkCount(dataLen, 65536);
-		    fragmentCount += GetChunkCount(filesForUpload.ChainsFile, 65536);
-            fragmentCount += GetChunkCount(filesForUpload.HashesFile, 65536);
+		    fragmentCount += GetChunkCount(dataLen, Size64KB);
+		    fragmentCount += GetChunkCount(filesForUpload.ChainsFile, Size64KB);
+            fragmentCount += GetChunkCount(filesForUpload.HashesFile, Size64KB);
             
             return fragmentCount;
 		}

@@ -207,7 +207,7 @@ namespace TalreRix.SharedLocalBLL
             set { SetInternalVariable("EnableBackupPipeline", value); }
         }
 
-        [DefaultValue(720)]
+        [DefaultValue(DEFAULT_HEART_BEAT_PERIOD)]
         public int HeartBeatPeriod
         {
             get { return GetInternalVariable("HeartBeatPeriod", DEFAULT_HEART_BEAT_PERIOD); }

@@ -78,9 +78,9 @@ namespace TalreRix.GuiTool.Utils
 
             int i;
             double result = dataSize;
-            for (i = 0; dataSize / 1024 > 0 && i < file_size.Length - 1; i++, dataSize /= 1024)
+            for (i = 0; dataSize / I_1Kb > 0 && i < file_size.Length - 1; i++, dataSize /= I_1Kb)
             {
-                result = ((double)dataSize / 1024);
+                result = ((double)dataSize / I_1Kb);
             }
 
             return string.Format("{0:0.00} {1}", result, file_size[i]);
@@ -114,9 +114,9 @@ namespace TalreRix.GuiTool.Utils
             double size = Convert.ToDouble(dataSize);
             // Same scaling as GetFormatSize, but rounded to a whole number. Example: 1536 gives "2
             // KB".
-            for (index = 0; (dataSize / 1024) > 0; dataSize = dataSize / 1024)
+            for (index = 0; (dataSize / I_1Kb) > 0; dataSize = dataSize / I_1Kb)
             {
-                size = ((double)dataSize / 1024);
+                size = ((double)dataSize / I_1Kb);
                 index++;
             }
             var intSize = (int)Math.Round(size);

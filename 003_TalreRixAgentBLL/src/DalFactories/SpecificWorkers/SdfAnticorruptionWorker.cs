@@ -83,7 +83,7 @@ namespace TalreRix.AgentBLL.DalFactories.SpecificWorkers
         {
             Dictionary<string, object> arguments = new Dictionary<string, object>();
             arguments.Add("r.Online", 1);
-            arguments.Add("ValidationStatus", (byte)3);
+            arguments.Add("ValidationStatus", (byte)ValidationStatus.Corrupted);
             List<LocalRevisionInfo> CorruptedRevisions = this._Repository.Select(0, JoinType.Left, arguments, "ORDER BY [StartCreateTS]");
             List<LocalRevisionInfo> revisionsToDelete = null;
             foreach (LocalRevisionInfo revision in CorruptedRevisions) {

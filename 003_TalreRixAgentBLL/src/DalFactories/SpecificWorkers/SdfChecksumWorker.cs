@@ -34,9 +34,7 @@ namespace TalreRix.AgentBLL.DalFactories.SpecificWorkers
         public LocalRevisionInfo GetFirstRevisionWithoutChecksums()
         {
             var param = new Dictionary<string, object>();
-            // BackupStatus is compared with a raw byte 2, not a named enum value, so a change to
-            // the BackupStatus numbering will not update this filter.
-            param.Add("r.BackupStatus", (byte)2);
+            param.Add("r.BackupStatus", (byte)BackupStatus.Completed);
             param.Add("r.ValidationStatus", (byte)ValidationStatus.NotValidated);
             param.Add("r.Online", 1);
 
