@@ -261,8 +261,8 @@ namespace TalreRix.AgentBLL.DAL.Factories
         {
             AgentID.SetValue(Guid.Empty);
             string encryptedEmpty = StringEncrypter.EncryptValue(String.Empty);
-            // The value is encrypted here, and UpdateValueInDb encrypts non-empty values for ids 4
-            // and 5 again, so this empty value is stored encrypted twice.
+            // Encrypting an empty value leaves it empty, and UpdateValueInDb stores empty values as
+            // they are, so both are stored empty.
             Login.SetValue(encryptedEmpty);
             Password.SetValue(encryptedEmpty);
             ServersAndLogins.SetValue(String.Empty);
