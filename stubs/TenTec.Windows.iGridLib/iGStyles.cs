@@ -328,25 +328,11 @@ namespace TenTec.Windows.iGridLib
 
     public delegate void iGCellClickEventHandler(object sender, iGCellClickEventArgs e);
 
-    public class iGAfterCommitEditEventArgs : EventArgs
+    public class iGAfterCommitEditEventArgs : iGCellClickEventArgs
     {
-        private readonly int _RowIndex;
-        private readonly int _ColIndex;
-
         internal iGAfterCommitEditEventArgs(int rowIndex, int colIndex)
+            : base(rowIndex, colIndex)
         {
-            _RowIndex = rowIndex;
-            _ColIndex = colIndex;
-        }
-
-        public int RowIndex
-        {
-            get { return _RowIndex; }
-        }
-
-        public int ColIndex
-        {
-            get { return _ColIndex; }
         }
     }
 
