@@ -61,8 +61,8 @@ left join Revision2UploadLocations r2l on r2l.RevisionId = r.Id
 left join UploadLocations l on r2l.LocationId = l.id
 inner join Files f on r.FileId = f.Id
 where {1}
-	and r.StartCreateTS < @Date
 group by r.FileId, f.FileName
+having Max(StartCreateTS) < @Date
 order by LastDate
 ", blockRevCondition.Text, backupsetCondition.Text));
                 
