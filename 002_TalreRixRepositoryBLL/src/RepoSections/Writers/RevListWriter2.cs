@@ -124,8 +124,10 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 		/// </summary>
 		public long EndRevision(long endRevisionPos)
 		{
-			// Length is computed before the range check below, so a negative length is already in
-			// place when the exception is thrown.
+			// проверим правильность размера редакции
+			if (endRevisionPos < Revision.Offset)
+				throw new Exception(String.Format("Revision {0} has start={1} and end={2}.", Revision.GUID, Revision.Offset, endRevisionPos));
+
 			Revision.Length = endRevisionPos - Revision.Offset;
 			Properties.CurrentListRevCount++;
 			TotalRevCount++;
@@ -135,10 +137,6 @@ namespace TalreRix.RepositoryBLL.RepoSections.Writers
 			DetectCloneAndNextRevListPos();
 
 			WriteCP(Properties);
-			// проверим правильность размера редакции
-			if (endRevisionPos < Revision.Offset)
-				throw new Exception(String.Format("Revision {0} has start={1} and end={2}.", Revision.GUID, Revision.Offset, endRevisionPos));
-
 			// The record goes to the live list and not to the clone buffer; CreateClonesAndNewList
 			// then copies the finished list.
 			SaveRevision(_BufferWriter); //пишем в обход возможного клона
