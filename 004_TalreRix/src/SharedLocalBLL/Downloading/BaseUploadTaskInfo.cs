@@ -208,7 +208,8 @@ namespace TalreRix.SharedLocalBLL.Downloading
 
   public static GalviRenTaskInfo CreateFromXml(string xml)
   {
-   // Parse errors are swallowed. Fields already read are kept, and the rest keep their defaults.
+   // Parse errors are swallowed. Fields already read are kept, and the rest keep their defaults;
+   // the passphrase is read last, so one that can no longer be decrypted stays empty.
    GalviRenTaskInfo taskInfo = new GalviRenTaskInfo();
 
    if (!string.IsNullOrEmpty(xml))
@@ -220,6 +221,15 @@ namespace TalreRix.SharedLocalBLL.Downloading
      doc.LoadXml(xml);
      XmlNode root = doc.FirstChild;
      
+     taskInfo.StoredBackupsetCount = XmlWorker.GetAttributeInt(root, "storedBackupsetCount", 0);
+     taskInfo.ExpirationPeriod = XmlWorker.GetAttributeInt(root, "expirationPeriod", 0);
+     // A missing, zero or negative period becomes 7 days.
+     if (taskInfo.ExpirationPeriod <= 0)
+     {
+      taskInfo.ExpirationPeriod = DEFAULT_EXPIRATION_PERIOD_IN_DAYS;
+     }
+     taskInfo.EncryptOnFly = XmlWorker.GetAttributeBool(root, "encryptOnFly", false);
+
      var crPass = XmlWorker.GetAttributeString(root, "passphrase2", string.Empty);
      if (!string.IsNullOrEmpty(crPass))
      {      
@@ -234,15 +244,6 @@ namespace TalreRix.SharedLocalBLL.Downloading
       }
       taskInfo.Passphrase = tPass;
      }
-
-     taskInfo.StoredBackupsetCount = XmlWorker.GetAttributeInt(root, "storedBackupsetCount", 0);
-     taskInfo.ExpirationPeriod = XmlWorker.GetAttributeInt(root, "expirationPeriod", 0);
-     // A missing, zero or negative period becomes 7 days.
-     if (taskInfo.ExpirationPeriod <= 0)
-     {
-      taskInfo.ExpirationPeriod = DEFAULT_EXPIRATION_PERIOD_IN_DAYS;
-     }
-     taskInfo.EncryptOnFly = XmlWorker.GetAttributeBool(root, "encryptOnFly", false);
     }
     catch
     {
