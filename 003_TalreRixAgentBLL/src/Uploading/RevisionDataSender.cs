@@ -34,9 +34,8 @@ namespace TalreRix.AgentBLL.Uploading
 			UploadStartData();
 
 			OperationResult result = RepoResultFactory.GetSuccess();
-			// A null state means a fresh upload. The data sections are then skipped, and only the
-			// metadata is sent.
-			if (state!=null && DetectNeedUpload(TransmittedSectionType.BackupData, state.Section))
+			// A null state means a fresh upload, and every section is sent.
+			if (state==null || DetectNeedUpload(TransmittedSectionType.BackupData, state.Section))
 			{
 				result = SendDataSections(storageFile, getter, revisionId, state);
 				if (result.Type == ResultType.Fail)
