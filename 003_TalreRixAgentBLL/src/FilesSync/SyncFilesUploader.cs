@@ -229,9 +229,11 @@ namespace TalreRix.AgentBLL.FilesSync
                     }
                     timestats[0] += DateTime.Now - start;
                     start = DateTime.Now;
-                    UmsAdapter.MarkAsDeleted(
+                    var deleteResult = UmsAdapter.MarkAsDeleted(
                         (from x in FilesForDeletion
                          select x.FullName).ToArray());
+                    if (deleteResult.Type != ResultType.Success)
+                        return ProcessUmsFailResult("MarkAsDeleted", deleteResult);
                     timestats[1] += DateTime.Now - start;
                     start = DateTime.Now;
 
@@ -262,7 +264,9 @@ namespace TalreRix.AgentBLL.FilesSync
                         timestats[0] += DateTime.Now - start;
                         start = DateTime.Now;
 
-                        UmsAdapter.CommitUploadingFiles(storageId,confimedFiles.ToArray(),TaskDetails.ExpireAfterDays);
+                        var commitResult = UmsAdapter.CommitUploadingFiles(storageId,confimedFiles.ToArray(),TaskDetails.ExpireAfterDays);
+                        if (commitResult.Type != ResultType.Success)
+                            return ProcessUmsFailResult("CommitUploadingFiles", commitResult);
                         timestats[1] += DateTime.Now - start;
                         start = DateTime.Now;
                         }
