@@ -62,9 +62,9 @@ namespace TalreRix.AgentBLL.Scheduling
 								var schedule = group.Schedules.Where(x => x.BackupType == StorageSharedTypes.RevBackupType.Full).FirstOrDefault();
 								if (schedule != null)
 								{
-									// The instance is looked up once from the first matching group
-									// and reused for every later group.
-									if (sqlServerInfo == null)
+									// The instance is looked up again whenever a group belongs to
+									// another server than the one before it.
+									if (sqlServerInfo == null || sqlServerInfo.Id != schedule.InstanceId)
 									{
 										sqlServerInfo = _Service.Settings.SqlServers.GetSqlServerWithId(schedule.InstanceId);
 									}
