@@ -169,9 +169,8 @@ namespace TalreRix.AgentBLL.Uploading
             }
 
             var oResult = UploadResult.ConvertFrom(oUploadResult);
-            // Only a Permission result counts as a retryable failure; every other type, including
-            // failures, is reported as success to the retry loop.
-            if (oResult.Type == CloudBLL.BLL.ResultType.Peremission)
+            // Every result other than success counts as a retryable failure.
+            if (oResult.Type != CloudBLL.BLL.ResultType.Success)
             {
                 var eventId = UmsResultManager.GetEventIdByFailReason(oResult.FailReason);
                 var strEventDesctiption = EventIdInformer.GetEventMessage(eventId);
