@@ -134,7 +134,8 @@ namespace TalreRix.AgentBLL.Uploading
         return StorageSharedTypes.OperationResult.GetFailed(FaultReaction.Skip, 1);
       }
 
-      if (result.Type == StorageSharedTypes.ResultType.Success)
+      // The fault reaction and fail reason mean something only in a failed reply.
+      if (result.Type == StorageSharedTypes.ResultType.Fail)
       {
         if (unknownValues.ContainsKey(typeof(FaultReaction)))
         {
