@@ -146,6 +146,9 @@ namespace TalreRix.AgentBLL.Uploading
             }
             Thread.Sleep(TimeSpan.FromSeconds(30));
 
+            // A Stop during the waits above ends the run before any thread starts.
+            if (!IsActive)
+                return;
             IsActive = true;
             StartNewThread();
             while(ContinueWork())
