@@ -244,8 +244,8 @@ namespace TalreRix.AgentBLL.Uploading.Azure
                 {
                     if (!storage.WasTested)
                     {
-                        // Retries the same storage every 3 hours until its test succeeds; the loop
-                        // has no other exit.
+                        // Retries the same storage every 3 hours until its test succeeds, with the
+                        // storages fetched again before each retry; the loop has no other exit.
                         while (true)
                         {
                             _service.CoreErrorManager.Log("SpeedTest-Start: " + storage.Name);
@@ -258,6 +258,7 @@ namespace TalreRix.AgentBLL.Uploading.Azure
                             else
                             {
                                 _service.CoreErrorManager.Sleep(TimeSpan.FromHours(3));
+                                GetStorageList();
                             }
                         }
                         _service.CoreErrorManager.Log("SpeedTest-Finish: " + storage);
