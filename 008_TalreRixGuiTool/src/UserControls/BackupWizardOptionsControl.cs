@@ -307,8 +307,9 @@ namespace TalreRix.GuiTool.UserControls
           StreamCreator.GetBinaryReader(fileName),
           emanager))
         {
-          _StorageInfo = viewer.GetFileHeader();
+          StorageInfo storageInfo = viewer.GetFileHeader();
 
+          // A rejected file leaves the earlier choice and its details as they were.
           if (emanager.HasErrors)
           {
             string errors = emanager.GetAllErrors();
@@ -318,6 +319,8 @@ namespace TalreRix.GuiTool.UserControls
               string.Format("An error occurred when analyzed the file: \r\n{0}.", errors));
             return;
           }
+
+          _StorageInfo = storageInfo;
 
           checkOverwrite.Enabled = true;
           // For an existing file, encryption is fixed by the file, so the check box is locked to
