@@ -143,8 +143,9 @@ namespace TalreRix.RepositoryBLL.IO
             _ListRevisionWriter = formatFactory.CreateRevListWriter(_Reader, _Writer, _GrowthSettings);
             _RepoDataWriter = new RepoDataWriterOnClient(_Writer, _GrowthSettings);
             _RevisionWriter = formatFactory.CreateRevHeaderWriter(_Writer, _GrowthSettings);
-            // Fragment, chain, hash-list and map writers exist only for incremental backups;
-            // EndProcess, BeginWriteFragments and AddFragment use them without a null check.
+            // Fragment, chain, hash-list and map writers exist only for full backups, the only
+            // ones written here (differential and log backups go to BackupLogWriter); EndProcess,
+            // BeginWriteFragments and AddFragment use them without a null check.
             if (_RevBackupType == RevBackupType.Full)
             {
                 _ChainWorker = formatFactory.CreateChainWriter(_Writer, _GrowthSettings);

@@ -24,12 +24,11 @@ namespace TalreRix.SharedLocalBLL.BackupDB.Integrity
                 // select calculator depending on compression type
                 switch (revHeader.CompressionType)
                 {
-                    // The uncompressed case also passes the compression type to the stream
-                    // calculator.
+                    // The QuickLZ case passes the compression type to the stream calculator.
                     case StreamCompressionType.QuickLz:
                         return new StreamCheckSumCalculator(revisionId, storagePath, errorManager, passPhrase, revHeader.RevBackupType, revHeader.CompressionType);
 
-                    // Every compression type other than None is treated as Gzip.
+                    // Every compression type other than QuickLZ is treated as Gzip.
                     default: // Gzip
                         return new StreamChecksumCalculator_Gzip(revisionId, storagePath, errorManager, passPhrase, revHeader.RevBackupType);
                 }
