@@ -84,6 +84,29 @@ namespace TalreRix.Tests
 		}
 
 		[Fact]
+		public void TheRetentionListsOnlyFilesWhoseRevisionsAllPrecedeTheKeptSets()
+		{
+			using (var storage = new SettingsStorage(Path.Combine(_Folder, "settings.sdf")))
+			{
+				DateTime today = DateTime.Today;
+				storage.SqlServers.AddSqlServer(new SqlServerInfo { Name = "HOST\\SQL01", DisplayName = "SQL01", WinAuth = true });
+				SqlServerInfo server = storage.SqlServers.SelectAllSqlServers(false).Single();
+				int databaseId = 0;
+				storage.Engine.ExecuteInTransaction(transaction => databaseId = storage.Databases.RegisterDatabase(server, "Sales", transaction).Id);
+				// old.talrerix holds the oldest set; kept.talrerix an older set and the one kept
+				foreach (var revision in new[] { Tuple.Create("old.talrerix", -3), Tuple.Create("kept.talrerix", -2), Tuple.Create("kept.talrerix", -1) })
+					storage.Engine.ExecuteInTransaction(transaction =>
+					{
+						var time = new RepositoryBLL.Utils.DateTimeController(today.AddDays(revision.Item2));
+						int fileId = storage.Files.Save(new FileStorageInfo { DatabaseId = databaseId, FileName = revision.Item1 }, transaction);
+						storage.Revisions.Insert(new LocalRevisionInfo { FileId = fileId, DatabaseId = databaseId, BackupStatus = SharedLocalBLL.BackupStatus.Completed, RevStorageType = RevStorageType.AllFragments, RevBackupType = RevBackupType.Full, StartCreateTS = time, FinishCreateTS = time }, transaction);
+					});
+				var finder = new AgentBLL.DalFactories.SpecificWorkers.LocalOldBackupsetFinder(storage.Engine, storage.Revisions, false);
+				Assert.Equal(new[] { "old.talrerix" }, finder.GetOldBackupsetFiles(0, databaseId, 1).Select(f => f.FileName).ToArray());
+			}
+		}
+
+		[Fact]
 		public void ScheduledRestoreRowsGoInAndComeBackThroughLinqToSql()
 		{
 			using (var storage = new SettingsStorageSR(Path.Combine(_Folder, "settingsSR.sdf")))

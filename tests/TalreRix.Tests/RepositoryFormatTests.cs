@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using TalreRix.RepositoryBLL;
 using TalreRix.RepositoryBLL.Crypting;
 using TalreRix.RepositoryBLL.Domain;
 using TalreRix.RepositoryBLL.Interfaces;
 using TalreRix.RepositoryBLL.IO;
 using TalreRix.RepositoryBLL.RepoSections;
+using TalreRix.RepositoryBLL.RepoSections.Writers;
 using TalreRix.RepositoryBLL.Utils;
 using TalreRix.StorageSharedTypes;
 using Xunit;
@@ -122,10 +124,20 @@ namespace TalreRix.Tests
 			WriteRevision(file, NewStorageInfo("secret"), Guid.NewGuid(), second, errorManager);
 			Assert.False(errorManager.HasErrors);
 
+			// a revision that ends before its start is refused and leaves the list as it was
+			using (var stream = new FileStream(file, FileMode.Open, FileAccess.ReadWrite))
+			{
+				IRevListWriter list = StorageFormatFactoryCreator.CreateFactory(errorManager).CreateRevListWriter(new BinaryReader(stream), new BinaryWriter(stream), AutoGrowthSettings.Get1MbInstance());
+				list.Initialize(Constants.BlockSize);
+				long start = list.StartRevision(Guid.NewGuid());
+				Assert.ThrowsAny<Exception>(() => list.EndRevision(start - 1));
+			}
+			WriteRevision(file, NewStorageInfo("secret"), Guid.NewGuid(), first, errorManager);
+
 			List<Revision> revisions;
 			using (var viewer = new DbViewer(file, errorManager))
 				revisions = viewer.GetRevisions();
-			Assert.Equal(2, revisions.Count);
+			Assert.Equal(new[] { 1, 2, 3 }, revisions.Select(r => r.ID));
 
 			var expectedFirst = new List<byte[]> { Fragment(100) };
 			expectedFirst.AddRange(first);

@@ -149,6 +149,15 @@ namespace TalreRix.Tests
 		}
 
 		[Fact]
+		public void ACloudLinksSettingsOutliveAPassphraseThatNoLongerDecrypts()
+		{
+			string xml = new GalviRenTaskInfo { StoredBackupsetCount = 3, ExpirationPeriod = 30, EncryptOnFly = true, Passphrase = "secret" }.ToXml();
+			GalviRenTaskInfo task = GalviRenTaskInfo.CreateFromXml(System.Text.RegularExpressions.Regex.Replace(xml, "passphrase2=\"[^\"]*\"", "passphrase2=\"stale!\""));
+			Assert.Equal(new object[] { 3, 30, true }, new object[] { task.StoredBackupsetCount, task.ExpirationPeriod, task.EncryptOnFly });
+			Assert.True(String.IsNullOrEmpty(task.Passphrase));
+		}
+
+		[Fact]
 		public void TheGuisUploadToTheCloudReachesTheAgent()
 		{
 			SqlServerRunner server = _Agent.Sql;
