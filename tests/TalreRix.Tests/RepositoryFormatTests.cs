@@ -124,7 +124,19 @@ namespace TalreRix.Tests
 			WriteRevision(file, NewStorageInfo("secret"), Guid.NewGuid(), second, errorManager);
 			Assert.False(errorManager.HasErrors);
 
-			// a revision that ends before its start is refused and leaves the list as it was
+			List<Revision> revisions;
+			using (var viewer = new DbViewer(file, errorManager))
+				revisions = viewer.GetRevisions();
+			Assert.Equal(2, revisions.Count);
+
+			var expectedFirst = new List<byte[]> { Fragment(100) };
+			expectedFirst.AddRange(first);
+			var expectedSecond = new List<byte[]> { Fragment(100) };
+			expectedSecond.AddRange(second);
+			Assert.Equal(expectedFirst, ReadRevision(file, revisions[0].ID, errorManager));
+			Assert.Equal(expectedSecond, ReadRevision(file, revisions[1].ID, errorManager));
+
+			// a revision that ends before its start is refused and leaves the list as it was, so the next backup goes in
 			using (var stream = new FileStream(file, FileMode.Open, FileAccess.ReadWrite))
 			{
 				IRevListWriter list = StorageFormatFactoryCreator.CreateFactory(errorManager).CreateRevListWriter(new BinaryReader(stream), new BinaryWriter(stream), AutoGrowthSettings.Get1MbInstance());
@@ -134,17 +146,8 @@ namespace TalreRix.Tests
 			}
 			WriteRevision(file, NewStorageInfo("secret"), Guid.NewGuid(), first, errorManager);
 
-			List<Revision> revisions;
 			using (var viewer = new DbViewer(file, errorManager))
-				revisions = viewer.GetRevisions();
-			Assert.Equal(new[] { 1, 2, 3 }, revisions.Select(r => r.ID));
-
-			var expectedFirst = new List<byte[]> { Fragment(100) };
-			expectedFirst.AddRange(first);
-			var expectedSecond = new List<byte[]> { Fragment(100) };
-			expectedSecond.AddRange(second);
-			Assert.Equal(expectedFirst, ReadRevision(file, revisions[0].ID, errorManager));
-			Assert.Equal(expectedSecond, ReadRevision(file, revisions[1].ID, errorManager));
+				Assert.Equal(new[] { 1, 2, 3 }, viewer.GetRevisions().Select(r => r.ID));
 		}
 
 		[Fact]

@@ -209,7 +209,7 @@ namespace TalreRix.SharedLocalBLL.Downloading
   public static GalviRenTaskInfo CreateFromXml(string xml)
   {
    // Parse errors are swallowed. Fields already read are kept, and the rest keep their defaults;
-   // the passphrase is read last, so one that can no longer be decrypted stays empty.
+   // the passphrase is read last, so one that can no longer be decrypted is left unset.
    GalviRenTaskInfo taskInfo = new GalviRenTaskInfo();
 
    if (!string.IsNullOrEmpty(xml))
