@@ -62,6 +62,7 @@ namespace TalreRix.AgentBLL
         public static volatile string SafeModeErrorMessage = null;
 
         public readonly ErrorManager ErrorManager;
+        private readonly WinServiceLogWriter _LogWriter;
 
         private ServiceCore _Service;
         private XmlTaskWorker __xml_task_worker;
@@ -146,8 +147,8 @@ namespace TalreRix.AgentBLL
 
         public ServiceManager()
         {
-            WinServiceLogWriter logWriter = new WinServiceLogWriter(Path.Combine(RepositoryBLL.AppInfo.AppDataLocal, "Logs"), "ServiceManager.log");
-            ErrorManager = new ErrorManager(new[] { logWriter });
+            _LogWriter = new WinServiceLogWriter(Path.Combine(RepositoryBLL.AppInfo.AppDataLocal, "Logs"), "ServiceManager.log");
+            ErrorManager = new ErrorManager(new[] { _LogWriter });
         }
 
         private readonly object _SynRoot = new object();
@@ -276,7 +277,7 @@ namespace TalreRix.AgentBLL
         {
             return Do(() =>
                           {
-                              InstantTaskRunner runner = new InstantTaskRunner(_Service, ErrorManager);
+                              InstantTaskRunner runner = new InstantTaskRunner(_Service, new ErrorManager(_LogWriter));
                               ServiceQueryResult result = runner.RunScheduledBackup(scheduleGroupIds);
                               return result;
                           });
@@ -286,7 +287,7 @@ namespace TalreRix.AgentBLL
         {
             return Do(() =>
                           {
-                              InstantTaskRunner runner = new InstantTaskRunner(_Service, ErrorManager);
+                              InstantTaskRunner runner = new InstantTaskRunner(_Service, new ErrorManager(_LogWriter));
                               ServiceQueryResult result = runner.RunScheduledBackup(settings);
                               return result;
                           });
@@ -368,8 +369,9 @@ namespace TalreRix.AgentBLL
         {
             BackupOperationErrorListener listener = new BackupOperationErrorListener();
 
-            ErrorManager.Clear();
-            ErrorManager.AddListener(listener);
+            // The backup has an error manager of its own, so errors of other calls neither fail it
+            // nor are wiped by it.
+            ErrorManager errorManager = new ErrorManager(_LogWriter, listener);
 
             LockedDbInfoCollector lockedDbInfoCollector = _Service.GetLockedDbInfoCollector();
             string sError = String.Empty;
@@ -387,16 +389,16 @@ namespace TalreRix.AgentBLL
                     case LockFailReason.LockedByAnotherThread:
                         const string msgCannotBackup = "Cannot backup the {0}.{1} database because failed revision(s) are being deleted now from the {2} file.";
                         string sMessageForLog = String.Format(msgCannotBackup, cmd.Instance, cmd.Database, revision.FileName);
-                        ErrorManager.AddError(new EventIdException(EventId.ErrStorage, sMessageForLog));
+                        errorManager.AddError(new EventIdException(EventId.ErrStorage, sMessageForLog));
                         return sMessageForLog;
                     case LockFailReason.DbIsNowBackingUp:
                         const string msgDbIsBackingUpNow = "Scheduled backup skipped. The database is already in the process of being backed up.";
-                        ErrorManager.AddError(new EventIdException(EventId.WarnBackupIsInProgress, msgDbIsBackingUpNow));
+                        errorManager.AddError(new EventIdException(EventId.WarnBackupIsInProgress, msgDbIsBackingUpNow));
                         return msgDbIsBackingUpNow;
                     case LockFailReason.None:
                     default:
                         {
-                            BackupWorker backupWorker = new BackupWorker(ErrorManager);
+                            BackupWorker backupWorker = new BackupWorker(errorManager);
                             backupWorker.BackupOrRestore(cmd);
                         }
                         break;
@@ -404,20 +406,20 @@ namespace TalreRix.AgentBLL
             }
             catch (Exception ex)
             {
-                ErrorManager.AddError(ex);
+                errorManager.AddError(ex);
                 return ex.Message;
             }
             finally
             {
-                sError = AfterBackup(cmd, listener, revision);
+                sError = AfterBackup(cmd, listener, revision, errorManager);
 
                 lockedDbInfoCollector.ReleaseDb(revision.ScheduleGroupId, cmd.Instance, cmd.Database, revision.FileName, ThreadType.Backup);
             }
-            ErrorManager.RemoveListener(listener);
+            errorManager.RemoveListener(listener);
             return sError;
         }
 
-        private string AfterBackup(ConfigurationBackup cmd, BackupOperationErrorListener listener, LocalRevisionInfo revision)
+        private string AfterBackup(ConfigurationBackup cmd, BackupOperationErrorListener listener, LocalRevisionInfo revision, IErrorManager errorManager)
         {
             BackupStatus backupStatus;
             long storageFileLength;
@@ -425,9 +427,9 @@ namespace TalreRix.AgentBLL
             DateTime dtAfterCreate = DateTime.Now;
             RevHeader rh;
 
-            if (!ErrorManager.HasErrors)
+            if (!errorManager.HasErrors)
             {
-                using (RepositoryBLL.DbViewer viewer = new RepositoryBLL.DbViewer(cmd.StorageFile, ErrorManager))
+                using (RepositoryBLL.DbViewer viewer = new RepositoryBLL.DbViewer(cmd.StorageFile, errorManager))
                 {
                     var revList = viewer.GetRevisions();
                     if (revList == null || revList.Count == 0)
