@@ -102,8 +102,7 @@ namespace TalreRix.AgentBLL.Scheduling
 		private string RunScheduledBackupThreadFunc(RunScheduledBackupSettings settings, SqlServerInfo sqlServerInfo)
 		{
 			var errorListener = new BackupOperationErrorListener();
-			// The shared ErrorManager is cleared and given this run's listener, so two runs at the
-			// same time would share and clear the same error state.
+			// The ErrorManager is this runner's own; it is cleared and given this run's listener.
 			ErrorManager.Clear();
 			ErrorManager.AddListener(errorListener);
 
@@ -126,6 +125,10 @@ namespace TalreRix.AgentBLL.Scheduling
 					settings.Databases.ToList());
 
 				runner.RunTask(task, settings.StartNewBackupset, settings.ExecPreBackupScript);
+				// Errors the run reported without throwing are its result.
+				EventsInfo runErrors = errorListener.GetEvents(null, DateTime.Now);
+				if (runErrors.EventId != EventId.BackupSuccess)
+					sError = runErrors.Message;
 				// Only a new full backup set resets the group's watcher, so it can plan its next
 				// run again.
 				if (settings.Schedule != null && settings.Schedule.BackupType == StorageSharedTypes.RevBackupType.Full && settings.StartNewBackupset)
