@@ -219,19 +219,20 @@ namespace TalreRix.AgentBLL
         {
             Task oTaskState = (Task)args;
             StringOutputListener oListener = new StringOutputListener( );
-            AdminConsole oAdminConsole = new AdminConsole( oTaskState.Cmd, _ErrorManager, oListener );
+            // Each worker has an error manager of its own with the executor's listeners, so
+            // commands running alongside neither clear nor add to each other's errors.
+            IErrorManager oErrorManager = new ErrorManager( ( (ErrorManager)_ErrorManager ).Listeners.ToArray( ) );
+            AdminConsole oAdminConsole = new AdminConsole( oTaskState.Cmd, oErrorManager, oListener );
 
-            // The error manager is shared by all workers, so clearing it here also clears errors
-            // of any command running alongside.
-            _ErrorManager.Clear( );
+            oErrorManager.Clear( );
 
             // The revision is registered before the actions run so that UpdateRevisionInfo can
             // find it as in progress afterwards.
             try
             {
-                BeforeExecute( oTaskState, _ErrorManager );
+                BeforeExecute( oTaskState, oErrorManager );
                 oAdminConsole.ExecuteActions( );
-                AfterExecute( oTaskState, oListener, _ErrorManager );
+                AfterExecute( oTaskState, oListener, oErrorManager );
             }
             catch ( System.Exception )
             {
@@ -329,7 +330,7 @@ namespace TalreRix.AgentBLL
             // если нет ошибок...
             if ( !oErrorManager.HasErrors )
             {
-                using ( RepositoryBLL.DbViewer dbViewer = new RepositoryBLL.DbViewer( configurationForServer.StorageFile, _ErrorManager ) )
+                using ( RepositoryBLL.DbViewer dbViewer = new RepositoryBLL.DbViewer( configurationForServer.StorageFile, oErrorManager ) )
                 {
                     List<RepositoryBLL.Domain.Revision> revisions = dbViewer.GetRevisions( );
 
