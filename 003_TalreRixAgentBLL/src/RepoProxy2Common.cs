@@ -51,7 +51,13 @@ namespace TalreRix.AgentBLL
                     }
                     catch (ArgumentException)
                     {
-                        proxyPropVal = Enum.Parse(pSharedTypeProp.PropertyType, "Unknown");
+                        // The value is kept for the repository's result validators. The repository's
+                        // enums have no Unknown member: they get their default, and the validators
+                        // fail the reply.
+                        TypesWithUnknownValues[pSharedTypeProp.PropertyType] = proxyPropVal.ToString();
+                        proxyPropVal = pSharedTypeProp.PropertyType.Namespace == typeof(StorageSharedTypes.ResultType).Namespace
+                            ? Activator.CreateInstance(pSharedTypeProp.PropertyType)
+                            : Enum.Parse(pSharedTypeProp.PropertyType, "Unknown");
                     }
                 }
                 else if (pProxyProperty.PropertyType.IsArray
