@@ -42,7 +42,8 @@ namespace TalreRix.SharedLocalBLL.Downloading
 
         /// <summary>
         /// Never returns null. Empty input, or any parse or decrypt failure, gives an info whose
-        /// fields hold their defaults or whatever was read before the failure.
+        /// fields hold their defaults or whatever was read before the failure; the passphrase is
+        /// read last, so one that can no longer be decrypted stays unset.
         /// </summary>
         public static FtpUploadTaskInfo CreateFromXml(string xml)
         {
@@ -58,6 +59,9 @@ namespace TalreRix.SharedLocalBLL.Downloading
                     doc.LoadXml(xml);
                     var node = doc.FirstChild;
                     info.PathTemplate = XmlWorker.GetAttributeString(node, "path", string.Empty);
+                    info.StoredBackupsetCount = XmlWorker.GetAttributeInt(node, "storedBackupsetCount", 0);
+                    info.ExpirationPeriod = XmlWorker.GetAttributeInt(node, "expirationPeriod", 0);
+                    info.EncryptOnFly = XmlWorker.GetAttributeBool(node, "encryptOnFly", false);
                     var encPass = XmlWorker.GetAttributeString(node, "passphrase2", string.Empty);
                     // "passphrase2" is preferred. "passphrase" is read only when "passphrase2" is
                     // absent or empty, and both go through the same decryption.
@@ -67,9 +71,6 @@ namespace TalreRix.SharedLocalBLL.Downloading
                     }
                     
                     info.Passphrase = StringEncrypter.DecryptValue(encPass);
-                    info.StoredBackupsetCount = XmlWorker.GetAttributeInt(node, "storedBackupsetCount", 0);
-                    info.ExpirationPeriod = XmlWorker.GetAttributeInt(node, "expirationPeriod", 0);
-                    info.EncryptOnFly = XmlWorker.GetAttributeBool(node, "encryptOnFly", false);
                 }
                 catch
                 {
