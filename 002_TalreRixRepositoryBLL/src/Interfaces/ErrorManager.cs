@@ -50,7 +50,7 @@ namespace TalreRix.RepositoryBLL.Interfaces
       }
     }
 
-    public void AddError(ErrorSeverityType severity, Exception exception)
+    public virtual void AddError(ErrorSeverityType severity, Exception exception)
     {
       lock(Listeners)
       {

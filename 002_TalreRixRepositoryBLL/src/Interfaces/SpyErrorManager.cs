@@ -27,14 +27,14 @@ namespace TalreRix.RepositoryBLL.Interfaces
     {
     }
 
-    public override void AddError(Exception exception)
+    public override void AddError(ErrorSeverityType severity, Exception exception)
     {
       if (_Exceptions == null)
         _Exceptions = new List<Exception>();
 
       _Exceptions.Add(exception);
 
-      base.AddError(exception);
+      base.AddError(severity, exception);
     }
 
     public override void AddError(ErrorSeverityType severity, string format, params object[] args)
@@ -52,10 +52,7 @@ namespace TalreRix.RepositoryBLL.Interfaces
 
     public override void AddError(Exception exception, string additionalInfo)
     {
-      if (_Exceptions == null)
-        _Exceptions = new List<Exception>();
-      _Exceptions.Add(exception);
-
+      // The base passes the exception on to AddError(severity, exception), which stores it.
       base.AddError(exception, additionalInfo);
     }
 
