@@ -69,7 +69,7 @@ namespace TalreRix.SharedLocalBLL.Crypting
                         writer.WriteStartElement("CryptoKey");
                         writer.WriteAttributeString("padding", cryptoKey.Options.Padding.ToString());
                         writer.WriteAttributeString("cipherMode", cryptoKey.Options.CipherMode.ToString());
-                        writer.WriteAttributeString("modeBits", cryptoKey.Options.CipherMode.ToString());
+                        writer.WriteAttributeString("modeBits", cryptoKey.Options.ModeBits.ToString());
                         writer.WriteAttributeString("rc2KeyLength", cryptoKey.Options.RC2EffectiveKeyLength.ToString());
                         writer.WriteEndElement();
                         writer.WriteEndElement();
@@ -134,7 +134,12 @@ namespace TalreRix.SharedLocalBLL.Crypting
 
                         if (string.IsNullOrEmpty(pass)) throw new LoadCryptoParametersException();
 
-                        return new CryptoKey(crProv.Name, crProv.Type, cryptoAlgInfo.AlgID, hashAlgInfo.AlgID, pass, 0);
+                        // The key takes the padding, cipher mode, mode bits and RC2 key length that
+                        // Save wrote.
+                        XmlNode keyNode = doc.SelectSingleNode("/CryptoParameters/CryptoKey");
+                        return new CryptoKey(new CryptoOptions(crProv.Name, crProv.Type, cryptoAlgInfo.AlgID, hashAlgInfo.AlgID,
+                            (uint)XmlWorker.GetAttributeInt(keyNode, "padding", 0), (uint)XmlWorker.GetAttributeInt(keyNode, "cipherMode", 0),
+                            (uint)XmlWorker.GetAttributeInt(keyNode, "modeBits", 0), (uint)XmlWorker.GetAttributeInt(keyNode, "rc2KeyLength", 0), 0), pass);
                     }
                 }
             }
