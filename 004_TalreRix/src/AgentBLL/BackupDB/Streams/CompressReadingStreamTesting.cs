@@ -27,7 +27,7 @@ namespace TalreRix.AgentBLL.BackupDB.Streams
 			}
 		}
 
-		public int ReadFragment()
+		public FragmentData ReadFragment()
 		{
             base.start();
 			var result = this.compressingStream.ReadFragment();
