@@ -64,6 +64,36 @@ namespace TalreRix.Tests
 			}
 		}
 
+		[Fact]
+		public void ARunOfAScheduleNowReportsTheBackupThatFailed()
+		{
+			using (_Agent.Activate(QuotaCode.AutomatedBackups, QuotaCode.ManualBackups, QuotaCode.FullBackup, QuotaCode.DatabasesUsage, QuotaCode.SQLServersUsage))
+			{
+				var executor = new ServiceQueryExecutor();
+				executor.AddSqlServerInfo(new SqlServersInfo { Name = SqlServerRunner.Instance, DisplayName = "Stand-in", Login = SqlServerRunner.Login, Password = SqlServerRunner.Password });
+				SqlServersInfo instance = executor.GetSqlServers(false).Instanses.Single(s => s.Name == SqlServerRunner.Instance);
+				var time = new ScheduleTime { Type = ScheduleTime.ScheduleType.Daily, Time = DateTime.Now.TimeOfDay.Add(TimeSpan.FromHours(12)) };
+				var schedule = new ScheduleInfo
+				{
+					Name = "Nightly", InstanceId = instance.Id, BackupRootPath = Path.Combine(_Agent.Sql.Folder, "nightly"), BackupFileTemplate = "%db_%YYYY%MM%DD_%HH%mm.talrerix",
+					WinAuth = false, BackupLogin = SqlServerRunner.Login, BackupPwd = SqlServerRunner.Password, PassPhrase = String.Empty, CryptoProvider = String.Empty,
+					StorageRecreationPeriod = TypeCreateNewStorageFile.CreateNewFileForEachRevision, Schedule = time.ToXml(), StartDate = DateTime.Today, Status = CommonStatus.Enabled
+				};
+				Assert.True(String.IsNullOrEmpty(executor.SetSchedule(schedule, new[] { new DatabaseInfo { Name = "Absent", NeedBackup = true } }, false).Error));
+				try
+				{
+					ScheduleGroup group = ServiceCore.Instance.Settings.Schedules.SelectScheduleGroups(true, true).Single(g => g.Databases.Any(d => d.DatabaseName == "Absent"));
+					// the database is not on the server: the backup fails without throwing
+					ServiceQueryResult result = new ServiceManager().RunScheduledBackup(new RunScheduledBackupSettings { Schedule = group.Schedules.Single(), Databases = group.Databases });
+					Assert.False(String.IsNullOrEmpty(result.Error));
+				}
+				finally
+				{
+					Assert.True(String.IsNullOrEmpty(executor.RemoveSchedule(instance).Error));
+				}
+			}
+		}
+
 		private static ScheduleInfo Schedule(RevBackupType type, ScheduleTime time)
 		{
 			return new ScheduleInfo { BackupType = type, Schedule = time.ToXml() };

@@ -96,9 +96,20 @@ namespace TalreRix.Tests
 			SqlServerRunner server = _Agent.Sql;
 			byte[][] files = server.PutDatabase("Sales");
 			string file = Path.Combine(server.Folder, "Sales.trx");
+			// backups of a database that is not there run alongside: their errors are their own
+			string absentErrors = String.Empty;
+			var alongside = new Thread(() =>
+			{
+				for (int i = 0; i < 5; i++)
+					absentErrors += new ServiceQueryExecutor().Backup(new[] { "backup", Path.Combine(server.Folder, "Absent" + i + ".trx"), "/server:" + SqlServerRunner.Instance, "/db:Absent",
+						"/login:" + SqlServerRunner.Login, "/pwd:" + SqlServerRunner.Password, "/noencrypt", "/sync", "/log" }, null).Error;
+			});
+			alongside.Start();
 			ServiceQueryResult result = new ServiceQueryExecutor().Backup(new[] { "backup", file, "/server:" + SqlServerRunner.Instance, "/db:Sales",
 				"/login:" + SqlServerRunner.Login, "/pwd:" + SqlServerRunner.Password, "/noencrypt", "/sync", "/log" }, null);
+			alongside.Join();
 			Assert.True(String.IsNullOrEmpty(result.Error), result.Error);
+			Assert.False(String.IsNullOrEmpty(absentErrors));
 			Revision revision = WaitForBackup(file, 1).Single();
 			// the restore wizard's first step lists it
 			var source = new RestoreFileControl();

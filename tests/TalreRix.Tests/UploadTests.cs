@@ -149,12 +149,29 @@ namespace TalreRix.Tests
 		}
 
 		[Fact]
-		public void ACloudLinksSettingsOutliveAPassphraseThatNoLongerDecrypts()
+		public void AnUploadLinksSettingsOutliveAPassphraseThatNoLongerDecrypts()
 		{
 			string xml = new GalviRenTaskInfo { StoredBackupsetCount = 3, ExpirationPeriod = 30, EncryptOnFly = true, Passphrase = "secret" }.ToXml();
 			GalviRenTaskInfo task = GalviRenTaskInfo.CreateFromXml(System.Text.RegularExpressions.Regex.Replace(xml, "passphrase2=\"[^\"]*\"", "passphrase2=\"stale!\""));
 			Assert.Equal(new object[] { 3, 30, true }, new object[] { task.StoredBackupsetCount, task.ExpirationPeriod, task.EncryptOnFly });
 			Assert.True(String.IsNullOrEmpty(task.Passphrase));
+
+			xml = new FtpUploadTaskInfo { PathTemplate = "/backups", StoredBackupsetCount = 3, ExpirationPeriod = 30, EncryptOnFly = true, Passphrase = "secret" }.ToXml();
+			FtpUploadTaskInfo ftpTask = FtpUploadTaskInfo.CreateFromXml(System.Text.RegularExpressions.Regex.Replace(xml, "passphrase2=\"[^\"]*\"", "passphrase2=\"stale!\""));
+			Assert.Equal(new object[] { 3, 30, true }, new object[] { ftpTask.StoredBackupsetCount, ftpTask.ExpirationPeriod, ftpTask.EncryptOnFly });
+			Assert.True(String.IsNullOrEmpty(ftpTask.Passphrase));
+		}
+
+		[Fact]
+		public void ARepositoryReplyWithAnUploadStatusUnknownToTheAgentFails()
+		{
+			// as the repository client takes a prepare-upload reply: converted, then validated
+			var converter = new RepoProxy2Common(new ErrorManager());
+			PrepareUploadResult reply = converter.ToSharedType<RepositoryCode.PrepareUploadResultString, PrepareUploadResult>(new RepositoryCode.PrepareUploadResultString
+				{ Type = "Success", FaultReaction = "None", FailReason = "None", Status = "Paused", Section = "BackupData", RevStorageType = "AllFragments" });
+			object validator = Activator.CreateInstance(typeof(RepoProxy2Common).Assembly.GetType("TalreRix.AgentBLL.Uploading.ResultValidator"), new ErrorManager());
+			var result = (PrepareUploadResult)validator.GetType().GetMethod("ValidatePrepareUploadResult").Invoke(validator, new object[] { reply, converter.TypesWithUnknownValues });
+			Assert.Equal(new object[] { ResultType.Fail, FaultReaction.Skip }, new object[] { result.Type, result.FaultReaction });
 		}
 
 		[Fact]
